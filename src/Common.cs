@@ -101,7 +101,7 @@ namespace Selnotec.ERP.DAL
 
         private static bool paramLoaded = false;
         /// <summary>让指定的一组存储过程进入参数缓存.</summary>
-        public static void ActiveSpCacheFor(IEnumerable<string> spNames)
+        public static void ActiveSpCacheFor(params IEnumerable<string> spNames)
         {
             foreach (string spName in spNames)
             {

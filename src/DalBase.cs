@@ -20,6 +20,41 @@ namespace Selnotec.ERP.DAL
         /// overwrites it, so one instance should not run two calls at once.
         /// </summary>
         protected string d;
+        protected string sql;
+        protected string cmdText;
+        protected string spName;
+        protected string _sqlQuery;
+        protected string m_Command;
+        protected string strProc;
+        protected string _sql;
+        protected string sSqlString;
+        protected string SQL;
+        protected string sqlProcName;
+        protected string strSql;
+        protected string prcName;
+        protected string SPNAME;
+        protected string sqlcmd;
+        protected string queryText;
+        protected string storeProcedure;
+        protected string proc;
+        protected string storeProcName;
+        protected string commandText;
+        protected string strProcName;
+        protected string sqlStr;
+        protected string sqlstr;
+        protected string sqlCommand;
+        protected string procName;
+        protected string strSQL;
+        protected string sp;
+        protected string Command;
+        protected string sp_name;
+        protected string _queryText;
+        protected string procedureName;
+        protected string m_spName;
+        protected string mProcName;
+        protected string strSqlCommText;
+        protected string CmdText;
+        protected string CommandText;
         protected string connString
         {
             get { return Selnotec.ERP.DAL.DBConn.ConnString; }

@@ -1,6 +1,6 @@
 namespace Selnotec.ERP.DAL.AfterSales
 {
-    using Common.Logging;
+    using global::Common.Logging;
     using Microsoft.ApplicationBlocks.Data;
     using System;
     using System.Collections.Generic;

@@ -11,7 +11,7 @@ namespace Selnotec.ERP.DAL.Customer
     {
         public DataSet GetAll()
         {
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, "SELECT [EduLevelID],[EduLevelName] FROM [EduLevel] ");
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, "SELECT [EduLevelID],[EduLevelName] FROM [EduLevel] ");
         }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace Selnotec.ERP.DAL.Customer
         /// </summary>
         public SqlDataReader ListAll()
         {
-            return SqlHelper.ExecuteReader(base.ConnString, CommandType.Text, "SELECT [EduLevelID],[EduLevelName] FROM [EduLevel] ");
+            return SqlHelper.ExecuteReader(base.connString, CommandType.Text, "SELECT [EduLevelID],[EduLevelName] FROM [EduLevel] ");
         }
     }
 }

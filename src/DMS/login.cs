@@ -14,7 +14,7 @@ namespace Selnotec.ERP.DAL.DMS
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcDMSUserPasswordChangeEx";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = userID;
             parameterValues[1].Value = expressCompanyID;
             parameterValues[2].Value = oldPassword;
@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.DMS
             parameterValues[4].Value = oper;
             parameterValues[5].Value = ip;
             parameterValues[6].Value = type;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
             // The eighth parameter is read back as the result of the password change; a DBNull
             // there would make the conversion throw.
             return Convert.ToBoolean(parameterValues[7].Value);
@@ -40,7 +40,7 @@ namespace Selnotec.ERP.DAL.DMS
             commandParameters[1].Value = password;
             commandParameters[2].Value = loginIp;
             commandParameters[3].Value = operation;
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.StoredProcedure, base.CmdText, commandParameters);
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.StoredProcedure, base.CmdText, commandParameters);
         }
 
         public DataSet UserCheckOut(string userName, string password, string loginIp, string operation, int type)
@@ -54,7 +54,7 @@ namespace Selnotec.ERP.DAL.DMS
             // The int type is bound to a VarChar parameter, so it reaches the procedure as its
             // text form.
             commandParameters[4].Value = type;
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.StoredProcedure, base.CmdText, commandParameters);
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.StoredProcedure, base.CmdText, commandParameters);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Selnotec.ERP.DAL.Sale;
 
 namespace Selnotec.ERP.DAL.Finance
 {

@@ -15,7 +15,7 @@ namespace Selnotec.ERP.DAL.Mail
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcMailSendInsert2";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = MailID;
             parameterValues[1].Value = MailFrom;
             parameterValues[2].Value = MailFromName;
@@ -28,7 +28,7 @@ namespace Selnotec.ERP.DAL.Mail
             parameterValues[9].Value = CreatePerson;
             parameterValues[10].Value = bcc;
             parameterValues[11].Value = bccBodyText;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         /// <summary>
@@ -75,33 +75,33 @@ namespace Selnotec.ERP.DAL.Mail
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcMailSendDelete";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = MailSendID;
             parameterValues[1].Value = UserCode;
             parameterValues[2].Value = UserName;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public void ForeverDeleteMailSend(int MailSendID, string UserCode, string UserName)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcMailSendForeverDelete";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = MailSendID;
             parameterValues[1].Value = UserCode;
             parameterValues[2].Value = UserName;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public void RestoreMailSendReceive(int MailID, string UserCode, string UserName)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcMailSendRestore";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = MailID;
             parameterValues[1].Value = UserCode;
             parameterValues[2].Value = UserName;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public DataSet GetMailSend(string MailFrom, Selnotec.ERP.Common.Data.PagingInfo mPage)
@@ -113,7 +113,7 @@ namespace Selnotec.ERP.DAL.Mail
             // Status '1' selects the sent list; the sender is embedded in the text, with quotes
             // doubled by EscapeSql.
             string condition = " where MailFrom='" + EscapeSql(MailFrom) + "' and MailSendStatus='1'";
-            return Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.ConnString, str, tbName, orderby, condition, mPage);
+            return Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.connString, str, tbName, orderby, condition, mPage);
         }
 
         public DataSet GetMailSendDeleteList(string MailFrom, Selnotec.ERP.Common.Data.PagingInfo mPage)
@@ -124,7 +124,7 @@ namespace Selnotec.ERP.DAL.Mail
             string orderby = " order by SendDate desc";
             // Status '2' selects the deleted bin, shown newest first.
             string condition = " where MailFrom='" + EscapeSql(MailFrom) + "' and MailSendStatus='2'";
-            return Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.ConnString, str, tbName, orderby, condition, mPage);
+            return Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.connString, str, tbName, orderby, condition, mPage);
         }
 
         public string GetBodyText(int MailSendID)
@@ -133,7 +133,7 @@ namespace Selnotec.ERP.DAL.Mail
             builder.Append("select * from MailSend where MailSendID=@MailSendID");
             SqlParameter[] commandParameters = new SqlParameter[] { new SqlParameter("@MailSendID", SqlDbType.Int, 4) };
             commandParameters[0].Value = MailSendID;
-            DataSet set = SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, builder.ToString(), commandParameters);
+            DataSet set = SqlHelper.ExecuteDataset(base.connString, CommandType.Text, builder.ToString(), commandParameters);
             if (set.Tables[0].Rows.Count > 0)
             {
                 return set.Tables[0].Rows[0]["BodyText"].ToString();
@@ -148,7 +148,7 @@ namespace Selnotec.ERP.DAL.Mail
             builder.Append("select * from MailSend where MailSendID=@MailSendID");
             SqlParameter[] commandParameters = new SqlParameter[] { new SqlParameter("@MailSendID", SqlDbType.Int, 4) };
             commandParameters[0].Value = MailSendID;
-            DataSet set = SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, builder.ToString(), commandParameters);
+            DataSet set = SqlHelper.ExecuteDataset(base.connString, CommandType.Text, builder.ToString(), commandParameters);
             if (set.Tables[0].Rows.Count > 0)
             {
                 return set.Tables[0].Rows[0]["MailID"].ToString();
@@ -160,7 +160,7 @@ namespace Selnotec.ERP.DAL.Mail
         {
             StringBuilder builder = new StringBuilder();
             builder.Append(" SELECT *FROM dbo.OrderForm WHERE FormCode=@FormCode");
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, builder.ToString(), new SqlParameter[] { new SqlParameter("@FormCode", SqlDbType.VarChar, 50) { Value = FormCode } });
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, builder.ToString(), new SqlParameter[] { new SqlParameter("@FormCode", SqlDbType.VarChar, 50) { Value = FormCode } });
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Selnotec.ERP.DAL.Mail
             {
                 str5 = "";
             }
-            DataSet set = Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.ConnString, str, tbName, orderby, str5, mPage);
+            DataSet set = Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.connString, str, tbName, orderby, str5, mPage);
             if (set.Tables.Count > 0)
             {
                 return set.Tables[0];
@@ -279,14 +279,14 @@ namespace Selnotec.ERP.DAL.Mail
         {
             // Status codes are read from StatusCodeInfo in their configured display order.
             string cmdText = "SELECT CodeNo as StatusID,CodeDesc as StatusName FROM StatusCodeInfo WHERE CodeType='MailSendStatus' ORDER BY OrderBy";
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, cmdText).Tables[0];
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, cmdText).Tables[0];
         }
 
         public DataTable GetMailReplyInfo(int MailID)
         {
             StringBuilder builder = new StringBuilder();
             builder.Append(" SELECT *FROM dbo.MailSend WHERE MailID=@MailID");
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, builder.ToString(), new SqlParameter[] { new SqlParameter("@MailID", SqlDbType.Int, 4) { Value = MailID } }).Tables[0];
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, builder.ToString(), new SqlParameter[] { new SqlParameter("@MailID", SqlDbType.Int, 4) { Value = MailID } }).Tables[0];
         }
 
         public int GetTaskID(int MailID)
@@ -295,7 +295,7 @@ namespace Selnotec.ERP.DAL.Mail
             builder.Append(" SELECT *FROM dbo.MailSend WHERE MailID=@MailID");
             SqlParameter[] commandParameters = new SqlParameter[] { new SqlParameter("@MailID", SqlDbType.Int, 4) };
             commandParameters[0].Value = MailID;
-            DataTable table = SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, builder.ToString(), commandParameters).Tables[0];
+            DataTable table = SqlHelper.ExecuteDataset(base.connString, CommandType.Text, builder.ToString(), commandParameters).Tables[0];
             if (table.Rows.Count > 0)
             {
                 // Uses the first matching row's TaskID; a DBNull value there makes the conversion

@@ -12,7 +12,7 @@ namespace Selnotec.ERP.DAL.Order
     /// <summary>
     /// 对应的数据库中订单信息表OrderForm
     /// </summary>
-    public class OrderForm : DalBase
+    public partial class OrderForm : DalBase
     {
         /// <summary>
         /// 取订单状态
@@ -38,10 +38,6 @@ namespace Selnotec.ERP.DAL.Order
             return blnExists;
         }
 
-        const string UPDATE_GP_MAIN = "update OrderForm set totalPrice={0}+transferprice+PackageSum+{1}, status=0,Price={0},AdditionalPrice=PackageSum+{1},HouseCode='{2}',PremiumPartPrice={3},Province='{5}',City='{6}',Area='{7}',AreaID='{8}',Address='{9}' where FormCode={4} ";
-        const string INSERT_GP = "if exists(select FormCode from GroupPurchase where FormCode={0}) " +
-            " update GroupPurchase set zhiban={1},cixiu={2},State=0 where Formcode={0} else INSERT INTO GroupPurchase(FormCode,ZhiBan,CiXiu) VALUES({0},{1},{2}) ";
-        const string UpdateDetailSql = "update OrderDetail set discount={0},CiXiu={5},ZhiBan={6} where Formcode={1} and ProductCode='{2}' and SuitCode='{3}' and SuitRowNO={4} ";
 
         private static string EscapeSql(string value)
         {

@@ -24,10 +24,10 @@ namespace Selnotec.ERP.DAL.Order
         {
             // An empty product list becomes the literal '0' so the IN clause stays valid SQL; it
             // is assumed no product code equals '0'.
-            string productCodeString = productIds.Count > 0 ? Common.Data.Common.ValueArrayToQueryString(productIds, true) : "'0'";
+            string productCodeString = productIds.Count > 0 ? Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(productIds, true) : "'0'";
             // Same fallback for categories, so an empty category list matches no category rather
             // than producing "in ()".
-            string pcidString = salesCategoryIds.Count > 0 ? Common.Data.Common.ValueArrayToQueryString(salesCategoryIds, false) : "'0'";
+            string pcidString = salesCategoryIds.Count > 0 ? Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(salesCategoryIds, false) : "'0'";
 
             // A goods row qualifies by its own code or by belonging to a selected sales category,
             // and only if main-warehouse stock is above zero.

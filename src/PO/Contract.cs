@@ -1926,7 +1926,7 @@ left outer join PayModeName p on c.PayMode=p.PayModeId where ContractCode=@Contr
         public void SettleBalanceConfirm(List<string> prePayDetail, int payInfoId)
         {
             sql = " UPDATE PrePay_Detail SET \r\n   status=2,PayInfoSerialNo='{1}' WHERE PrepayDetailId in ({0}) and status = 4";
-            sql = string.Format(sql, Common.Data.Common.ValueArrayToQueryString(prePayDetail), payInfoId);
+            sql = string.Format(sql, Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(prePayDetail), payInfoId);
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, sql);
         }
 
@@ -1939,7 +1939,7 @@ left outer join PayModeName p on c.PayMode=p.PayModeId where ContractCode=@Contr
         public void SettleBalanceConfirmByAssureMoney(List<string> assureMoneyDetail, int payInfoId)
         {
             sql = " UPDATE AssureMoney_Detail SET \r\n   status=2, PayInfoSerialNo='{1}' WHERE AssureMoneyId in ({0})";
-            sql = string.Format(sql, Common.Data.Common.ValueArrayToQueryString(assureMoneyDetail), payInfoId);
+            sql = string.Format(sql, Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(assureMoneyDetail), payInfoId);
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, sql);
         }
 
@@ -1951,7 +1951,7 @@ left outer join PayModeName p on c.PayMode=p.PayModeId where ContractCode=@Contr
         public void SettleBalanceConfirmByAssureMoneyForPrepayCreate(List<string> assureMoneyDetail)
         {
             sql = " UPDATE AssureMoney_Detail SET PayType=2 WHERE AssureMoneyId in ({0})";
-            sql = string.Format(sql, Common.Data.Common.ValueArrayToQueryString(assureMoneyDetail));
+            sql = string.Format(sql, Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(assureMoneyDetail));
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, sql);
         }
 

@@ -92,7 +92,7 @@ from SupplierInvoice si,Invoice i where si.InvoiceNo=i.InvoiceNo and i.InvoiceSe
                         SqlHelper.ExecuteNonQuery(tran, CommandType.StoredProcedure, SPNAME, parameters);
                     }
 
-                    SPNAME = string.Format(UPDATE_NOTICE_SQL, info.SerialNo, Common.Data.Common.ValueArrayToQueryString(notices));
+                    SPNAME = string.Format(UPDATE_NOTICE_SQL, info.SerialNo, Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(notices));
 
                     if (SqlHelper.ExecuteNonQuery(tran, CommandType.Text, SPNAME, new SqlParameter("@Oper", oper ?? string.Empty)) <= 0)
                     {

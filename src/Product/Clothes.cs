@@ -265,7 +265,7 @@ where pc.PCID=pac.PCID and  c.ProductCode=pac.ProductCode and c.ClothesCode=@Clo
             if (productCategories != null)
             {
                 DataRow[] toRemoves = dt.Select(string.Format("CategoryCode not in ({0})",
-                                                              Common.Data.Common.ValueArrayToQueryString(
+                                                              Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(
                                                                   productCategories)));
                 foreach (DataRow row in toRemoves)
                 {
@@ -588,7 +588,7 @@ where pc.PCID=pac.PCID and  c.ProductCode=pac.ProductCode and c.ClothesCode=@Clo
 
         public DataTable GetExportData(IList<string> productIds, IList<string> productCategories, bool canViewAllCategories)
         {
-            sqlProcName = string.Format(ExportSearchResultSql, Common.Data.Common.ValueArrayToQueryString(productIds));
+            sqlProcName = string.Format(ExportSearchResultSql, Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(productIds));
             DataTable dt = SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.Text, sqlProcName).Tables[0];
             DataTable result = dt.Clone();
             if (productCategories != null)
@@ -596,7 +596,7 @@ where pc.PCID=pac.PCID and  c.ProductCode=pac.ProductCode and c.ClothesCode=@Clo
                 if (!canViewAllCategories)
                 {
                     DataRow[] toAdds = dt.Select(string.Format("CategoryCode in ({0})",
-                                                               Common.Data.Common.ValueArrayToQueryString(
+                                                               Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(
                                                                    productCategories)));
                     foreach (DataRow row in toAdds)
                     {

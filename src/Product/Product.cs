@@ -1099,7 +1099,7 @@ IsSpe,isnull(Sprice,0) as Sprice
             spParams[2].Value = string.IsNullOrEmpty(productCode) ? "%%" : productCode;
             spParams[3].Value = string.IsNullOrEmpty(productName) ? "%%" : "%" + productName + "%";
 
-            return Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, SQL, CommandType.Text, spParams, TimeOut).Tables[0];
+            return Selnotec.ERP.Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, SQL, CommandType.Text, spParams, TimeOut).Tables[0];
         }
 
         const int TimeOut = 600;
@@ -1114,7 +1114,7 @@ IsSpe,isnull(Sprice,0) as Sprice
         public DataSet GetProductsByProductCodes(IList<string> productCodes)
         {
             //1、构造参数
-            string productCodeArrays = Common.Data.Common.ValueArrayToQueryString(productCodes);
+            string productCodeArrays = Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(productCodes);
 
             //2、获取结果集
             SQL = string.Format(GetProductsByProductCodesSql, productCodeArrays);

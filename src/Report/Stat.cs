@@ -27,7 +27,7 @@ namespace Selnotec.ERP.DAL.Report
             SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, spName);
             parameters[0].Value = beginTime;
             parameters[1].Value = endTime;
-            Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
+            Selnotec.ERP.Common.Data.Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
             string result = parameters[2].Value.ToString();
 
             string[] summaryArray = result.Split(';');
@@ -49,7 +49,7 @@ namespace Selnotec.ERP.DAL.Report
             };
             parameters[0].Value = beginTime;
             parameters[1].Value = endTime;
-            return Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
+            return Selnotec.ERP.Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
         }
         #endregion "按日期范围查询"
 
@@ -274,7 +274,7 @@ namespace Selnotec.ERP.DAL.Report
             parameters[0].Value = beginTime;
             parameters[1].Value = endTime;
             parameters[2].Value = rows;
-            return Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure,
+            return Selnotec.ERP.Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure,
                 parameters, TimeOut).Tables[0];
         }
 
@@ -292,7 +292,7 @@ namespace Selnotec.ERP.DAL.Report
             parameters[0].Value = beginTime;
             parameters[1].Value = endTime;
             parameters[2].Value = rows;
-            return Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure,
+            return Selnotec.ERP.Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure,
                 parameters, TimeOut).Tables[0];
         }
         #endregion
@@ -446,7 +446,7 @@ namespace Selnotec.ERP.DAL.Report
             parameters[2].Value = 0;
             parameters[3].Value = 0;
             parameters[4].Value = 0;
-            Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure,
+            Selnotec.ERP.Common.Data.Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure,
                 parameters, TimeOut);
             orders = (int)parameters[2].Value;
             sum = (parameters[3].Value == DBNull.Value) ? 0 : (decimal)parameters[3].Value;
@@ -463,8 +463,8 @@ namespace Selnotec.ERP.DAL.Report
             parameters[1].Value = endTime;
             parameters[2].Value = validOrderOnly;
 
-            DataSet ds = Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
-            if (Common.DataSetIsEmpty(ds))
+            DataSet ds = Selnotec.ERP.Common.Data.Common.LongTimeExecuteDataSet(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
+            if (Selnotec.ERP.Common.Data.Common.DataSetIsEmpty(ds))
             {
                 return null;
             }
@@ -886,7 +886,7 @@ where c.UsedSum>0 and BatchId=@BatchId";
             SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, spName);
             parameters[0].Value = beginTime;
             parameters[1].Value = endTime;
-            Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
+            Selnotec.ERP.Common.Data.Common.LongTimeExecuteNonQuery(readOnlyConnString, spName, CommandType.StoredProcedure, parameters, TimeOut);
             object result = parameters[2].Value;
             List<string[]> summaryList = new List<string[]>();
             if (!string.IsNullOrEmpty(result.ToString()))

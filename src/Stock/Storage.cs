@@ -325,7 +325,7 @@ namespace Selnotec.ERP.DAL.Stock
             }
             else
             {
-                strSql.AppendFormat(" and CategoryCode in ({0})", Common.Data.Common.ValueArrayToQueryString(productCategories));
+                strSql.AppendFormat(" and CategoryCode in ({0})", Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(productCategories));
             }
 
             strSql.Append(BuildSqlOfStockQueryOption(option));

@@ -17,11 +17,11 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
             base.CmdText = "ProcPhoneLogTypeInsert";
             // Parameters come from the cached procedure signature, so the index order below must
             // follow the procedure's declared parameter order.
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeName;
             parameterValues[1].Value = pDesp;
             parameterValues[2].Value = parentID;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
             // The fourth parameter is read back after execution as the new category id; a DBNull
             // there would make Convert.ToInt32 throw.
             return Convert.ToInt32(parameterValues[3].Value);
@@ -31,43 +31,43 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeUpdate";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
             parameterValues[1].Value = pTypeName;
             // The expire flag marks a category as expired rather than deleting it; ListValid then
             // leaves it out.
             parameterValues[2].Value = expire;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public void EditDesp(int pTypeID, string pDesp)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeUpdateDesp";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
             parameterValues[1].Value = pDesp;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public string GetDesp(int pTypeID)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeGetDesp";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
             // ExecuteScalar returns null when the procedure yields no row, so ToString would throw
             // for an unknown id.
-            return SqlHelper.ExecuteScalar(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues).ToString();
+            return SqlHelper.ExecuteScalar(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues).ToString();
         }
 
         public bool Del(int pTypeID)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeDelete";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
             // The procedure reports through its second parameter whether the delete happened; a
             // DBNull there would make the conversion throw.
             return Convert.ToBoolean(parameterValues[1].Value);
@@ -76,7 +76,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         public DataSet ListAll()
         {
             base.CmdText = "[ProcPhoneLogTypeSelectAll]";
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.StoredProcedure, base.CmdText);
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.StoredProcedure, base.CmdText);
         }
 
         /// <summary>
@@ -85,26 +85,26 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         public DataSet ListValid()
         {
             base.CmdText = "SELECT TypeID,TypeName,ParentID\r\nFROM PhoneLogType where IsExpire=0";
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.Text, base.CmdText);
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, base.CmdText);
         }
 
         public void Rename(int pTypeID, string pTypeName)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeRename";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
             parameterValues[1].Value = pTypeName;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public DataSet Search(string name)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "[ProcPhoneLogTypeSelectByTypeName]";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = name;
-            return SqlHelper.ExecuteDataset(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            return SqlHelper.ExecuteDataset(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         /// <summary>
@@ -115,19 +115,19 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         {
             SqlParameter[] parameterValues;
             base.CmdText = "ProcPhoneLogTypeView";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = pTypeID;
-            return SqlHelper.ExecuteReader(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            return SqlHelper.ExecuteReader(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
 
         public void UpdateParent(int typeID, int parentID)
         {
             SqlParameter[] parameterValues;
             base.CmdText = "[ProcPhoneLogTypeUpdateParentID]";
-            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.ConnString, base.CmdText);
+            parameterValues = SqlHelperParameterCache.GetSpParameterSet(base.connString, base.CmdText);
             parameterValues[0].Value = typeID;
             parameterValues[1].Value = parentID;
-            SqlHelper.ExecuteNonQuery(base.ConnString, CommandType.StoredProcedure, base.CmdText, parameterValues);
+            SqlHelper.ExecuteNonQuery(base.connString, CommandType.StoredProcedure, base.CmdText, parameterValues);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         /// <returns>成功标识 0-失败 否则-新增的预退款单ID</returns>
         public int Add(long pFormCode, string pNoticeCode, int pRefundType, DateTime pRefundTime, string pRefunder, string pRefundAddr, string pPostalCode, string pInputMan, string pInputManName, decimal pGatherSum, string pRemark, string pPhone, string pMobile, decimal pPoundage, int pUserID, string pUserName, int pType, string mBankName,
-            string mOpenAccountBank, string mAccountNumber, string mReturnsCode, RefundLog modelRefundLog)
+            string mOpenAccountBank, string mAccountNumber, string mReturnsCode, Selnotec.ERP.Model.Financy.RefundLog modelRefundLog)
         {
             int result = 0;
             using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
@@ -50,7 +50,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         /// <remarks>用于执行事务中包含卡券充值的方法</remarks>
         /// <returns>成功标识</returns>
-        public int AddWithoutUnitWork(long pFormCode, string pNoticeCode, int pRefundType, DateTime pRefundTime, string pRefunder, string pRefundAddr, string pPostalCode, string pInputMan, string pInputManName, decimal pGatherSum, string pRemark, string pPhone, string pMobile, decimal pPoundage, int pUserID, string pUserName, int pType, string mBankName, string mOpenAccountBank, string mAccountNumber, string mReturnsCode, RefundLog modelRefundLog)
+        public int AddWithoutUnitWork(long pFormCode, string pNoticeCode, int pRefundType, DateTime pRefundTime, string pRefunder, string pRefundAddr, string pPostalCode, string pInputMan, string pInputManName, decimal pGatherSum, string pRemark, string pPhone, string pMobile, decimal pPoundage, int pUserID, string pUserName, int pType, string mBankName, string mOpenAccountBank, string mAccountNumber, string mReturnsCode, Selnotec.ERP.Model.Financy.RefundLog modelRefundLog)
         {
             int i = 0;
             d = "ProcPreRefundInsert";

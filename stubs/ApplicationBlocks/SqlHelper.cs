@@ -1,0 +1,266 @@
+// Stand-in for Microsoft.ApplicationBlocks.Data (SqlHelper, SqlHelperParameterCache), which no
+// package registry serves. Written for this project from how the DAL calls it: only the overloads
+// the DAL uses, each handing on to System.Data.SqlClient.
+using System;
+using System.Collections.Concurrent;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace Microsoft.ApplicationBlocks.Data
+{
+    /// <summary>
+    /// Runs commands through System.Data.SqlClient. A call given a connection string opens and
+    /// closes its own connection; one given a connection opens it when closed and leaves it open;
+    /// one given a transaction runs on the transaction's connection.
+    /// </summary>
+    public static class SqlHelper
+    {
+        private static SqlCommand CreateCommand(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        {
+            if (connection.State != ConnectionState.Open)
+            {
+                connection.Open();
+            }
+            SqlCommand command = new SqlCommand(commandText, connection, transaction);
+            command.CommandType = commandType;
+            if (commandParameters != null)
+            {
+                foreach (SqlParameter parameter in commandParameters)
+                {
+                    if (parameter == null)
+                    {
+                        continue;
+                    }
+                    if ((parameter.Direction == ParameterDirection.Input || parameter.Direction == ParameterDirection.InputOutput) && parameter.Value == null)
+                    {
+                        parameter.Value = DBNull.Value;
+                    }
+                    command.Parameters.Add(parameter);
+                }
+            }
+            return command;
+        }
+
+        /// <summary>
+        /// Fills a procedure's discovered parameters with the values in order and returns them.
+        /// </summary>
+        private static SqlParameter[] AssignValues(SqlParameter[] commandParameters, object[] parameterValues)
+        {
+            if (commandParameters.Length != parameterValues.Length)
+            {
+                throw new ArgumentException("Parameter count does not match Parameter Value count.");
+            }
+            for (int i = 0; i < commandParameters.Length; i++)
+            {
+                object value = parameterValues[i];
+                commandParameters[i].Value = value is IDbDataParameter dataParameter ? dataParameter.Value : value ?? DBNull.Value;
+            }
+            return commandParameters;
+        }
+
+        private static T Run<T>(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters, Func<SqlCommand, T> execute)
+        {
+            using (SqlCommand command = CreateCommand(connection, transaction, commandType, commandText, commandParameters))
+            {
+                T result = execute(command);
+                command.Parameters.Clear();
+                return result;
+            }
+        }
+
+        private static T Run<T>(string connectionString, CommandType commandType, string commandText, SqlParameter[] commandParameters, Func<SqlCommand, T> execute)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                return Run(connection, null, commandType, commandText, commandParameters, execute);
+            }
+        }
+
+        private static DataSet Fill(SqlCommand command)
+        {
+            DataSet dataSet = new DataSet();
+            using (SqlDataAdapter adapter = new SqlDataAdapter(command))
+            {
+                adapter.Fill(dataSet);
+            }
+            return dataSet;
+        }
+
+        #region ExecuteNonQuery
+
+        public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connectionString, commandType, commandText, commandParameters, c => c.ExecuteNonQuery());
+        }
+
+        public static int ExecuteNonQuery(string connectionString, string spName, params object[] parameterValues)
+        {
+            return ExecuteNonQuery(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
+        }
+
+        public static int ExecuteNonQuery(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteNonQuery());
+        }
+
+        public static int ExecuteNonQuery(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, c => c.ExecuteNonQuery());
+        }
+
+        public static int ExecuteNonQuery(SqlTransaction transaction, string spName, params object[] parameterValues)
+        {
+            SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(transaction.Connection.ConnectionString, spName);
+            return ExecuteNonQuery(transaction, CommandType.StoredProcedure, spName, AssignValues(parameters, parameterValues));
+        }
+
+        #endregion
+
+        #region ExecuteDataset
+
+        public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connectionString, commandType, commandText, commandParameters, Fill);
+        }
+
+        public static DataSet ExecuteDataset(string connectionString, string spName, params object[] parameterValues)
+        {
+            return ExecuteDataset(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
+        }
+
+        public static DataSet ExecuteDataset(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connection, null, commandType, commandText, commandParameters, Fill);
+        }
+
+        public static DataSet ExecuteDataset(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, Fill);
+        }
+
+        #endregion
+
+        #region ExecuteReader
+
+        /// <summary>
+        /// The reader owns the connection it opened: closing the reader closes it.
+        /// </summary>
+        public static SqlDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            SqlConnection connection = new SqlConnection(connectionString);
+            try
+            {
+                return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteReader(CommandBehavior.CloseConnection));
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
+        }
+
+        public static SqlDataReader ExecuteReader(string connectionString, string spName, params object[] parameterValues)
+        {
+            return ExecuteReader(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
+        }
+
+        public static SqlDataReader ExecuteReader(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteReader());
+        }
+
+        public static SqlDataReader ExecuteReader(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, c => c.ExecuteReader());
+        }
+
+        #endregion
+
+        #region ExecuteScalar
+
+        public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connectionString, commandType, commandText, commandParameters, c => c.ExecuteScalar());
+        }
+
+        public static object ExecuteScalar(string connectionString, string spName, params object[] parameterValues)
+        {
+            return ExecuteScalar(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
+        }
+
+        public static object ExecuteScalar(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteScalar());
+        }
+
+        public static object ExecuteScalar(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, c => c.ExecuteScalar());
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Caches the parameters of stored procedures, asked of the server once per connection string
+    /// and procedure, and hands out copies so that callers may fill them freely.
+    /// </summary>
+    public static class SqlHelperParameterCache
+    {
+        private static readonly ConcurrentDictionary<string, SqlParameter[]> cache = new ConcurrentDictionary<string, SqlParameter[]>();
+
+        private static SqlParameter[] Clone(SqlParameter[] original)
+        {
+            SqlParameter[] copy = new SqlParameter[original.Length];
+            for (int i = 0; i < original.Length; i++)
+            {
+                copy[i] = (SqlParameter)((ICloneable)original[i]).Clone();
+            }
+            return copy;
+        }
+
+        private static SqlParameter[] Discover(string connectionString, string spName, bool includeReturnValueParameter)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            using (SqlCommand command = new SqlCommand(spName, connection))
+            {
+                command.CommandType = CommandType.StoredProcedure;
+                connection.Open();
+                SqlCommandBuilder.DeriveParameters(command);
+                if (!includeReturnValueParameter && command.Parameters.Count > 0 && command.Parameters[0].Direction == ParameterDirection.ReturnValue)
+                {
+                    command.Parameters.RemoveAt(0);
+                }
+                SqlParameter[] parameters = new SqlParameter[command.Parameters.Count];
+                command.Parameters.CopyTo(parameters, 0);
+                command.Parameters.Clear();
+                foreach (SqlParameter parameter in parameters)
+                {
+                    parameter.Value = DBNull.Value;
+                }
+                return parameters;
+            }
+        }
+
+        public static SqlParameter[] GetSpParameterSet(string connectionString, string spName)
+        {
+            return GetSpParameterSet(connectionString, spName, false);
+        }
+
+        public static SqlParameter[] GetSpParameterSet(string connectionString, string spName, bool includeReturnValueParameter)
+        {
+            string key = connectionString + ":" + spName + (includeReturnValueParameter ? ":include ReturnValue Parameter" : "");
+            return Clone(cache.GetOrAdd(key, k => Discover(connectionString, spName, includeReturnValueParameter)));
+        }
+
+        /// <summary>
+        /// What was cached under the connection string and command text, as copies; null when
+        /// nothing was.
+        /// </summary>
+        public static SqlParameter[] GetCachedParameterSet(string connectionString, string commandText)
+        {
+            SqlParameter[] cached;
+            return cache.TryGetValue(connectionString + ":" + commandText, out cached) ? Clone(cached) : null;
+        }
+    }
+}

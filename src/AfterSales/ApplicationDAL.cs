@@ -12,8 +12,6 @@ using Selnotec.Services.Legacy.AfterSales.Faults;
 using Selnotec.Services.Legacy.AfterSales.ReturnExchangeQuery;
 using Selnotec.Services.Order.AfterSales;
 using Selnotec.Services.Order.DTO;
-using Selnotec.Services.Promotion.Coupon;
-using Selnotec.Services.Promotion.Coupon.DTO;
 using Selnotec.ERP.DAL.AfterSales;
 using Selnotec.Services.Common.DTO;
 using System.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Microsoft.ApplicationBlocks.Data;
 using System.Data.SqlClient;
-using Selnotec.WorkFlow;
 using Selnotec.ERP.Model.CS;
 using Selnotec.Domain.Repository;
 using Selnotec.Services;

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
-using Selnotec.ERP.Model.Delivery;
 
 namespace Selnotec.ERP.DAL.Delivery
 {

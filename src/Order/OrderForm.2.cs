@@ -7,8 +7,6 @@ using System.Data;
 using Common.Logging;
 
 using Selnotec.ERP.Common.Data;
-using Selnotec.ERP.Common.Util;
-using Selnotec.ERP.Common.Logs;
 
 using Microsoft.ApplicationBlocks.Data;
 

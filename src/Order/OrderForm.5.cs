@@ -13,8 +13,6 @@ using Selnotec.Domain.Repository;
 using Selnotec.Domain;
 using Selnotec.Common;
 using Selnotec.ERP.Model.Order;
-using Selnotec.ERP.Model.Products;
-using Selnotec.ERP.Common.Exception;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Security;
 namespace Selnotec.ERP.DAL.Order

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.ERP.Model.Order;
-using Selnotec.PMethod.Helper;
 using System.Transactions;
 using Selnotec.Services.Marketing.DTO;
 

@@ -7,13 +7,8 @@ using System.Text;
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Data;
-using Selnotec.ERP.Common.Exceptions;
-using Selnotec.ERP.Common.State;
-using Selnotec.ERP.Common.Utility;
 using Selnotec.ERP.Model;
 using Selnotec.ERP.Model.Order;
-using Selnotec.ERP.Model.Order.Voucher;
-using Selnotec.ERP.Model.Order.Voucher.OrderBuilding;
 
 namespace Selnotec.ERP.DAL.Order
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 
-using Selnotec.ERP.Common.Context;
 using Selnotec.ERP.DAL;
 
 using Microsoft.ApplicationBlocks.Data;

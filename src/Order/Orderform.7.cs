@@ -10,7 +10,6 @@ using Selnotec.ERP.Common.Data;
 
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.ERP.Model.Order;
-using Selnotec.ERP.Model.WareHouse;
 
 namespace Selnotec.ERP.DAL.Order
 {

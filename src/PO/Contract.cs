@@ -10,7 +10,6 @@ using Microsoft.ApplicationBlocks.Data;
 using Selnotec.ERP.Model;
 using System.Transactions;
 using Selnotec.ERP.Common.Data;
-using Selnotec.ERP.Common.Utils.Exceptions;
 
 namespace Selnotec.ERP.DAL.PO
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.ERP.Common.Data;
 using Selnotec.PMethod;
-using Selnotec.Services.Core.DTO.Message;
 using Selnotec.Services.Products.DTO;
 
 namespace Selnotec.ERP.DAL.Product

@@ -7,12 +7,10 @@ using System.Data;
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.Services.Products;
 using Selnotec.Services.Products.DTO;
-using Selnotec.Util.Database;
 using Selnotec.ERP.Common.Data;
 using Selnotec.Domain.Repository;
 using Selnotec.Services;
 using Selnotec.Common;
-using Selnotec.ERP.Common.Logging;
 
 namespace Selnotec.ERP.DAL.Product
 {

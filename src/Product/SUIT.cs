@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Microsoft.ApplicationBlocks.Data;
 using System.Data.SqlClient;
-using Selnotec.ERP.Model.Stock.Backup;
 using Selnotec.ERP.Model;
 
 namespace Selnotec.ERP.DAL.Product

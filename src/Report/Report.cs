@@ -5,26 +5,12 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using Microsoft.ApplicationBlocks.Data;
-using Selnotec.ERP.Model.WareHouse;
 using Selnotec.ERP.Common;
-using Selnotec.ERP.Model.WareHouse.Order.DataGuard;
 using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.Model;
-using Selnotec.WorkFlow;
-using Selnotec.WorkFlow.Defs;
-using Selnotec.Common.WorkFlow;
 using Selnotec.Services;
 using NET = Selnotec.PMethod;
-using Selnotec.Domain.Product;
-using Selnotec.Domain.Order;
-using Selnotec.Domain.Order.Invoicing;
 using System.Transactions;
-using Selnotec.ERP.Model.WareHouse.Purchase;
-using Selnotec.ERP.Entities.WareHouse.Purchase;
-using Selnotec.ERP.Common.WareHouse.Order.Search;
-using Selnotec.ERP.Entities.WareHouse;
-using Selnotec.Common.Process;
-using Selnotec.ERP.Common.Product;
 using Selnotec.ERP.DAL.Product;
 
 namespace Selnotec.ERP.DAL.Report

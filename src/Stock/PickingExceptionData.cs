@@ -1,8 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
-using Selnotec.Services.Logistics.Stock;
-using Selnotec.Services.Logistics.Stock.DTO;
 
 namespace Selnotec.ERP.DAL.Stock
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 using Selnotec.Services.Logistics.Subcontract.DTO;
 using System.Text;
-using Selnotec.Services.Supplier.DTO;
 using System.Collections;
 
 namespace Selnotec.ERP.DAL.Subcontract

@@ -3,7 +3,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using Selnotec.ERP.Model.Order.AfterSales;
 using Selnotec.ERP.Common;
 using Microsoft.ApplicationBlocks.Data;
 

@@ -1,7 +1,6 @@
 using Microsoft.ApplicationBlocks.Data;
 using System.Data;
 using System.Data.SqlClient;
-using Selnotec.ERP.DBUtility ;
 using Selnotec.ERP.Common ;
 
 

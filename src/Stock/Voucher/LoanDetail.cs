@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
-using Selnotec.Services.Logistics.Stock.Voucher;
-using Selnotec.Services.Logistics.Stock.Voucher.DTO;
 
 namespace Selnotec.ERP.DAL.Stock.Voucher
 {

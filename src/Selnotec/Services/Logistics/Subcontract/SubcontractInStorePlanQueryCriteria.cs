@@ -1,0 +1,20 @@
+using System;
+
+namespace Selnotec.Services.Logistics.Subcontract
+{
+    /// <summary>
+    /// 委托加工入库计划查询条件
+    /// </summary>
+    public class SubcontractInStorePlanQueryCriteria
+    {
+        public string Id { get; set; }
+        public string OutStoreFormId { get; set; }
+        public string SupplierId { get; set; }
+        public string ContractId { get; set; }
+        public string WarehouseId { get; set; }
+        public string Status { get; set; }
+        public string QueryTimeColumnName { get; set; }
+        public DateTime? BeginTime { get; set; }
+        public DateTime? EndTime { get; set; }
+    }
+}

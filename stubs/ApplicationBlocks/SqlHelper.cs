@@ -86,8 +86,6 @@ namespace Microsoft.ApplicationBlocks.Data
             return dataSet;
         }
 
-        #region ExecuteNonQuery
-
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             return Run(connectionString, commandType, commandText, commandParameters, c => c.ExecuteNonQuery());
@@ -110,13 +108,9 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static int ExecuteNonQuery(SqlTransaction transaction, string spName, params object[] parameterValues)
         {
-            SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(transaction.Connection.ConnectionString, spName);
+            SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(transaction.Connection, spName);
             return ExecuteNonQuery(transaction, CommandType.StoredProcedure, spName, AssignValues(parameters, parameterValues));
         }
-
-        #endregion
-
-        #region ExecuteDataset
 
         public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
@@ -138,10 +132,6 @@ namespace Microsoft.ApplicationBlocks.Data
             return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, Fill);
         }
 
-        #endregion
-
-        #region ExecuteReader
-
         /// <summary>
         /// The reader owns the connection it opened: closing the reader closes it.
         /// </summary>
@@ -159,33 +149,14 @@ namespace Microsoft.ApplicationBlocks.Data
             }
         }
 
-        public static SqlDataReader ExecuteReader(string connectionString, string spName, params object[] parameterValues)
-        {
-            return ExecuteReader(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
-        }
-
         public static SqlDataReader ExecuteReader(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteReader());
         }
 
-        public static SqlDataReader ExecuteReader(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
-        {
-            return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, c => c.ExecuteReader());
-        }
-
-        #endregion
-
-        #region ExecuteScalar
-
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             return Run(connectionString, commandType, commandText, commandParameters, c => c.ExecuteScalar());
-        }
-
-        public static object ExecuteScalar(string connectionString, string spName, params object[] parameterValues)
-        {
-            return ExecuteScalar(connectionString, CommandType.StoredProcedure, spName, AssignValues(SqlHelperParameterCache.GetSpParameterSet(connectionString, spName), parameterValues));
         }
 
         public static object ExecuteScalar(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
@@ -197,8 +168,6 @@ namespace Microsoft.ApplicationBlocks.Data
         {
             return Run(transaction.Connection, transaction, commandType, commandText, commandParameters, c => c.ExecuteScalar());
         }
-
-        #endregion
     }
 
     /// <summary>
@@ -219,9 +188,9 @@ namespace Microsoft.ApplicationBlocks.Data
             return copy;
         }
 
-        private static SqlParameter[] Discover(string connectionString, string spName, bool includeReturnValueParameter)
+        private static SqlParameter[] Discover(SqlConnection connection, string spName, bool includeReturnValueParameter)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
+            using (connection)
             using (SqlCommand command = new SqlCommand(spName, connection))
             {
                 command.CommandType = CommandType.StoredProcedure;
@@ -250,7 +219,16 @@ namespace Microsoft.ApplicationBlocks.Data
         public static SqlParameter[] GetSpParameterSet(string connectionString, string spName, bool includeReturnValueParameter)
         {
             string key = connectionString + ":" + spName + (includeReturnValueParameter ? ":include ReturnValue Parameter" : "");
-            return Clone(cache.GetOrAdd(key, k => Discover(connectionString, spName, includeReturnValueParameter)));
+            return Clone(cache.GetOrAdd(key, k => Discover(new SqlConnection(connectionString), spName, includeReturnValueParameter)));
+        }
+
+        /// <summary>
+        /// For a connection in use (a transaction's): asks over a copy of it, which keeps the
+        /// credentials the open connection no longer shows.
+        /// </summary>
+        internal static SqlParameter[] GetSpParameterSet(SqlConnection connection, string spName)
+        {
+            return Clone(cache.GetOrAdd(connection.ConnectionString + ":" + spName, k => Discover((SqlConnection)((ICloneable)connection).Clone(), spName, false)));
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace SqlServerStandIn
         private readonly int _spid;
         private int _packetSize = 4096;
         private long _transaction;
+        private int _nesting;
         private bool _cancelled;
 
         internal Session(StandInServer server, TcpClient client, int spid)
@@ -249,13 +250,27 @@ namespace SqlServerStandIn
             switch (request)
             {
                 case TmBegin:
-                    BeginTransaction(w);
+                    if (_transaction != 0)
+                    {
+                        // nested, as SQL Server counts it in @@TRANCOUNT: no new transaction
+                        _nesting++;
+                    }
+                    else
+                    {
+                        BeginTransaction(w);
+                    }
                     break;
                 case TmCommit: case TmRollback:
                     string savepoint = r.Remaining > 0 ? r.BVarChar() : "";
                     if (request == TmRollback && savepoint.Length > 0)
                     {
                         // rolling back to a savepoint: the transaction goes on
+                        break;
+                    }
+                    if (request == TmCommit && _nesting > 1)
+                    {
+                        // an inner commit only lowers the count; the outermost one commits
+                        _nesting--;
                         break;
                     }
                     long id = _transaction != 0 ? _transaction : transaction;
@@ -265,6 +280,7 @@ namespace SqlServerStandIn
                         w.EnvChange(request == TmCommit ? 9 : 10, Array.Empty<byte>(), BitConverter.GetBytes(id));
                     }
                     _transaction = 0;
+                    _nesting = 0;
                     if (r.Remaining > 0 && (r.Byte() & 1) != 0)
                     {
                         BeginTransaction(w);
@@ -290,6 +306,7 @@ namespace SqlServerStandIn
         {
             EndTransaction(TransactionOutcome.RolledBack);
             _transaction = _server.BeginTransaction();
+            _nesting = 1;
             w.EnvChange(8, BitConverter.GetBytes(_transaction), Array.Empty<byte>());
         }
 
@@ -299,6 +316,7 @@ namespace SqlServerStandIn
             {
                 _server.EndTransaction(_transaction, outcome);
                 _transaction = 0;
+                _nesting = 0;
             }
         }
 

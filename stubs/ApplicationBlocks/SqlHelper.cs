@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Data.SqlClient;
+using System.Transactions;
 
 namespace Microsoft.ApplicationBlocks.Data
 {
@@ -188,8 +189,14 @@ namespace Microsoft.ApplicationBlocks.Data
             return copy;
         }
 
+        /// <summary>
+        /// Asks outside any ambient transaction: the parameter list is the server's metadata, not
+        /// part of the caller's work, and a second connection enlisted beside the caller's would
+        /// need a distributed transaction.
+        /// </summary>
         private static SqlParameter[] Discover(SqlConnection connection, string spName, bool includeReturnValueParameter)
         {
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             using (connection)
             using (SqlCommand command = new SqlCommand(spName, connection))
             {

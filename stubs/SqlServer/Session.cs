@@ -29,6 +29,7 @@ namespace SqlServerStandIn
         private readonly int _spid;
         private int _packetSize = 4096;
         private long _transaction;
+        private string _database = "master";
         private int _nesting;
         private bool _cancelled;
 
@@ -145,6 +146,7 @@ namespace SqlServerStandIn
             int databaseOffset = BitConverter.ToUInt16(login, 68);
             int databaseLength = BitConverter.ToUInt16(login, 70);
             string database = databaseLength > 0 ? Encoding.Unicode.GetString(login, databaseOffset, databaseLength * 2) : "master";
+            _database = database;
             int packetSize = requested >= 512 && requested <= 32767 ? requested : 4096;
             var w = new TdsWriter();
             w.EnvChange(1, database, "master");
@@ -173,7 +175,7 @@ namespace SqlServerStandIn
                 return;
             }
             var call = new Call(text, Array.Empty<KeyValuePair<string, object>>());
-            _server.Record(text, false, call.Parameters, transaction);
+            _server.Record(_database, text, false, call.Parameters, transaction);
             Answer answer = query == null ? Answer.Fail(208, "Invalid object name '" + GuessTable(text) + "'.") : RunBody(query.Body, call);
             if (!_cancelled)
             {
@@ -212,7 +214,7 @@ namespace SqlServerStandIn
                 string text = parameters.Count > 0 ? parameters[0].Value as string ?? "" : "";
                 List<RpcParameter> user = parameters.Skip(2).ToList();
                 var call = new Call(text, Pairs(user));
-                _server.Record(text, false, call.Parameters, transaction);
+                _server.Record(_database, text, false, call.Parameters, transaction);
                 Declared query = _server.FindQuery(text);
                 Answer answer = query == null ? Answer.Fail(208, "Invalid object name '" + GuessTable(text) + "'.") : RunBody(query.Body, call);
                 if (!_cancelled)
@@ -233,7 +235,7 @@ namespace SqlServerStandIn
             else
             {
                 var call = new Call(name, Pairs(parameters));
-                _server.Record(name, true, call.Parameters, transaction);
+                _server.Record(_database, name, true, call.Parameters, transaction);
                 Declared procedure = _server.FindProcedure(name);
                 Answer answer = procedure == null ? Answer.Fail(2812, "Could not find stored procedure '" + name + "'.") : RunBody(procedure.Body, call);
                 if (!_cancelled)

@@ -115,14 +115,18 @@ namespace SqlServerStandIn
     /// <summary>One recorded request.</summary>
     public sealed class Request
     {
-        internal Request(string text, bool isProcedure, IReadOnlyList<KeyValuePair<string, object>> parameters, long transactionId, TransactionOutcome outcome)
+        internal Request(string database, string text, bool isProcedure, IReadOnlyList<KeyValuePair<string, object>> parameters, long transactionId, TransactionOutcome outcome)
         {
+            Database = database;
             Text = text;
             IsProcedure = isProcedure;
             Parameters = parameters;
             TransactionId = transactionId;
             Outcome = outcome;
         }
+
+        /// <summary>The database the connection logged in to (its Initial Catalog).</summary>
+        public string Database { get; }
 
         /// <summary>The SQL text or the procedure name as sent.</summary>
         public string Text { get; }
@@ -253,7 +257,7 @@ namespace SqlServerStandIn
             {
                 lock (_gate)
                 {
-                    return _record.Select(r => new Request(r.Text, r.IsProcedure, r.Parameters, r.TransactionId, OutcomeOf(r.TransactionId))).ToList();
+                    return _record.Select(r => new Request(r.Database, r.Text, r.IsProcedure, r.Parameters, r.TransactionId, OutcomeOf(r.TransactionId))).ToList();
                 }
             }
         }
@@ -287,11 +291,11 @@ namespace SqlServerStandIn
             }
         }
 
-        internal void Record(string text, bool isProcedure, IReadOnlyList<KeyValuePair<string, object>> parameters, long transactionId)
+        internal void Record(string database, string text, bool isProcedure, IReadOnlyList<KeyValuePair<string, object>> parameters, long transactionId)
         {
             lock (_gate)
             {
-                _record.Add(new Request(text, isProcedure, parameters, transactionId, TransactionOutcome.None));
+                _record.Add(new Request(database, text, isProcedure, parameters, transactionId, TransactionOutcome.None));
             }
         }
 

@@ -40,7 +40,7 @@ namespace Selnotec.ERP.DAL.Product
 			// Matches the category itself as well as every child category listed in
 			// New_Category_Relation.
 			if (categoryId > 0)//add sql where by category id
-				sb.AppendFormat(" and ( {0}CategoryCode in (select ChildCategoryCode from New_Category_Relation \r\nwhere categorycode= {1}) or CategoryCode={1})"
+				sb.AppendFormat(" and ( {0}CategoryCode in (select ChildCategoryCode from New_Category_Relation \r\nwhere categorycode= {1}) or {0}CategoryCode={1})"
 					, tn, categoryId);
 			if (props != null && props.Count > 0)//add sql whre by properities,include by features;
 			{

@@ -513,6 +513,18 @@ namespace Selnotec.ERP.DAL.Report
             SqlParameter parameter = new SqlParameter("@BatchId", batchId ?? string.Empty);
 
             DataTable dt = SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.Text, spName, parameter).Tables[0];            
+            // 各订单所购商品，按订单号并入一列
+            DataTable details = SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.Text, string.Format(GetOrderDetailOfCardSql, (batchId ?? string.Empty).Replace("'", "''"))).Tables[0];
+            dt.Columns.Add("商品", typeof(string));
+            foreach (DataRow row in dt.Rows)
+            {
+                List<string> products = new List<string>();
+                foreach (DataRow detail in details.Select("FormCode=" + row["订单号"]))
+                {
+                    products.Add(detail["ProductName"].ToString());
+                }
+                row["商品"] = string.Join(",", products.ToArray());
+            }
             return dt;            
         }
 

@@ -11,8 +11,8 @@ namespace Microsoft.ApplicationBlocks.Data
 {
     /// <summary>
     /// Runs commands through System.Data.SqlClient. A call given a connection string opens and
-    /// closes its own connection; one given a connection opens it when closed and leaves it open;
-    /// one given a transaction runs on the transaction's connection.
+    /// closes its own connection; one given a connection opens it when closed and closes it again
+    /// (a reader when it is closed); one given a transaction runs on the transaction's connection.
     /// </summary>
     public static class SqlHelper
     {
@@ -59,14 +59,49 @@ namespace Microsoft.ApplicationBlocks.Data
             return commandParameters;
         }
 
+        /// <summary>
+        /// Runs the command and detaches its parameters; a connection it had to open is closed again.
+        /// </summary>
         private static T Run<T>(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters, Func<SqlCommand, T> execute)
         {
-            using (SqlCommand command = CreateCommand(connection, transaction, commandType, commandText, commandParameters))
+            bool mustClose = connection.State != ConnectionState.Open;
+            try
             {
-                T result = execute(command);
-                command.Parameters.Clear();
-                return result;
+                using (SqlCommand command = CreateCommand(connection, transaction, commandType, commandText, commandParameters))
+                {
+                    T result = execute(command);
+                    command.Parameters.Clear();
+                    return result;
+                }
             }
+            finally
+            {
+                if (mustClose)
+                {
+                    connection.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A reader on a connection it had to open closes that connection when it is closed; its
+        /// parameters stay attached while any of them is an output, to be read after the reader.
+        /// </summary>
+        private static SqlDataReader Reader(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        {
+            CommandBehavior behavior = connection.State == ConnectionState.Open ? CommandBehavior.Default : CommandBehavior.CloseConnection;
+            SqlCommand command = CreateCommand(connection, transaction, commandType, commandText, commandParameters);
+            SqlDataReader reader = command.ExecuteReader(behavior);
+            bool canClear = true;
+            foreach (SqlParameter parameter in command.Parameters)
+            {
+                canClear &= parameter.Direction == ParameterDirection.Input;
+            }
+            if (canClear)
+            {
+                command.Parameters.Clear();
+            }
+            return reader;
         }
 
         private static T Run<T>(string connectionString, CommandType commandType, string commandText, SqlParameter[] commandParameters, Func<SqlCommand, T> execute)
@@ -141,7 +176,7 @@ namespace Microsoft.ApplicationBlocks.Data
             SqlConnection connection = new SqlConnection(connectionString);
             try
             {
-                return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteReader(CommandBehavior.CloseConnection));
+                return Reader(connection, null, commandType, commandText, commandParameters);
             }
             catch
             {
@@ -152,7 +187,7 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static SqlDataReader ExecuteReader(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            return Run(connection, null, commandType, commandText, commandParameters, c => c.ExecuteReader());
+            return Reader(connection, null, commandType, commandText, commandParameters);
         }
 
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)

@@ -22,7 +22,16 @@ namespace Selnotec.Domain.Repository
             if (NeutralContext.Get(ConnectionKey) == null)
             {
                 connection = new SqlConnection(connString);
-                connection.Open();
+                try
+                {
+                    connection.Open();
+                }
+                catch
+                {
+                    connection.Dispose();
+                    scope.Dispose();
+                    throw;
+                }
                 NeutralContext.Put(ConnectionKey, connection);
             }
         }

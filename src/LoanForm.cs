@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL
         private const string GetVoucherSql =
 @"SELECT f.FormCode 单据编号, f.HouseCode 仓库,DeptName 部门,f.Borrower 领用人,
 f.Remark 备注,f.Maker 制单人,f.createTime 制单时间,
-f.HouseAdmin 仓库经手人 ,e.EmployeeName 审批人, f.PassTime 审批时间
+f.HouseAdmin 仓库经手人 ,e.EmployeeName 审批人, f.PassTime 审批时间,Price 金额
  FROM LoanForm f left outer join Dept on f.DeptNo=Dept.DeptNo  LEFT OUTER JOIN Employee e ON e.EmployeeNo = f.Cashier";
 
         /// <summary>

@@ -105,11 +105,12 @@ namespace Selnotec.ERP.DAL.AfterSales
         private static SqlParameter[] GetApplicationParms(ApplicationDTO application)
         {
             // The order matters: Add reads the generated code from index 0, so @AcceptCode must
-            // stay first. The procedure also needs that parameter to be an output for the value to
-            // come back.
+            // stay first. It is an output: the procedure assigns the new application code and
+            // hands it back through this parameter, and the detail lines are then written under
+            // that code.
             return new SqlParameter[]
                        {
-                           new SqlParameter("@AcceptCode", application.Id),
+                           new SqlParameter("@AcceptCode", SqlDbType.VarChar, 20) { Direction = ParameterDirection.Output },
                            new SqlParameter("@AcceptType", application.ApplicationType),
                            new SqlParameter("@ReturnType", application.ReturnType),
                            new SqlParameter("@FormCode", application.OrderId),
@@ -2308,7 +2309,7 @@ from Acceptform where AcceptCode=@AcceptCode and AcceptType=2 and ReturnType=1";
         /// <returns></returns>
         public System.Data.DataTable GetStatusTableById(string applicationId)
         {
-            strProc = @"SELECT af.Status AcceptStatus,of1.Status OrderStatus,af.AcceptType,af.ReturnType
+            strProc = @"SELECT af.Status AcceptStatus,of1.Status OrderStatus,af.AcceptType,af.ReturnType,rfe.Status ExceptionStatus
 FROM AcceptForm af LEFT JOIN OrderForm of1 ON af.NewFormCode = of1.FormCode
 LEFT JOIN ReturnsFormEx rfe ON af.AcceptCode = rfe.AcceptCode
 WHERE af.AcceptCode = @AcceptCode";
@@ -2330,9 +2331,11 @@ WHERE af.AcceptCode = @AcceptCode";
                 throw new ApplicationExclusiveFault("没有查到该受理单！");
             }
             int acceptStatus = Convert.ToInt32(statusTable.Rows[0]["AcceptStatus"]);
-            // AcceptStatus is checked against 30 and -1 here; this is the application status
-            // column.
-            if (acceptStatus == 30)//异常信件已冻结
+            // 30 is the frozen status of the exception letter, read from ReturnsFormEx (Freeze
+            // sets it there; AcceptForm has no status 30), while -1 below is the application's
+            // own cancelled status. An application without an exception letter gets a NULL
+            // there, which is not frozen.
+            if (statusTable.Rows[0]["ExceptionStatus"].ToString() == "30")//异常信件已冻结
             {
                 throw new ApplicationExclusiveFault("该受理单有异常，应领取后进行处理，不能直接修改！");
             }

@@ -255,10 +255,10 @@ namespace Selnotec.ERP.DAL.AfterSales
                 {
                     //有预处理来源
                     int PreFrom = Convert.ToInt32(statusValue.Rows[0]["PreFrom"]);
-                    // The stored source is compared with NotProcess, while the incoming source is
-                    // compared with Frontend. A Frontend caller may therefore overwrite whatever
-                    // source is stored.
-                    if (PreFrom == (int)PretreatedFrom.NotProcess || preFrom == (int)PretreatedFrom.Frontend)
+                    // The stored source decides, as the note above says: a pretreatment that came
+                    // from the back-office service may not be changed, while one from the front end,
+                    // or one with no source yet, may be rewritten by any caller.
+                    if (PreFrom == (int)PretreatedFrom.NotProcess || PreFrom == (int)PretreatedFrom.Frontend)
                     {
                         //来自前台客服或者没有客户预处理过
                         sbSQL.AppendLine(AddSqlParameters(parameters, UpdatePretreatmentFormSQL, remark, refundment, returnsTypeId, returnId));
@@ -505,8 +505,8 @@ namespace Selnotec.ERP.DAL.AfterSales
         /// <param name="csFlag">0 前台客服，1 后台客服</param>
         public void SaveReturnReplaceInfo(string returnsId,string productId,string suitId,int suitRowNo,int orderAmount,string size,int returnType,int csFlag)
         {
-            // The ReturnsType column is written as a literal 0.
-            strSQL = @"INSERT INTO PretreatmentReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,OrderAmount,size,ReturnsType,CsFlag) VALUES(@ReturnsCode,@ProductCode,@SuitCode,@SuitRowNo,@OrderAmount,@Size,0,@CsFlag)";
+            // ReturnsType takes the caller's returnType: 0 for a return line, 1 for an exchange line.
+            strSQL = @"INSERT INTO PretreatmentReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,OrderAmount,size,ReturnsType,CsFlag) VALUES(@ReturnsCode,@ProductCode,@SuitCode,@SuitRowNo,@OrderAmount,@Size,@ReturnsType,@CsFlag)";
             SqlHelper.ExecuteNonQuery(connString, CommandType.Text, strSQL,
                 CreateParameter("@ReturnsCode", returnsId),
                 CreateParameter("@ProductCode", productId),
@@ -514,6 +514,7 @@ namespace Selnotec.ERP.DAL.AfterSales
                 new SqlParameter("@SuitRowNo", suitRowNo),
                 new SqlParameter("@OrderAmount", orderAmount),
                 CreateParameter("@Size", size),
+                new SqlParameter("@ReturnsType", returnType),
                 new SqlParameter("@CsFlag", csFlag));
         }
         /// <summary>

@@ -146,7 +146,7 @@ namespace Selnotec.ERP.DAL.Customer
                 new SqlParameter("@points",points),
                 new SqlParameter("@RelateCode",relateCode),
                 new SqlParameter("@InputMan",inputMan),
-                new SqlParameter("@ByPeople",inputMan),
+                new SqlParameter("@ByPeople",byPeople),
                 new SqlParameter("@Remark",remark),
                 new SqlParameter("@IP",ip),
                 new SqlParameter("@iotype",ioType),

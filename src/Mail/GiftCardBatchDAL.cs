@@ -378,7 +378,7 @@ namespace Selnotec.ERP.DAL.Mail
             dt = SqlHelper.ExecuteDataset(connString, CommandType.Text, _sql, parameters).Tables[0];
             if (dt.Rows.Count > 0)
             {
-                return dt.Rows[0]["Remarks"].ToString();
+                return dt.Rows[0]["Memo"].ToString();
             }
             else
             {

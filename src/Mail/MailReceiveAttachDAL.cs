@@ -30,7 +30,7 @@ namespace Selnotec.ERP.DAL.Mail
             Param[5].Value = FileExt;
             Param[6].Value = UserCode;
             SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, sSqlString, Param);
-            return Param[2].Value.ToString();
+            return Param[0].Value.ToString();
         }
 
         /// <summary>

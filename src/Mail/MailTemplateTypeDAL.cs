@@ -53,7 +53,7 @@ namespace Selnotec.ERP.DAL.Mail
 
         public DataTable Search(string keyword)
         {
-            base.CmdText = "SELECT  CategoryID,CategoryName,Desp FROM MailTemplateType WHERE CategoryName like '%' + @Keyword + '%'";
+            base.CmdText = "SELECT  CategoryID,CategoryName,Desp FROM MailTemplateType WHERE IsDelete=0 AND CategoryName like '%' + @Keyword + '%'";
             // Quotes are removed from the keyword before binding; a null keyword throws before the
             // query runs.
             return SqlHelper.ExecuteDataset(base.connString, CommandType.Text, base.CmdText, new SqlParameter("@Keyword", keyword.Replace("'", ""))).Tables[0];

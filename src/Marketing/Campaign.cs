@@ -108,9 +108,9 @@ namespace Selnotec.ERP.DAL.Marketing
 		/// </summary>
 		public SqlParameter[] BuildCampaignBalanaceGetParameters()
 		{
-			SqlParameter campaignAmount = new SqlParameter("@CampaignAmount",	SqlDbType.Decimal);
+			SqlParameter campaignAmount = new SqlParameter("@CampaignAmount",	SqlDbType.Decimal) { Precision = 18, Scale = 2 };
 			campaignAmount.Direction=ParameterDirection.Output;
-			SqlParameter campaignBalance = new SqlParameter("@CampaignBalance",	SqlDbType.Decimal);
+			SqlParameter campaignBalance = new SqlParameter("@CampaignBalance",	SqlDbType.Decimal) { Precision = 18, Scale = 2 };
 			campaignBalance.Direction=ParameterDirection.Output;
 
 			SqlParameter[] parameters = 

@@ -305,8 +305,8 @@ namespace Selnotec.ERP.DAL.Order
             if (parms.Count == 0)
                 return;
             // isnull treats a missing count as 0, so the first send sets it to 1.
-            sql = "Update OrderBatchHead set SendMailCount=isnull(SendMailCount,0)+1 where BatchNo in (" + string.Join(",", names.ToArray()) + ")";
-            SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sql, parms.ToArray());
+            sp = "Update OrderBatchHead set SendMailCount=isnull(SendMailCount,0)+1 where BatchNo in (" + string.Join(",", names.ToArray()) + ")";
+            SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sp, parms.ToArray());
         }
     }
 }

@@ -600,7 +600,7 @@ namespace Selnotec.ERP.DAL.Order
             int result = 0;
             using (IUnitOfWork u = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
             {
-                SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, _sql, parameters);
+                SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.StoredProcedure, _sql, parameters);
                 result = (int)rs.Value;
                 if (result == 1)
                 {

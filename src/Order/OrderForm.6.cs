@@ -509,10 +509,9 @@ namespace Selnotec.ERP.DAL.Order
 
         private static string EscapeSqlText(object value)
         {
-            string text = Convert.ToString(value);
             // Doubles single quotes so the value can sit inside a quoted SQL literal. For example
             // O'Neil becomes O''Neil. Null input stays null.
-            return text == null ? null : text.Replace("'", "''");
+            return value == null ? null : Convert.ToString(value).Replace("'", "''");
         }
     }
 }

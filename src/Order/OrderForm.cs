@@ -807,6 +807,9 @@ namespace Selnotec.ERP.DAL.Order
 
                     #region 写入明细并更新退货申请单上的订单号
                     AddDetail(ret, detailList, tran);
+                    //按照是否允许退款决定是否退款
+                    diff = allowRefund ? PayForReplacement(ret, price + transferPrice, tran, isReturnVirtualAccount)
+                        : PayForReplacementNoRefund(ret, price + transferPrice, tran);
                     tran.Commit();
                     #endregion
                 }

@@ -249,14 +249,13 @@ where op.PaymentTypeID=p.PaymentTypeID  and IsCancel=0  and FormCode in (" + str
         public int PayByUserAccountEx(long orderID, string byPeople, out decimal accountBalance, out decimal orderPaidSum)
         {
             sql = "ProcBankPayOrder";
-            // Both out values are set to 0 up front and never read back, so callers of this method
-            // always get 0 for balance and paid sum.
+            // Both out values go in as 0 and come back as the procedure's outputs, like PayByUserAccount.
             orderPaidSum = 0;
             accountBalance = 0;
-            // InputOutput with no value sends NULL in. Only @rs is read after the call.
+            // InputOutput with no value sends NULL in.
             var returnInt = new SqlParameter("@rs", SqlDbType.Int) { Direction = ParameterDirection.InputOutput };
-            var Balance = new SqlParameter("@Balance", SqlDbType.Decimal) { Precision = 18, Scale = 2, Value = accountBalance };
-            var PaidSum = new SqlParameter("@PaidSum", SqlDbType.Decimal) { Precision = 18, Scale = 2, Value = orderPaidSum };
+            var Balance = new SqlParameter("@Balance", SqlDbType.Decimal) { Precision = 18, Scale = 2, Value = accountBalance, Direction = ParameterDirection.InputOutput };
+            var PaidSum = new SqlParameter("@PaidSum", SqlDbType.Decimal) { Precision = 18, Scale = 2, Value = orderPaidSum, Direction = ParameterDirection.InputOutput };
             SqlParameter[] _params = new SqlParameter[] { 
                                                         new SqlParameter("@FormCode", orderID), 
                                                         new SqlParameter("@ByPeople", byPeople),
@@ -267,6 +266,8 @@ where op.PaymentTypeID=p.PaymentTypeID  and IsCancel=0  and FormCode in (" + str
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.StoredProcedure, sql, _params);
             // Convert.ToInt32 throws on DBNull, so @rs has to be set by the procedure.
             int result = Convert.ToInt32(returnInt.Value);
+            accountBalance = Convert.ToDecimal(Balance.Value);
+            orderPaidSum = Convert.ToDecimal(PaidSum.Value);
             return result;
         }
 

@@ -2454,7 +2454,7 @@ left outer join PayModeName p on c.PayMode=p.PayModeId where ContractCode=@Contr
                         new SqlParameter("@OriginalAssureMoneyId", assureMoneyId),
                         new SqlParameter("@Remarks", (object)remark ?? string.Empty)
                     };
-                    SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sql, param);
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, sql, param);
                     tran.Commit();
                 }
                 catch

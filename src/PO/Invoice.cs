@@ -23,7 +23,7 @@ namespace Selnotec.ERP.DAL.PO
                 FROM dbo.SupplierInvoice AS sb
                 JOIN dbo.Invoice AS v ON sb.InvoiceNo = v.InvoiceNo
                 JOIN dbo.PayInfo AS pp ON pp.InvoiceSerialNo = v.InvoiceSerialNo
-                WHERE pp.flag = 3 and pp.PayInfoSerialNo = {1}
+                WHERE pp.flag = 3 and pp.PayInfoSerialNo in ({1})
 				and sb.balance - v.RealMoney >= 0";
 
         private const string GetUnpaidSql=@"SELECT  InvoiceSerialNo,InvoiceSubNo,InvoiceNo,InvoiceDate,ShouldMoney,RealMoney,

@@ -84,7 +84,7 @@ PayInfoSerialNo={0}   WHERE  SerialNo in ({1})";
 			JOIN dbo.StatusCodeInfo AS sci ON p.Flag = sci.CodeNo AND sci.CodeType = '结算单状态'
 			where p.Flag=1 and p.SupplierID={0}";
 
-        private const string GET_CONFIRMED_BY_CONTRACT_SQL = @"SELECT  PayInfoSerialNo,InTaxRate,TotalUnitPrice,Tax,TermMoneyWithTax,
+        private const string GET_CONFIRMED_BY_CONTRACT_SQL = @"SELECT  p.PayInfoSerialNo,InTaxRate,TotalUnitPrice,Tax,TermMoneyWithTax,
             TermMoneyWithoutTax,PrintFirstTime,PrintLastTime,PrintCount,Printer,Comments,ConfirmBy,ConfirmTime,InvoiceConfirmBy,InvoiceConfirmTime,NULL PrePaySum, 
 			p.supplierId,s.SupplierName,sci.CodeNo StatusName, isnull(am.AssureMoney, 0) AssureMoneySum 
 			FROM PayInfo p
@@ -159,12 +159,13 @@ PayInfoSerialNo={0}   WHERE  SerialNo in ({1})";
 
         /// <summary>
         /// The notice row is inserted first because its new Id becomes the PayInfoSerialNo written
-        /// to the purchases.
+        /// to the purchases and the terms.
         /// </summary>
         public void Add(PayNoticeInfo payNoticeInfo, List<string> purchaseCode, List<string> terms)
         {
             Insert(payNoticeInfo);
             UpdatePurchaseBalance(payNoticeInfo.Id, purchaseCode);
+            UpdateTerm(payNoticeInfo.Id, terms);
         }
 
         /// <summary>
@@ -194,7 +195,7 @@ PayInfoSerialNo={0}   WHERE  SerialNo in ({1})";
             return string.Join(",", names.ToArray());
         }
 
-        private void UpdateTerm(int noticeId, List<string> terms, SqlTransaction tran)
+        private void UpdateTerm(int noticeId, List<string> terms)
         {
             if (terms == null || terms.Count == 0)
             {
@@ -204,7 +205,7 @@ PayInfoSerialNo={0}   WHERE  SerialNo in ({1})";
             List<SqlParameter> parms = new List<SqlParameter>();
             string termQueryString = ToInParameterList("Term", terms, parms);
             string sql = string.Format(UPDATE_TERM_SQL, noticeId, termQueryString);
-            SqlHelper.ExecuteNonQuery(tran, CommandType.Text, sql, parms.ToArray());
+            SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, sql, parms.ToArray());
         }
 
         private void Insert(PayNoticeInfo info)

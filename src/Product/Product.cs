@@ -664,7 +664,7 @@ IsSpe,isnull(Sprice,0) as Sprice
             spParams[10].Value = email;
             SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, SQL, spParams);
             #endregion
-            return int.Parse(spParams[0].Value.ToString());
+            return int.Parse(spParams[11].Value.ToString());
         }
 
         #endregion

@@ -548,14 +548,12 @@ namespace Selnotec.ERP.DAL.PurchasePlan
             prcName = sql;
             object obj = SqlHelper.ExecuteScalar(connString, CommandType.Text, prcName, new SqlParameter("@PlanId", planId ?? string.Empty));
             int result = 0;
-            // ExecuteScalar returns the first column of the first row of a SELECT *, not a row
-            // count; Convert.ToInt32 throws if that column is not numeric, and no row gives 0.
             if (obj != null)
                 result =Convert.ToInt32(obj.ToString());
             return result;
         }
 
-        private string sql = "SELECT * FROM PurchasePlanLog WHERE PlanId=@PlanId AND [Description] like '%驳回%'";
+        private string sql = "SELECT COUNT(*) FROM PurchasePlanLog WHERE PlanId=@PlanId AND [Description] like '%驳回%'";
 
        #endregion
 

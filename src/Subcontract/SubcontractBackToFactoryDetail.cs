@@ -44,15 +44,15 @@ namespace Selnotec.ERP.DAL.Subcontract
                     case -3:
                         throw new Exception("返厂单明细添加失败\r\n原因：可订量不足");
                     case -4:
-                        // This message and the next three are not passed through string.Format, so
-                        // "{0}" shows up literally in the text.
-                        throw new Exception("返厂单明细{0}添加失败\r\n原因：更新可订量失败");
+                        // This message and the next three name the return form, as the default one
+                        // does.
+                        throw new Exception(string.Format("返厂单明细{0}添加失败\r\n原因：更新可订量失败", backToFactoryDetailDTO.SubcontractBackToFactoryFormId));
                     case -5:
-                        throw new Exception("返厂单明细{0}添加失败\r\n原因：插入返厂单明细失败");
+                        throw new Exception(string.Format("返厂单明细{0}添加失败\r\n原因：插入返厂单明细失败", backToFactoryDetailDTO.SubcontractBackToFactoryFormId));
                     case -6:
-                        throw new Exception("返厂单明细{0}添加失败\r\n原因：更新入库单总商品数量和总加工费失败");
+                        throw new Exception(string.Format("返厂单明细{0}添加失败\r\n原因：更新入库单总商品数量和总加工费失败", backToFactoryDetailDTO.SubcontractBackToFactoryFormId));
                     case -7:
-                        throw new Exception("返厂单明细{0}添加失败\r\n原因：更新入库明细的已返厂正品数量、已返厂残品数量失败");
+                        throw new Exception(string.Format("返厂单明细{0}添加失败\r\n原因：更新入库明细的已返厂正品数量、已返厂残品数量失败", backToFactoryDetailDTO.SubcontractBackToFactoryFormId));
                     default:
                         throw new Exception(string.Format("返厂单明细{0}添加失败\r\n原因：未知", backToFactoryDetailDTO.SubcontractBackToFactoryFormId));
                 }
@@ -80,7 +80,7 @@ namespace Selnotec.ERP.DAL.Subcontract
                 new SqlParameter("@LocationId",SqlDbType.Int,4),
                 new SqlParameter("@ColorType",SqlDbType.NVarChar,50),
                 new SqlParameter("@Price",SqlDbType.Decimal),
-                new SqlParameter("@CreateBy ",SqlDbType.NVarChar,20),
+                new SqlParameter("@CreateBy",SqlDbType.NVarChar,20),
                 new SqlParameter("@UpdateBy",SqlDbType.NVarChar,20),
                 new SqlParameter("@ContractCode",SqlDbType.NVarChar,20),
             id,rs };

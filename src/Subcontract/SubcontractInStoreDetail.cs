@@ -37,7 +37,7 @@ namespace Selnotec.ERP.DAL.Subcontract
                                          new SqlParameter("@colorType",SqlDbType.NVarChar,20),   
                                          new SqlParameter("@amount",SqlDbType.Int,4),
                                          new SqlParameter("@totalAmount",SqlDbType.Int,4), 
-                                         new SqlParameter("@isQuality ",SqlDbType.Bit),
+                                         new SqlParameter("@isQuality",SqlDbType.Bit),
                                          new SqlParameter("@price",SqlDbType.Decimal),  
                                          new SqlParameter("@oper",SqlDbType.NVarChar,50),  
                                          new SqlParameter("@subcontractInStorePlanId",SqlDbType.NVarChar,20),
@@ -124,7 +124,7 @@ namespace Selnotec.ERP.DAL.Subcontract
                                     new SqlParameter("@LocationID", SqlDbType.Int,4),					     
 			                        new SqlParameter("@ColorType", SqlDbType.NVarChar,50),
                                     new SqlParameter("@Price", SqlDbType.Decimal),					     
-			                        new SqlParameter("@CreateBy ", SqlDbType.NVarChar,20),
+			                        new SqlParameter("@CreateBy", SqlDbType.NVarChar,20),
                                     new SqlParameter("@UpdateBy", SqlDbType.NVarChar,20),
                                     p_Id,p_Rs
                                 };
@@ -149,7 +149,7 @@ namespace Selnotec.ERP.DAL.Subcontract
         public IList<SubcontractInStoreDetailDTO> GetByInStoreFormId(string inStoreFormId)
         {
             StringBuilder strSql = new StringBuilder();
-            // sisd.* must supply the columns DataRowBind reads, including SubcontractInDetailId
+            // sisd.* must supply the columns DataRowBind reads, including SubcontractInStoreDetailId
             // and the reject counts.
             strSql.Append(@"SELECT sisd.*,sisf.SubcontractInStoreFormId,sisf.SubcontractInStorePlanId,
                     sisf.HouseCode,sisf.ContractCode,c.Size,s.ProductName,s.Unit,s.QualityPos 
@@ -288,7 +288,7 @@ namespace Selnotec.ERP.DAL.Subcontract
         {
             return new SubcontractInStoreDetailDTO
             {
-                Id = dr["SubcontractInDetailId"].ToString(),
+                Id = dr["SubcontractInStoreDetailId"].ToString(),
                 SubcontractInFormId = dr["SubcontractInStoreFormId"].ToString(),
                 SubcontractInStorePlanId = dr["SubcontractInStorePlanId"].ToString(),
                 OutProductId = dr["OutProductCode"].ToString(),

@@ -78,7 +78,7 @@ namespace Selnotec.ERP.DAL.Subcontract
             List<SqlParameter> parameters = new List<SqlParameter>();
             whereCondition.Append("select SubcontractInStorePlanId,SubcontractOutFormId,ContractCode,HouseCode,sisp.SupplierId,\r\n                    Description,MakeBy,MakeTime,AuditingBy,AudtingTime,RejectBy,RejectTime,RejectReason,ConfirmBy,ConfirmTime,\r\n                    sisp.Status,TotalAmount, InStoreQuantity,InStoreBroken,LossQuantity,TotalSubcontractPrice,\r\n                    UpdateBy,UpdateTime,SupplierName,Sum(osid.TotalUnitPrice) TotalUnitPrice\r\n                     FROM SubcontractInStorePlan sisp(NOLOCK)\r\n                     JOIN Supplier s(NOLOCK) ON s.SupplierID=sisp.SupplierId\r\n                     LEFT JOIN Operation_Stock_IO_Detail osid ON sisp.SubcontractOutFormId = osid.OperationCode ");
             whereCondition.Append(BindQueryCriteriaString(queryCriteria, parameters));
-            whereCondition.Append("GROUP BY SubcontractInStorePlanId,SubcontractOutFormId,ContractCode,HouseCode,sisp.SupplierId,\r\n                    Description,MakeBy,MakeTime,AuditingBy,AudtingTime,RejectBy,RejectTime,RejectReason,ConfirmBy,ConfirmTime,\r\n                    sisp.Status,TotalAmount, InStoreQuantity,InStoreBroken,LossQuantity,TotalSubcontractPrice,\r\n                    UpdateBy,UpdateTime,SupplierName");
+            whereCondition.Append(" GROUP BY SubcontractInStorePlanId,SubcontractOutFormId,ContractCode,HouseCode,sisp.SupplierId,\r\n                    Description,MakeBy,MakeTime,AuditingBy,AudtingTime,RejectBy,RejectTime,RejectReason,ConfirmBy,ConfirmTime,\r\n                    sisp.Status,TotalAmount, InStoreQuantity,InStoreBroken,LossQuantity,TotalSubcontractPrice,\r\n                    UpdateBy,UpdateTime,SupplierName");
             Command = whereCondition.ToString();
             IList<SubcontractInStorePlanDTO> outStoreList = new List<SubcontractInStorePlanDTO>();
             DataSet ds = SqlHelper.ExecuteDataset(CurrentConnection, CommandType.Text, Command, parameters.ToArray());
@@ -86,7 +86,12 @@ namespace Selnotec.ERP.DAL.Subcontract
                 return outStoreList;
             foreach (DataRow row in ds.Tables[0].Rows)
             {
-                outStoreList.Add(DataRowBind(row));
+                SubcontractInStorePlanDTO dto = DataRowBind(row);
+                if (row["TotalUnitPrice"] != DBNull.Value)
+                {
+                    dto.TotalUnitPrice = (decimal)row["TotalUnitPrice"];
+                }
+                outStoreList.Add(dto);
             }
             return outStoreList;
         }

@@ -72,7 +72,7 @@ namespace Selnotec.ERP.DAL.Subcontract
                 new SqlParameter("@InStoreBroken",SqlDbType.Int,4),
                 new SqlParameter("@ColorType",SqlDbType.NVarChar,50),           
                 new SqlParameter("@Price",SqlDbType.Decimal),
-                new SqlParameter("@CreateBy ",SqlDbType.NVarChar,20),
+                new SqlParameter("@CreateBy",SqlDbType.NVarChar,20),
                 new SqlParameter("@UpdateBy",SqlDbType.NVarChar,20),
                 outPutParm,
                 rs

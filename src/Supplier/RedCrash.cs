@@ -91,7 +91,17 @@ namespace Selnotec.ERP.DAL.Supplier
         /// <param name="invoiceCode">源单据编号</param>
         public void InsertRedCrash(string redCrashCode, string invoiceCode, string productCode)
         {
-            SqlHelper.ExecuteNonQuery(connString, CommandType.Text, queryText);
+            queryText = "insert into RedCrash(RedCrashCode, InvoiceCode) values (@redCrashCode, @invoiceCode); ";
+            queryText += "insert into RedCrashDetail(RedCrashCode, ProductCode) values (@redCrashCode, @productCode)";
+
+            SqlParameter[] parms = new SqlParameter[]
+            {
+                new SqlParameter("@redCrashCode", redCrashCode ?? string.Empty),
+                new SqlParameter("@invoiceCode", invoiceCode ?? string.Empty),
+                new SqlParameter("@productCode", productCode ?? string.Empty)
+            };
+
+            SqlHelper.ExecuteNonQuery(connString, CommandType.Text, queryText, parms);
         }
 
         /// <summary>
@@ -279,6 +289,7 @@ namespace Selnotec.ERP.DAL.Supplier
             parm[7].Value = afterModifyAmount;
             parm[8].Value = afterModifyBrokenAmount;
             parm[9].Value = modifyType;
+            parm[10].Value = userName;
 
             SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, queryText, parm);
         }

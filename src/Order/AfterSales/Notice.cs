@@ -409,7 +409,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 		public DataTable PagingForAllocate(DateTime beginTime,DateTime endTime,
 			int stationID,PagingInfo pageInfo)
 		{
-			string strCols="NoticeCode,FormCode,CreateTime,Addressee,MobilePhone,Address,Phone,Reason,CreateTime,Remark,\r\n"+
+			string strCols="NoticeCode,FormCode,CreateTime,Addressee,MobilePhone,Address,Phone,Reason,Remark,\r\n"+
 				"ExpressCompanyID,CompanyName,DeliverMan,DeliverManName,DeliverMobile,CallBefore,ReceiveTime,UpdateTime";
 			string strTbsSelects="View_NoticeDistribute";
 			string strOrderBy="order by UpdateTime";
@@ -438,7 +438,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 		public DataTable PagingAllocated(DateTime beginTime,DateTime endTime,
 			int stationID,string deliverMan,PagingInfo pageInfo)
 		{
-			string strCols="NoticeCode,FormCode,CreateTime,Addressee,MobilePhone,Address,Phone,Reason,CreateTime,Remark,\r\n"+
+			string strCols="NoticeCode,FormCode,CreateTime,Addressee,MobilePhone,Address,Phone,Reason,Remark,\r\n"+
 				"ExpressCompanyID,CompanyName,DeliverMan,DeliverManName,DeliverMobile,CallBefore,ReceiveTime,UpdateTime";
 			string strTbsSelects="View_NoticeDistribute";
 			string strOrderBy="order by UpdateTime";

@@ -126,7 +126,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
             // Only statuses whose Description column equals 1 are listed; other rows in
             // NoticeStatus are left out of the selectable set.
             _sqlQuery = "select ns.Status,ns.StatusName from dbo.NoticeStatus ns where ns.Description = 1";
-            return SqlHelper.ExecuteDataset(CurrentConnection, CommandType.Text, _sqlQuery);
+            return SqlHelper.ExecuteDataset(connString, CommandType.Text, _sqlQuery);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
             // re-add lines with AddNoticeDetail afterwards.
             _sqlQuery = "ProcNoticeDetailClear";
             var parNoticeId = new SqlParameter("@NoticeCode", noticeId);
-            SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, _sqlQuery, parNoticeId);
+            SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.StoredProcedure, _sqlQuery, parNoticeId);
         }
         #endregion
 

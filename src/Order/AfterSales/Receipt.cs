@@ -81,6 +81,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
             sql = "select top 1 FormCode,Price+TransferPrice as PaidAmount from OrderForm (nolock) where ReturnsCode=@ReturnsCode order by FormCode desc";
             SqlParameter spm = new SqlParameter("@ReturnsCode", SqlDbType.NVarChar);
             spm.Value = (object)returnsCode ?? string.Empty;
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             using (SqlDataReader dr = SqlHelper.ExecuteReader(connString, CommandType.Text, sql, spm))
             {
                 if (!dr.Read())

@@ -669,7 +669,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         {
             this.m_spName = @"ProcRefundInsertByPreRefundId";
             SqlParameter parm = new SqlParameter("@preRefundId", preRefundId);
-            Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(CurrentConnection, CommandType.StoredProcedure,
+            Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.StoredProcedure,
                                                        this.m_spName,
                                                        parm);
         }

@@ -108,6 +108,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
             SqlParameter[] p = SqlHelperParameterCache.GetSpParameterSet(connString, d);
             p[0].Value = pBacktrackCode;
             p[1].Value = pRemark;
+            p[2].Value = pByPeople;
             SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, d, p);
         }
 
@@ -469,7 +470,7 @@ where b.BacktrackCode=d.BacktrackCode and b.SupplierId=s.SupplierId
         public DataSet GetProductCodeByFanKuContractCode(string contractCode)
         {
             d = "ProcProductCodeGetByContractCode";
-            SqlParameter[] p = SqlHelperParameterCache.GetSpParameterSet(connString, d);
+            SqlParameter[] p = SqlHelperParameterCache.GetSpParameterSet(fanKuconnString, d);
             p[0].Value = contractCode;
             return SqlHelper.ExecuteDataset(fanKuconnString, CommandType.StoredProcedure, d, p);
         }

@@ -263,9 +263,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
 
             SqlHelper.ExecuteNonQuery(connString,CommandType.StoredProcedure,queryText,parameterSet);
 
-            // The public overload reads the result from slot 3, while the transactional overload
-            // reads slot 2.
-            return Convert.ToInt32(parameterSet[3].Value);
+            return Convert.ToInt32(parameterSet[2].Value);
         }
 
         /// <summary>

@@ -85,8 +85,8 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
 
         public void ClearDiff(string returnsId)
         {
-            // Only sets cmdText; nothing is executed.
             cmdText = "update ReturnDifference set status=-1 where ReturnCode='" + returnsId + "'";
+            SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, cmdText);
         }
 
         private void InsertTmp(string productCode, int qty, decimal price, int type,string table)

@@ -48,7 +48,7 @@ from OrderDetail where FormCode={1} ";
         private const string VIEW_SELECT = @"Select  ReturnsCode,  NoticeCode,ReturnsType,Formcode,r.HouseCode as HouseCode,
 r.CreateTime  CreateTime,r.Remark   Remark,Maker,e.EmployeeName as MakerName,
 HouseAdmin,ByPeople,r.TransferPrice as TransferPrice,ReturnMoney,r.Status as Status,r.ExpressCompanyID,CompanyName ,ReasonID,
-TotalSum,ProductSum,CiXiu,ZhiBan,PackageSum
+TotalSum,ProductSum,CiXiu,ZhiBan,PackageSum,r.ReturnPoints,r.ReplacementType,r.AcceptCode
 FROM ReturnsForm r left join Employee e on r.Maker=e.EmployeeNo 
 left outer join ExpressCompany ec on r.ExpressCompanyID=ec.ExpressCompanyID";
 
@@ -373,18 +373,20 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
             using (SqlConnection conn = new SqlConnection(connString))
             {
                 Selnotec.Util.Context.NeutralContext.Put("NC_UNITOFWORK_TRANSACTION_CONNECTION", conn);
-                conn.Open();
-                StringBuilder sbSql = new StringBuilder();
-                sbSql.AppendLine(string.Format(INSERT_VOUCHER, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, v.Remark, v.Inputer, v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan));
-
-                //如果是拒收入库
-                if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeReject)
+                try
                 {
-                    sbSql.AppendLine(string.Format(INSERT_REJECT_DETAIL, v.Code, v.OrderCode));
+                    conn.Open();
+                    StringBuilder sbSql = new StringBuilder();
+                    sbSql.AppendLine(string.Format(INSERT_VOUCHER, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, v.Remark, v.Inputer, v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan));
 
-                    #region 拒收修改订单表状态为-6(加预处理同步)
+                    //如果是拒收入库
+                    if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeReject)
+                    {
+                        sbSql.AppendLine(string.Format(INSERT_REJECT_DETAIL, v.Code, v.OrderCode));
 
-                    sbSql.AppendLine(string.Format(@" IF EXISTS(SELECT formcode FROM dbo.OrderForm(NOLOCK) WHERE formcode={0} AND OrderType=2  and  substring(Cast(FormCode as varchar),1,1) = '3')
+                        #region 拒收修改订单表状态为-6(加预处理同步)
+
+                        sbSql.AppendLine(string.Format(@" IF EXISTS(SELECT formcode FROM dbo.OrderForm(NOLOCK) WHERE formcode={0} AND OrderType=2  and  substring(Cast(FormCode as varchar),1,1) = '3')
 								BEGIN
                                                     declare @ReturnsCode VARCHAR(20)              
                                                     set  @ReturnsCode = (select ReturnsCode from OrderForm where FormCode={0})
@@ -393,70 +395,73 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                                                     INSERT INTO PretreatmentLog(ReturnsCode,CsNo,OperateType,IP,LogTxt) VALUES( @ReturnsCode,'','13','','拒收入库')
 								 END", v.OrderCode));
 
-                    sbSql.AppendLine(string.Format("update orderForm set Status=-6,updatetime=getdate() where FormCode={0}", v.OrderCode));
+                        sbSql.AppendLine(string.Format("update orderForm set Status=-6,updatetime=getdate() where FormCode={0}", v.OrderCode));
 
-                    #region 修改通知单状态
+                        #region 修改通知单状态
 
-                    sbSql.AppendLine(string.Format("update Notice Set status=-1 where NewFormCode={0}"//取消
-                                                    , v.OrderCode));
+                        sbSql.AppendLine(string.Format("update Notice Set status=-1 where NewFormCode={0}"//取消
+                                                        , v.OrderCode));
 
-                    #endregion
-                    //允许改单之后，原单的不支持的付款方式会被修改为iscancel=1,所以到货付款只会存在最后一笔有效金额
-                    //如：原始单：[到货付款]-169.00，现在改单[礼品卡]-169，换货之后原始单最后一笔到货付款才会标示为iscancel=1
-                    sbSql.AppendLine(string.Format("update OnSitePayment set iscancel=1 where FormCode={0}", v.OrderCode));
+                        #endregion
+                        //允许改单之后，原单的不支持的付款方式会被修改为iscancel=1,所以到货付款只会存在最后一笔有效金额
+                        //如：原始单：[到货付款]-169.00，现在改单[礼品卡]-169，换货之后原始单最后一笔到货付款才会标示为iscancel=1
+                        sbSql.AppendLine(string.Format("update OnSitePayment set iscancel=1 where FormCode={0}", v.OrderCode));
 
-                    //更新劵：拒收退回扣除金额（rejectMoney）
-                    sbSql.AppendLine(string.Format(@"DECLARE @PriceDeductions DECIMAL(18,2)
+                        //更新劵：拒收退回扣除金额（rejectMoney）
+                        sbSql.AppendLine(string.Format(@"DECLARE @PriceDeductions DECIMAL(18,2)
 														SELECT @PriceDeductions=SUM(ABS(amount)) FROM orderprices(nolock) WHERE pricetypeid IN(3,4) AND formcode='{0}'			
 														UPDATE ReturnsForm SET PromotionDeductions=ISNULL(@PriceDeductions,0) WHERE ReturnsCode='{1}'", v.OrderCode, v.Code));
-                    #endregion
+                        #endregion
+                    }
+                    else
+                    {
+                        #region 根据退换货类型对订单信息表的退包标志赋值
+                        int intValue = v.VoucherType.GetHashCode() + 1;
+                        sbSql.AppendLine(string.Format("update OrderForm set AfterSales=3,updatetime=getdate() where AfterSales>0 and  AfterSales<>{1} and FormCode={0}", v.OrderCode, intValue));
+                        sbSql.AppendLine(string.Format("update OrderForm set AfterSales={1},updatetime=getdate() where AfterSales=0 and FormCode={0}", v.OrderCode, intValue));
+                        #endregion
+
+                        #region 处理订单退换物明细表
+
+                        foreach (Model.Stock.Voucher.ReturnInDetail d in v.DetailList)
+                        {
+                            sbSql.AppendLine(string.Format(INSERT_DETAIL, v.Code, d.ProductCode, d.SuitCode, d.SuitRowNO, d.ProductName.Replace("'", "''")
+                                , d.Amount
+                                , d.SellPrice
+                                , d.Size
+                                , d.ReasonID
+                                , d.Remark
+                                , d.Discount
+                                , d.CiXiu
+                                , d.PresentPoint
+                                ));
+                        }
+
+                        #endregion
+                        int st = 13;
+
+                        if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeExchange)
+                        {
+                            st = 23;
+                        }
+                        #region 更新退换货通知单状态
+
+                        sbSql.AppendLine(string.Format("update Notice set [status]={1},InTime=getdate() where NoticeCode='{0}'",
+                            v.NoticeCode
+                            , st));
+                        #endregion
+                    }
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString());
+                    //产生退款单的存储过程调用
+                    Store(v.Code, null, conn);
+                    CreatePayments(v.Code, null, conn);
+                    //以下为应付账协议代码
+                    PayableAccount(v.Code, conn, false);
                 }
-                else
+                finally
                 {
-                    #region 根据退换货类型对订单信息表的退包标志赋值
-                    int intValue = v.VoucherType.GetHashCode() + 1;
-                    sbSql.AppendLine(string.Format("update OrderForm set AfterSales=3,updatetime=getdate() where AfterSales>0 and  AfterSales<>{1} and FormCode={0}", v.OrderCode, intValue));
-                    sbSql.AppendLine(string.Format("update OrderForm set AfterSales={1},updatetime=getdate() where AfterSales=0 and FormCode={0}", v.OrderCode, intValue));
-                    #endregion
-
-                    #region 处理订单退换物明细表
-
-                    foreach (Model.Stock.Voucher.ReturnInDetail d in v.DetailList)
-                    {
-                        sbSql.AppendLine(string.Format(INSERT_DETAIL, v.Code, d.ProductCode, d.SuitCode, d.SuitRowNO, d.ProductName.Replace("'", "''")
-                            , d.Amount
-                            , d.SellPrice
-                            , d.Size
-                            , d.ReasonID
-                            , d.Remark
-                            , d.Discount
-                            , d.CiXiu
-                            , d.PresentPoint
-                            ));
-                    }
-
-                    #endregion
-                    int st = 13;
-
-                    if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeExchange)
-                    {
-                        st = 23;
-                    }
-                    #region 更新退换货通知单状态
-
-                    sbSql.AppendLine(string.Format("update Notice set [status]={1},InTime=getdate() where NoticeCode='{0}'",
-                        v.NoticeCode
-                        , st));
-                    #endregion
+                    Selnotec.Util.Context.NeutralContext.Put("NC_UNITOFWORK_TRANSACTION_CONNECTION", null);
                 }
-                SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString());
-                //产生退款单的存储过程调用
-                Store(v.Code, null, conn);
-                CreatePayments(v.Code, null, conn);
-                //以下为应付账协议代码
-                PayableAccount(v.Code, conn, false);
-
-                Selnotec.Util.Context.NeutralContext.Put("NC_UNITOFWORK_TRANSACTION_CONNECTION", null);
 
                 #region 调用存储过程回退积分
                 proc = "ProcBankSetPointsByFormCode";
@@ -817,12 +822,12 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                     strsql.AppendLine(string.Format("update ReturnBatchDetail set UpdateMan = '{0}', UpdateTime = getdate() , Status = 0 where ReturnsCode = '{1}'"
                         , stroper, modelReturnInVoucher.Code));
                     //修改包装象限箱表状态
-                    strsql.AppendLine(string.Format("UPDATE ReturnNotSelnotecProduct SET Status = -1,UpdateBy = '{0}',UpdateTime = getdate()",stroper));
+                    strsql.AppendLine(string.Format("UPDATE ReturnNotSelnotecProduct SET Status = -1,UpdateBy = '{0}',UpdateTime = getdate() WHERE ReturnsCode = @ReturnsCode",stroper));
                 }
 
                 try
                 {
-                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString());
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString(), new SqlParameter("@ReturnsCode", (object)modelReturnInVoucher.Code ?? string.Empty));
                     tran.Commit();
                 }
                 catch

@@ -259,9 +259,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
                 }
 
             }
-            // This relies on the text before it ending in a space, which every appended fragment
-            // above does.
-            strSql.Append("group by ProductCode");
+            strSql.Append(" group by ProductCode");
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, strSql.ToString(), parameters.ToArray()).Tables[0];
         }
         #endregion

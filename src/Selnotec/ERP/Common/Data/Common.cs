@@ -13,11 +13,12 @@ namespace Selnotec.ERP.Common.Data
     public static class Common
     {
         /// <summary>
-        /// 把一组值拼成 IN 列表的内容：quoted 时每个值加单引号（引号内的单引号加倍），否则原样以逗号分隔
+        /// 把一组值拼成 IN 列表的内容：quoted 时每个值加单引号（引号内的单引号加倍），否则原样以逗号分隔；没有值时返回 null
         /// </summary>
         public static string ValueArrayToQueryString(IEnumerable values, bool quoted = true)
         {
-            return string.Join(",", values.Cast<object>().Select(v => quoted ? "'" + Convert.ToString(v).Replace("'", "''") + "'" : Convert.ToString(v)));
+            object[] items = values.Cast<object>().ToArray();
+            return items.Length == 0 ? null : string.Join(",", items.Select(v => quoted ? "'" + Convert.ToString(v).Replace("'", "''") + "'" : Convert.ToString(v)));
         }
 
         private static SqlCommand CreateCommand(SqlConnection connection, string commandText, CommandType commandType, SqlParameter[] parameters, int timeout)

@@ -29,6 +29,7 @@ namespace Selnotec.Services.Logistics.Subcontract.DTO
         public int InStoreBroken { get; set; }
         public int LossQuantity { get; set; }
         public decimal TotalSubcontractPrice { get; set; }
+        public decimal TotalUnitPrice { get; set; }
         public string UpdateBy { get; set; }
         public DateTime UpdateTime { get; set; }
     }

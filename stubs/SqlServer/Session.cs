@@ -31,6 +31,7 @@ namespace SqlServerStandIn
         private long _transaction;
         private string _database = "master";
         private int _nesting;
+        private string _transactionName = "";
         private bool _cancelled;
 
         internal Session(StandInServer server, TcpClient client, int spid)
@@ -252,6 +253,8 @@ namespace SqlServerStandIn
             switch (request)
             {
                 case TmBegin:
+                    r.Byte();
+                    string name = TransactionName(r);
                     if (_transaction != 0)
                     {
                         // nested, as SQL Server counts it in @@TRANCOUNT: no new transaction
@@ -260,11 +263,12 @@ namespace SqlServerStandIn
                     else
                     {
                         BeginTransaction(w);
+                        _transactionName = name;
                     }
                     break;
                 case TmCommit: case TmRollback:
-                    string savepoint = r.Remaining > 0 ? r.BVarChar() : "";
-                    if (request == TmRollback && savepoint.Length > 0)
+                    string savepoint = TransactionName(r);
+                    if (request == TmRollback && savepoint.Length > 0 && savepoint != _transactionName)
                     {
                         // rolling back to a savepoint: the transaction goes on
                         break;
@@ -304,11 +308,15 @@ namespace SqlServerStandIn
             w.Done(TdsWriter.TokenDone, 0, 0, 0);
         }
 
+        /// <summary>A transaction or savepoint name; SqlClient sends its length in bytes.</summary>
+        private static string TransactionName(TdsReader r) => r.Remaining > 0 ? r.Unicode(r.Byte() / 2) : "";
+
         private void BeginTransaction(TdsWriter w)
         {
             EndTransaction(TransactionOutcome.RolledBack);
             _transaction = _server.BeginTransaction();
             _nesting = 1;
+            _transactionName = "";
             w.EnvChange(8, BitConverter.GetBytes(_transaction), Array.Empty<byte>());
         }
 

@@ -28,8 +28,8 @@ namespace Selnotec.ERP.DAL.Tests.Customer
             Server.Procedure("ProcBankView", "@UserID int", call => Answer.Rows(Data.Table("UserID,UserMoney", Data.Row(1001, 88.8m))));
             Server.Procedure("ProcBankGetUserMoney", "@userID int, @reMoney decimal(18,2) output", call => new Answer { Outputs = { ["@reMoney"] = 123.45m } });
             Server.Procedure("ProcBankGetPoints", "@UserID int", call => Answer.Scalar(350));
-            Server.Procedure("ProcBankSetPointsByFormCode", "@formCode bigint, @points int, @InputMan varchar(50), @ByPeople varchar(50), @Remark nvarchar(200), @rs bigint output", call => Answer.Affected(1));
-            Server.Procedure("ProcBankSetPoints4", "@UserID int, @points int, @RelateCode varchar(50), @InputMan varchar(50), @ByPeople varchar(50), @Remark nvarchar(200), @IP varchar(50), @iotype int, @consume decimal(18,2), @pointRate decimal(18,2), @IsChangeTime bit, @SourceId smallint, @rs int output",
+            Server.Procedure("ProcBankSetPointsByFormCode", "@formCode bigint, @points int, @InputMan varchar(20), @ByPeople varchar(20), @Remark nvarchar(100), @rs bigint output", call => Answer.Affected(1));
+            Server.Procedure("ProcBankSetPoints4", "@UserID int, @points int, @RelateCode varchar(20), @InputMan nvarchar(20), @ByPeople nvarchar(20), @Remark nvarchar(100), @IP varchar(20), @iotype int, @consume decimal(18,2), @pointRate decimal(18,2), @IsChangeTime bit, @SourceId smallint, @rs int output",
                 call => new Answer { Outputs = { ["@rs"] = 1 } });
 
             Bank dal = new Bank();

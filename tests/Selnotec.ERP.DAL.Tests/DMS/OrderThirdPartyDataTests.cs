@@ -126,7 +126,7 @@ namespace Selnotec.ERP.DAL.Tests.DMS
             Server.Procedure("ProcDeliveryManDel", "@DeliveryManID int, @Rs int output", Named);
             Server.Procedure("ProcOrderThirdPartyShowLogSubStation", "@Index int, @FormCode bigint, @ExpressCompanyID int", Named);
             Server.Procedure("ProcSearchOrdersByCondition", "@Condition nvarchar(4000), " + Page, Named);
-            Server.Procedure("ProcOrderFormUpdateStationEx", "@FormCode bigint, @StationID int, @Log nvarchar(200), @Oper nvarchar(20), @Ip nvarchar(30), @IsDelivered bit, @Rs bit output", Named);
+            Server.Procedure("ProcOrderFormUpdateStationEx", "@FormCode bigint, @StationID int, @Log nvarchar(200), @Oper nvarchar(50), @IP nvarchar(20), @IsDelivered bit, @Result bit output", call => new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcOrderFormSearchNoPassEx", "@FormCode bigint, @StationID int, @Log nvarchar(200), @Oper nvarchar(20), @Ip nvarchar(30), @IsDelivered bit, @Rs bit output", Named);
             Server.Procedure("ProcSubStationInfo", "", Named);
             Server.Procedure("ProcDeliveryManInfo", "", Named);

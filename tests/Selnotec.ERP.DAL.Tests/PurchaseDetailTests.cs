@@ -3,21 +3,14 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SqlServerStandIn;
-using Selnotec.Common;
-using Selnotec.Domain.Repository;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests
 {
     public class PurchaseDetailTests : StandInTest
     {
         public PurchaseDetailTests(StandInFixture fixture) : base(fixture) { }
-
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
 
         private const string InsertExParameters = "@PurchaseCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate int";
 
@@ -43,24 +36,24 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void WritesAndListsPurchaseLines()
         {
-            Server.Procedure("ProcPurchaseDetailInsert", "@PurchaseCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate decimal(18,2)", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchaseDetailUpdateQuality", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Quality int", call => Answer.Affected(1));
-            Server.Query("update PurchaseDetail set Unrepaired=@Unrepaired,Quality=@Quality where PurchaseCode=@PurchaseCode and ProductCode=@ProductCode", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchaseDetailUpdate", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate decimal(18,2)", call => Answer.Affected(1));
-            Server.Query("UnitPrice*Amount as  TotalPrice", call => One("A"));
-            Server.Query("WHERE pd.PurchaseCode in (@PurchaseCode0,@PurchaseCode1)", call => One("B"));
-            Server.Query("sum(s.Useable) Useable", call => One("C"));
-            Server.Query("SELECT d.*,QualityPos", call => One("D"));
-            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", call => One("E"));
-            Server.Query("from PurchaseDetail d,View_zxjStorageResult v", call => One("F"));
-            Server.Procedure("ProcPurchaseDetailSendMail", "@BeginTime datetime, @EndTime datetime", call => One("G"));
-            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductBarCode", "", call => One("H"));
-            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductCode", "", call => One("I"));
-            Server.Procedure("ProcPurchaseDetailGetPrintTableForMulti", "", call => One("J"));
-            Server.Procedure("ProcPurchaseDetailPlusGetPrintTableForMulti", "", call => One("K"));
-            Server.Query("UPDATE PurchaseDetail SET Amount=@Amount,UnitPrice=@UnitPrice,TaxRate=@TaxRate WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", call => Answer.Affected(1));
-            Server.Query("INSERT INTO PurchaseDetail(PurchaseCode,ProductCode,ProductName,Unit,", call => Answer.Affected(1));
-            Server.Query("delete from PurchaseDetail WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", call => Answer.Affected(1));
+            Server.Procedure("ProcPurchaseDetailInsert", "@PurchaseCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate decimal(18,2)", Answer.Affected(1));
+            Server.Procedure("ProcPurchaseDetailUpdateQuality", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Quality int", Answer.Affected(1));
+            Server.Query("update PurchaseDetail set Unrepaired=@Unrepaired,Quality=@Quality where PurchaseCode=@PurchaseCode and ProductCode=@ProductCode", Answer.Affected(1));
+            Server.Procedure("ProcPurchaseDetailUpdate", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate decimal(18,2)", Answer.Affected(1));
+            Server.Query("UnitPrice*Amount as  TotalPrice", One("A"));
+            Server.Query("WHERE pd.PurchaseCode in (@PurchaseCode0,@PurchaseCode1)", One("B"));
+            Server.Query("sum(s.Useable) Useable", One("C"));
+            Server.Query("SELECT d.*,QualityPos", One("D"));
+            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", One("E"));
+            Server.Query("from PurchaseDetail d,View_zxjStorageResult v", One("F"));
+            Server.Procedure("ProcPurchaseDetailSendMail", "@BeginTime datetime, @EndTime datetime", One("G"));
+            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductBarCode", "", One("H"));
+            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductCode", "", One("I"));
+            Server.Procedure("ProcPurchaseDetailGetPrintTableForMulti", "", One("J"));
+            Server.Procedure("ProcPurchaseDetailPlusGetPrintTableForMulti", "", One("K"));
+            Server.Query("UPDATE PurchaseDetail SET Amount=@Amount,UnitPrice=@UnitPrice,TaxRate=@TaxRate WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", Answer.Affected(1));
+            Server.Query("INSERT INTO PurchaseDetail(PurchaseCode,ProductCode,ProductName,Unit,", Answer.Affected(1));
+            Server.Query("delete from PurchaseDetail WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", Answer.Affected(1));
 
             var dal = new PurchaseDetail();
             var day = new DateTime(2012, 8, 1);
@@ -68,23 +61,23 @@ namespace Selnotec.ERP.DAL.Tests
             dal.UpdateQuality("J1", "P1", 4);
             dal.UpdateQualityAndUnrepaired("J1", "P1", 4, 1);
             dal.Edit("J1", "P1", 6, 11m, 13m);
-            Assert.Equal("A", dal.ListByPurchaseCode("J1").Tables[0].Rows[0][0]);
-            Assert.Equal("B", dal.ListByPurchaseCodes(new List<string> { "J1", "J2" }).Rows[0][0]);
-            Assert.Equal("C", dal.ListStorageByPurchaseCode("J1").Tables[0].Rows[0][0]);
-            Assert.Equal("D", dal.ListByPurchaseCodeWithPos("J1").Rows[0][0]);
+            Assert.Equal("A", dal.ListByPurchaseCode("J1").First());
+            Assert.Equal("B", dal.ListByPurchaseCodes(new List<string> { "J1", "J2" }).First());
+            Assert.Equal("C", dal.ListStorageByPurchaseCode("J1").First());
+            Assert.Equal("D", dal.ListByPurchaseCodeWithPos("J1").First());
             using (var reader = dal.ReadByPurchaseCode("J1"))
             {
                 Assert.True(reader.Read());
                 Assert.Equal("E", reader[0]);
             }
-            Assert.Equal("F", dal.ListByPurchaseIDWith3Stock("J1").Rows[0][0]);
-            Assert.Equal("G", dal.SendPurchaseDetail(day, day.AddDays(1)).Tables[0].Rows[0][0]);
+            Assert.Equal("F", dal.ListByPurchaseIDWith3Stock("J1").First());
+            Assert.Equal("G", dal.SendPurchaseDetail(day, day.AddDays(1)).First());
             using (UnitOfWork())
             {
-                Assert.Equal("H", dal.GetPurchasesByProductBarCode("690", "H").Tables[0].Rows[0][0]);
-                Assert.Equal("I", dal.GetPurchasesByProductCode("P1", "H").Tables[0].Rows[0][0]);
-                Assert.Equal("J", dal.ListByPurchaseCodeForMulti("J1").Rows[0][0]);
-                Assert.Equal("K", dal.ListByPurchaseCodeForMulti("J1", day, day.AddDays(1)).Rows[0][0]);
+                Assert.Equal("H", dal.GetPurchasesByProductBarCode("690", "H").First());
+                Assert.Equal("I", dal.GetPurchasesByProductCode("P1", "H").First());
+                Assert.Equal("J", dal.ListByPurchaseCodeForMulti("J1").First());
+                Assert.Equal("K", dal.ListByPurchaseCodeForMulti("J1", day, day.AddDays(1)).First());
             }
             dal.UpdateDataTable(Lines());
 
@@ -113,7 +106,7 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void ReplacingLinesCommitsTogetherOrRollsBack()
         {
-            Server.Query("DELETE FROM PurchaseDetail WHERE PurchaseCode = @PurchaseCode", call => Answer.Affected(3));
+            Server.Query("DELETE FROM PurchaseDetail WHERE PurchaseCode = @PurchaseCode", Answer.Affected(3));
             Server.Procedure("ProcPurchaseDetailInsertEx", InsertExParameters, call => (string)call["@ProductCode"] == "P3" ? Answer.Fail(547, "conflict") : Answer.Affected(1));
 
             var dal = new PurchaseDetail();
@@ -135,15 +128,15 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void StockSearchAddsOptionalFiltersAndAnEmptyCodeListStaysValid()
         {
-            Server.Query("HouseAdmin, HouseCode", call => One("A"));
-            Server.Query("WHERE pd.PurchaseCode in ('')", call => One("B"));
+            Server.Query("HouseAdmin, HouseCode", One("A"));
+            Server.Query("WHERE pd.PurchaseCode in ('')", One("B"));
 
             var dal = new PurchaseDetail();
             var begin = new DateTime(2012, 1, 1);
             var end = new DateTime(2012, 1, 3);
-            Assert.Equal("A", dal.ListByCondition("P1", true, begin, end, "H1").Tables[0].Rows[0][0]);
+            Assert.Equal("A", dal.ListByCondition("P1", true, begin, end, "H1").First());
             dal.ListByCondition(null, false, begin, end, "");
-            Assert.Equal("B", dal.ListByPurchaseCodes(new List<string>()).Rows[0][0]);
+            Assert.Equal("B", dal.ListByPurchaseCodes(new List<string>()).First());
 
             var full = Server.Requests[0];
             Assert.EndsWith(" and ProductCode=@ProductCode  and   datediff(d,@BeginTime,StoreTime)>=0 and datediff(d,@EndTime,StoreTime)<=0  and Purchase.HouseCode=@HouseCode", full.Text);

@@ -3,21 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.Model.PO;
-using Selnotec.Common;
 using Selnotec.Domain.Repository;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests
 {
     public class PurchaseTests : StandInTest
     {
         public PurchaseTests(StandInFixture fixture) : base(fixture) { }
-
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
 
         private const string StoreParameters = "@PurchaseCode varchar(20), @HouseAdmin nvarchar(20), @Result bit output";
         private const string MultiInStoreParameters = "@purchaseCode varchar(20), @productCode varchar(20), @houseCode varchar(20), @locationNo varchar(20), @amount int, @isQuality bit, @oper nvarchar(20), @rs int output";
@@ -33,25 +27,25 @@ namespace Selnotec.ERP.DAL.Tests
         {
             Server.Procedure("ProcPurchaseInsertThree",
                 "@HouseCode varchar(20), @SupplierID int, @SupplierName nvarchar(60), @ByPeople nvarchar(20), @Remark nvarchar(200), @Maker nvarchar(20), @ArriveTime datetime, @Hetong varchar(20), @TargetSupplierID int, @IsLast bit, @Status int, @FactoryID varchar(50), @PurchaseCode varchar(20) output, @ContractDate varchar(10), @IsBackRepair bit, @ReceivingHouse varchar(20), @Boxs int, @OrderState int",
-                call => new Answer { Outputs = { ["@PurchaseCode"] = "J100" } });
-            Server.Query("UPDATE Purchase SET Remark=@Remark", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchaseCancel2", "@PurchaseCode varchar(20), @Oper nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchasePass", "@PurchaseCode varchar(20), @Manager nvarchar(20)", call => Answer.Affected(1));
-            Server.Query("UPDATE Purchase SET Status=11,ArriveConfirmTime=getdate()", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchaseStore", StoreParameters, call => new Answer { Outputs = { ["@Result"] = true } });
-            Server.Procedure("ProcPurchaseMoveToSmallHouse", StoreParameters, call => new Answer { Outputs = { ["@Result"] = false } });
-            Server.Procedure("ProcPurchaseStoreSample", StoreParameters, call => new Answer { Outputs = { ["@Result"] = true } });
+                new Answer { Outputs = { ["@PurchaseCode"] = "J100" } });
+            Server.Query("UPDATE Purchase SET Remark=@Remark", Answer.Affected(1));
+            Server.Procedure("ProcPurchaseCancel2", "@PurchaseCode varchar(20), @Oper nvarchar(20)", Answer.Affected(1));
+            Server.Procedure("ProcPurchasePass", "@PurchaseCode varchar(20), @Manager nvarchar(20)", Answer.Affected(1));
+            Server.Query("UPDATE Purchase SET Status=11,ArriveConfirmTime=getdate()", Answer.Affected(1));
+            Server.Procedure("ProcPurchaseStore", StoreParameters, new Answer { Outputs = { ["@Result"] = true } });
+            Server.Procedure("ProcPurchaseMoveToSmallHouse", StoreParameters, new Answer { Outputs = { ["@Result"] = false } });
+            Server.Procedure("ProcPurchaseStoreSample", StoreParameters, new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcPurchaseStoreHongchong", "@PurchaseCode varchar(20), @HouseCode varchar(20), @Maker nvarchar(20), @Reason nvarchar(200), @Result int output",
-                call => new Answer { Outputs = { ["@Result"] = 2 } });
-            Server.Query("update Purchase set PayState=1,PayTime=getdate() where PurchaseCode in ('J1','J''2') and PayState=0", call => Answer.Affected(2));
-            Server.Query("update Purchase set PayState=2,Cashier='O''K',PayTime=getdate() where PurchaseCode in ('J1') and PayState=1", call => Answer.Affected(1));
+                new Answer { Outputs = { ["@Result"] = 2 } });
+            Server.Query("update Purchase set PayState=1,PayTime=getdate() where PurchaseCode in ('J1','J''2') and PayState=0", Answer.Affected(2));
+            Server.Query("update Purchase set PayState=2,Cashier='O''K',PayTime=getdate() where PurchaseCode in ('J1') and PayState=1", Answer.Affected(1));
             Server.Procedure("ProcPurchaseDetailAdjust", "@IfFirst int, @PurchaseCode varchar(20), @Type int, @OldVal decimal(18,2), @NewVal decimal(18,2), @ProductCode varchar(20), @Oper nvarchar(20), @Result bit output",
-                call => new Answer { Outputs = { ["@Result"] = true } });
-            Server.Procedure("ProcPurchaseDetailAdjustJudge", "@PurchaseCode varchar(20), @ProductCode varchar(20), @BoxType int, @Result bit output", call => new Answer { Outputs = { ["@Result"] = false } });
-            Server.Procedure("ProcPurchaseUpdateContractCode", "@PurchaseCode varchar(20), @ContractCode varchar(20)", call => new Answer { ReturnStatus = 1 });
-            Server.Query("INSERT INTO PurchaseLog(PurchaseCode,Type,Oper,Desp,LogTime,ProductCode,OldValue,NewValue)", call => Answer.Scalar(3m));
-            Server.Procedure("ProcPurchaseMultiInStore", MultiInStoreParameters, call => new Answer { Outputs = { ["@rs"] = 1 } });
-            Server.Procedure("ProcPurchaseMultiInStoreSure", "", call => Answer.Affected(1));
+                new Answer { Outputs = { ["@Result"] = true } });
+            Server.Procedure("ProcPurchaseDetailAdjustJudge", "@PurchaseCode varchar(20), @ProductCode varchar(20), @BoxType int, @Result bit output", new Answer { Outputs = { ["@Result"] = false } });
+            Server.Procedure("ProcPurchaseUpdateContractCode", "@PurchaseCode varchar(20), @ContractCode varchar(20)", new Answer { ReturnStatus = 1 });
+            Server.Query("INSERT INTO PurchaseLog(PurchaseCode,Type,Oper,Desp,LogTime,ProductCode,OldValue,NewValue)", Answer.Scalar(3m));
+            Server.Procedure("ProcPurchaseMultiInStore", MultiInStoreParameters, new Answer { Outputs = { ["@rs"] = 1 } });
+            Server.Procedure("ProcPurchaseMultiInStoreSure", "", Answer.Affected(1));
 
             var dal = new Purchase();
             var arrive = new DateTime(2012, 7, 1);
@@ -102,89 +96,92 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void ReadsPurchasesAndTheirFigures()
         {
-            Server.Query("SELECT * FROM Purchase WHERE PurchaseCode='J''1'", call => Answer.Rows(Data.Table("PurchaseCode", Data.Row("J'1"))));
-            Server.Procedure("ProcPurchaseSelectPassedOfStorehouse", "@HouseCode varchar(20)", call => One("J1"));
-            Server.Procedure("ProcPurchaseCheckProduct", CheckProductParameters, call => new Answer { Outputs = { ["@Amount"] = 6, ["@ArriveTime"] = "2012-07-01" } });
-            Server.Query("AND (p.SupplierID = 7) AND (p.HeTong IN ('C1','C''2'))", call => One("A"));
-            Server.Query("SELECT pnd.*,nps.ProductSerialName FROM", call => One("B"));
-            Server.Query("ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.Color", call => One("C"));
-            Server.Query("GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.UnitPrice,nps.ProductSerialName", call => One("D"));
-            Server.Query("SELECT p.*,sci.CodeDesc FROM Purchase p LEFT JOIN dbo.StatusCodeInfo AS sci ON p.PayState = sci.CodeNo AND sci.CodeType = '采购单结算状态' where p.Status=2", call => One("E"));
-            Server.Query("SELECT distinct p.*,sci.CodeDesc", call => One("F"));
-            Server.Query("as sumQuality,sum(isnull(pd.broken,0)) as sumBroken from PurchaseDetailPlus as pd (nolock) where pd.PurchaseCode in ('J1','J2')", call => One(9));
-            Server.Query("as 上架时间 FROM", call => One("G"));
-            Server.Query("case IsBackRepair when 1 then '返修品' end IsBackRepair1", call => Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1")), Data.Table("Q,S", Data.Row(3, 30m))));
-            Server.Query("min(ArriveConfirmTime) 到货时间", call => One("H"));
-            Server.Query("p.OriginalPurchaseCode 红冲原始单号", call => One("I"));
-            Server.Procedure("ProcPurchaseDetailQueryPerMonth", "", call => One("J"));
-            Server.Query("Amount*UnitPrice as 小计 from Purchase p,PurchaseDetail d where p.PurchaseCode=d.PurchaseCode and status=11", call => One("K"));
-            Server.Query("and status=0 and HouseCode = 'H1'", call => One("L"));
+            Server.Query("SELECT * FROM Purchase WHERE PurchaseCode='J''1'", Rows("PurchaseCode", Data.Row("J'1")));
+            Server.Procedure("ProcPurchaseSelectPassedOfStorehouse", "@HouseCode varchar(20)", One("J1"));
+            Server.Procedure("ProcPurchaseCheckProduct", CheckProductParameters, new Answer { Outputs = { ["@Amount"] = 6, ["@ArriveTime"] = "2012-07-01" } });
+            Server.Query("AND (p.SupplierID = 7) AND (p.HeTong IN ('C1','C''2'))", One("A"));
+            Server.Query("SELECT pnd.*,nps.ProductSerialName FROM", One("B"));
+            Server.Query("ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.Color", One("C"));
+            Server.Query("GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.UnitPrice,nps.ProductSerialName", One("D"));
+            Server.Query("SELECT p.*,sci.CodeDesc FROM Purchase p LEFT JOIN dbo.StatusCodeInfo AS sci ON p.PayState = sci.CodeNo AND sci.CodeType = '采购单结算状态' where p.Status=2", One("E"));
+            Server.Query("SELECT distinct p.*,sci.CodeDesc", One("F"));
+            Server.Query("as sumQuality,sum(isnull(pd.broken,0)) as sumBroken from PurchaseDetailPlus as pd (nolock) where pd.PurchaseCode in ('J1','J2')", One(9));
+            Server.Query("as 上架时间 FROM", One("G"));
+            Server.Query("case IsBackRepair when 1 then '返修品' end IsBackRepair1", Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1")), Data.Table("Q,S", Data.Row(3, 30m))));
+            Server.Query("min(ArriveConfirmTime) 到货时间", One("H"));
+            Server.Query("p.OriginalPurchaseCode 红冲原始单号", One("I"));
+            Server.Procedure("ProcPurchaseDetailQueryPerMonth", "", One("J"));
+            Server.Query("Amount*UnitPrice as 小计 from Purchase p,PurchaseDetail d where p.PurchaseCode=d.PurchaseCode and status=11", One("K"));
+            Server.Query("and status=0 and HouseCode = 'H1'", One("L"));
             Server.Procedure("ProcPurchaseFinishClothesPaging", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output",
-                call => new Answer { Outputs = { ["@Records"] = 45, ["@Pages"] = 3 }, Tables = { Data.Table("PurchaseCode", Data.Row("J1")) } });
-            Server.Procedure("ProcPurchaseFinishClothesStat", "@Condition nvarchar(2000)", call => One("M"));
-            Server.Procedure("ProcPurchaseFinishClothesList", "@Condition nvarchar(2000)", call => One("N"));
-            Server.Query("status=2 and Hetong='C1' order by StoreTime", call => One("O"));
-            Server.Procedure("ProcContractGetOrderIn3", "", call => Answer.Rows(Data.Table("TotalSum,IsLast", Data.Row(10m, 0), Data.Row(5.5m, 1))));
-            Server.Query("select count(*) from Purchase where hetong='C1' and IsLast=1 and status<>-1", call => Answer.Scalar(1));
-            Server.Query("sum(UnitPrice)  priceDiff", call => One("P"));
-            Server.Procedure("ProcPurchaseGetStoreInfosByCode", "", call => One("Q"));
-            Server.Procedure("ProcContractGetOrderIn_Ex", "", call => One("R"));
-            Server.Query("select count(*) from PurchaseLog where purchaseCode='J1' and type='改价' and Oper='丙'", call => Answer.Scalar(1));
-            Server.Query("p.status=2 and productcode ='P1') select 1 else select 0", call => Answer.Scalar(1));
-            Server.Query("(select clothesCode from Clothes where ProductCode='S1')) select 1 else select 0", call => Answer.Scalar(0));
-            Server.Query("WHERE PurchaseCode='J1' and ProductCode in('P1','P2') GROUP BY PurchaseCode,ProductCode", call => One("S"));
-            Server.Query("FROM dbo.PurchaseDetailPlus WHERE PurchaseCode='J1' GROUP BY PurchaseCode", call => One("T"));
-            Server.Query("SELECT isnull(Amount,0) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1' and productCode='P1'", call => Answer.Rows(Data.Table("Amount", Data.Row(4))));
-            Server.Query("SELECT SUM(isnull(Amount,0)) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1'", call => Answer.Rows(Data.Table("Amount", Data.Row(12))));
-            Server.Procedure("ProcPurchaseExceedReason", "@ContractCode varchar(20), @PurchaseCode varchar(20), @ProductCode varchar(20), @Index int", call => One("U"));
+                new Answer { Outputs = { ["@Records"] = 45, ["@Pages"] = 3 }, Tables = { Data.Table("PurchaseCode", Data.Row("J1")) } });
+            Server.Procedure("ProcPurchaseFinishClothesStat", "@Condition nvarchar(2000)", One("M"));
+            Server.Procedure("ProcPurchaseFinishClothesList", "@Condition nvarchar(2000)", One("N"));
+            Server.Query("status=2 and Hetong='C1' order by StoreTime", One("O"));
+            Server.Procedure("ProcContractGetOrderIn3", "", Rows("TotalSum,IsLast", Data.Row(10m, 0), Data.Row(5.5m, 1)));
+            Server.Query("select count(*) from Purchase where hetong='C1' and IsLast=1 and status<>-1", Answer.Scalar(1));
+            Server.Query("sum(UnitPrice)  priceDiff", One("P"));
+            Server.Procedure("ProcPurchaseGetStoreInfosByCode", "", One("Q"));
+            Server.Procedure("ProcContractGetOrderIn_Ex", "", One("R"));
+            Server.Query("select count(*) from PurchaseLog where purchaseCode='J1' and type='改价' and Oper='丙'", Answer.Scalar(1));
+            Server.Query("p.status=2 and productcode ='P1') select 1 else select 0", Answer.Scalar(1));
+            Server.Query("(select clothesCode from Clothes where ProductCode='S1')) select 1 else select 0", Answer.Scalar(0));
+            Server.Query("WHERE PurchaseCode='J1' and ProductCode in('P1','P2') GROUP BY PurchaseCode,ProductCode", One("S"));
+            Server.Query("FROM dbo.PurchaseDetailPlus WHERE PurchaseCode='J1' GROUP BY PurchaseCode", One("T"));
+            Server.Query("SELECT isnull(Amount,0) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1' and productCode='P1'", Rows("Amount", Data.Row(4)));
+            Server.Query("SELECT SUM(isnull(Amount,0)) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1'", Rows("Amount", Data.Row(12)));
+            Server.Procedure("ProcPurchaseExceedReason", "@ContractCode varchar(20), @PurchaseCode varchar(20), @ProductCode varchar(20), @Index int", One("U"));
 
             var dal = new Purchase();
             using (var reader = dal.View("J'1"))
             {
                 Assert.True(reader.Read());
             }
-            Assert.Equal("J1", dal.GetPassedOfStoreHouse("H1").Tables[0].Rows[0][0]);
+            Assert.Equal("J1", dal.GetPassedOfStoreHouse("H1").First());
             Assert.True(dal.CheckProduct("P1", out int amount, out string arriveTime));
             Assert.Equal(6, amount);
             Assert.Equal("2012-07-01", arriveTime);
-            Assert.Equal("A", dal.SearchPurchaseAndBackTrack(7, new List<string> { "C1", "C'2" }).Rows[0][0]);
+            Assert.Equal("A", dal.SearchPurchaseAndBackTrack(7, new List<string> { "C1", "C'2" }).First());
             var codes = new List<string> { "J1" };
             var back = new List<string> { "B1" };
-            Assert.Equal("B", dal.SearchDetailPurchaseAndBackTrack(codes, back).Rows[0][0]);
-            Assert.Equal("C", dal.GroupPurchaseDetailAndBackTrackDetailByColor(codes, back).Rows[0][0]);
-            Assert.Equal("D", dal.GroupPurchaseDetailAndBackTrackDetailBySerial(codes, back).Rows[0][0]);
-            Assert.Equal("E", dal.SearchPurchase(" where p.Status=2").Tables[0].Rows[0][0]);
-            Assert.Equal("F", dal.SearchPurchaseCheckDetail(" where 1=1").Tables[0].Rows[0][0]);
-            Assert.Equal(9, dal.sumQualityAndBrokenByPurchases(new List<string> { "J1", "J2" }).Rows[0][0]);
+            Assert.Equal("B", dal.SearchDetailPurchaseAndBackTrack(codes, back).First());
+            Assert.Equal("C", dal.GroupPurchaseDetailAndBackTrackDetailByColor(codes, back).First());
+            Assert.Equal("D", dal.GroupPurchaseDetailAndBackTrackDetailBySerial(codes, back).First());
+            Assert.Equal("E", dal.SearchPurchase(" where p.Status=2").First());
+            Assert.Equal("F", dal.SearchPurchaseCheckDetail(" where 1=1").First());
+            Assert.Equal(9, dal.sumQualityAndBrokenByPurchases(new List<string> { "J1", "J2" }).First());
             Assert.Null(dal.sumQualityAndBrokenByPurchases(new List<string>()));
-            Assert.Equal("G", dal.SearchPurchasePlus(" and 1=1").Tables[0].Rows[0][0]);
+            Assert.Equal("G", dal.SearchPurchasePlus(" and 1=1").First());
             Assert.Equal(30m, dal.Search(" where p.Status=2").Tables[1].Rows[0][1]);
-            Assert.Equal("H", dal.ExportSum(" where Status=2").Rows[0][0]);
-            Assert.Equal("I", dal.ExportDetail(" where Status=2").Rows[0][0]);
-            Assert.Equal("J", dal.ExportDetailPerMonth(" and 1=1", "P1", new DateTime(2012, 1, 1), new DateTime(2012, 2, 1)).Tables[0].Rows[0][0]);
-            Assert.Equal("K", dal.ExportNonDeliveryDetail(11).Rows[0][0]);
-            Assert.Equal("L", dal.ExportNonDeliveryDetailSample(0, "H1").Rows[0][0]);
-            Assert.Equal("J1", dal.PagingFinishClothes(" and 1=1", 20, 2, out int records, out int pages).Tables[0].Rows[0][0]);
+            Assert.Equal("H", dal.ExportSum(" where Status=2").First());
+            Assert.Equal("I", dal.ExportDetail(" where Status=2").First());
+            Assert.Equal("J", dal.ExportDetailPerMonth(" and 1=1", "P1", new DateTime(2012, 1, 1), new DateTime(2012, 2, 1)).First());
+            Assert.Equal("K", dal.ExportNonDeliveryDetail(11).First());
+            Assert.Equal("L", dal.ExportNonDeliveryDetailSample(0, "H1").First());
+            Assert.Equal("J1", dal.PagingFinishClothes(" and 1=1", 20, 2, out int records, out int pages).First());
             Assert.Equal(45, records);
             Assert.Equal(3, pages);
-            Assert.Equal("M", dal.StatFinishClothes(" and 1=1").Tables[0].Rows[0][0]);
-            Assert.Equal("N", dal.ListFinishClothes(" and 1=1").Tables[0].Rows[0][0]);
-            Assert.Equal("O", dal.ListByContract("C1").Rows[0][0]);
+            Assert.Equal("M", dal.StatFinishClothes(" and 1=1").First());
+            Assert.Equal("N", dal.ListFinishClothes(" and 1=1").First());
+            Assert.Equal("O", dal.ListByContract("C1").First());
             Assert.Equal(2, dal.SumByContract("C1", out decimal totalSum, out bool lastIn).Rows.Count);
             Assert.Equal(15.5m, totalSum);
             Assert.True(lastIn);
             Assert.True(dal.LastInputed("C1"));
-            Assert.Equal("P", dal.GetBalanceDetail("J1").Rows[0][0]);
-            Assert.Equal("Q", dal.GetPurchaseStoreInfosByCode("J1").Tables[0].Rows[0][0]);
-            Assert.Equal("R", dal.SumByProduct("C1", true).Tables[0].Rows[0][0]);
+            Assert.Equal("P", dal.GetBalanceDetail("J1").First());
+            using (UnitOfWork())
+            {
+                Assert.Equal("Q", dal.GetPurchaseStoreInfosByCode("J1").First());
+            }
+            Assert.Equal("R", dal.SumByProduct("C1", true).First());
             Assert.True(dal.IsOperatedBy("J1", "改价", "丙"));
             Assert.True(dal.IsEverStored("P1", true));
             Assert.False(dal.IsEverStored("S1", false));
-            Assert.Equal("S", dal.GetPurchasePlus("J1", "'P1','P2'").Rows[0][0]);
-            Assert.Equal("T", dal.GetPurchasePlus("J1").Rows[0][0]);
+            Assert.Equal("S", dal.GetPurchasePlus("J1", "'P1','P2'").First());
+            Assert.Equal("T", dal.GetPurchasePlus("J1").First());
             Assert.Equal(4, dal.GetPurchaseDetailAmount("J1", "P1"));
             Assert.Equal(12, dal.GetPurchaseDetailAmount("J1"));
-            Assert.Equal("U", dal.PurchaseExceedReason(2, "C1", "J1", "P1").Tables[0].Rows[0][0]);
+            Assert.Equal("U", dal.PurchaseExceedReason(2, "C1", "J1", "P1").First());
 
             var r = Server.Requests;
             Assert.Equal(new object[] { 20, 2 }, new[] { r.Single(q => q.Text == "ProcPurchaseFinishClothesPaging")["@PageSize"], r.Single(q => q.Text == "ProcPurchaseFinishClothesPaging")["@PageNo"] });
@@ -201,11 +198,11 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void StatusListsBuildConditionsFromCriteria()
         {
-            Server.Query("select P.*,P.Hetong as ContractCode,f.FactoryName from Purchase p", call => One("J1"));
+            Server.Query("select P.*,P.Hetong as ContractCode,f.FactoryName from Purchase p", One("J1"));
 
             var dal = new Purchase();
             var houses = new List<string> { "H1", "H2" };
-            Assert.Equal("J1", dal.ListByStatus(1, "E'1", houses).Rows[0][0]);
+            Assert.Equal("J1", dal.ListByStatus(1, "E'1", houses).First());
             dal.ListByStatus(1, "", new List<string>());
             dal.ListByStatusBySupplier(2, "E1", houses, 7);
             dal.ListByStatusBySupplier(2, null, new List<string>(), 0);
@@ -224,11 +221,11 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void CheckInSearchNeedsHousesAndFiltersBySupplier()
         {
-            Server.Query("sum(pd.Amount) as AmountSum", call => Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1"))));
+            Server.Query("sum(pd.Amount) as AmountSum", Rows("PurchaseCode", Data.Row("J1")));
 
             var dal = new Purchase();
             Assert.Null(dal.SearchToCheckIn(new List<string>(), 1, 7));
-            Assert.Equal("J1", dal.SearchToCheckIn(new List<string> { "H1" }, 1, 7).Rows[0][0]);
+            Assert.Equal("J1", dal.SearchToCheckIn(new List<string> { "H1" }, 1, 7).First());
             dal.SearchToCheckIn(new List<string> { "H1", "H2" }, 2, 0);
 
             Assert.Equal(2, Server.Requests.Count);
@@ -266,13 +263,13 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void EmptyFiguresReadAsNothing()
         {
-            Server.Procedure("ProcPurchaseCheckProduct", CheckProductParameters, call => new Answer { Outputs = { ["@Amount"] = DBNull.Value, ["@ArriveTime"] = DBNull.Value } });
-            Server.Query("if not exists(select 0 from Purchase where PurchaseCode='J1' and status=2)", call => Answer.Scalar(1));
-            Server.Query("if exists(select 0 from Contract_Purchase where PurchaseCode='J1' and flag=1)", call => Answer.Scalar(-2));
-            Server.Query("if not exists(select 0 from Purchase where PurchaseCode='J2' and status=2)", call => Answer.Scalar(-1));
-            Server.Query("SELECT SUM(isnull(Amount,0)) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J3'", call => Answer.Rows(Data.Table("Amount", Data.Row(new object[] { null }))));
-            Server.Query("SELECT isnull(Amount,0) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J3'", call => Answer.Rows(Data.Table("Amount")));
-            Server.Procedure("ProcQualityInspectionCheckRateQualityRateSumSelect", "", call => Answer.Rows(
+            Server.Procedure("ProcPurchaseCheckProduct", CheckProductParameters, new Answer { Outputs = { ["@Amount"] = DBNull.Value, ["@ArriveTime"] = DBNull.Value } });
+            Server.Query("if not exists(select 0 from Purchase where PurchaseCode='J1' and status=2)", Answer.Scalar(1));
+            Server.Query("if exists(select 0 from Contract_Purchase where PurchaseCode='J1' and flag=1)", Answer.Scalar(-2));
+            Server.Query("if not exists(select 0 from Purchase where PurchaseCode='J2' and status=2)", Answer.Scalar(-1));
+            Server.Query("SELECT SUM(isnull(Amount,0)) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J3'", Rows("Amount", Data.Row(new object[] { null })));
+            Server.Query("SELECT isnull(Amount,0) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J3'", Rows("Amount"));
+            Server.Procedure("ProcQualityInspectionCheckRateQualityRateSumSelect", "", Answer.Rows(
                 Data.Table("CheckNumberSum,QualitySum", Data.Row(40, 30)), Data.Table("CheckNumberSum,QualitySum", Data.Row(null, null)), Data.Table("CheckNumberSum,QualitySum", Data.Row(10, 10))));
 
             var dal = new Purchase();

@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Defective
         [Fact]
         public void AScrapFormGetsItsNumberAndHeadIsViewedSavedAndSearched()
         {
-            Server.Procedure("ProcNoGenerateGet2", "@NoType nvarchar(10), @HouseCode nvarchar(10), @length int, @code varchar(20) output", call => new Answer { Outputs = { ["@code"] = "BF0101000123" } });
+            Server.Procedure("ProcNoGenerateGet2", "@NoType varchar(10), @HouseCode varchar(20), @length int, @code varchar(20) output", call => new Answer { Outputs = { ["@code"] = "BF0101000123" } });
             Server.Procedure("ProcScrapHeadInsert", "@Index int, @ScrapNo nvarchar(20), @HouseCode nvarchar(10), @QualitySum int, @MakeBy nvarchar(20), @RemarkMake nvarchar(200), @UpdateBy nvarchar(20), @rs bit output", call => new Answer { Outputs = { ["@rs"] = true } });
             Server.Query("select * from scrap where scrapNo='BF0101000123'", call => Answer.Rows(Data.Table("ScrapNo,Status", Data.Row("BF0101000123", 1))));
             Server.Query("Update scrap set UpdateTime=getdate()", call => Answer.Affected(1));

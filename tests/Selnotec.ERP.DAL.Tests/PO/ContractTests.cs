@@ -3,24 +3,18 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SqlServerStandIn;
-using Selnotec.Common;
 using Selnotec.Domain.Repository;
 using Selnotec.ERP.DAL.PO;
 using Selnotec.ERP.Model;
 using Selnotec.ERP.Model.PO;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PO
 {
     public class ContractTests : StandInTest
     {
         public ContractTests(StandInFixture fixture) : base(fixture) { }
-
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
 
         private static readonly DateTime Day = new DateTime(2012, 10, 1);
 
@@ -57,17 +51,17 @@ namespace Selnotec.ERP.DAL.Tests.PO
 
         private void DeclareDetailInserts(Func<Call, Answer> term)
         {
-            Server.Procedure("ProcContract_Purchase_ProjectInsert", "", call => Answer.Affected(1));
-            Server.Procedure("ProcContract_Pay_ProjectInsertEx", "", call => Answer.Affected(1));
+            Server.Procedure("ProcContract_Purchase_ProjectInsert", "", Answer.Affected(1));
+            Server.Procedure("ProcContract_Pay_ProjectInsertEx", "", Answer.Affected(1));
             Server.Procedure("ProcContract_TermDetailInsert", "", term);
-            Server.Procedure("ProcContract_Purchase_Project_PlanInsert", "", call => Answer.Affected(1));
-            Server.Query("INSERT INTO ContractPromotion(ContractCode,StartTime,EndTime,DeductionRate)", call => Answer.Scalar(61m));
+            Server.Procedure("ProcContract_Purchase_Project_PlanInsert", "", Answer.Affected(1));
+            Server.Query("INSERT INTO ContractPromotion(ContractCode,StartTime,EndTime,DeductionRate)", Answer.Scalar(61m));
         }
 
         private void DeclareCreate(Func<Call, Answer> term)
         {
             Server.Procedure("ProcContractInsert6", "",
-                call => Answer.Affected(1));
+                Answer.Affected(1));
             DeclareDetailInserts(term);
         }
 
@@ -111,13 +105,13 @@ namespace Selnotec.ERP.DAL.Tests.PO
         public void UpdateRewritesOnlyTheChangedParts()
         {
             Server.Procedure("ProcContractUpdate6", "@ContractCode varchar(20), @AmountTopRate decimal(4,2), @AmountBottomRate decimal(4,2), @ContractTotalMoney decimal(10,2), @BalanceMode smallint, @InTaxRate decimal(6,2), @GuaranteeDays int, @GuaranteeMoney decimal(10,2), @PrePayMoney decimal(10,2), @PayAfterDays smallint, @FactoryId varchar(50), @SupplierID int, @SupplierName varchar(60), @CategoryCode int, @deductionRate decimal(6,3), @BrandId int, @PaymentWay int",
-                call => Answer.Affected(1));
+                Answer.Affected(1));
             DeclareDetailInserts(call => Answer.Affected(1));
-            Server.Query("delete from Contract_Pay_Project where ContractCode=@ContractCode", call => Answer.Affected(1));
-            Server.Query("delete from Contract_Purchase_Project where ContractCode=@ContractCode", call => Answer.Affected(1));
-            Server.Query("delete from Contract_TermDetail where ContractCode=@ContractCode and GatheringFlag=0 and RatifyFlag=0", call => Answer.Affected(1));
-            Server.Query("delete from ContractPromotion where ContractCode=@ContractCode", call => Answer.Affected(1));
-            Server.Query("INSERT INTO SupplierBill(SupplierId,BillType,BillSum,Recorder,RecordTime,BalanceContractCode,PayInfoSerialNo", call => Answer.Affected(1));
+            Server.Query("delete from Contract_Pay_Project where ContractCode=@ContractCode", Answer.Affected(1));
+            Server.Query("delete from Contract_Purchase_Project where ContractCode=@ContractCode", Answer.Affected(1));
+            Server.Query("delete from Contract_TermDetail where ContractCode=@ContractCode and GatheringFlag=0 and RatifyFlag=0", Answer.Affected(1));
+            Server.Query("delete from ContractPromotion where ContractCode=@ContractCode", Answer.Affected(1));
+            Server.Query("INSERT INTO SupplierBill(SupplierId,BillType,BillSum,Recorder,RecordTime,BalanceContractCode,PayInfoSerialNo", Answer.Affected(1));
 
             var dal = new Contract();
             var changed = NewContract();
@@ -147,9 +141,9 @@ namespace Selnotec.ERP.DAL.Tests.PO
         public void QueryBuildsConditionsAndKeepsManagedSuppliers()
         {
             var extra = ",PurchasePlanId,FactoryId,FactoryName,CategoryCode,CategoryName,TopCategoryCode,deductionRate,ContractPurchaseNumber,AgreementCompany,PayMentWay,PaymentWayName";
-            Server.Query("group by cp.ContractCode) as v on v.ContractCode=c.ContractCode", call => Answer.Rows(Data.Table(HeaderColumns + extra,
+            Server.Query("group by cp.ContractCode) as v on v.ContractCode=c.ContractCode", Rows(HeaderColumns + extra,
                 Header("C1", 7, 40).Concat(Data.Row("PP1", "F1", "z1", 12, "z15", 1, 0.05m, 30, "0", 2, "90天承兑汇票")).ToArray(),
-                Header("C2", 8, 0).Concat(Data.Row(null, null, null, null, null, null, 0m, null, "1", null, null)).ToArray())));
+                Header("C2", 8, 0).Concat(Data.Row(null, null, null, null, null, null, 0m, null, "1", null, null)).ToArray()));
 
             var dal = new Contract();
             var found = dal.Query("C'1", 7, true, Day, Day, 1, 1, true, null);
@@ -178,21 +172,21 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void GetModelReadsTheContractWithItsDetails()
         {
-            Server.Query("select * from [contract] where ContractCode=@ContractCode", call => Answer.Rows(Data.Table(HeaderColumns, Header("C1", 7, 40))));
-            Server.Query("select * from Contract_Pay_Project where ContractCode=@ContractCode order by ShouldPayDate", call => Answer.Rows(Data.Table(
+            Server.Query("select * from [contract] where ContractCode=@ContractCode", Rows(HeaderColumns, Header("C1", 7, 40)));
+            Server.Query("select * from Contract_Pay_Project where ContractCode=@ContractCode order by ShouldPayDate", Rows(
                 "ShouldPayDate,ShouldPayRate,ShouldPayMoney,Recorder,RecordTime,Ratifier,RatifyTime,Comments,PayTypeId,PayAfterDays,PayModeId",
-                Data.Row(Day, 0.3m, 300m, "z10", Day, "审", Day, "c", 1, 10, null))));
-            Server.Query("dbo.FuncSelectRemainAmount (@PurchasePlanId,cpp.ProductCode) as RemainAmount", call => Answer.Rows(Data.Table(
-                "ProductCode,ProductName,UnitPrice,Amount,ArriveTime,Size,RemainAmount", Data.Row("P1", "z15", 10m, 5, Day, "40", 3), Data.Row("P2", "z14", 20m, 6, Day, "41", null))));
-            Server.Query("dbo.FuncSelectRemainAmountForModify (@PurchasePlanId,cpp.ProductCode,cpp.ContractCode)", call => Answer.Rows(Data.Table(
-                "ProductCode,ProductName,UnitPrice,Amount,ArriveTime,Size,RemainAmount", Data.Row("P9", "z8", 1m, 1, Day, "L", 0))));
-            Server.Query("FROM Contract_Purchase_Project_plan cppp", call => Answer.Rows(Data.Table(
+                Data.Row(Day, 0.3m, 300m, "z10", Day, "审", Day, "c", 1, 10, null)));
+            Server.Query("dbo.FuncSelectRemainAmount (@PurchasePlanId,cpp.ProductCode) as RemainAmount", Rows(
+                "ProductCode,ProductName,UnitPrice,Amount,ArriveTime,Size,RemainAmount", Data.Row("P1", "z15", 10m, 5, Day, "40", 3), Data.Row("P2", "z14", 20m, 6, Day, "41", null)));
+            Server.Query("dbo.FuncSelectRemainAmountForModify (@PurchasePlanId,cpp.ProductCode,cpp.ContractCode)", Rows(
+                "ProductCode,ProductName,UnitPrice,Amount,ArriveTime,Size,RemainAmount", Data.Row("P9", "z8", 1m, 1, Day, "L", 0)));
+            Server.Query("FROM Contract_Purchase_Project_plan cppp", Rows(
                 "AutoId,ProductCode,ProductName,UnitPrice,ArriveTime,Size,Code,Amount,InStoreAmount,OnRoadAmount",
-                Data.Row(1, "P1", "z15", 10m, Day, "40", "S1", 5, 2, 1), Data.Row(2, "P2", "z14", 20m, Day, "41", "S2", 6, 6, 0))));
-            Server.Query("select * from Contract_TermDetail where ContractCode=@ContractCode order by ShouldPayDate", call => Answer.Rows(Data.Table(TermColumns,
+                Data.Row(1, "P1", "z15", 10m, Day, "40", "S1", 5, 2, 1), Data.Row(2, "P2", "z14", 20m, Day, "41", "S2", 6, 6, 0)));
+            Server.Query("select * from Contract_TermDetail where ContractCode=@ContractCode order by ShouldPayDate", Rows(TermColumns,
                 Data.Row(11, 4, Day, 200m, 50m, (short)1, true, 9, "z10", Day, "审", Day, (short)1, "c"),
-                Data.Row(12, 5, Day, 800m, 0m, (short)0, false, null, "z10", Day, null, null, (short)0, null))));
-            Server.Query("FROM ContractPromotion WHERE ContractCode=@ContractCode", call => Answer.Rows(Data.Table("PromotionId,StartTime,EndTime,DeductionRate", Data.Row(61, Day, Day.AddDays(30), 0.05m))));
+                Data.Row(12, 5, Day, 800m, 0m, (short)0, false, null, "z10", Day, null, null, (short)0, null)));
+            Server.Query("FROM ContractPromotion WHERE ContractCode=@ContractCode", Rows("PromotionId,StartTime,EndTime,DeductionRate", Data.Row(61, Day, Day.AddDays(30), 0.05m)));
 
             var dal = new Contract();
             var contract = dal.GetModel("C1");
@@ -223,37 +217,37 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void ReadsDictionariesPrepaysTermsAndPayments()
         {
-            Server.Query("select count(*) from [Contract] where contractCode='C''1'", call => Answer.Scalar(1));
-            Server.Query("select * from Contract_Pay_Project where ContractCode=@ContractCode", call => Answer.Rows(Data.Table(
+            Server.Query("select count(*) from [Contract] where contractCode='C''1'", Answer.Scalar(1));
+            Server.Query("select * from Contract_Pay_Project where ContractCode=@ContractCode", Rows(
                 "ShouldPayDate,ShouldPayRate,ShouldPayMoney,Recorder,RecordTime,Ratifier,RatifyTime,Comments,PayTypeId,PayAfterDays,PayModeId",
-                Data.Row(Day, 0.3m, 300m, "z10", Day, "审", null, "c", 1, 10, 3))));
-            Server.Query("select TermNameID,TermName from TermName", call => Answer.Rows(Data.Table("TermNameID,TermName", Data.Row(4, "预付"))));
-            Server.Query("select PayModeID,PayModeName from PayModeName", call => Answer.Rows(Data.Table("PayModeID,PayModeName", Data.Row(2, "z13"))));
-            Server.Query("select InvoiceNameID,InvoiceName from InvoiceName", call => Answer.Rows(Data.Table("InvoiceNameID,InvoiceName", Data.Row(1, "z4"))));
-            Server.Query("select PrePayTotal from PrePay where ContractCode=@ContractCode", call => Answer.Scalar(DBNull.Value));
-            Server.Query("where p.ContractCode=@ContractCode and status", call => Answer.Rows(Data.Table(PrePayColumns + ",payVerifyTime",
+                Data.Row(Day, 0.3m, 300m, "z10", Day, "审", null, "c", 1, 10, 3)));
+            Server.Query("select TermNameID,TermName from TermName", Rows("TermNameID,TermName", Data.Row(4, "预付")));
+            Server.Query("select PayModeID,PayModeName from PayModeName", Rows("PayModeID,PayModeName", Data.Row(2, "z13")));
+            Server.Query("select InvoiceNameID,InvoiceName from InvoiceName", Rows("InvoiceNameID,InvoiceName", Data.Row(1, "z4")));
+            Server.Query("select PrePayTotal from PrePay where ContractCode=@ContractCode", Answer.Scalar(DBNull.Value));
+            Server.Query("where p.ContractCode=@ContractCode and status", Rows(PrePayColumns + ",payVerifyTime",
                 Data.Row(21, "C1", 7, (short)1, 100m, "z10", Day, 5, "r", "z7", "1", "审", Day, 30m, Day.AddDays(1)),
-                Data.Row(22, "C1", 7, (short)1, 50m, "z10", Day, 6, null, "z6", "0", null, null, 0m, null))));
-            Server.Query("where supplierId ='7' and status='1'", call => Answer.Rows(Data.Table(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m))));
-            Server.Query("where ppi.PayInfoSerialNo='9'", call => Answer.Rows(Data.Table(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m))));
-            Server.Procedure("ProcContractGetPaidRecord", "", call => One("paid"));
-            Server.Query("from Contract where SupplierId=7 and RatifyFlag <> 2 and ExecuteStatus<>3", call => Answer.Rows(Data.Table("ContractCode,InTaxRate,AmountTopRate,RatifyFlag,ExecuteStatus", Data.Row("C1", 0.17m, 1.1m, (short)1, (short)2))));
-            Server.Query("select distinct convert(varchar(10),ArriveTime,120) from Contract_Purchase_Project", call => Answer.Rows(Data.Table("D", Data.Row("2012-10-01"), Data.Row("2012-10-05"))));
-            Server.Query("select convert(varchar(10),max(ArriveTime),120) from Contract_Purchase_Project", call => Answer.Scalar("2012-10-05"));
-            Server.Query("WHERE ct.Contractcode = @ContractCode", call => Answer.Rows(Data.Table("ClothesCode,ProductName,Unit,Size,Amount,UnitPrice,InTaxRate,Code", Data.Row("P1", "z15", "z3", "40", 5, 10m, 0.17m, "S1"))));
-            Server.Query("ContractCode=@ContractCode and RatifyFlag=1 and GatheringFlag<2", call => Answer.Rows(Data.Table("SerialNo,TermNameID,ShouldPayDate,ShouldMoney,AlreadyMoney,Comments", Data.Row(11, 4, Day, 200m, 50m, "c"))));
-            Server.Query("ContractCode=@ContractCode and RatifyFlag=1 order by", call => Answer.Rows(Data.Table("SerialNo,TermNameID,ShouldPayDate,ShouldMoney,AlreadyMoney,IsMinus,PayInfoSerialNo,Comments",
-                Data.Row(11, 4, Day, 200m, 50m, false, null, "c"))));
-            Server.Query("FROM Contract_TermPayDetail p", call => Answer.Rows(Data.Table("TermDetail_SerialNo,PayModeID,PayModeName,InvoiceNameID,InvoiceName,InvoiceNo,ShouldMoney,AlreadyMoney,ThisMoney,ChequeSerialNo,Recorder,RecordTime,Comments",
-                Data.Row(11, 2, "z13", (short)1, "z4", "N1", 200m, 50m, 150m, null, "z10", Day, "c"))));
-            Server.Query("left outer join PayModeName p on c.PayMode=p.PayModeId", call => Answer.Rows(Data.Table("ChequeSerialNo,PayMode,PaymodeName,ChequeNo,ChequeDate,ShouldMoney,RealMoney,Recorder,RecordTime",
-                Data.Row(31, 2, "z13", "CK1", Day, 100m, 90m, "z10", Day))));
-            Server.Query("if exists(select 0 from Purchase where Hetong=@ContractCode and status<>-1)", call => Answer.Scalar(1));
-            Server.Query("SELECT LogId,Oper,Desp,LogTime FROM ContractLog", call => Answer.Rows(Data.Table("LogId,Oper,Desp,LogTime", Data.Row(41, "z10", "z9", Day))));
-            Server.Query("from Cheque where ContractCode=@ContractCode", call => Answer.Rows(Data.Table("RecordTime,RealMoney,TypeName,Recorder", Data.Row(Day, 90m, "付款", "z10"), Data.Row(Day, 10.5m, "z16", "z10"))));
-            Server.Query("select top 1 oper from ContractLog", call => Answer.Scalar("z10"));
-            Server.Query("select p.Status from PurchasePlan p(nolock)", call => Answer.Rows(Data.Table("Status", Data.Row(2))));
-            Server.Query("select InTaxRate from contract where contractcode=@ContractCode", call => Answer.Rows(Data.Table("InTaxRate", Data.Row(0.17m))));
+                Data.Row(22, "C1", 7, (short)1, 50m, "z10", Day, 6, null, "z6", "0", null, null, 0m, null)));
+            Server.Query("where supplierId ='7' and status='1'", Rows(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m)));
+            Server.Query("where ppi.PayInfoSerialNo='9'", Rows(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m)));
+            Server.Procedure("ProcContractGetPaidRecord", "", One("paid"));
+            Server.Query("from Contract where SupplierId=7 and RatifyFlag <> 2 and ExecuteStatus<>3", Rows("ContractCode,InTaxRate,AmountTopRate,RatifyFlag,ExecuteStatus", Data.Row("C1", 0.17m, 1.1m, (short)1, (short)2)));
+            Server.Query("select distinct convert(varchar(10),ArriveTime,120) from Contract_Purchase_Project", Rows("D", Data.Row("2012-10-01"), Data.Row("2012-10-05")));
+            Server.Query("select convert(varchar(10),max(ArriveTime),120) from Contract_Purchase_Project", Answer.Scalar("2012-10-05"));
+            Server.Query("WHERE ct.Contractcode = @ContractCode", Rows("ClothesCode,ProductName,Unit,Size,Amount,UnitPrice,InTaxRate,Code", Data.Row("P1", "z15", "z3", "40", 5, 10m, 0.17m, "S1")));
+            Server.Query("ContractCode=@ContractCode and RatifyFlag=1 and GatheringFlag<2", Rows("SerialNo,TermNameID,ShouldPayDate,ShouldMoney,AlreadyMoney,Comments", Data.Row(11, 4, Day, 200m, 50m, "c")));
+            Server.Query("ContractCode=@ContractCode and RatifyFlag=1 order by", Rows("SerialNo,TermNameID,ShouldPayDate,ShouldMoney,AlreadyMoney,IsMinus,PayInfoSerialNo,Comments",
+                Data.Row(11, 4, Day, 200m, 50m, false, null, "c")));
+            Server.Query("FROM Contract_TermPayDetail p", Rows("TermDetail_SerialNo,PayModeID,PayModeName,InvoiceNameID,InvoiceName,InvoiceNo,ShouldMoney,AlreadyMoney,ThisMoney,ChequeSerialNo,Recorder,RecordTime,Comments",
+                Data.Row(11, 2, "z13", (short)1, "z4", "N1", 200m, 50m, 150m, null, "z10", Day, "c")));
+            Server.Query("left outer join PayModeName p on c.PayMode=p.PayModeId", Rows("ChequeSerialNo,PayMode,PaymodeName,ChequeNo,ChequeDate,ShouldMoney,RealMoney,Recorder,RecordTime",
+                Data.Row(31, 2, "z13", "CK1", Day, 100m, 90m, "z10", Day)));
+            Server.Query("if exists(select 0 from Purchase where Hetong=@ContractCode and status<>-1)", Answer.Scalar(1));
+            Server.Query("SELECT LogId,Oper,Desp,LogTime FROM ContractLog", Rows("LogId,Oper,Desp,LogTime", Data.Row(41, "z10", "z9", Day)));
+            Server.Query("from Cheque where ContractCode=@ContractCode", Rows("RecordTime,RealMoney,TypeName,Recorder", Data.Row(Day, 90m, "付款", "z10"), Data.Row(Day, 10.5m, "z16", "z10")));
+            Server.Query("select top 1 oper from ContractLog", Answer.Scalar("z10"));
+            Server.Query("select p.Status from PurchasePlan p(nolock)", Rows("Status", Data.Row(2)));
+            Server.Query("select InTaxRate from contract where contractcode=@ContractCode", Rows("InTaxRate", Data.Row(0.17m)));
 
             var dal = new Contract();
             var contract = new ContractInfo { Code = "C1" };
@@ -273,7 +267,10 @@ namespace Selnotec.ERP.DAL.Tests.PO
             dal.GetPrepay(contract, 1);
             Assert.Equal("C2", dal.GetPrepayBySupplier(7, 1).Single().ContractNo);
             Assert.Equal(23, dal.GetPrepayByPayInfoId(9).Single().PrePayDetailId);
-            Assert.Equal("paid", dal.GetPaidRecord(contract).Tables[0].Rows[0][0]);
+            using (UnitOfWork())
+            {
+                Assert.Equal("paid", dal.GetPaidRecord(contract).First());
+            }
             Assert.Equal((short)2, dal.GetPurchaseContractBySupplier(7).Single().ExecuteStatus);
             Assert.Equal(1.1m, dal.GetPurchaseContractByObtaTroSupplier(7).Single().AmountTopRate);
             Assert.Equal(new[] { "2012-10-01", "2012-10-05" }, dal.GetPurchaseTimeList("C1"));
@@ -311,25 +308,25 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void RecordsPaymentsRatificationsAndStatuses()
         {
-            Server.Procedure("ProcContractTermPayDetailInsert", "@TermDetail_SerialNo int, @PayModeID int, @InvoiceNameID int, @InvoiceNo varchar(50), @ShouldMoney decimal(18,2), @AlreadyMoney decimal(18,2), @ThisMoney decimal(18,2), @Recorder varchar(20), @Comments varchar(200)", call => Answer.Affected(1));
-            Server.Query("update Contract set RatifyFlag=1,RatifyTime=getdate(),Ratifier=@Ratifier", call => Answer.Affected(1));
-            Server.Query("update Contract_TermDetail set RatifyFlag=0,RatifyTime=getdate(),Ratifier=@Ratifier where SerialNo=11", call => Answer.Affected(2));
-            Server.Query("update [contract] set ExecuteStatus=1 where ExecuteStatus=0", call => Answer.Affected(1));
-            Server.Query("update [contract] set ExecuteStatus=0 where ExecuteStatus=1", call => Answer.Affected(1));
+            Server.Procedure("ProcContractTermPayDetailInsert", "@TermDetail_SerialNo int, @PayModeID int, @InvoiceNameID int, @InvoiceNo varchar(50), @ShouldMoney decimal(18,2), @AlreadyMoney decimal(18,2), @ThisMoney decimal(18,2), @Recorder varchar(20), @Comments varchar(200)", Answer.Affected(1));
+            Server.Query("update Contract set RatifyFlag=1,RatifyTime=getdate(),Ratifier=@Ratifier", Answer.Affected(1));
+            Server.Query("update Contract_TermDetail set RatifyFlag=0,RatifyTime=getdate(),Ratifier=@Ratifier where SerialNo=11", Answer.Affected(2));
+            Server.Query("update [contract] set ExecuteStatus=1 where ExecuteStatus=0", Answer.Affected(1));
+            Server.Query("update [contract] set ExecuteStatus=0 where ExecuteStatus=1", Answer.Affected(1));
             Server.Procedure("ProcPrePay_DetailInsertEx", "@ContractCode varchar(20), @SupplierID int, @Type smallint, @Money decimal(18,2), @Recorder varchar(20), @Cheque_SerialNo int, @Remarks varchar(200), @Result bit output",
-                call => new Answer { Outputs = { ["@Result"] = true } });
+                new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcPrePay_DetailInsert", "",
-                call => new Answer { Outputs = { ["@result"] = 1 } });
+                new Answer { Outputs = { ["@result"] = 1 } });
             Server.Procedure("ProcChequeInsert", "@PayMode int, @ContractCode varchar(20), @SupplierID int, @ChequeNo varchar(50), @ChequeDate datetime, @ShouldMoney decimal(18,2), @RealMoney decimal(18,2), @Recorder varchar(20), @PrePay decimal(18,2), @ChequeSerialNo int output",
-                call => new Answer { Outputs = { ["@ChequeSerialNo"] = 31 } });
-            Server.Query("INSERT INTO ContractLog(ContractCode,Oper,Desp) VALUES(@ContractCode,@Oper,@Desp)", call => Answer.Affected(1));
-            Server.Procedure("ProcPrePay_DetailEdit", "", call => new Answer { Outputs = { ["@result"] = 0 } });
-            Server.Query("update [Contract] set ExecuteStatus=10 where ContractCode=@ContractCode and ExecuteStatus not in (10,-1,0)", call => Answer.Affected(1));
-            Server.Query("update PayInfo set IsPrint='1',Oper=@Oper,OperDate=getdate() where PayInfoSerialNo=@PayInfoSerialNo", call => Answer.Affected(1));
-            Server.Query("update AssureMoney_Detail set ApproveBy = @ApproveBy, ApproveTime = getdate(), Status = 1 where AssureMoneyId = 5", call => Answer.Affected(1));
-            Server.Query("update AssureMoney_Detail set ApproveBy = @ApproveBy, ApproveTime = getdate(), Status = 1 where AssureMoneyId = 6", call => Answer.Fail(547, "refused"));
-            Server.Query("update AssureMoney_Detail set PayType = @PayType, Status = 0 where AssureMoneyId = 5", call => Answer.Affected(1));
-            Server.Procedure("ProcContract_Purchase_Project_PlanManage", "", call => Answer.Affected(1));
+                new Answer { Outputs = { ["@ChequeSerialNo"] = 31 } });
+            Server.Query("INSERT INTO ContractLog(ContractCode,Oper,Desp) VALUES(@ContractCode,@Oper,@Desp)", Answer.Affected(1));
+            Server.Procedure("ProcPrePay_DetailEdit", "", new Answer { Outputs = { ["@result"] = 0 } });
+            Server.Query("update [Contract] set ExecuteStatus=10 where ContractCode=@ContractCode and ExecuteStatus not in (10,-1,0)", Answer.Affected(1));
+            Server.Query("update PayInfo set IsPrint='1',Oper=@Oper,OperDate=getdate() where PayInfoSerialNo=@PayInfoSerialNo", Answer.Affected(1));
+            Server.Query("update AssureMoney_Detail set ApproveBy = @ApproveBy, ApproveTime = getdate(), Status = 1 where AssureMoneyId = 5", Answer.Affected(1));
+            Server.Query("update AssureMoney_Detail set ApproveBy = @ApproveBy, ApproveTime = getdate(), Status = 1 where AssureMoneyId = 6", Answer.Fail(547, "refused"));
+            Server.Query("update AssureMoney_Detail set PayType = @PayType, Status = 0 where AssureMoneyId = 5", Answer.Affected(1));
+            Server.Procedure("ProcContract_Purchase_Project_PlanManage", "", Answer.Affected(1));
 
             var dal = new Contract();
             var contract = new ContractInfo { Code = "C1", SupplierID = 7 };
@@ -387,11 +384,11 @@ namespace Selnotec.ERP.DAL.Tests.PO
         public void AssureMoneyIsRecordedInsideItsTransaction()
         {
             DeclareAssureMoney(call => Answer.Affected(3));
-            Server.Query("JOIN [Contract] c ON c.ContractCode = amd.ContractCode WHERE 1 = 1 and amd.Status <> -100 and amd.ContractCode='C1'", call => One("amd"));
+            Server.Query("JOIN [Contract] c ON c.ContractCode = amd.ContractCode WHERE 1 = 1 and amd.Status <> -100 and amd.ContractCode='C1'", One("amd"));
 
             var dal = new Contract();
             dal.AddAssureMoney(0, "7", "C1", -20m, Day, "z10", "z11", "0");
-            Assert.Equal("amd", dal.GetAssureMoneyDetail(" and amd.ContractCode='C1'").Tables[0].Rows[0][0]);
+            Assert.Equal("amd", dal.GetAssureMoneyDetail(" and amd.ContractCode='C1'").First());
 
             var insert = Server.Requests[0];
             Assert.Contains("DELETE FROM AssureMoney WHERE ContractCode = @ContractCode; INSERT INTO AssureMoney", insert.Text.Replace("\n", " "));
@@ -416,13 +413,13 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void SettlementStepsRunInTheCallersUnitOfWork()
         {
-            Server.Query("status=2,PayInfoSerialNo='9' WHERE PrepayDetailId in ('1','2') and status = 4", call => Answer.Affected(2));
-            Server.Query("status=2, PayInfoSerialNo='9' WHERE AssureMoneyId in ('3')", call => Answer.Affected(1));
-            Server.Query("UPDATE AssureMoney_Detail SET PayType=2 WHERE AssureMoneyId in ('3')", call => Answer.Affected(1));
-            Server.Query("status=3 WHERE PayInfoSerialNo = 9 and status = 2", call => Answer.Affected(2));
-            Server.Query("UPDATE AssureMoney_Detail SET status=1 WHERE PayInfoSerialNo = 9", call => Answer.Affected(1));
-            Server.Query("Status=4,PayInfoSerialNo= null WHERE PayInfoSerialNo = 9 and status = 2", call => Answer.Affected(2));
-            Server.Query("Status=0,PayInfoSerialNo= 0 WHERE PayInfoSerialNo = 9", call => Answer.Affected(1));
+            Server.Query("status=2,PayInfoSerialNo='9' WHERE PrepayDetailId in ('1','2') and status = 4", Answer.Affected(2));
+            Server.Query("status=2, PayInfoSerialNo='9' WHERE AssureMoneyId in ('3')", Answer.Affected(1));
+            Server.Query("UPDATE AssureMoney_Detail SET PayType=2 WHERE AssureMoneyId in ('3')", Answer.Affected(1));
+            Server.Query("status=3 WHERE PayInfoSerialNo = 9 and status = 2", Answer.Affected(2));
+            Server.Query("UPDATE AssureMoney_Detail SET status=1 WHERE PayInfoSerialNo = 9", Answer.Affected(1));
+            Server.Query("Status=4,PayInfoSerialNo= null WHERE PayInfoSerialNo = 9 and status = 2", Answer.Affected(2));
+            Server.Query("Status=0,PayInfoSerialNo= 0 WHERE PayInfoSerialNo = 9", Answer.Affected(1));
 
             using (IUnitOfWork uow = UnitOfWork())
             {
@@ -449,7 +446,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
         {
             Server.Query("select count(*) from Purchase where hetong=@ContractCode and status>=0 and status<2", call => Answer.Scalar((string)call["@ContractCode"] == "C0" ? 1 : 0));
             Server.Query("update Contract set IsPurchaseFinished=1,ExecuteStatus=2", call => Answer.Affected((string)call["@ContractCode"] == "C9" ? 0 : 1));
-            Server.Procedure("ProcContractFinish", "", call => Answer.Affected(1));
+            Server.Procedure("ProcContractFinish", "", Answer.Affected(1));
 
             var dal = new Contract();
             Assert.False(dal.Finish("C0", true));
@@ -465,10 +462,10 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void UpdatePlanDeletesUpdatesAndInsertsLinesInOneTransaction()
         {
-            Server.Query("DELETE FROM Contract_Purchase_Project_Plan WHERE AutoId = 1", call => Answer.Affected(1));
-            Server.Query("UPDATE Contract_Purchase_Project_Plan SET Amount =", call => Answer.Affected(1));
-            Server.Procedure("ProcContract_Purchase_Project_PlanInsert", "", call => Answer.Affected(1));
-            Server.Procedure("ProcContract_Purchase_Project_PlanManage", "", call => Answer.Affected(1));
+            Server.Query("DELETE FROM Contract_Purchase_Project_Plan WHERE AutoId = 1", Answer.Affected(1));
+            Server.Query("UPDATE Contract_Purchase_Project_Plan SET Amount =", Answer.Affected(1));
+            Server.Procedure("ProcContract_Purchase_Project_PlanInsert", "", Answer.Affected(1));
+            Server.Procedure("ProcContract_Purchase_Project_PlanManage", "", Answer.Affected(1));
 
             var contract = new ContractInfo
             {
@@ -503,10 +500,10 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void PlanSearchBuildsItsConditionFromCriteria()
         {
-            Server.Procedure("ProcContract_Purchase_Project_PlanSelect", "@Where nvarchar(2000), @IsGroupBySupplier bit, @IsGroupByTime bit, @IsGroupByClothes bit", call => One("plan"));
+            Server.Procedure("ProcContract_Purchase_Project_PlanSelect", "@Where nvarchar(2000), @IsGroupBySupplier bit, @IsGroupByTime bit, @IsGroupByClothes bit", One("plan"));
 
             var dal = new Contract();
-            Assert.Equal("plan", dal.SelectPurchaseProjectPlan(Day, Day, 7, 12, "P'1", true, false, true).Rows[0][0]);
+            Assert.Equal("plan", dal.SelectPurchaseProjectPlan(Day, Day, 7, 12, "P'1", true, false, true).First());
             dal.SelectPurchaseProjectPlan(Day, Day, 7, 0, "S1", false, true, false);
             dal.SelectPurchaseProjectPlan(Day, Day, 0, 0, null, true, false, false);
 
@@ -522,38 +519,38 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void ReadsPrintDataPlansAndProducts()
         {
-            Server.Procedure("ProcSupplierFinanceStatEx_new2", "", call => One("all"));
-            Server.Procedure("ProcSupplierFinanceStatEx2_new2", "@EmployeeNo varchar(20)", call => One("mine"));
+            Server.Procedure("ProcSupplierFinanceStatEx_new2", "", One("all"));
+            Server.Procedure("ProcSupplierFinanceStatEx2_new2", "@EmployeeNo varchar(20)", One("mine"));
             Server.Procedure("ProcContractGetPrintingInfo", "@PayInfoSerialNo int, @InvoiceBalance decimal(18,2) output, @BackSum decimal(18,2) output, @DeductSum decimal(18,2) output, @PayPlan nvarchar(200) output",
-                call => new Answer { Outputs = { ["@InvoiceBalance"] = 1.5m, ["@BackSum"] = 2m, ["@DeductSum"] = 3m, ["@PayPlan"] = "z12" }, Tables = { Data.Table("V", Data.Row("print")) } });
-            Server.Procedure("ProcContractPayInfoPrint", "@PayInfoSerialNo int", call => One("pay"));
-            Server.Procedure("ProcContractPrePayPrint", "@PrePayDetailId int", call => One("prepay"));
-            Server.Procedure("ProcGetPayInfo5", "@PayInfoSerialNo varchar(20)", call => One("info5"));
-            Server.Query("select isnull(IsPrint,0) as IsPrint from PayInfo", call => Answer.Rows(Data.Table("IsPrint", Data.Row(true))));
-            Server.Query("select isnull(Oper,'') as Oper", call => One("z2"));
-            Server.Procedure("ProcPurchasePlanIdCheck", "@PlanId varchar(20), @Result int output", call => new Answer { Outputs = { ["@Result"] = 2 } });
-            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", "@PlanId varchar(20)", call => One("detail"));
-            Server.Procedure("ProcPurchasePlanDetailsSelectForContractModify", "@PlanId varchar(20), @ContractCode varchar(20)", call => One("modify"));
-            Server.Procedure("ProcPurchasePlanClothesCodeExistsCheck", "@ClothesCode varchar(20), @PlanId varchar(20), @Exists bit output", call => new Answer { Outputs = { ["@Exists"] = true } });
-            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", call => One("P1"));
-            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", call => One(10m));
+                new Answer { Outputs = { ["@InvoiceBalance"] = 1.5m, ["@BackSum"] = 2m, ["@DeductSum"] = 3m, ["@PayPlan"] = "z12" }, Tables = { Data.Table("V", Data.Row("print")) } });
+            Server.Procedure("ProcContractPayInfoPrint", "@PayInfoSerialNo int", One("pay"));
+            Server.Procedure("ProcContractPrePayPrint", "@PrePayDetailId int", One("prepay"));
+            Server.Procedure("ProcGetPayInfo5", "@PayInfoSerialNo varchar(20)", One("info5"));
+            Server.Query("select isnull(IsPrint,0) as IsPrint from PayInfo", Rows("IsPrint", Data.Row(true)));
+            Server.Query("select isnull(Oper,'') as Oper", One("z2"));
+            Server.Procedure("ProcPurchasePlanIdCheck", "@PlanId varchar(20), @Result int output", new Answer { Outputs = { ["@Result"] = 2 } });
+            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", "@PlanId varchar(20)", One("detail"));
+            Server.Procedure("ProcPurchasePlanDetailsSelectForContractModify", "@PlanId varchar(20), @ContractCode varchar(20)", One("modify"));
+            Server.Procedure("ProcPurchasePlanClothesCodeExistsCheck", "@ClothesCode varchar(20), @PlanId varchar(20), @Exists bit output", new Answer { Outputs = { ["@Exists"] = true } });
+            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", One("P1"));
+            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", One(10m));
 
             var dal = new Contract();
-            Assert.Equal("all", dal.StatCurrentUncompletedPaymentBySupplier("").Rows[0][0]);
-            Assert.Equal("mine", dal.StatCurrentUncompletedPaymentBySupplier("E1").Rows[0][0]);
-            Assert.Equal("print", dal.GetPayNoticePrintData(9, out decimal invoiceBalance, out decimal backSum, out decimal deductSum, out string payPlan).Tables[0].Rows[0][0]);
+            Assert.Equal("all", dal.StatCurrentUncompletedPaymentBySupplier("").First());
+            Assert.Equal("mine", dal.StatCurrentUncompletedPaymentBySupplier("E1").First());
+            Assert.Equal("print", dal.GetPayNoticePrintData(9, out decimal invoiceBalance, out decimal backSum, out decimal deductSum, out string payPlan).First());
             Assert.Equal(new object[] { 1.5m, 2m, 3m, "z12" }, new object[] { invoiceBalance, backSum, deductSum, payPlan });
-            Assert.Equal("pay", dal.GetPayNoticePrintData(9).Tables[0].Rows[0][0]);
-            Assert.Equal("prepay", dal.PrintPrePay(21).Tables[0].Rows[0][0]);
-            Assert.Equal("info5", dal.GetNonExamineAndApprovePrintInfo("9").Tables[0].Rows[0][0]);
+            Assert.Equal("pay", dal.GetPayNoticePrintData(9).First());
+            Assert.Equal("prepay", dal.PrintPrePay(21).First());
+            Assert.Equal("info5", dal.GetNonExamineAndApprovePrintInfo("9").First());
             Assert.True(dal.PayInfoIsPrint("9"));
-            Assert.Equal("z2", dal.GetPayInfoPrint("9").Tables[0].Rows[0][0]);
+            Assert.Equal("z2", dal.GetPayInfoPrint("9").First());
             Assert.Equal(2, dal.CheckPurchasePlanId("PP1"));
-            Assert.Equal("detail", dal.GetPurchasePlanDetailsForContract("PP1").Tables[0].Rows[0][0]);
-            Assert.Equal("modify", dal.GetPurchasePlanDetailsForContractModify("PP1", "C1").Tables[0].Rows[0][0]);
+            Assert.Equal("detail", dal.GetPurchasePlanDetailsForContract("PP1").First());
+            Assert.Equal("modify", dal.GetPurchasePlanDetailsForContractModify("PP1", "C1").First());
             Assert.True(dal.CheckClothesCodeInPurchasePlan("P1", "PP1"));
-            Assert.Equal("P1", dal.GetProductCodeByContractCode("C1").Tables[0].Rows[0][0]);
-            Assert.Equal(10m, dal.GetUnitPriceByContractCodeClothesCode("C1", "P1").Tables[0].Rows[0][0]);
+            Assert.Equal("P1", dal.GetProductCodeByContractCode("C1").First());
+            Assert.Equal(10m, dal.GetUnitPriceByContractCodeClothesCode("C1", "P1").First());
 
             var r = Server.Requests;
             Assert.Equal("E1", r.Single(q => q.Text == "ProcSupplierFinanceStatEx2_new2")["@EmployeeNo"]);
@@ -572,8 +569,8 @@ namespace Selnotec.ERP.DAL.Tests.PO
                 Data.Row("C1", 7, "甲", 1000m, 80m, 20m, "z15", 30, 100m, 45, 6m, 7m, 8m),
                 Data.Row("C1", 7, "甲", 1000m, 10m, 0m, "z15", 30, 100m, 45, 6m, 7m, 8m),
                 Data.Row("C2", 7, "甲", 500m, 40m, null, "z14", 60, 50m, 15, 0m, 0m, 0m));
-            Server.Procedure("ProcContractFinanceStatEx_new2", "", call => Answer.Rows(rows, Data.Table("ContractCode,Money", Data.Row("C1", 5m)), Data.Table("SupplierId,Price", Data.Row(7, 12m))));
-            Server.Procedure("ProcContractFinanceStatEx2_new2", "@EmployeeNo varchar(20)", call => Answer.Rows(rows, Data.Table("ContractCode,Money"), Data.Table("SupplierId,Price")));
+            Server.Procedure("ProcContractFinanceStatEx_new2", "", Answer.Rows(rows, Data.Table("ContractCode,Money", Data.Row("C1", 5m)), Data.Table("SupplierId,Price", Data.Row(7, 12m))));
+            Server.Procedure("ProcContractFinanceStatEx2_new2", "@EmployeeNo varchar(20)", Answer.Rows(rows, Data.Table("ContractCode,Money"), Data.Table("SupplierId,Price")));
 
             var dal = new Contract();
             DataTable all = dal.StatCurrentUncompletedPayment("");

@@ -5,6 +5,7 @@ using SqlServerStandIn;
 using Selnotec.ERP.DAL.PO;
 using Selnotec.ERP.Model.PO;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PO
 {
@@ -14,10 +15,10 @@ namespace Selnotec.ERP.DAL.Tests.PO
 
         private void DeclareInsert(int noticesUpdated)
         {
-            Server.Procedure("get_cur_seq", "", call => Answer.Scalar(88));
+            Server.Procedure("get_cur_seq", "", Answer.Scalar(88));
             Server.Procedure("ProcInvoiceInsert", "@InvoiceSerialNo int, @InvoiceSubNo int, @InvoiceNo varchar(20), @InvoiceDate datetime, @SupplierID int, @ShouldMoney decimal(18,2), @RealMoney decimal(18,2), @ShouldTax decimal(18,2), @RealTax decimal(18,2), @InTaxRate decimal(18,4), @Recorder nvarchar(20), @UseMoney decimal(18,2)",
-                call => Answer.Affected(1));
-            Server.Query("update PayInfo set flag=3,InvoiceSerialNo=88, InvoiceConfirmBy = @Oper", call => Answer.Affected(noticesUpdated));
+                Answer.Affected(1));
+            Server.Query("update PayInfo set flag=3,InvoiceSerialNo=88, InvoiceConfirmBy = @Oper", Answer.Affected(noticesUpdated));
         }
 
         private static InvoiceInfo NewInvoice()
@@ -37,18 +38,18 @@ namespace Selnotec.ERP.DAL.Tests.PO
         public void RecordsInvoicesAgainstNoticesAndReadsThem()
         {
             DeclareInsert(2);
-            Server.Query("FROM Invoice where SupplierId=7 and Flag=1", call => Answer.Rows(Data.Table("InvoiceNo", Data.Row("N1"))));
-            Server.Query("where p.ContractCode=@ContractCode and v.Flag=1", call => Answer.Rows(Data.Table("InvoiceNo", Data.Row("N2"))));
-            Server.Query("where p.PayInfoSerialNo=5 and v.Flag=1", call => Answer.Rows(Data.Table("InvoiceNo,Amount", Data.Row("N3", 4))));
-            Server.Query("where v.SupplierId=7 and v.Flag=1", call => Answer.Rows(Data.Table("SerialNo,diff", Data.Row(11, 5m))));
-            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=88 and Flag=2;", call => Answer.Affected(3));
+            Server.Query("FROM Invoice where SupplierId=7 and Flag=1", Rows("InvoiceNo", Data.Row("N1")));
+            Server.Query("where p.ContractCode=@ContractCode and v.Flag=1", Rows("InvoiceNo", Data.Row("N2")));
+            Server.Query("where p.PayInfoSerialNo=5 and v.Flag=1", Rows("InvoiceNo,Amount", Data.Row("N3", 4)));
+            Server.Query("where v.SupplierId=7 and v.Flag=1", Rows("SerialNo,diff", Data.Row(11, 5m)));
+            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=88 and Flag=2;", Answer.Affected(3));
 
             var dal = new Invoice();
             var invoice = NewInvoice();
             Assert.True(dal.Insert(invoice, new List<string> { "5", "6" }, "z1"));
             Assert.Equal(88, invoice.SerialNo);
-            Assert.Equal("N1", dal.GetUnpaid(7).Rows[0][0]);
-            Assert.Equal("N2", dal.GetUnpaid("C1").Rows[0][0]);
+            Assert.Equal("N1", dal.GetUnpaid(7).First());
+            Assert.Equal("N2", dal.GetUnpaid("C1").First());
             Assert.Equal(4, dal.GetInvoiceByPayInfoId(5).Rows[0]["Amount"]);
             Assert.Equal(5m, dal.GetDeductionTerms(7).Rows[0]["diff"]);
             dal.Cancel(new[] { 88 });
@@ -84,8 +85,8 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void CancelRunsOneBatchForAllInvoicesAndRollsBackOnFailure()
         {
-            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=1 and Flag=2;", call => Answer.Affected(2));
-            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=3 and Flag=2;", call => Answer.Fail(547, "conflict"));
+            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=1 and Flag=2;", Answer.Affected(2));
+            Server.Query("UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo=3 and Flag=2;", Answer.Fail(547, "conflict"));
 
             var dal = new Invoice();
             dal.Cancel(new[] { 1, 2 });

@@ -2,23 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SqlServerStandIn;
-using Selnotec.Common;
 using Selnotec.Domain.Repository;
 using Selnotec.ERP.DAL.PO;
 using Selnotec.ERP.Model.PO;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PO
 {
     public class PayNoticeTests : StandInTest
     {
         public PayNoticeTests(StandInFixture fixture) : base(fixture) { }
-
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
 
         private const string NoticeColumns = "PayInfoSerialNo,InTaxRate,TotalUnitPrice,AssureMoneySum,Tax,TermMoneyWithTax,TermMoneyWithoutTax,PrintFirstTime,PrintLastTime,PrintCount,Printer,Comments,ConfirmBy,ConfirmTime,InvoiceConfirmBy,InvoiceConfirmTime,PrePaySum,supplierId,SupplierName,StatusName";
 
@@ -34,9 +28,9 @@ namespace Selnotec.ERP.DAL.Tests.PO
         private void DeclareAdd()
         {
             Server.Procedure("ProcPayInfoInsert", "",
-                call => new Answer { Outputs = { ["@id"] = 55 } });
-            Server.Query("update Contract_Purchase set Flag=3,PayInfoSerialNo=55 where PurchaseCode in (@PurchaseCode0,@PurchaseCode1);", call => Answer.Affected(4));
-            Server.Query("UPDATE Contract_TermDetail SET GatheringFlag=2,IsMinus=1, PayInfoSerialNo=55 WHERE SerialNo in (@Term0,@Term1)", call => Answer.Affected(2));
+                new Answer { Outputs = { ["@id"] = 55 } });
+            Server.Query("update Contract_Purchase set Flag=3,PayInfoSerialNo=55 where PurchaseCode in (@PurchaseCode0,@PurchaseCode1);", Answer.Affected(4));
+            Server.Query("UPDATE Contract_TermDetail SET GatheringFlag=2,IsMinus=1, PayInfoSerialNo=55 WHERE SerialNo in (@Term0,@Term1)", Answer.Affected(2));
         }
 
         private static void Add(bool complete)
@@ -102,17 +96,17 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void ReadsAndSettlesNotices()
         {
-            Server.Query("where p.Flag=1 and p.SupplierID=7", call => Notices());
-            Server.Query("where p.Flag=1 and ContractCode =@ContractCode", call => Notices());
-            Server.Query("where Flag=3 and p.SupplierID=7", call => Notices());
-            Server.Query("where Flag =0 and p.SupplierID=7", call => Notices());
-            Server.Query("update payinfo set PrintCount=PrintCount+1,PrintLastTime=getdate() where PayInfoSerialNo in (@Id0,@Id1)", call => Answer.Affected(2));
-            Server.Query("Contract_Purchase where PayInfoSerialNo=5 order by StoreTime", call => Answer.Rows(Data.Table("PurchaseCode,Amount", Data.Row("J1", 3))));
-            Server.Query("update Contract_Purchase set Flag=2 where flag = 3 AND PayInfoSerialNo = 5;", call => Answer.Affected(3));
-            Server.Query("update Contract_Purchase set Flag=1,PayInfoSerialNo = NULL where flag = 3 AND PayInfoSerialNo = 5;", call => Answer.Affected(3));
-            Server.Query("update PayInfo set flag=2, InvoiceApproveBy = @Oper,InvoiceApproveTime = getdate() where flag = 3 and PayInfoSerialNo = 5", call => Answer.Affected(1));
-            Server.Query("SET sb.balance = sb.balance + v.RealMoney", call => Answer.Affected(0));
-            Server.Procedure("ProcContractFinishByPayInfo", "", call => Answer.Affected(1));
+            Server.Query("where p.Flag=1 and p.SupplierID=7", Notices());
+            Server.Query("where p.Flag=1 and ContractCode =@ContractCode", Notices());
+            Server.Query("where Flag=3 and p.SupplierID=7", Notices());
+            Server.Query("where Flag =0 and p.SupplierID=7", Notices());
+            Server.Query("update payinfo set PrintCount=PrintCount+1,PrintLastTime=getdate() where PayInfoSerialNo in (@Id0,@Id1)", Answer.Affected(2));
+            Server.Query("Contract_Purchase where PayInfoSerialNo=5 order by StoreTime", Rows("PurchaseCode,Amount", Data.Row("J1", 3)));
+            Server.Query("update Contract_Purchase set Flag=2 where flag = 3 AND PayInfoSerialNo = 5;", Answer.Affected(3));
+            Server.Query("update Contract_Purchase set Flag=1,PayInfoSerialNo = NULL where flag = 3 AND PayInfoSerialNo = 5;", Answer.Affected(3));
+            Server.Query("update PayInfo set flag=2, InvoiceApproveBy = @Oper,InvoiceApproveTime = getdate() where flag = 3 and PayInfoSerialNo = 5", Answer.Affected(1));
+            Server.Query("SET sb.balance = sb.balance + v.RealMoney", Answer.Affected(0));
+            Server.Procedure("ProcContractFinishByPayInfo", "", Answer.Affected(1));
 
             var dal = new PayNotice();
             var notices = dal.GetApprovedPayInfoBySupplier(7);
@@ -157,8 +151,8 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void InvoiceNoticesFilterBySupplierAndStatusWhenGiven()
         {
-            Server.Query("sci.CodeDesc StatusName,p.SupplierId,p.payVerifyTime,p.payVerifyBy", call => Answer.Rows(Data.Table(NoticeColumns + ",payVerifyTime,payVerifyBy",
-                Data.Row(5, 0.17m, 100m, 3m, 14.53m, 50m, 42.74m, Printed, Printed, 2, "z5", "c", "z2", null, null, null, 8m, 7, "z3", "z4", Printed.AddDays(9), "核"))));
+            Server.Query("sci.CodeDesc StatusName,p.SupplierId,p.payVerifyTime,p.payVerifyBy", Rows(NoticeColumns + ",payVerifyTime,payVerifyBy",
+                Data.Row(5, 0.17m, 100m, 3m, 14.53m, 50m, 42.74m, Printed, Printed, 2, "z5", "c", "z2", null, null, null, 8m, 7, "z3", "z4", Printed.AddDays(9), "核")));
 
             var dal = new PayNotice();
             var notice = dal.GetInvoicePayInfoBySupplierAndStatus(0, null).Single();

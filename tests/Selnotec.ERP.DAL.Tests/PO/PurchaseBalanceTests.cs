@@ -5,6 +5,7 @@ using SqlServerStandIn;
 using Selnotec.ERP.DAL.PO;
 using Selnotec.ERP.Model.PO;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PO
 {
@@ -26,13 +27,13 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void RecordsAndListsBalanceLines()
         {
-            Server.Query("INSERT INTO Contract_Purchase(ContractCode,SupplierID,PurchaseCode,", call => Answer.Affected(1));
+            Server.Query("INSERT INTO Contract_Purchase(ContractCode,SupplierID,PurchaseCode,", Answer.Affected(1));
             Server.Query("from Contract_Purchase where Contractcode=@ContractCode and Flag=1 group by PurchaseCode",
-                call => Answer.Rows(Data.Table("PurchaseCode,TotalSum,StoreTime,Tax", Data.Row("J1", 117m, Stored, 17m))));
-            Server.Query("where cp.SupplierID='7' and Flag=1 AND p.[Status] IN (2)", call => Answer.Rows(Data.Table("PurchaseCode,TotalSum,StoreTime,Tax,Contractcode,OriginalPurchaseCode,ShouldPayTime",
-                Data.Row("J1", 117m, Stored, 17m, "C1", "J0", Stored.AddDays(30)), Data.Row("B1", -10m, Stored, -1.453m, "C1", null, null))));
-            Server.Query("where _pi.PayInfoSerialNo = 5", call => Answer.Rows(Data.Table("PurchaseCode,TotalSum,StoreTime,Tax,Contractcode,OriginalPurchaseCode",
-                Data.Row("J1", 117m, Stored, 17m, "C1", "J0"))));
+                Rows("PurchaseCode,TotalSum,StoreTime,Tax", Data.Row("J1", 117m, Stored, 17m)));
+            Server.Query("where cp.SupplierID='7' and Flag=1 AND p.[Status] IN (2)", Rows("PurchaseCode,TotalSum,StoreTime,Tax,Contractcode,OriginalPurchaseCode,ShouldPayTime",
+                Data.Row("J1", 117m, Stored, 17m, "C1", "J0", Stored.AddDays(30)), Data.Row("B1", -10m, Stored, -1.453m, "C1", null, null)));
+            Server.Query("where _pi.PayInfoSerialNo = 5", Rows("PurchaseCode,TotalSum,StoreTime,Tax,Contractcode,OriginalPurchaseCode",
+                Data.Row("J1", 117m, Stored, 17m, "C1", "J0")));
 
             var dal = new PurchaseBalance();
             dal.Create(Details());

@@ -2,6 +2,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.PurchaseOrder;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 {
@@ -12,20 +13,20 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void ManagesProblemTypesAndProblems()
         {
-            Server.Procedure("ProcQualityProblemSelect", "", call => Answer.Rows(Data.Table("CodeNo,CodeDesc", Data.Row("3", "z3"))));
+            Server.Procedure("ProcQualityProblemSelect", "", Rows("CodeNo,CodeDesc", Data.Row("3", "z3")));
             Server.Procedure("ProcProductProblemTypeInsert", "@CodeNo nvarchar(10), @CodeDesc nvarchar(50), @CodeValue int, @CreateBy nvarchar(20), @Result bit output",
-                call => new Answer { Outputs = { ["@Result"] = true } });
-            Server.Procedure("ProcQualityProblemSelectByProblemType", "@ProblemType nvarchar(10)", call => Answer.Rows(Data.Table("ProblemName", Data.Row("z6"))));
-            Server.Procedure("ProcProductProblemTypeUpdate", "@CodeNo nvarchar(10), @CodeDesc nvarchar(50), @UpdateBy nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcQualityProductProblemTypeUpdate", "@ProblemName nvarchar(50), @ProblemTypeId int", call => Answer.Affected(1));
-            Server.Procedure("ProcQualityProductProblemTypeInsert", "@ProblemName nvarchar(50), @CategoryId nvarchar(10)", call => Answer.Affected(1));
+                new Answer { Outputs = { ["@Result"] = true } });
+            Server.Procedure("ProcQualityProblemSelectByProblemType", "@ProblemType nvarchar(10)", Rows("ProblemName", Data.Row("z6")));
+            Server.Procedure("ProcProductProblemTypeUpdate", "@CodeNo nvarchar(10), @CodeDesc nvarchar(50), @UpdateBy nvarchar(20)", Answer.Affected(1));
+            Server.Procedure("ProcQualityProductProblemTypeUpdate", "@ProblemName nvarchar(50), @ProblemTypeId int", Answer.Affected(1));
+            Server.Procedure("ProcQualityProductProblemTypeInsert", "@ProblemName nvarchar(50), @CategoryId nvarchar(10)", Answer.Affected(1));
             Server.Procedure("ProcQualityProblemDistinctCheck", "@ProblemName nvarchar(50), @CategoryId nvarchar(10), @Exists bit output",
-                call => new Answer { Outputs = { ["@Exists"] = false } });
+                new Answer { Outputs = { ["@Exists"] = false } });
 
             var dal = new ProductProblemType();
             Assert.Equal("z3", dal.GetProductProblem().Tables[0].Rows[0]["CodeDesc"]);
             Assert.True(dal.AddProductProblemType("3", "z3", "z1"));
-            Assert.Equal("z6", dal.GetQualityProblemByProblemType("3").Tables[0].Rows[0][0]);
+            Assert.Equal("z6", dal.GetQualityProblemByProblemType("3").First());
             dal.UpdateProductProblemType("3", "z4", "z2");
             dal.UpdateProductProblem("z6", 3);
             dal.AddProductProblem("z5", "12");

@@ -4,10 +4,8 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.PurchaseOrder;
 using Selnotec.Services.Manufacture.Purchase.DTO;
-using Selnotec.Common;
-using Selnotec.Domain.Repository;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 {
@@ -15,17 +13,12 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
     {
         public PurchaseStockTransferTests(StandInFixture fixture) : base(fixture) { }
 
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
-
         private void DeclareBatchWrites(Func<Call, Answer> update)
         {
-            Server.Procedure("ProcPurchaseBatchProcessInsert", "@BatchCode varchar(30), @PurchaseCode varchar(20), @Boxs int, @StatusId int, @BatchProductType int, @CreateBy nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchaseBatchProcessLogInsert", "@BatchCode varchar(30), @ProcessType int, @ProcessOperator nvarchar(20)", call => Answer.Affected(1));
+            Server.Procedure("ProcPurchaseBatchProcessInsert", "@BatchCode varchar(30), @PurchaseCode varchar(20), @Boxs int, @StatusId int, @BatchProductType int, @CreateBy nvarchar(20)", Answer.Affected(1));
+            Server.Procedure("ProcPurchaseBatchProcessLogInsert", "@BatchCode varchar(30), @ProcessType int, @ProcessOperator nvarchar(20)", Answer.Affected(1));
             Server.Procedure("ProcPurchaseBatchProcessUpdate", "@BatchCode varchar(30), @StatusId int, @Boxs int", update);
-            Server.Procedure("ProcPurchaseUpdateStatus", "@PurchaseCode varchar(20)", call => Answer.Affected(1));
+            Server.Procedure("ProcPurchaseUpdateStatus", "@PurchaseCode varchar(20)", Answer.Affected(1));
         }
 
         private static List<PurchaseBatchDTO> Batches()
@@ -41,21 +34,21 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         public void StartsConfirmsAndReadsBatches()
         {
             Server.Procedure("ProcPurchaseSelectByBatchStatus", "",
-                call => Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1"))));
-            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
-            Server.Procedure("ProcPurchaseBatchProcessSelectByPurchaseCode", "@PurchaseCode varchar(20), @StatusId int", call => Answer.Rows(Data.Table("BatchCode", Data.Row("J1_1"))));
+                Rows("PurchaseCode", Data.Row("J1")));
+            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", Rows("ProductCode", Data.Row("P1")));
+            Server.Procedure("ProcPurchaseBatchProcessSelectByPurchaseCode", "@PurchaseCode varchar(20), @StatusId int", Rows("BatchCode", Data.Row("J1_1")));
             DeclareBatchWrites(call => Answer.Affected(1));
-            Server.Query("SELECT MAX(CAST((SUBSTRING(BatchCode", call => Answer.Scalar(12));
+            Server.Query("SELECT MAX(CAST((SUBSTRING(BatchCode", Answer.Scalar(12));
             Server.Query("SELECT pbpl.* FROM PurchaseBatchProcessLog pbpl WHERE pbpl.BatchCode=@BatchId",
-                call => Answer.Rows(Data.Table("ProcessId,BatchCode,ProcessType,ProcessTime,ProcessOperator", Data.Row(9, "J1_1", 3, new DateTime(2012, 5, 1), "z4"), Data.Row(10, "J1_1", 4, null, "z2"))));
+                Rows("ProcessId,BatchCode,ProcessType,ProcessTime,ProcessOperator", Data.Row(9, "J1_1", 3, new DateTime(2012, 5, 1), "z4"), Data.Row(10, "J1_1", 4, null, "z2")));
             Server.Query("SELECT pbp.BatchCode, pbp.Status FROM PurchaseBatchProcess pbp WHERE pbp.PurchaseCode IN (@PurchaseCode0,@PurchaseCode1)",
-                call => Answer.Rows(Data.Table("BatchCode,Status", Data.Row("J1_1", 3))));
-            Server.Query("UPDATE PurchaseBatchProcess SET Boxs =@Boxs,Status = @Status WHERE BatchCode=@BatchCode INSERT INTO PurchaseBatchProcessLog", call => Answer.Affected(1));
+                Rows("BatchCode,Status", Data.Row("J1_1", 3)));
+            Server.Query("UPDATE PurchaseBatchProcess SET Boxs =@Boxs,Status = @Status WHERE BatchCode=@BatchCode INSERT INTO PurchaseBatchProcessLog", Answer.Affected(1));
 
             var dal = new PurchaseStockTransfer();
-            Assert.Equal("J1", dal.GetQcConfirmStartInfo(3, 12, "H1", "J1").Tables[0].Rows[0][0]);
-            Assert.Equal("P1", dal.GetDetailsByPurchaseCode("J1").Tables[0].Rows[0][0]);
-            Assert.Equal("J1_1", dal.GetBatchProcessByPurchaseCode("J1", 3).Tables[0].Rows[0][0]);
+            Assert.Equal("J1", dal.GetQcConfirmStartInfo(3, 12, "H1", "J1").First());
+            Assert.Equal("P1", dal.GetDetailsByPurchaseCode("J1").First());
+            Assert.Equal("J1_1", dal.GetBatchProcessByPurchaseCode("J1", 3).First());
             dal.InsertPurchaseBatch(Batches());
             Assert.True(dal.ConfirmPurchaseBatch(Batches()));
             Assert.Equal(12, dal.GetMaxBatchCodeByPurchaseCode("J1"));
@@ -68,7 +61,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
             Assert.Equal(new[] { "9", "10" }, logs.Select(l => l.ProcessId));
             Assert.Equal(new DateTime(2012, 5, 1), logs[0].ProcessTime);
             Assert.Equal(default(DateTime), logs[1].ProcessTime);
-            Assert.Equal("J1_1", dal.GetStatusByPurchaseIds(new List<string> { "J1", "J2" }).Tables[0].Rows[0][0]);
+            Assert.Equal("J1_1", dal.GetStatusByPurchaseIds(new List<string> { "J1", "J2" }).First());
             Assert.True(dal.UpdatePurchaseBatch(new PurchaseBatchDTO { PurchaseBatchId = "J1_1", Boxs = 5, Status = "4", StaffName = "z2" }));
 
             var r = Server.Requests;
@@ -95,7 +88,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         public void AFailedConfirmationRollsBackAndReportsFalse()
         {
             DeclareBatchWrites(call => Answer.Fail(547, "conflict"));
-            Server.Query("UPDATE PurchaseBatchProcess SET Boxs", call => Answer.Fail(547, "conflict"));
+            Server.Query("UPDATE PurchaseBatchProcess SET Boxs", Answer.Fail(547, "conflict"));
 
             var dal = new PurchaseStockTransfer();
             Assert.False(dal.ConfirmPurchaseBatch(Batches()));
@@ -122,7 +115,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void MaxBatchCodeIsZeroWithoutBatches()
         {
-            Server.Query("SELECT MAX(CAST((SUBSTRING(BatchCode", call => Answer.Scalar(DBNull.Value));
+            Server.Query("SELECT MAX(CAST((SUBSTRING(BatchCode", Answer.Scalar(DBNull.Value));
 
             Assert.Equal(0, new PurchaseStockTransfer().GetMaxBatchCodeByPurchaseCode("J9"));
         }
@@ -130,10 +123,10 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void QueryPurchaseBuildsConditionsFromCriteria()
         {
-            Server.Query("max(f.FactoryName)FactoryName", call => Answer.Rows(Data.Table(
+            Server.Query("max(f.FactoryName)FactoryName", Rows(
                 "PurchaseCode,SupplierName,Boxs,PurchaseStatus,TotalQuantity,HouseInCode,ContractCode,CreateBy,CreateTime,Remark,ArriveConfirmRecoder,ArriveConfirmTime,ArriveConfirmComment,FactoryName",
                 Data.Row("J1", "z4", 3, 2, 40, "H1", "C1", "z2", new DateTime(2012, 1, 2), "r", "z1", new DateTime(2012, 1, 5), "ok", "z3"),
-                Data.Row("J2", "z4", null, 1, 10, "H2", "C1", "z2", new DateTime(2012, 1, 3), null, null, null, null, null))));
+                Data.Row("J2", "z4", null, 1, 10, "H2", "C1", "z2", new DateTime(2012, 1, 3), null, null, null, null, null)));
 
             var dal = new PurchaseStockTransfer();
             IList<PurchaseDTO> all;
@@ -168,8 +161,8 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void QueryBatchesAddsOptionalFilters()
         {
-            Server.Query("FROM PurchaseBatchProcess pbp JOIN Purchase p", call => Answer.Rows(Data.Table("BatchCode,PurchaseCode,Status,BatchProductType,Boxs,CreateBy,CreateTime",
-                Data.Row("J1_1", "J1", 3, 1, 2, "z4", new DateTime(2012, 3, 4)), Data.Row("J1_2", "J1", 3, 1, null, "z4", null))));
+            Server.Query("FROM PurchaseBatchProcess pbp JOIN Purchase p", Rows("BatchCode,PurchaseCode,Status,BatchProductType,Boxs,CreateBy,CreateTime",
+                Data.Row("J1_1", "J1", 3, 1, 2, "z4", new DateTime(2012, 3, 4)), Data.Row("J1_2", "J1", 3, 1, null, "z4", null)));
 
             var dal = new PurchaseStockTransfer();
             IList<PurchaseBatchDTO> batches;

@@ -2,6 +2,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.PurchaseOrder;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 {
@@ -14,15 +15,15 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void ListsAndApprovesInspections()
         {
-            Server.Procedure("ProcQualityInspectiontApproveSelect", "", call => Answer.Rows(Data.Table("InspectionId", Data.Row(5))));
-            Server.Procedure("ProcQualityInspectionDetailsApproveSelect", "@InspectionId int", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
-            Server.Procedure("ProcQualityInspectionProblemApproveSelect", "@InspectionId int", call => Answer.Rows(Data.Table("ProblemName", Data.Row("z2"))));
-            Server.Procedure("ProcQualityInspectionApprove", ApproveParameters, call => Answer.Affected(1));
+            Server.Procedure("ProcQualityInspectiontApproveSelect", "", Rows("InspectionId", Data.Row(5)));
+            Server.Procedure("ProcQualityInspectionDetailsApproveSelect", "@InspectionId int", Rows("ProductCode", Data.Row("P1")));
+            Server.Procedure("ProcQualityInspectionProblemApproveSelect", "@InspectionId int", Rows("ProblemName", Data.Row("z2")));
+            Server.Procedure("ProcQualityInspectionApprove", ApproveParameters, Answer.Affected(1));
 
             var dal = new QualityInspectionApprove();
-            Assert.Equal(5, dal.GetQualityInspection().Tables[0].Rows[0][0]);
-            Assert.Equal("P1", dal.GetQualityInspectionDetails(5).Tables[0].Rows[0][0]);
-            Assert.Equal("z2", dal.GetQualityInspectionProblems(5).Tables[0].Rows[0][0]);
+            Assert.Equal(5, dal.GetQualityInspection().First());
+            Assert.Equal("P1", dal.GetQualityInspectionDetails(5).First());
+            Assert.Equal("z2", dal.GetQualityInspectionProblems(5).First());
             dal.UpdateQualityCheckReport(5, 2, "z1");
 
             Assert.Equal(5, Server.Requests.Single(r => r.Text == "ProcQualityInspectionProblemApproveSelect")["@InspectionId"]);

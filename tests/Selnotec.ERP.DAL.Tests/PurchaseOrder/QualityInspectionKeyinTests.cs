@@ -5,6 +5,7 @@ using Selnotec.ERP.DAL.PurchaseOrder;
 using Selnotec.Services.Manufacture.Purchase.DTO;
 using Selnotec.Services.Products.DTO;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 {
@@ -16,15 +17,15 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         {
             Server.Procedure("ProcQualityReportInsert",
                 "@PurchaseCode nvarchar(50), @SerialId int, @Checker nvarchar(20), @ArriveNumber int, @CheckNumber int, @Quality int, @QualityRate decimal(18,4), @InspectionId int output, @Success bit output",
-                call => new Answer { Outputs = { ["@InspectionId"] = 41, ["@Success"] = true } });
+                new Answer { Outputs = { ["@InspectionId"] = 41, ["@Success"] = true } });
             Server.Procedure("ProcQualityReportDetailInsert", "@InspectionId int, @ProductCode nvarchar(20), @SpotCheckNumber int, @BrokenNumber int, @Success bit output",
-                call => new Answer { Outputs = { ["@Success"] = detailSucceeds } });
+                new Answer { Outputs = { ["@Success"] = detailSucceeds } });
             Server.Procedure("ProcQualityProblemInsert", "@InspectionId int, @ProblemTypeId int, @ProblemTypeNumber int, @Success bit output",
-                call => new Answer { Outputs = { ["@Success"] = true } });
-            Server.Procedure("ProcQualityInspectionApprove", QualityInspectionApproveTests.ApproveParameters, call => Answer.Affected(1));
-            Server.Procedure("ProcQualityInspectionUpdate", "@InspectionId int, @ArriveNumber int, @CheckNumber int, @Quality int, @QualityRate decimal(18,4)", call => Answer.Affected(1));
-            Server.Procedure("ProcQualityInspectionProblemDelete", "@InspectionId int", call => Answer.Affected(1));
-            Server.Procedure("ProcQualityInspectionDetailDelete", "@InspectionId int", call => Answer.Affected(1));
+                new Answer { Outputs = { ["@Success"] = true } });
+            Server.Procedure("ProcQualityInspectionApprove", QualityInspectionApproveTests.ApproveParameters, Answer.Affected(1));
+            Server.Procedure("ProcQualityInspectionUpdate", "@InspectionId int, @ArriveNumber int, @CheckNumber int, @Quality int, @QualityRate decimal(18,4)", Answer.Affected(1));
+            Server.Procedure("ProcQualityInspectionProblemDelete", "@InspectionId int", Answer.Affected(1));
+            Server.Procedure("ProcQualityInspectionDetailDelete", "@InspectionId int", Answer.Affected(1));
         }
 
         private static QualityInspectionDTO Report(decimal qualityRate)
@@ -47,19 +48,19 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void ReadsOrderAndKeysInAReportThatIsApprovedAutomatically()
         {
-            Server.Procedure("ProcQualityReportSelect", "", call => Answer.Rows(Data.Table("InspectionId", Data.Row(41))));
-            Server.Procedure("ProcQualityInspectionInputCheck", "@PurchaseCode nvarchar(50), @SerialId int, @Result int output", call => new Answer { Outputs = { ["@Result"] = 3 } });
-            Server.Procedure("ProcQualityInspectionPurchaseInfoSelect", "@PurchaseCode nvarchar(50)", call => Answer.Rows(Data.Table("SupplierName", Data.Row("z2"))));
-            Server.Procedure("ProcProductSerialNameSelect", "", call => Answer.Rows(Data.Table("SerialName", Data.Row("z1"))));
-            Server.Procedure("ProcQualityInspectionProductDetailSelect", "@PurchaseCode nvarchar(50), @SerialId int", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Procedure("ProcQualityReportSelect", "", Rows("InspectionId", Data.Row(41)));
+            Server.Procedure("ProcQualityInspectionInputCheck", "@PurchaseCode nvarchar(50), @SerialId int, @Result int output", new Answer { Outputs = { ["@Result"] = 3 } });
+            Server.Procedure("ProcQualityInspectionPurchaseInfoSelect", "@PurchaseCode nvarchar(50)", Rows("SupplierName", Data.Row("z2")));
+            Server.Procedure("ProcProductSerialNameSelect", "", Rows("SerialName", Data.Row("z1")));
+            Server.Procedure("ProcQualityInspectionProductDetailSelect", "@PurchaseCode nvarchar(50), @SerialId int", Rows("ProductCode", Data.Row("P1")));
             DeclareWrites(true);
 
             var dal = new QualityInspectionKeyin();
-            Assert.Equal(41, dal.GetQualityReportInfo("J100").Tables[0].Rows[0][0]);
+            Assert.Equal(41, dal.GetQualityReportInfo("J100").First());
             Assert.Equal(3, dal.QualityInspectionInputCheck("J100", 7));
-            Assert.Equal("z2", dal.GetOrderInfoById("J100").Tables[0].Rows[0][0]);
-            Assert.Equal("z1", dal.GetProductSerialName("J100").Tables[0].Rows[0][0]);
-            Assert.Equal("P1", dal.GetProductDetailByOrderIdSerialId("J100", 7).Tables[0].Rows[0][0]);
+            Assert.Equal("z2", dal.GetOrderInfoById("J100").First());
+            Assert.Equal("z1", dal.GetProductSerialName("J100").First());
+            Assert.Equal("P1", dal.GetProductDetailByOrderIdSerialId("J100", 7).First());
             var report = Report(0.96m);
             report.InspectionId = 0;
             dal.AddQualityInspection(report);
@@ -133,8 +134,8 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         public void UpdatesOrderRatesFromTheFirstRowRounded()
         {
             Server.Procedure("ProcQualityInspectionCheckRateQualityRateSelect", "@PurchaseCode nvarchar(50)",
-                call => Answer.Rows(Data.Table("CheckPercentage,QualificationRate", Data.Row(0.12345m, 0.98765m), Data.Row(1m, 1m))));
-            Server.Procedure("ProcQualityInspectionPurchaseUpdate", "@PurchaseCode nvarchar(50), @CheckPercentage decimal(18,3), @QualificationRate decimal(18,3)", call => Answer.Affected(1));
+                Rows("CheckPercentage,QualificationRate", Data.Row(0.12345m, 0.98765m), Data.Row(1m, 1m)));
+            Server.Procedure("ProcQualityInspectionPurchaseUpdate", "@PurchaseCode nvarchar(50), @CheckPercentage decimal(18,3), @QualificationRate decimal(18,3)", Answer.Affected(1));
 
             new QualityInspectionKeyin().UpdateCheckPercentageAndQualificationRate("J100");
 

@@ -3,6 +3,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.PurchaseOrder;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 {
@@ -15,16 +16,16 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void QueriesInspections()
         {
-            Server.Procedure("ProcQualityInspectionSelectByConditon", "@Condition nvarchar(1000)", call => Answer.Rows(Data.Table("InspectionId", Data.Row(5))));
-            Server.Procedure("ProcQualityInspectionSelectByInspectionId", "@InspectionId int", call => Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1"))));
+            Server.Procedure("ProcQualityInspectionSelectByConditon", "@Condition nvarchar(1000)", Rows("InspectionId", Data.Row(5)));
+            Server.Procedure("ProcQualityInspectionSelectByInspectionId", "@InspectionId int", Rows("PurchaseCode", Data.Row("J1")));
             Server.Procedure("ProcQualityInspectionApprovedCheck", "@InspectionId int",
                 call => Answer.Rows((int)call["@InspectionId"] == 5 ? Data.Table("SuggestionsId", Data.Row(2)) : Data.Table("SuggestionsId")));
-            Server.Procedure("ProcQualityInspectionSelectForExport", "@Condition nvarchar(1000)", call => Answer.Rows(Data.Table("ProductCode,Amount", Data.Row("P1", 3))));
-            Server.Procedure("ProcQualityInspectionProblemIdNameSelect", "", call => Answer.Rows(Data.Table("ProblemId,ProblemName", Data.Row(1, "z2"))));
+            Server.Procedure("ProcQualityInspectionSelectForExport", "@Condition nvarchar(1000)", Rows("ProductCode,Amount", Data.Row("P1", 3)));
+            Server.Procedure("ProcQualityInspectionProblemIdNameSelect", "", Rows("ProblemId,ProblemName", Data.Row(1, "z2")));
 
             var dal = new QualityInspectionQuery();
-            Assert.Equal(5, dal.GetQualityInspectionByCondtion(" and 1=1").Tables[0].Rows[0][0]);
-            Assert.Equal("J1", dal.GetQualityInspectionByInspectionId(5).Tables[0].Rows[0][0]);
+            Assert.Equal(5, dal.GetQualityInspectionByCondtion(" and 1=1").First());
+            Assert.Equal("J1", dal.GetQualityInspectionByInspectionId(5).First());
             Assert.Equal("2", dal.CheckQualityInspectionApproved(5));
             Assert.Null(dal.CheckQualityInspectionApproved(6));
             Assert.Equal(3, dal.GetQualityInspectionDetailsForExport(new List<string> { " and a=1" }, false).Rows[0]["Amount"]);
@@ -37,7 +38,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
         [Fact]
         public void SerialExportAppendsTheTotalsRowOnlyWhenThereIsOne()
         {
-            Server.Procedure("ProcQualityInspectionSelectShowProblemsForExport", ExportParameters, call => Answer.Rows(Data.Table("ProductCode,Amount", Data.Row("P1", 3))));
+            Server.Procedure("ProcQualityInspectionSelectShowProblemsForExport", ExportParameters, Rows("ProductCode,Amount", Data.Row("P1", 3)));
             Server.Procedure("ProcQualityInspectionShowProblemsSumForExport", ExportParameters,
                 call => Answer.Rows((string)call["@Condition"] == "c1" ? Data.Table("ProductCode,Amount,Other", Data.Row("z1", 3, "x")) : Data.Table("ProductCode,Amount")));
 

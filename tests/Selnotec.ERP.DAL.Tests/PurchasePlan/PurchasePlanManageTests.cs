@@ -3,6 +3,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.PurchasePlan;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.PurchasePlan
 {
@@ -12,41 +13,36 @@ namespace Selnotec.ERP.DAL.Tests.PurchasePlan
 
         internal const string PlanIdParameter = "@PlanId varchar(20)";
 
-        private static Answer Rows(string column, object value)
-        {
-            return Answer.Rows(Data.Table(column, Data.Row(value)));
-        }
-
         [Fact]
         public void ManagesProportionsPlansDetailsAndLogs()
         {
             Server.Procedure("ProcProductSerialSizeProportionInsert", "",
-                call => new Answer { Outputs = { ["@Rs"] = 1 } });
+                new Answer { Outputs = { ["@Rs"] = 1 } });
             Server.Procedure("ProcProductSizeProportionInsert", "@ProductId varchar(20), @SkuId varchar(20), @Percentage decimal(4,2), @Recorder nvarchar(10), @Rs int output",
-                call => new Answer { Outputs = { ["@Rs"] = 0 } });
-            Server.Procedure("ProcProductSizeProportionDelete", "@SerialId int", call => Answer.Affected(1));
-            Server.Procedure("ProcProductSizeProportionDeleteByProductId", "@ProductId varchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcProductSizeProportionCheck", "@SerialId int, @Result bit output", call => new Answer { Outputs = { ["@Result"] = true } });
+                new Answer { Outputs = { ["@Rs"] = 0 } });
+            Server.Procedure("ProcProductSizeProportionDelete", "@SerialId int", Answer.Affected(1));
+            Server.Procedure("ProcProductSizeProportionDeleteByProductId", "@ProductId varchar(20)", Answer.Affected(1));
+            Server.Procedure("ProcProductSizeProportionCheck", "@SerialId int, @Result bit output", new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcPurchasePlanInsert", "@ProductCount int, @Quantity int, @TotalSum decimal(18,2), @Creater nvarchar(20), @Remarks nvarchar(200), @PlanYear varchar(4), @PlanSeason varchar(10), @PlanId varchar(20) output",
-                call => new Answer { Outputs = { ["@PlanId"] = "PP001" } });
+                new Answer { Outputs = { ["@PlanId"] = "PP001" } });
             Server.Procedure("ProcPurchasePlanDetailsInsert", "@PlanId varchar(20), @ClothesCode varchar(20), @Amount int, @UnitPrice decimal(18,2), @ArriveTime datetime, @ArriveTimeSample datetime, @ArriveTimeAccessory datetime, @Result bit output",
-                call => new Answer { Outputs = { ["@Result"] = true } });
-            Server.Procedure("ProcPurchasePlanDetailsDelete", PlanIdParameter, call => Answer.Affected(1));
-            Server.Procedure("ProcPurchasePlanDetailsSelectByPlanId", PlanIdParameter, call => Rows("ClothesCode", "C1"));
-            Server.Procedure("ProcPurchasePlanApprovedCheck", "@PlanId varchar(20), @Result int output", call => new Answer { Outputs = { ["@Result"] = 3 } });
-            Server.Procedure("ProcPurchasePlanUpdate", "@PlanId varchar(20), @Status int", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchasePlanUpdateByDetails", "@PlanId varchar(20), @ProductCount int, @Quantity int, @TotalSum decimal(18,2)", call => Answer.Affected(1));
-            Server.Procedure("ProcPurchasePlanContractConnected", "@PlanId varchar(20), @Connected bit output", call => new Answer { Outputs = { ["@Connected"] = true } });
-            Server.Procedure("ProcPurchasePlanLogSelect", PlanIdParameter, call => Rows("Oper", "z6"));
+                new Answer { Outputs = { ["@Result"] = true } });
+            Server.Procedure("ProcPurchasePlanDetailsDelete", PlanIdParameter, Answer.Affected(1));
+            Server.Procedure("ProcPurchasePlanDetailsSelectByPlanId", PlanIdParameter, Rows("ClothesCode", Data.Row("C1")));
+            Server.Procedure("ProcPurchasePlanApprovedCheck", "@PlanId varchar(20), @Result int output", new Answer { Outputs = { ["@Result"] = 3 } });
+            Server.Procedure("ProcPurchasePlanUpdate", "@PlanId varchar(20), @Status int", Answer.Affected(1));
+            Server.Procedure("ProcPurchasePlanUpdateByDetails", "@PlanId varchar(20), @ProductCount int, @Quantity int, @TotalSum decimal(18,2)", Answer.Affected(1));
+            Server.Procedure("ProcPurchasePlanContractConnected", "@PlanId varchar(20), @Connected bit output", new Answer { Outputs = { ["@Connected"] = true } });
+            Server.Procedure("ProcPurchasePlanLogSelect", PlanIdParameter, Rows("Oper", Data.Row("z6")));
             Server.Procedure("ProcPurchasePlanLogInsert", "",
-                call => new Answer { Outputs = { ["@Rts"] = true } });
-            Server.Procedure("ProcPurchasePlanDetailsSelectForExcel", "@Condition nvarchar(2000)", call => Rows("PlanId", "PP001"));
-            Server.Procedure("ProcPurchasePlanDetailsForModify", PlanIdParameter, call => Rows("ClothesCode", "C2"));
-            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", PlanIdParameter, call => Rows("ClothesCode", "C3"));
-            Server.Procedure("ProcPurchasePlanYearAndSeasonUpdate", "@PlanId varchar(20), @PlanYear varchar(4), @PlanSeason varchar(10)", call => Answer.Affected(1));
-            Server.Query("WHERE PP.Status >= 0 AND pp.PlanId IN (@PlanId0,@PlanId1)", call => Rows("z1", "C1"));
-            Server.Query("where np.categorycode in(@CategoryCode0,@CategoryCode1)", call => Rows("PropertyValue", "z3"));
-            Server.Query("SELECT COUNT(*) FROM PurchasePlanLog WHERE PlanId=@PlanId", call => Answer.Scalar(2));
+                new Answer { Outputs = { ["@Rts"] = true } });
+            Server.Procedure("ProcPurchasePlanDetailsSelectForExcel", "@Condition nvarchar(2000)", Rows("PlanId", Data.Row("PP001")));
+            Server.Procedure("ProcPurchasePlanDetailsForModify", PlanIdParameter, Rows("ClothesCode", Data.Row("C2")));
+            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", PlanIdParameter, Rows("ClothesCode", Data.Row("C3")));
+            Server.Procedure("ProcPurchasePlanYearAndSeasonUpdate", "@PlanId varchar(20), @PlanYear varchar(4), @PlanSeason varchar(10)", Answer.Affected(1));
+            Server.Query("WHERE PP.Status >= 0 AND pp.PlanId IN (@PlanId0,@PlanId1)", Rows("z1", Data.Row("C1")));
+            Server.Query("where np.categorycode in(@CategoryCode0,@CategoryCode1)", Rows("PropertyValue", Data.Row("z3")));
+            Server.Query("SELECT COUNT(*) FROM PurchasePlanLog WHERE PlanId=@PlanId", Answer.Scalar(2));
 
             var dal = new PurchasePlanManage();
             var day = new DateTime(2012, 6, 1);
@@ -58,19 +54,19 @@ namespace Selnotec.ERP.DAL.Tests.PurchasePlan
             Assert.Equal("PP001", dal.AddPurchasePlan(3, 90, 1500m, "z6", "z4", "2012", "春"));
             Assert.True(dal.AddPurchasePlanDetails("PP001", "C1", 30, 50m, day, day, day));
             dal.DeletePurchasePlanDetails("PP001");
-            Assert.Equal("C1", dal.GetPurchasePlanDetails("PP001").Tables[0].Rows[0][0]);
+            Assert.Equal("C1", dal.GetPurchasePlanDetails("PP001").First());
             Assert.Equal(3, dal.CheckPurchasePlanApproved("PP001"));
             dal.ApprovePurchasePlan("PP001", 1);
             dal.UpdatePurchasePlanByDetails("PP001", 3, 90, 1500m);
             Assert.True(dal.PurchasePlanContractConnectedCheck("PP001"));
-            Assert.Equal("z6", dal.GetPurchasePlanLog("PP001").Tables[0].Rows[0][0]);
+            Assert.Equal("z6", dal.GetPurchasePlanLog("PP001").First());
             Assert.True(dal.AddPurchasePlanLog("PP001", 1, "z6", "z7", "z2"));
-            Assert.Equal("PP001", dal.GetPurchasePlanDetailsForExcel(" in ('PP001')").Tables[0].Rows[0][0]);
-            Assert.Equal("C2", dal.GetDetailsForPurchasePlanModify("PP001").Tables[0].Rows[0][0]);
-            Assert.Equal("C3", dal.GetPurchasePlanDetailsForContract("PP001").Tables[0].Rows[0][0]);
+            Assert.Equal("PP001", dal.GetPurchasePlanDetailsForExcel(" in ('PP001')").First());
+            Assert.Equal("C2", dal.GetDetailsForPurchasePlanModify("PP001").First());
+            Assert.Equal("C3", dal.GetPurchasePlanDetailsForContract("PP001").First());
             dal.UpdatePlanYearAndSeason("PP001", "2013", "z5");
-            Assert.Equal("C1", dal.GetAccessoryDetailsForExcel("'PP001', 'P''2'").Tables[0].Rows[0][0]);
-            Assert.Equal("z3", dal.GetSerialValues("12,13").Tables[0].Rows[0][0]);
+            Assert.Equal("C1", dal.GetAccessoryDetailsForExcel("'PP001', 'P''2'").First());
+            Assert.Equal("z3", dal.GetSerialValues("12,13").First());
             Assert.Equal(2, dal.CheckIfRejected("PP001"));
 
             var r = Server.Requests;
@@ -94,8 +90,8 @@ namespace Selnotec.ERP.DAL.Tests.PurchasePlan
         [Fact]
         public void ChecksReadUnsetOutputsAsNoResult()
         {
-            Server.Procedure("ProcPurchasePlanApprovedCheck", "@PlanId varchar(20), @Result int output", call => new Answer { Outputs = { ["@Result"] = DBNull.Value } });
-            Server.Query("SELECT COUNT(*) FROM PurchasePlanLog WHERE PlanId=@PlanId", call => Answer.Scalar(0));
+            Server.Procedure("ProcPurchasePlanApprovedCheck", "@PlanId varchar(20), @Result int output", new Answer { Outputs = { ["@Result"] = DBNull.Value } });
+            Server.Query("SELECT COUNT(*) FROM PurchasePlanLog WHERE PlanId=@PlanId", Answer.Scalar(0));
 
             var dal = new PurchasePlanManage();
             Assert.Equal(99, dal.CheckPurchasePlanApproved("PP002"));
@@ -105,12 +101,12 @@ namespace Selnotec.ERP.DAL.Tests.PurchasePlan
         [Fact]
         public void PlanSearchBuildsItsConditionFromCriteria()
         {
-            Server.Procedure("ProcPurchasePlanSelectByCondition", "@Where nvarchar(2000)", call => Answer.Rows(Data.Table("PlanId", Data.Row("PP001"))));
+            Server.Procedure("ProcPurchasePlanSelectByCondition", "@Where nvarchar(2000)", Rows("PlanId", Data.Row("PP001")));
 
             var dal = new PurchasePlanManage();
             var from = new DateTime(2012, 1, 1);
             var to = new DateTime(2012, 2, 1);
-            Assert.Equal("PP001", dal.GetPurchasePlan("P'1", 2, true, from, to, 5, true, 1, "2012", "春").Tables[0].Rows[0][0]);
+            Assert.Equal("PP001", dal.GetPurchasePlan("P'1", 2, true, from, to, 5, true, 1, "2012", "春").First());
             dal.GetPurchasePlan("", 9, false, from, to, 5, false, 0, null, "");
             dal.GetPurchasePlan(null, 0, false, from, to, 5, false, 5, null, null);
             dal.GetPurchasePlan(null, 3, false, from, to, 5, false, 1, null, null);

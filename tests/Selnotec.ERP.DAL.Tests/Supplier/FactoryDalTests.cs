@@ -3,6 +3,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.Supplier;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.Supplier
 {
@@ -19,21 +20,21 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         public void ManagesFactoriesAndTheirSupplierLinks()
         {
             Server.Procedure("ProcFactoryInsert", "@FactoryID varchar(50), @FactoryName nvarchar(100), @BackAddress nvarchar(200), @LinkMan nvarchar(20), @Phone varchar(20), @Result int output",
-                call => new Answer { Outputs = { ["@Result"] = 1 } });
-            Server.Procedure("ProcFactoryUpdate", "@FactoryID varchar(50), @FactoryName nvarchar(100), @BackAddress nvarchar(200), @LinkMan nvarchar(20), @Phone varchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcFactoryLogicDelete", "@FactoryID varchar(50)", call => Answer.Affected(1));
-            Server.Procedure("ProcSupplierFactoryStatus", StatusParameters, call => new Answer { Outputs = { ["@Status"] = 1 } });
-            Server.Procedure("ProcFactorySupplierLogicDelete", "@SupplierID int, @FactoryID varchar(50)", call => Answer.Affected(1));
-            Server.Query("from Factory where FactoryID=@FactoryID", call => Answer.Rows(Data.Table(FactoryColumns, Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0))));
+                new Answer { Outputs = { ["@Result"] = 1 } });
+            Server.Procedure("ProcFactoryUpdate", "@FactoryID varchar(50), @FactoryName nvarchar(100), @BackAddress nvarchar(200), @LinkMan nvarchar(20), @Phone varchar(20)", Answer.Affected(1));
+            Server.Procedure("ProcFactoryLogicDelete", "@FactoryID varchar(50)", Answer.Affected(1));
+            Server.Procedure("ProcSupplierFactoryStatus", StatusParameters, new Answer { Outputs = { ["@Status"] = 1 } });
+            Server.Procedure("ProcFactorySupplierLogicDelete", "@SupplierID int, @FactoryID varchar(50)", Answer.Affected(1));
+            Server.Query("from Factory where FactoryID=@FactoryID", Rows(FactoryColumns, Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0)));
             Server.Query("SELECT * FROM dbo.Factory WHERE FactoryID IN(SELECT FactoryID FROM dbo.Supplier_Factory WHERE SupplierID=@SupplierID)",
-                call => Answer.Rows(Data.Table(FactoryColumns, Data.Row("F1", "一厂", "z4", "z6", "010", Created, Created.AddDays(1), 1))));
-            Server.Query("insert into Supplier_Factory(SupplierID,FactoryID) values (@SupplierID,@FactoryID)", call => Answer.Affected(1));
-            Server.Query("delete Supplier_Factory where SupplierID=@SupplierID and FactoryID=@FactoryID", call => Answer.Affected(1));
-            Server.Query("update Supplier_Factory set Status = 0 where SupplierID = @SupplierID and FactoryID = @FactoryID", call => Answer.Affected(1));
-            Server.Query("SELECT * ,SF.Status statusUse FROM dbo.Factory F", call => Answer.Rows(Data.Table("FactoryID,FactoryName,Status,UpdateTime,statusUse", Data.Row("F1", "一厂", 0, null, 1))));
+                Rows(FactoryColumns, Data.Row("F1", "一厂", "z4", "z6", "010", Created, Created.AddDays(1), 1)));
+            Server.Query("insert into Supplier_Factory(SupplierID,FactoryID) values (@SupplierID,@FactoryID)", Answer.Affected(1));
+            Server.Query("delete Supplier_Factory where SupplierID=@SupplierID and FactoryID=@FactoryID", Answer.Affected(1));
+            Server.Query("update Supplier_Factory set Status = 0 where SupplierID = @SupplierID and FactoryID = @FactoryID", Answer.Affected(1));
+            Server.Query("SELECT * ,SF.Status statusUse FROM dbo.Factory F", Rows("FactoryID,FactoryName,Status,UpdateTime,statusUse", Data.Row("F1", "一厂", 0, null, 1)));
             Server.Query("SELECT F.FactoryID,F.FactoryName FROM dbo.Factory F ,dbo.Supplier_Factory SF WHERE F.FactoryID =SF.FactoryID AND SF.SupplierID=@SupplierID AND SF.Status=0",
-                call => Answer.Rows(Data.Table("FactoryID,FactoryName", Data.Row("F1", "一厂"))));
-            Server.Query("CASE when (SF.Status=1) then F.FactoryName + '(*)'", call => Answer.Rows(Data.Table("FactoryID,FactoryNameMark", Data.Row("F1", "一厂(*)"))));
+                Rows("FactoryID,FactoryName", Data.Row("F1", "一厂")));
+            Server.Query("CASE when (SF.Status=1) then F.FactoryName + '(*)'", Rows("FactoryID,FactoryNameMark", Data.Row("F1", "一厂(*)")));
 
             var dal = new FactoryDal();
             Assert.True(dal.AddFactory("F1", "一厂", "z4", "z6", "010"));
@@ -72,9 +73,9 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void MissingModelIsNullAndFailedOutputsThrow()
         {
-            Server.Query("from Factory where FactoryID=@FactoryID", call => Answer.Rows(Data.Table(FactoryColumns)));
+            Server.Query("from Factory where FactoryID=@FactoryID", Rows(FactoryColumns));
             Server.Procedure("ProcFactoryInsert", "@FactoryID varchar(50), @FactoryName nvarchar(100), @BackAddress nvarchar(200), @LinkMan nvarchar(20), @Phone varchar(20), @Result int output",
-                call => new Answer { Outputs = { ["@Result"] = 2 } });
+                new Answer { Outputs = { ["@Result"] = 2 } });
 
             var dal = new FactoryDal();
             Assert.Null(dal.GetFactoryModel(null));
@@ -85,12 +86,12 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void SearchesBuildConditionsFromCriteria()
         {
-            Server.Query("select * from Factory", call => Answer.Rows(Data.Table("FactoryID", Data.Row("F1"))));
-            Server.Query("select * from Factory where Status = 0", call => Answer.Rows(Data.Table(FactoryColumns,
-                Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0))));
+            Server.Query("select * from Factory", Rows("FactoryID", Data.Row("F1")));
+            Server.Query("select * from Factory where Status = 0", Rows(FactoryColumns,
+                Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0)));
 
             var dal = new FactoryDal();
-            Assert.Equal("F1", dal.SearchFactory("F1", "一", "北", "z6", "01").Tables[0].Rows[0][0]);
+            Assert.Equal("F1", dal.SearchFactory("F1", "一", "北", "z6", "01").First());
             dal.SearchFactory("", " ", "", "", "");
             dal.SearchFactory("", "", "", "", "01");
             Assert.Equal("一厂", dal.SearchFactoryList("F1", "一", "北", "z6", "01").Single().FactoryName);
@@ -110,8 +111,8 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void SearchListReturnsEmptyOnANullCreateTime()
         {
-            Server.Query("select * from Factory where Status = 0", call => Answer.Rows(Data.Table(FactoryColumns,
-                Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0), Data.Row("F2", "z3", "z1", "z2", "021", null, null, 0))));
+            Server.Query("select * from Factory where Status = 0", Rows(FactoryColumns,
+                Data.Row("F1", "一厂", "z4", "z6", "010", Created, null, 0), Data.Row("F2", "z3", "z1", "z2", "021", null, null, 0)));
 
             Assert.Empty(new FactoryDal().SearchFactoryList("", "", "", "", ""));
         }

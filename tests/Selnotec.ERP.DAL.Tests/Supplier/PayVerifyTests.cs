@@ -2,6 +2,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.Supplier;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.Supplier
 {
@@ -13,16 +14,16 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         public void ListsAndVerifiesPayments()
         {
             Server.Query("AND (pi1.Flag = 2)) or ((pi1.Flag = 1) AND (pi1.TotalUnitPrice < 0))) and s.SupplierID=7 GROUP BY",
-                call => Answer.Rows(Data.Table("PayInfoSerialNo,UserMoney", Data.Row(5, 10m))));
-            Server.Query("AND ppd.[Status] = 1 and pp.SupplierID=7", call => Answer.Rows(Data.Table("PrepayDetailId", Data.Row(6))));
-            Server.Query("UPDATE payinfo SET Flag = 4, payVerifyTime = GETDATE() WHERE", call => Answer.Affected(1));
-            Server.Query("UPDATE PrePay_Detail SET Status = 4, payVerifyTime = GETDATE() WHERE", call => Answer.Affected(1));
-            Server.Query("UPDATE payinfo SET Flag = 4, payVerifyTime = GETDATE(), payVerifyBy=@operator", call => Answer.Affected(1));
-            Server.Query("UPDATE PrePay_Detail SET Status = 4, payVerifyTime = GETDATE(), payVerifyBy=@operator", call => Answer.Affected(1));
+                Rows("PayInfoSerialNo,UserMoney", Data.Row(5, 10m)));
+            Server.Query("AND ppd.[Status] = 1 and pp.SupplierID=7", Rows("PrepayDetailId", Data.Row(6)));
+            Server.Query("UPDATE payinfo SET Flag = 4, payVerifyTime = GETDATE() WHERE", Answer.Affected(1));
+            Server.Query("UPDATE PrePay_Detail SET Status = 4, payVerifyTime = GETDATE() WHERE", Answer.Affected(1));
+            Server.Query("UPDATE payinfo SET Flag = 4, payVerifyTime = GETDATE(), payVerifyBy=@operator", Answer.Affected(1));
+            Server.Query("UPDATE PrePay_Detail SET Status = 4, payVerifyTime = GETDATE(), payVerifyBy=@operator", Answer.Affected(1));
 
             var dal = new PayVerify();
             Assert.Equal(10m, dal.GetPayInfo(" and s.SupplierID=7").Tables[0].Rows[0]["UserMoney"]);
-            Assert.Equal(6, dal.GetPrePay(" and pp.SupplierID=7").Tables[0].Rows[0][0]);
+            Assert.Equal(6, dal.GetPrePay(" and pp.SupplierID=7").First());
 #pragma warning disable 618
             dal.UpdateInvoiceStatus("PayInfo", "5");
             dal.UpdateInvoiceStatus("PrePay", "6");

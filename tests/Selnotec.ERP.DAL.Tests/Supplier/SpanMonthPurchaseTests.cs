@@ -2,6 +2,7 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.Supplier;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.Supplier
 {
@@ -12,8 +13,8 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void ListsPurchasesSpanningTheCutOffAndTheirStoredLines()
         {
-            Server.Query("WHERE p.ArriveConfirmTime < @datetime", call => Answer.Rows(Data.Table("PurchaseCode,SupplierID", Data.Row("J1", 7))));
-            Server.Query("FROM PurchaseDetailPlus pdp WHERE pdp.PurchaseCode = @purchaseCode", call => Answer.Rows(Data.Table("PurchaseCode1,Quality", Data.Row("J1", 5))));
+            Server.Query("WHERE p.ArriveConfirmTime < @datetime", Rows("PurchaseCode,SupplierID", Data.Row("J1", 7)));
+            Server.Query("FROM PurchaseDetailPlus pdp WHERE pdp.PurchaseCode = @purchaseCode", Rows("PurchaseCode1,Quality", Data.Row("J1", 5)));
 
             var dal = new SpanMonthPurchase();
             Assert.Equal("J1", dal.GetPurchaseInfo("2012-06-01").Tables[0].Rows[0]["PurchaseCode"]);

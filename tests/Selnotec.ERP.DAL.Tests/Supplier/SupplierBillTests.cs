@@ -4,21 +4,15 @@ using System.Linq;
 using SqlServerStandIn;
 using Selnotec.ERP.DAL.Supplier;
 using Selnotec.ERP.Model.Supplier;
-using Selnotec.Common;
 using Selnotec.Domain.Repository;
-using Selnotec.Services;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 
 namespace Selnotec.ERP.DAL.Tests.Supplier
 {
     public class SupplierBillTests : StandInTest
     {
         public SupplierBillTests(StandInFixture fixture) : base(fixture) { }
-
-        private static IUnitOfWork UnitOfWork()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
 
         private const string BillColumns = "BillId,SupplierId,BillType,BillSum,Recorder,RecordTime,RelateBillId,Weight,State,BalanceContractCode,BalanceTime,payinfoserialno,BillType2,State2";
 
@@ -34,18 +28,18 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void CreatesSettlesAndQueriesBills()
         {
-            Server.Query("INSERT INTO SupplierBill(SupplierId,BillType,BillSum,Recorder,RecordTime,RelateBillId,Weight,State)", call => Answer.Scalar(31m));
-            Server.Query("update SupplierBill set state=-1 where BillId=31 and state=0", call => Answer.Affected(1));
-            Server.Query("State=5,PayInfoSerialNo='9' WHERE state = 0 and billid in (@BillId0,@BillId1)", call => Answer.Affected(2));
-            Server.Query("State=10,BalanceTime=getdate() where PayInfoSerialNo = 9 and state = 5", call => Answer.Affected(2));
-            Server.Query("State=0,PayInfoSerialNo=0,BalanceTime = NULL WHERE PayInfoSerialNo = 9 and state = 5", call => Answer.Affected(2));
-            Server.Query("and SupplierId=7", call => Bills());
-            Server.Query("and BalanceContractCode=@ContractCode", call => Bills());
-            Server.Query("where ppi.PayInfoSerialNo = 9", call => Bills());
-            Server.Query("Insert into PayInfoPrintSnap values(@PayInfoId, getdate()", call => Answer.Affected(1));
-            Server.Query("select * from PayInfoPrintSnap where payInfoSerialNo = @PayInfoId", call => Answer.Rows(Data.Table("payInfoSerialNo", Data.Row("9"))));
-            Server.Query("Insert into PayInfoPrintSnapBySerialize(PayInfoCode, SerializeDataByBlob) values(@payInfoId,@image)", call => Answer.Affected(1));
-            Server.Query("from PayInfoPrintSnapBySerialize pipsbs WHERE pipsbs.PayInfoCode = @PayInfoId", call => Answer.Rows(Data.Table("PayInfoCode", Data.Row("9"))));
+            Server.Query("INSERT INTO SupplierBill(SupplierId,BillType,BillSum,Recorder,RecordTime,RelateBillId,Weight,State)", Answer.Scalar(31m));
+            Server.Query("update SupplierBill set state=-1 where BillId=31 and state=0", Answer.Affected(1));
+            Server.Query("State=5,PayInfoSerialNo='9' WHERE state = 0 and billid in (@BillId0,@BillId1)", Answer.Affected(2));
+            Server.Query("State=10,BalanceTime=getdate() where PayInfoSerialNo = 9 and state = 5", Answer.Affected(2));
+            Server.Query("State=0,PayInfoSerialNo=0,BalanceTime = NULL WHERE PayInfoSerialNo = 9 and state = 5", Answer.Affected(2));
+            Server.Query("and SupplierId=7", Bills());
+            Server.Query("and BalanceContractCode=@ContractCode", Bills());
+            Server.Query("where ppi.PayInfoSerialNo = 9", Bills());
+            Server.Query("Insert into PayInfoPrintSnap values(@PayInfoId, getdate()", Answer.Affected(1));
+            Server.Query("select * from PayInfoPrintSnap where payInfoSerialNo = @PayInfoId", Rows("payInfoSerialNo", Data.Row("9")));
+            Server.Query("Insert into PayInfoPrintSnapBySerialize(PayInfoCode, SerializeDataByBlob) values(@payInfoId,@image)", Answer.Affected(1));
+            Server.Query("from PayInfoPrintSnapBySerialize pipsbs WHERE pipsbs.PayInfoCode = @PayInfoId", Rows("PayInfoCode", Data.Row("9")));
 
             var dal = new SupplierBill();
             var bill = new SupplierBillInfo { SupplierId = 7, BillType = 10, BillSum = 12.5m, Recorder = "z4", RelateBillId = "J1", Weight = 1.5m };
@@ -71,9 +65,9 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
             Assert.Equal("", bills[1].RelateBillId);
             Assert.Equal(2, dal.QueryByContract("C1", Recorded, Recorded.AddDays(30), "").Count);
             Assert.Equal("C1", dal.QueryUnBalancedByPayInfoId(9)[0].BalanceContractCode);
-            Assert.Equal("9", dal.ExistPayInfoInSnap("9").Tables[0].Rows[0][0]);
+            Assert.Equal("9", dal.ExistPayInfoInSnap("9").First());
             dal.InsertPayInfoPrintSnapBySerialize("9", new byte[] { 1, 2, 3 });
-            Assert.Equal("9", dal.ExistPayInfoInSnapBySerialize("9").Tables[0].Rows[0][0]);
+            Assert.Equal("9", dal.ExistPayInfoInSnapBySerialize("9").First());
 
             var r = Server.Requests;
             Assert.Equal((short)10, r[0]["@BillType"]);
@@ -93,9 +87,9 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void QueriesFilterByStateOnlyWhenGiven()
         {
-            Server.Query("and SupplierId=7", call => Bills());
-            Server.Query("and BalanceContractCode=@ContractCode", call => Bills());
-            Server.Query("update SupplierBill set state=-1", call => Answer.Affected(0));
+            Server.Query("and SupplierId=7", Bills());
+            Server.Query("and BalanceContractCode=@ContractCode", Bills());
+            Server.Query("update SupplierBill set state=-1", Answer.Affected(0));
 
             var dal = new SupplierBill();
             dal.Query(7, Recorded, Recorded, 5);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SqlServerStandIn;
 using Xunit;
+using static Selnotec.ERP.DAL.Tests.PO.PurchasingKit;
 using SupplierDal = Selnotec.ERP.DAL.Supplier.Supplier;
 
 namespace Selnotec.ERP.DAL.Tests.Supplier
@@ -21,24 +22,24 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void MaintainsAndListsSuppliers()
         {
-            Server.Query("select count(*) from Supplier where SupplierName=@SupplierName", call => Answer.Scalar(1));
-            Server.Procedure("ProcSupplierInsert3", "@SupplierName nvarchar(60), @SupplierType tinyint, @Linkman nvarchar(20), @Phone varchar(20), " + Address, call => Answer.Affected(1));
-            Server.Procedure("ProcSupplierUpdate3", "@SupplierID int, @SupplierType tinyint, @SupplierName nvarchar(60), @Linkman nvarchar(20), @Phone varchar(20), " + Address, call => Answer.Affected(1));
-            Server.Query("select * from Supplier where SupplierId=7", call => One("SupplierName", "z5"));
-            Server.Query("FROM Supplier WHERE SupplierType=2 AND status=0", call => One("SupplierCode", "S7"));
-            Server.Query("select SupplierID,SupplierName from Supplier where status=0 and SupplierType=2", call => One("SupplierID", 7));
-            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0", call => One("SupplierID", 8));
-            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0 and SupplierName not like '%凡库%'", call => One("SupplierID", 9));
-            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0", call => One("SupplierID", 10));
-            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and SupplierType=2", call => One("SupplierID", 11));
-            Server.Query("Select SupplierID,SupplierName from Supplier Where status=0 and IsFinishClothes=1", call => One("SupplierID", 12));
+            Server.Query("select count(*) from Supplier where SupplierName=@SupplierName", Answer.Scalar(1));
+            Server.Procedure("ProcSupplierInsert3", "@SupplierName nvarchar(60), @SupplierType tinyint, @Linkman nvarchar(20), @Phone varchar(20), " + Address, Answer.Affected(1));
+            Server.Procedure("ProcSupplierUpdate3", "@SupplierID int, @SupplierType tinyint, @SupplierName nvarchar(60), @Linkman nvarchar(20), @Phone varchar(20), " + Address, Answer.Affected(1));
+            Server.Query("select * from Supplier where SupplierId=7", One("SupplierName", "z5"));
+            Server.Query("FROM Supplier WHERE SupplierType=2 AND status=0", One("SupplierCode", "S7"));
+            Server.Query("select SupplierID,SupplierName from Supplier where status=0 and SupplierType=2", One("SupplierID", 7));
+            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0", One("SupplierID", 8));
+            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0 and SupplierName not like '%凡库%'", One("SupplierID", 9));
+            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0", One("SupplierID", 10));
+            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and SupplierType=2", One("SupplierID", 11));
+            Server.Query("Select SupplierID,SupplierName from Supplier Where status=0 and IsFinishClothes=1", One("SupplierID", 12));
             Server.Procedure("ProcSupplierProductInsert", "@SupplierID int, @ProductCode nvarchar(20), @UnitPrice decimal(18,2), @TaxRate int",
                 call => (string)call["@ProductCode"] == "P1" ? Answer.Affected(1) : Answer.Fail(2627, "Violation of PRIMARY KEY constraint"));
-            Server.Procedure("ProcGetSupplierByProductCode", "@ProductCode varchar(20)", call => One("SupplierID", 13));
-            Server.Query("delete from EmployeeSupplier where supplierId=7;", call => Answer.Affected(3));
-            Server.Query("select EmployeeNo from EmployeeSupplier where supplierId=7", call => Answer.Rows(Data.Table("EmployeeNo", Data.Row("E1"), Data.Row("E2"))));
-            Server.Query("select * from SupplierMonthSettlement;", call => One("SupplierID", 14));
-            Server.Query("select * from SupplierMonthSettlementDetail where Date = @Date", call => One("SupplierID", 15));
+            Server.Procedure("ProcGetSupplierByProductCode", "@ProductCode varchar(20)", One("SupplierID", 13));
+            Server.Query("delete from EmployeeSupplier where supplierId=7;", Answer.Affected(3));
+            Server.Query("select EmployeeNo from EmployeeSupplier where supplierId=7", Rows("EmployeeNo", Data.Row("E1"), Data.Row("E2")));
+            Server.Query("select * from SupplierMonthSettlement;", One("SupplierID", 14));
+            Server.Query("select * from SupplierMonthSettlementDetail where Date = @Date", One("SupplierID", 15));
 
             var dal = new SupplierDal();
             Assert.True(dal.Exists("z5"));
@@ -49,20 +50,20 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
                 Assert.True(reader.Read());
                 Assert.Equal("z5", reader["SupplierName"]);
             }
-            Assert.Equal("S7", dal.ListBySupplierType(2).Tables[0].Rows[0][0]);
-            Assert.Equal(7, dal.ListForComboBox(2).Tables[0].Rows[0][0]);
-            Assert.Equal(8, dal.ListAllForComboBox().Tables[0].Rows[0][0]);
-            Assert.Equal(9, dal.ListAllForComboBoxObtaTro().Tables[0].Rows[0][0]);
-            Assert.Equal(10, dal.ListByManager("E1").Rows[0][0]);
-            Assert.Equal(11, dal.ListByManager("E1", 2).Rows[0][0]);
-            Assert.Equal(12, dal.ListForFinishClothes().Tables[0].Rows[0][0]);
+            Assert.Equal("S7", dal.ListBySupplierType(2).First());
+            Assert.Equal(7, dal.ListForComboBox(2).First());
+            Assert.Equal(8, dal.ListAllForComboBox().First());
+            Assert.Equal(9, dal.ListAllForComboBoxObtaTro().First());
+            Assert.Equal(10, dal.ListByManager("E1").First());
+            Assert.Equal(11, dal.ListByManager("E1", 2).First());
+            Assert.Equal(12, dal.ListForFinishClothes().First());
             Assert.True(dal.SupplierProductInsert(7, "P1"));
             Assert.False(dal.SupplierProductInsert(7, "P2"));
-            Assert.Equal(13, dal.ListByProductCode("P1").Tables[0].Rows[0][0]);
+            Assert.Equal(13, dal.ListByProductCode("P1").First());
             dal.SaveManagers(7, new List<string> { "E1", "E2" });
             Assert.Equal(new[] { "E1", "E2" }, dal.GetManagers(7));
-            Assert.Equal(14, dal.SupplierMonthSettlement().Tables[0].Rows[0][0]);
-            Assert.Equal(15, dal.SupplierMonthSettlementDetail("2012-06").Tables[0].Rows[0][0]);
+            Assert.Equal(14, dal.SupplierMonthSettlement().First());
+            Assert.Equal(15, dal.SupplierMonthSettlementDetail("2012-06").First());
 
             var r = Server.Requests;
             Assert.Equal("z5", r[0]["@SupplierName"]);
@@ -84,15 +85,15 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void EntrustReportsAddOptionalFilters()
         {
-            Server.Query("as outSourceFee", call => One("Quantity", 5));
-            Server.Query("as DOutSourceFee", call => One("DQuantity", 6));
+            Server.Query("as outSourceFee", One("Quantity", 5));
+            Server.Query("as DOutSourceFee", One("DQuantity", 6));
 
             var dal = new SupplierDal();
             var begin = new DateTime(2012, 1, 1);
             var end = new DateTime(2012, 1, 31, 23, 59, 59);
-            Assert.Equal(5, dal.QueryEntrustProcessSum(begin, end, "7", "OP1").Tables[0].Rows[0][0]);
+            Assert.Equal(5, dal.QueryEntrustProcessSum(begin, end, "7", "OP1").First());
             dal.QueryEntrustProcessSum(begin, end, "0", "");
-            Assert.Equal(6, dal.QueryEntrustProcessDetail(begin, end, "7", "OP1").Tables[0].Rows[0][0]);
+            Assert.Equal(6, dal.QueryEntrustProcessDetail(begin, end, "7", "OP1").First());
             dal.QueryEntrustProcessDetail(begin, end, "0", null);
 
             var r = Server.Requests;
@@ -110,15 +111,15 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void JointAndAgentReportsPickTheirProcedure()
         {
-            Server.Procedure("ProcSupplierJointReportDetail", "@BeginDate varchar(30), @EndDate varchar(30), @SupplierID int", call => One("N", 1));
-            Server.Procedure("ProcSupplierJointReportSum", "@BeginDate varchar(30), @EndDate varchar(30)", call => One("N", 2));
-            Server.Procedure("ProcSupplierJointReportSumEx", "@BeginDate varchar(30), @EndDate varchar(30), @EmployeeNo varchar(20)", call => One("N", 3));
-            Server.Procedure("ProcJointStatementPrimaryStatX", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50)", call => One("N", 4));
-            Server.Procedure("ProcJointStatementDetailStatX2", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50), @contractCode varchar(50)", call => One("N", 5));
-            Server.Procedure("ProcJointStatementDetailStatX", "", call => One("N", 6));
-            Server.Procedure("ProcSupplierAgentReport", "@EndDate varchar(30)", call => One("N", 7));
-            Server.Procedure("ProcSupplierAgentReportEx", "@EndDate varchar(30), @EmployeeNo varchar(20)", call => One("N", 8));
-            Server.Procedure("ProcSupplierAgentReportDetails", "@EndDate varchar(30), @EmployeeNo int", call => One("N", 9));
+            Server.Procedure("ProcSupplierJointReportDetail", "@BeginDate varchar(30), @EndDate varchar(30), @SupplierID int", One("N", 1));
+            Server.Procedure("ProcSupplierJointReportSum", "@BeginDate varchar(30), @EndDate varchar(30)", One("N", 2));
+            Server.Procedure("ProcSupplierJointReportSumEx", "@BeginDate varchar(30), @EndDate varchar(30), @EmployeeNo varchar(20)", One("N", 3));
+            Server.Procedure("ProcJointStatementPrimaryStatX", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50)", One("N", 4));
+            Server.Procedure("ProcJointStatementDetailStatX2", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50), @contractCode varchar(50)", One("N", 5));
+            Server.Procedure("ProcJointStatementDetailStatX", "", One("N", 6));
+            Server.Procedure("ProcSupplierAgentReport", "@EndDate varchar(30)", One("N", 7));
+            Server.Procedure("ProcSupplierAgentReportEx", "@EndDate varchar(30), @EmployeeNo varchar(20)", One("N", 8));
+            Server.Procedure("ProcSupplierAgentReportDetails", "@EndDate varchar(30), @EmployeeNo int", One("N", 9));
 
             var dal = new SupplierDal();
             var begin = new DateTime(2012, 1, 1);
@@ -136,7 +137,7 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
                 dal.QuerySupplierAgentReportDetails(end, 5)
             };
 
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, results.Select(d => (int)d.Tables[0].Rows[0][0]));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, results.Select(d => (int)d.First()));
             var r = Server.Requests;
             Assert.Equal(7, r.Single(q => q.Text == "ProcSupplierJointReportDetail")["@SupplierID"]);
             Assert.Equal("E1", r.Single(q => q.Text == "ProcSupplierJointReportSumEx")["@EmployeeNo"]);

@@ -62,7 +62,7 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.Equal(ConnectionState.Closed, outside.State);
             Assert.False(DBConn.IsInUnitOfWork);
 
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 SqlConnection inside = DBConn.CurrentConnection;
                 Assert.Equal(ConnectionState.Open, inside.State);

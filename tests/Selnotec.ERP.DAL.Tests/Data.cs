@@ -1,10 +1,15 @@
 using System;
 using System.Data;
+using System.Linq;
+using Selnotec.Common;
+using Selnotec.Domain.Repository;
+using Selnotec.Services;
+using SqlServerStandIn;
 
 namespace Selnotec.ERP.DAL.Tests
 {
     /// <summary>
-    /// Result tables for the stand-in's answers.
+    /// Result tables and answers for the stand-in, and the unit of work as the DAL opens one.
     /// </summary>
     public static class Data
     {
@@ -44,6 +49,38 @@ namespace Selnotec.ERP.DAL.Tests
         public static object[] Row(params object[] values)
         {
             return values;
+        }
+
+        /// <summary>
+        /// An answer with these output values ("@name", value, "@name", value, …) and, after them,
+        /// these result tables.
+        /// </summary>
+        public static Answer Outputs(params object[] pairs)
+        {
+            Answer answer = new Answer();
+            for (int i = 0; i + 1 < pairs.Length && !(pairs[i] is DataTable); i += 2)
+            {
+                answer.Outputs[(string)pairs[i]] = pairs[i + 1];
+            }
+            answer.Tables.AddRange(pairs.OfType<DataTable>());
+            return answer;
+        }
+
+        public static IUnitOfWork UnitOfWork()
+        {
+            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
+        }
+
+        /// <summary>The first value of the first row of the first table.</summary>
+        public static object First(this DataSet data)
+        {
+            return data.Tables[0].First();
+        }
+
+        /// <summary>The first value of the first row.</summary>
+        public static object First(this DataTable table)
+        {
+            return table.Rows[0][0];
         }
     }
 }

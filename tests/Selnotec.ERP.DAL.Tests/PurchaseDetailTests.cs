@@ -72,7 +72,7 @@ namespace Selnotec.ERP.DAL.Tests
             }
             Assert.Equal("F", dal.ListByPurchaseIDWith3Stock("J1").First());
             Assert.Equal("G", dal.SendPurchaseDetail(day, day.AddDays(1)).First());
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("H", dal.GetPurchasesByProductBarCode("690", "H").First());
                 Assert.Equal("I", dal.GetPurchasesByProductCode("P1", "H").First());

@@ -63,7 +63,7 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.True(dal.AdjustDetail(1, "J100", 2, 10m, 9.5m, "P1", "丙"));
             Assert.False(dal.JudgeDetail("J100", "P1", 1));
             Assert.Equal(1, dal.UpdateContractCode("J100", "C2"));
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 dal.WriteLog(new PurchaseLog { PurchaseCode = "J100", Type = "改价", Oper = "丙", Desp = "d", ProductCode = "P1", OldValue = 10m, NewValue = 9.5m });
                 Assert.Equal(1, dal.MultiInStroe("J100", "P1", "H1", "L1", 5, true, "丙"));
@@ -169,7 +169,7 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.True(lastIn);
             Assert.True(dal.LastInputed("C1"));
             Assert.Equal("P", dal.GetBalanceDetail("J1").First());
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("Q", dal.GetPurchaseStoreInfosByCode("J1").First());
             }

@@ -24,7 +24,7 @@ namespace Selnotec.ERP.DAL.Tests
         {
             Server.Query("insert into ReturnReasonCategory", call => Answer.Affected(1));
 
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 new ReturnReason().InsertNewReasonType("尺码不合适", "1");
                 new ReturnReason().InsertNewReasonType("质量问题", "2");

@@ -52,7 +52,7 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
             DeclareCreate(9002);
             SwapOrderDTO order = Order();
 
-            using (IUnitOfWork unit = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork unit = Data.UnitOfWork())
             {
                 new AfterSalesDAL().CreateSwapOrder(order, "A100");
                 unit.Complete();
@@ -77,7 +77,7 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
         {
             DeclareCreate(0);
 
-            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("创建订单失败", Assert.Throws<Exception>(() => new AfterSalesDAL().CreateSwapOrder(Order(), "A100")).Message);
             }

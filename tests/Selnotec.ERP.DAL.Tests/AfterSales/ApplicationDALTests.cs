@@ -58,18 +58,13 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
             Server.Query("INSERT INTO AcceptLog", call => Answer.Affected(1));
         }
 
-        private static IUnitOfWork Unit()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
-
         [Fact]
         public void AddWritesHeaderLinesAndPriceLogUnderTheGeneratedCodeInOneUnitOfWork()
         {
             DeclareAdd();
             ApplicationDTO application = NewExchange();
 
-            using (IUnitOfWork unit = Unit())
+            using (IUnitOfWork unit = Data.UnitOfWork())
             {
                 new ApplicationDAL().Add(application);
                 unit.Complete();
@@ -92,7 +87,7 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
         {
             DeclareAdd();
             Server.Procedure("ProcAcceptDetailInsert", "", call => Answer.Fail(547, "The INSERT statement conflicted with the FOREIGN KEY constraint."));
-            using (IUnitOfWork unit = Unit())
+            using (IUnitOfWork unit = Data.UnitOfWork())
             {
                 Assert.Throws<SqlException>(() => new ApplicationDAL().Add(NewExchange()));
             }

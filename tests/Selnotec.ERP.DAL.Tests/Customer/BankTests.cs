@@ -60,7 +60,7 @@ namespace Selnotec.ERP.DAL.Tests.Customer
         {
             DeclareWrites();
 
-            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork work = Data.UnitOfWork())
             {
                 new Bank().SetUserMoney(1001, 30m, 2012345678L, "7", 0m, "u01", "u01", "退款", "10.0.0.1");
                 new Bank().UpdateUserPoints(1001, 30, "2012345678", "u01", "退款", "10.0.0.1", 30m);

@@ -34,7 +34,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
                     tran.Rollback();
                 }
             }
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 log.Add(entry, null);
                 uow.Complete();

@@ -57,7 +57,7 @@ namespace Selnotec.ERP.DAL.Tests.GiftCard
         {
             DeclareReturn(1);
 
-            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork work = Data.UnitOfWork())
             {
                 Assert.True(new GiftCardInfomation().ReturnBack("GB020001", 10m, "u01", "10.0.0.1", "退货"));
             }

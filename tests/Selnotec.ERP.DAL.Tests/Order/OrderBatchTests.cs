@@ -14,13 +14,13 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void ABatchIsFoundOrCreatedFilledMovedQueriedAndSent()
         {
-            Server.Procedure("ProcOrderBatchHeadGetOrCreate", "@HouseCode nvarchar(10), @Status int, @ExpressCompanyID int, @SendHouseSign int, @UpdateMan nvarchar(50), @BatchNo nvarchar(50) output", call => OrderKit.Out("@BatchNo", "B20261201"));
-            Server.Procedure("ProcOrderBatchHeadEditEx", "@Index int, @BatchNo nvarchar(50), @CreatMan nvarchar(50), @UpdateMan nvarchar(50), @HouseCode nvarchar(10), @ExpressCompanyID int, @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcOrderBatchHeadGetOrCreate", "@HouseCode nvarchar(10), @Status int, @ExpressCompanyID int, @SendHouseSign int, @UpdateMan nvarchar(50), @BatchNo nvarchar(50) output", call => Data.Outputs("@BatchNo", "B20261201"));
+            Server.Procedure("ProcOrderBatchHeadEditEx", "@Index int, @BatchNo nvarchar(50), @CreatMan nvarchar(50), @UpdateMan nvarchar(50), @HouseCode nvarchar(10), @ExpressCompanyID int, @Result bit output", call => Data.Outputs("@Result", true));
             foreach (string proc in new[] { "ProcOrderBatchDetailEdit", "ProcOrderBatchDetailEdit2" })
             {
-                Server.Procedure(proc, "@Index int, @BatchNo nvarchar(50), @FormCode bigint, @CreatMan nvarchar(50), @UpdateMan nvarchar(50), @Status int, @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
+                Server.Procedure(proc, "@Index int, @BatchNo nvarchar(50), @FormCode bigint, @CreatMan nvarchar(50), @UpdateMan nvarchar(50), @Status int, @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
             }
-            Server.Procedure("ProcOrderBatchMoveBatch", "@ToBatchNo nvarchar(50), @FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @RealMove bit, @Result int output", call => OrderKit.Out("@Result", 3));
+            Server.Procedure("ProcOrderBatchMoveBatch", "@ToBatchNo nvarchar(50), @FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @RealMove bit, @Result int output", call => Data.Outputs("@Result", 3));
             Server.Procedure("ProcOrderBatchQuery", "@Index int, @BatchNo nvarchar(50), @Status int", call => Answer.Rows(Data.Table("BatchNo", Data.Row("B20261201"))));
             Server.Procedure("ProcOrderBatchQueryByCondition", "@Index int, @Condition nvarchar(1000)", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderBatchHeadQueryByConditionEx", "@Index int, @Condition nvarchar(1000)", call => OrderKit.Rows(2));
@@ -28,9 +28,9 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("JOIN OrderBatchDetail obd(nolock)", call => OrderKit.Rows(2012345));
             Server.Query("SELECT SUM(price) AS Price FROM dbo.OrderForm", call => Answer.Rows(Data.Table("Price", Data.Row(318.5m))));
             Server.Procedure("ProcOrderFormBatchUpdateStatusSent", "@BatchNo nvarchar(50), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Err nvarchar(500) output, @OrderIds nvarchar(max) output",
-                call => OrderKit.Out("@Result", true, "@Err", "", "@OrderIds", "101,102,"));
+                call => Data.Outputs("@Result", true, "@Err", "", "@OrderIds", "101,102,"));
             Server.Procedure("ProcOrderBatchPartReceiveSend", "@Index int, @BatchNo nvarchar(50), @HouseCode nvarchar(10), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Err nvarchar(500) output, @OrderIds nvarchar(max) output",
-                call => OrderKit.Out("@Result", false, "@Err", "批次已封账", "@OrderIds", ""));
+                call => Data.Outputs("@Result", false, "@Err", "批次已封账", "@OrderIds", ""));
             Server.Query("Update OrderBatchHead set SendMailCount=isnull(SendMailCount,0)+1 where BatchNo in (@batchNo0,@batchNo1)", call => Answer.Affected(2));
 
             OrderBatch dal = new OrderBatch();

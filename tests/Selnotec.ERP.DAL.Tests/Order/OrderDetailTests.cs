@@ -22,8 +22,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderDetailDelete", "@FormCode bigint, @ProductCode nvarchar(50), @SuitCode nvarchar(50), @SuitRowNo int", call => Answer.Affected(1));
             Server.Procedure("ProcOrderDetailDeleteAll", "@FormCode bigint", call => Answer.Affected(3));
             Server.Procedure("ProcOrderDetailUpdateSellPrice", "@FormCode bigint, @ProductCode nvarchar(50), @SuitCode nvarchar(50), @SuitRowNo int, @SellPrice decimal(18,2)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderDetailModifyCardNum", "@FormCode bigint, @Num int, @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderDetailDelCard", "@FormCode bigint, @Result bit output", call => OrderKit.Out("@Result", false));
+            Server.Procedure("ProcOrderDetailModifyCardNum", "@FormCode bigint, @Num int, @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderDetailDelCard", "@FormCode bigint, @Result bit output", call => Data.Outputs("@Result", false));
             foreach (string proc in new[] { "ProcOrderDetailSelectByFormCode", "ProcOrderDetailPrintByFormCode", "ProcAcceptDetailPrintByFormCode", "ProcAcceptDetailPrintReturnByFormCodeEx", "ProcOrderDetailPrintHouseByFormCode", "ProcOrderDetailSelectProduct" })
             {
                 string name = proc;

@@ -19,13 +19,13 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormView", "@FormCode bigint", call => OrderKit.Rows((long)call["@FormCode"]));
             Server.Procedure("ProcOrderFormViewByBarCode", "@BarCode nvarchar(50)", call => OrderKit.Rows(2));
             Server.Query("select formcode,address,addressee,province,city,area", call => OrderKit.Rows(3));
-            Server.Procedure("ProcOrderExpressInsertZJS", "@FormCode bigint, @Code nvarchar(50), @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcOrderExpressInsertZJS", "@FormCode bigint, @Code nvarchar(50), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderFormUpdateAddress", OrderKit.Sig("lsssssssssss"), call => Answer.Affected(1));
             Server.Procedure("ProcOrderFormUpdatePay", OrderKit.Sig("lssss"), call => Answer.Affected(1));
-            Server.Procedure("ProcOrderFormUpdateStatusEx", "@FormCode bigint, @Status int, @CSNo nvarchar(20), @CSName nvarchar(50), @Result int output", call => OrderKit.Out("@Result", 1));
-            Server.Procedure("ProcOrderFormPayOrderFormPoints", "@formCode bigint, @points int, @rs bigint output", call => OrderKit.Out("@rs", 1L));
-            Server.Procedure("ProcOrderFormUpdateStatusPrint", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormUpdateStatusSent2", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Msg nvarchar(200) output", call => OrderKit.Out("@Result", false, "@Msg", "未打包"));
+            Server.Procedure("ProcOrderFormUpdateStatusEx", "@FormCode bigint, @Status int, @CSNo nvarchar(20), @CSName nvarchar(50), @Result int output", call => Data.Outputs("@Result", 1));
+            Server.Procedure("ProcOrderFormPayOrderFormPoints", "@formCode bigint, @points int, @rs bigint output", call => Data.Outputs("@rs", 1L));
+            Server.Procedure("ProcOrderFormUpdateStatusPrint", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateStatusSent2", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Msg nvarchar(200) output", call => Data.Outputs("@Result", false, "@Msg", "未打包"));
             Server.Procedure("ProcOrderFormListByCondition", "@Condition nvarchar(2000)", call => OrderKit.Rows(4));
             Server.Query("select * from View_OrderForm where Status=", call => OrderKit.Rows(5));
             Server.Query("*,(TransferPrice+AdditionalPrice+Price) as TotalPrice FROM View_OrderForm", call => OrderKit.Rows(6));
@@ -97,15 +97,15 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void File2_ThePagingProceduresGiveRowsCountsAndSums()
         {
-            Server.Procedure("ProcOrderFormSendHousedPagingByCondition", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output", call => OrderKit.Out("@Records", 41, OrderKit.Forms(1)));
+            Server.Procedure("ProcOrderFormSendHousedPagingByCondition", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output", call => Data.Outputs("@Records", 41, OrderKit.Forms(1)));
             foreach (string proc in new[] { "ProcOrderFormPagingByConditionEx", "ProcCampaignOrderFormPagingByCondition" })
             {
-                Server.Procedure(proc, "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => OrderKit.Out("@Records", 41, "@Pages", 3, OrderKit.Forms(2)));
+                Server.Procedure(proc, "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => Data.Outputs("@Records", 41, "@Pages", 3, OrderKit.Forms(2)));
             }
-            Server.Procedure("ProcOrderFormPagingFieldsByCondition", "@Condition nvarchar(2000), @Fields nvarchar(1000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => OrderKit.Out("@Records", 41, "@Pages", 3, OrderKit.Forms(3)));
+            Server.Procedure("ProcOrderFormPagingFieldsByCondition", "@Condition nvarchar(2000), @Fields nvarchar(1000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => Data.Outputs("@Records", 41, "@Pages", 3, OrderKit.Forms(3)));
             const string Sums = "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output, @AllPrice decimal(18,2) output, @GoodsPrice decimal(18,2) output";
-            Server.Procedure("ProcOrderFormPagingByConditionSumPrice2", Sums, call => OrderKit.Out("@Records", 41, "@Pages", 3, "@AllPrice", 999.5m, "@GoodsPrice", 900m, OrderKit.Forms(4)));
-            Server.Procedure("ProcOrderFormPagingByConditionSumPrice4", Sums, call => OrderKit.Out("@Records", DBNull.Value, "@Pages", DBNull.Value, "@AllPrice", DBNull.Value, "@GoodsPrice", DBNull.Value, OrderKit.Forms()));
+            Server.Procedure("ProcOrderFormPagingByConditionSumPrice2", Sums, call => Data.Outputs("@Records", 41, "@Pages", 3, "@AllPrice", 999.5m, "@GoodsPrice", 900m, OrderKit.Forms(4)));
+            Server.Procedure("ProcOrderFormPagingByConditionSumPrice4", Sums, call => Data.Outputs("@Records", DBNull.Value, "@Pages", DBNull.Value, "@AllPrice", DBNull.Value, "@GoodsPrice", DBNull.Value, OrderKit.Forms()));
 
             OrderForm dal = new OrderForm();
             int records, pages;

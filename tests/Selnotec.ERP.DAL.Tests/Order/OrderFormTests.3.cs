@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void File3_OrdersAreModifiedReleasedRefundedStationedAndListedForStock()
         {
             Server.Procedure("ProcOrderFormPagingByConditionSumPriceEx", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output, @AllPrice decimal(18,2) output, @GoodsPrice decimal(18,2) output, @Returns int output, @Changes int output",
-                call => OrderKit.Out("@Records", 41, "@Pages", 3, "@AllPrice", 999m, "@GoodsPrice", 900m, "@Returns", 2, "@Changes", 1, OrderKit.Forms(1)));
+                call => Data.Outputs("@Records", 41, "@Pages", 3, "@AllPrice", 999m, "@GoodsPrice", 900m, "@Returns", 2, "@Changes", 1, OrderKit.Forms(1)));
             Server.Procedure("ProcOrderFormGetOutstockByStatus", "@Status int, @HouseCode nvarchar(10)", call => OrderKit.Rows(2));
             Server.Procedure("ProcOrderFormGetOutstockByStatusTransfer", "@Index int, @Status int, @HouseCode nvarchar(10), @SendHouseSign int, @TransferStatus int", call => OrderKit.Rows(3));
             Server.Procedure("ProcOrderFormGetByOutStockCode", "@OutStockCode nvarchar(50)", call => OrderKit.Rows(4));
@@ -26,18 +26,18 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormUpdateEx3", OrderKit.Sig(UpdateEx), call => Answer.Affected(1));
             Server.Procedure("ProcOrderFormUpdateEx5", OrderKit.Sig(UpdateEx + "ii"), call => Answer.Affected(1));
             Server.Procedure("ProcOrderFormUpdateTransferPrice", "@FormCode bigint, @Price decimal(18,2)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderDetailReleaseForOrderEx1", "@FormCode bigint, @oper nvarchar(50), @ip nvarchar(20), @remark nvarchar(200), @zouFeiSource int, @rs bit output", call => OrderKit.Out("@rs", true));
-            Server.Procedure("ProcOrderFormRefundment", "@FormCode bigint, @Price decimal(18,2), @Oper nvarchar(50), @IP nvarchar(20), @Remark nvarchar(200), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormPriceSum", "@Begin datetime, @End datetime, @ComID int, @StationID int, @Orders int output, @Total decimal(18,2) output, @Paid decimal(18,2) output", call => OrderKit.Out("@Orders", 5, "@Total", 500m, "@Paid", 300m));
+            Server.Procedure("ProcOrderDetailReleaseForOrderEx1", "@FormCode bigint, @oper nvarchar(50), @ip nvarchar(20), @remark nvarchar(200), @zouFeiSource int, @rs bit output", call => Data.Outputs("@rs", true));
+            Server.Procedure("ProcOrderFormRefundment", "@FormCode bigint, @Price decimal(18,2), @Oper nvarchar(50), @IP nvarchar(20), @Remark nvarchar(200), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormPriceSum", "@Begin datetime, @End datetime, @ComID int, @StationID int, @Orders int output, @Total decimal(18,2) output, @Paid decimal(18,2) output", call => Data.Outputs("@Orders", 5, "@Total", 500m, "@Paid", 300m));
             Server.Procedure("ProcOrderFormNeedInvoice", "@Begin datetime, @End datetime, @Sent int", call => OrderKit.Rows(8));
             Server.Procedure("ProcOrderFormAutoStock", "@Begin datetime, @End datetime", call => OrderKit.Rows(9));
             Server.Procedure("ProcOrderFormChangeMeida", "@FormCode bigint, @MediaCode nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderFormUpdateStationEx", "@FormCode bigint, @StationID int, @Log nvarchar(200), @Oper nvarchar(50), @IP nvarchar(20), @IsDelivered bit, @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormUpdateStationByStation", "@FormCode bigint, @StationID int, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", false));
+            Server.Procedure("ProcOrderFormUpdateStationEx", "@FormCode bigint, @StationID int, @Log nvarchar(200), @Oper nvarchar(50), @IP nvarchar(20), @IsDelivered bit, @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateStationByStation", "@FormCode bigint, @StationID int, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", false));
             Server.Procedure("ProcDisuseOrderViewEx", "@Begin datetime, @End datetime, @DisuseType int, @FlowType int, @Condition nvarchar(2000)", call => OrderKit.Rows(10));
-            Server.Procedure("ProcOrderFormAutoCancel", "@FormCode bigint, @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormAutoValidEx", "@FormCode bigint, @Result int output", call => OrderKit.Out("@Result", 2));
-            Server.Procedure("ProcOrderFormBuildUser", "@FormCode bigint, @UserID int output", call => OrderKit.Out("@UserID", 1001));
+            Server.Procedure("ProcOrderFormAutoCancel", "@FormCode bigint, @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormAutoValidEx", "@FormCode bigint, @Result int output", call => Data.Outputs("@Result", 2));
+            Server.Procedure("ProcOrderFormBuildUser", "@FormCode bigint, @UserID int output", call => Data.Outputs("@UserID", 1001));
             foreach (string proc in new[] { "ProcOrderFormAutoCancelList", "ProcOrderFormAutoRemindList", "ProcOrderFormAutoValidList", "ProcOrderFormNoStockList", "ProcOrderFormBuildUserList" })
             {
                 string name = proc;

@@ -18,8 +18,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
         {
             const string ListFour = "@Condition nvarchar(2000), @Oper nvarchar(50), @IP nvarchar(20), @Remark nvarchar(200)";
             const string Shipment = "@Condition nvarchar(2000), @OperateType nvarchar(20), @Start nvarchar(30), @End nvarchar(30)";
-            Server.Procedure("ProcOrderFormGetStatus", "@FormCode bigint, @Status int output, @StatusName nvarchar(50) output, @Exists bit output", call => OrderKit.Out("@Status", 2, "@StatusName", "待打印", "@Exists", true));
-            Server.Procedure("ProcOrderBarCodeInsert", "@BarCode nvarchar(50), @FormCode bigint, @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcOrderFormGetStatus", "@FormCode bigint, @Status int output, @StatusName nvarchar(50) output, @Exists bit output", call => Data.Outputs("@Status", 2, "@StatusName", "待打印", "@Exists", true));
+            Server.Procedure("ProcOrderBarCodeInsert", "@BarCode nvarchar(50), @FormCode bigint, @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderBarCodeDel", "@BarCode nvarchar(50), @FormCode bigint", call => Answer.Affected(1));
             Server.Procedure("ProcOrderBarCodeViewByBarCode", "@BarCode nvarchar(50)", call => Answer.Scalar(2012345L));
             Server.Procedure("ProcGetShipmentDelivery", Shipment, call => OrderKit.Rows(1));
@@ -33,18 +33,18 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormListForZJS", ListFour, call => OrderKit.Rows(9));
             Server.Procedure("ProcOrderFormListByOutCode", ListFour, call => OrderKit.Rows(10));
             Server.Procedure("ProcOrderFormListByPrint", ListFour, call => OrderKit.Rows(11));
-            Server.Procedure("ProcOrderFormUpdateStatusDistribute", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Geter nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormUpdateStatusPack2", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Geter nvarchar(20), @Weight decimal(18,2), @BoxNo nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormUpdateStatusOutStock3", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @BatchNo nvarchar(50), @BatchDetailStatus int, @Result bit output, @Msg nvarchar(200) output", call => OrderKit.Out("@Result", false, "@Msg", "已出库"));
+            Server.Procedure("ProcOrderFormUpdateStatusDistribute", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Geter nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateStatusPack2", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Geter nvarchar(20), @Weight decimal(18,2), @BoxNo nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateStatusOutStock3", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @BatchNo nvarchar(50), @BatchDetailStatus int, @Result bit output, @Msg nvarchar(200) output", call => Data.Outputs("@Result", false, "@Msg", "已出库"));
             Server.Procedure("StatDealOrderExAll5", "@Condition nvarchar(2000), @Sub nvarchar(200)", call => OrderKit.Rows(12));
-            Server.Procedure("ProcOrderFormUpdateStatusForDeliveryEx", "@FormCode bigint, @Status int, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderFormUpdateForDeliveryEx", OrderKit.Sig("lisssssssB"), call => OrderKit.Out("@p9", true));
-            Server.Procedure("ProcOrderFormUpdateDeliverMan", "@FormCode bigint, @DeliverMan nvarchar(20), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateStatusForDeliveryEx", "@FormCode bigint, @Status int, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderFormUpdateForDeliveryEx", OrderKit.Sig("lisssssssB"), call => Data.Outputs("@p9", true));
+            Server.Procedure("ProcOrderFormUpdateDeliverMan", "@FormCode bigint, @DeliverMan nvarchar(20), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderBarCodeViewByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("BarCode", Data.Row("BC01"))));
             Server.Procedure("ProcOrderFormListForMan", "@Condition nvarchar(2000), @Fields nvarchar(1000)", call => OrderKit.Rows(13));
-            Server.Procedure("ProcOrderFormUndoStatusForDelivery", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcOrderPaymentCheckCard", "@FormCode bigint, @CardID nvarchar(50) output, @NeedSum decimal(18,2) output, @PaymentTypeID nvarchar(10) output, @PaymentSum decimal(18,2) output", call => OrderKit.Out("@CardID", "C01", "@NeedSum", 100m, "@PaymentTypeID", "05", "@PaymentSum", 60m));
-            Server.Procedure("ProcOrderDetailCalculatePrice", "@FormCode bigint, @Price decimal(18,2) output", call => OrderKit.Out("@Price", 199m));
+            Server.Procedure("ProcOrderFormUndoStatusForDelivery", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcOrderPaymentCheckCard", "@FormCode bigint, @CardID nvarchar(50) output, @NeedSum decimal(18,2) output, @PaymentTypeID nvarchar(10) output, @PaymentSum decimal(18,2) output", call => Data.Outputs("@CardID", "C01", "@NeedSum", 100m, "@PaymentTypeID", "05", "@PaymentSum", 60m));
+            Server.Procedure("ProcOrderDetailCalculatePrice", "@FormCode bigint, @Price decimal(18,2) output", call => Data.Outputs("@Price", 199m));
             Server.Procedure("ProcOrderDetailCheck", "@FormCode bigint", call => Answer.Scalar(1));
             Server.Procedure("ProcOrderFormTransferCheck", "@FormCode bigint", call => Answer.Scalar(0));
             Server.Procedure("ProcOrderFormViewForCheck", "@FormCode bigint", call => OrderKit.Rows(14));
@@ -110,7 +110,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             string[] procs = { "ProcOrderFormUpdateGeterMan", "ProcOrderFormUpdatePackMan", "ProcOrderFormChangeDeliverMan", "ProcOrderFormUpdateHandInMan" };
             foreach (string proc in procs)
             {
-                Server.Procedure(proc, "@FormCode bigint, @ManID nvarchar(20), @Oper nvarchar(50), @IP nvarchar(20), @Result int output, @BeforeMan nvarchar(20) output", call => OrderKit.Out("@Result", 1, "@BeforeMan", "M0"));
+                Server.Procedure(proc, "@FormCode bigint, @ManID nvarchar(20), @Oper nvarchar(50), @IP nvarchar(20), @Result int output, @BeforeMan nvarchar(20) output", call => Data.Outputs("@Result", 1, "@BeforeMan", "M0"));
             }
 
             string before;

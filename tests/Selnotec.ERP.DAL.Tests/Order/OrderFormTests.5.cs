@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("select FormCode from OrderForm where OrigOrder=2012345", call => OrderKit.Rows(2012346, 2012347));
             Server.Query("where ReturnsCode=@ReturnsCode and status = 1)", call => Answer.Scalar(1));
             Server.Query("where NoticeCode=@NoticeCode and status = 1)", call => Answer.Scalar(0));
-            Server.Procedure("ProcOrderFormConfirmInfoUpdate", "@FormCode bigint, @Staff nvarchar(50), @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcOrderFormConfirmInfoUpdate", "@FormCode bigint, @Staff nvarchar(50), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderDetailGetAwards", "@FormCode bigint", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderFormCheckPaidPrice", "@formcode bigint", call => Answer.Affected(1));
             Server.Procedure("ProcGetOnSiteBalance", "@FormCode bigint", call => Answer.Scalar(12.5m));
@@ -46,12 +46,12 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("SELECT COUNT(1) FROM OrderForm WHERE FormCode = 2012345", call => Answer.Scalar(1));
             Server.Query("SELECT ISNULL(SUM(Amt_Red),0) FROM OrderPay_Log", call => Answer.Scalar(8m));
             Server.Procedure("ProcCibShopOrderFormByCondition_E", "@Condition nvarchar(2000), @Records int output, @AllPrice decimal(18,2) output, @PaidPrice decimal(18,2) output, @PremiumPartPrice decimal(18,2) output, @PaymentSum decimal(18,2) output",
-                call => OrderKit.Out("@Records", 3, "@AllPrice", 300m, "@PaidPrice", DBNull.Value, "@PremiumPartPrice", 10m, "@PaymentSum", 290m, OrderKit.Forms(4)));
+                call => Data.Outputs("@Records", 3, "@AllPrice", 300m, "@PaidPrice", DBNull.Value, "@PremiumPartPrice", 10m, "@PaymentSum", 290m, OrderKit.Forms(4)));
             Server.Procedure("ProcOrderDetailUpdateForOrder", "@FormCode bigint, @HouseCode nvarchar(10), @oper bit", call => new Answer { ReturnStatus = 1 });
             Server.Procedure("ProcOrderFormModifyUpdateForOrder", "@FormCode bigint", call => new Answer { ReturnStatus = 0 });
             Server.Procedure("ProcPointsExchangeCancelByOrder", "@orderid bigint", call => Answer.Affected(1));
             Server.Query("SELECT count(1) FROM AcceptForm T1 WHERE acceptType=2", call => Answer.Scalar(1));
-            Server.Procedure("ProcOrderFormUpdateStatusPrintByUnitwork", "@FormCode bigint, @oper nvarchar(50), @ip varchar(20), @rs int output", call => OrderKit.Out("@rs", 1));
+            Server.Procedure("ProcOrderFormUpdateStatusPrintByUnitwork", "@FormCode bigint, @oper nvarchar(50), @ip varchar(20), @rs int output", call => Data.Outputs("@rs", 1));
             Server.Query("UPDATE OrderForm SET Status = 8,UpdateTime = getdate() WHERE (Status=6 or Status>=20) and formCode=2012345", call => Answer.Affected(2));
             Server.Query("from View_OrderForm(nolock)  where 1=1", call => OrderKit.Rows(5));
             Server.Query("SELECT *FROM dbo.BatchPick WHERE BatchPickCode=@BatchPickCode", call => Answer.Rows(Data.Table("BatchPickPosition", Data.Row(1))));
@@ -125,9 +125,9 @@ namespace Selnotec.ERP.DAL.Tests.Order
 
         private void DeclareAwards()
         {
-            Server.Procedure("ProcChangedAwardCancelByEdit", "@AutoID int, @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => OrderKit.Out("@Result", 1));
-            Server.Procedure("ProcPointsExchangeAward", "@UserID int, @ProductCode nvarchar(50), @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => OrderKit.Out("@Result", 1));
-            Server.Procedure("ProcChangedAwardUpdateFormCode", "@ProductCode nvarchar(50), @FormCode bigint, @Flag bit, @Result int output", call => OrderKit.Out("@Result", 1));
+            Server.Procedure("ProcChangedAwardCancelByEdit", "@AutoID int, @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => Data.Outputs("@Result", 1));
+            Server.Procedure("ProcPointsExchangeAward", "@UserID int, @ProductCode nvarchar(50), @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => Data.Outputs("@Result", 1));
+            Server.Procedure("ProcChangedAwardUpdateFormCode", "@ProductCode nvarchar(50), @FormCode bigint, @Flag bit, @Result int output", call => Data.Outputs("@Result", 1));
         }
 
         [Fact]
@@ -148,7 +148,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.Empty(Server.Requests);
 
             DeclareAwards();
-            Server.Procedure("ProcPointsExchangeAward", "@UserID int, @ProductCode nvarchar(50), @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => OrderKit.Out("@Result", 0));
+            Server.Procedure("ProcPointsExchangeAward", "@UserID int, @ProductCode nvarchar(50), @Amount int, @Oper nvarchar(50), @IP nvarchar(20), @Result int output", call => Data.Outputs("@Result", 0));
             new OrderForm().EditAwards(2012345, 1001, new Hashtable { { 11, 2 } }, new Hashtable { { "A01", 1 } }, "客服A", "10.0.0.1");
             Assert.Equal(2, Server.Requests.Count);
             Assert.All(Server.Requests, x => Assert.Equal(TransactionOutcome.RolledBack, x.Outcome));
@@ -170,13 +170,13 @@ namespace Selnotec.ERP.DAL.Tests.Order
 
         private void DeclareInsert(int payPointsResult)
         {
-            Server.Procedure("ProcOrderFormInsertEx10", "@returnID int output, @FormCode bigint, @UserID int, @Price decimal(18,2), @Points int, @webSource nvarchar(50)", call => OrderKit.Out("@returnID", 1));
-            Server.Procedure("ProcOrderDetailInsert7", "@lineid bigint output, @FormCode bigint, @ProductCode nvarchar(50), @OrderAmount int, @SellPrice decimal(18,2), @Points int, @PresentPoint int", call => OrderKit.Out("@lineid", 71L));
+            Server.Procedure("ProcOrderFormInsertEx10", "@returnID int output, @FormCode bigint, @UserID int, @Price decimal(18,2), @Points int, @webSource nvarchar(50)", call => Data.Outputs("@returnID", 1));
+            Server.Procedure("ProcOrderDetailInsert7", "@lineid bigint output, @FormCode bigint, @ProductCode nvarchar(50), @OrderAmount int, @SellPrice decimal(18,2), @Points int, @PresentPoint int", call => Data.Outputs("@lineid", 71L));
             Server.Query("INSERT INTO OrderPromotion(FormCode,LineID,PromotionId,PromotionName,IsConditionItem)", call => Answer.Affected(2));
             Server.Procedure("ProcOrderSuitInsert", "@FormCode bigint, @SuitRowNo int, @SuitCode nvarchar(50), @SuitName nvarchar(100), @VPrice decimal(18,2), @Price decimal(18,2)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderExCSUpdateFreightFree", "@orderId bigint, @isFreightFree bit", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", payPointsResult));
-            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", 1));
+            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", payPointsResult));
+            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 1));
             Server.Query("insert into w_Vip_Order(OrderCode,State,IsPoint,Addtime,History)", call => Answer.Affected(1));
         }
 
@@ -185,7 +185,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         {
             DeclareInsert(1);
             OrderInfo order = NewOrder(300);
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 new OrderForm().Insert(order, 1);
                 uow.Complete();
@@ -206,7 +206,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
 
             Server.Clear();
             DeclareInsert(0);
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.Throws<Exception>(() => new OrderForm().Insert(NewOrder(300), 1));
             }
@@ -218,7 +218,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void File5_ACampaignAuditIsKeptOnlyWhenTheProcedureSaysOne()
         {
             int result = 1;
-            Server.Procedure("ProcCampaignOrderAuditing", "@OrderId bigint, @Oper nvarchar(50), @Ip nvarchar(50), @Rs int output", call => OrderKit.Out("@Rs", result));
+            Server.Procedure("ProcCampaignOrderAuditing", "@OrderId bigint, @Oper nvarchar(50), @Ip nvarchar(50), @Rs int output", call => Data.Outputs("@Rs", result));
 
             Assert.Equal(1, new OrderForm().CampaignOrderAuditing(2012345, "客服A", "10.0.0.1"));
             result = 2;

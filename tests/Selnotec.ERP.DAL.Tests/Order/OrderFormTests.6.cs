@@ -20,13 +20,13 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("SELECT isFreightFree FROM orderEx_CS WHERE Formcode='2012345'", call => Answer.Scalar(storedFreightFree));
             Server.Procedure("ProcOrderExCSUpdateFreightFree", "@orderId bigint, @isFreightFree bit", call => Answer.Affected(1));
             Server.Procedure("ProcOrderDetailDeleteAll", "@FormCode bigint", call => Answer.Affected(3));
-            Server.Procedure("ProcOrderDetailInsert7", "@lineid bigint output, @FormCode bigint, @ProductCode nvarchar(50), @OrderAmount int, @SellPrice decimal(18,2), @Points int, @PresentPoint int", call => OrderKit.Out("@lineid", 72L));
+            Server.Procedure("ProcOrderDetailInsert7", "@lineid bigint output, @FormCode bigint, @ProductCode nvarchar(50), @OrderAmount int, @SellPrice decimal(18,2), @Points int, @PresentPoint int", call => Data.Outputs("@lineid", 72L));
             Server.Query("Delete OrderPromotion where formcode=2012345", call => Answer.Affected(1));
             Server.Query("INSERT INTO OrderPromotion(FormCode,LineID,PromotionId,PromotionName,IsConditionItem)", call => Answer.Affected(2));
             Server.Procedure("ProcOrderSuitInsert", "@FormCode bigint, @SuitRowNo int, @SuitCode nvarchar(50), @SuitName nvarchar(100), @VPrice decimal(18,2), @Price decimal(18,2)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderFormModifyUpdateForOrder", "@FormCode bigint", call => new Answer { ReturnStatus = forOrderResult });
-            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", 1));
-            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", 1));
+            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 1));
+            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 1));
             Server.Query("UPDATE w_vip_order SET Status = -1 WHERE OrderCode = 2012345", call => Answer.Affected(1));
             Server.Query("insert into w_Vip_Order(OrderCode,State,IsPoint,Addtime,History)", call => Answer.Affected(1));
             Server.Query("UPDATE w_Vip_Order SET IsPoint = ", call => Answer.Affected(1));
@@ -34,7 +34,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
 
         private static void InUnit(Action work)
         {
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 work();
                 uow.Complete();

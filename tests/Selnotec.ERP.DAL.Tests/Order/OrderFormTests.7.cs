@@ -76,10 +76,10 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void File7_ASwapOrderIsCreatedWithLinesAndPricesThenPaidAndTheGoodsLookedUp()
         {
-            Server.Procedure("ProcOrderFormInsertSwap", "@FormCode bigint output, @returnWay int, @NoticeCode varchar(50), @returnsCode varchar(50), @Price decimal(18,2), @TransferPrice decimal(18,2), @areaId varchar(20)", call => OrderKit.Out("@FormCode", 3010L));
-            Server.Procedure("ProcOrderDetailInsert6", "@FormCode bigint, @ProductCode nvarchar(50), @ProductName nvarchar(100), @Unit nchar(10), @Size nvarchar(20), @OrderAmount int, @SellPrice decimal(18,2), @Discount decimal(18,3), @lineid bigint output", call => OrderKit.Out("@lineid", 1L));
+            Server.Procedure("ProcOrderFormInsertSwap", "@FormCode bigint output, @returnWay int, @NoticeCode varchar(50), @returnsCode varchar(50), @Price decimal(18,2), @TransferPrice decimal(18,2), @areaId varchar(20)", call => Data.Outputs("@FormCode", 3010L));
+            Server.Procedure("ProcOrderDetailInsert6", "@FormCode bigint, @ProductCode nvarchar(50), @ProductName nvarchar(100), @Unit nchar(10), @Size nvarchar(20), @OrderAmount int, @SellPrice decimal(18,2), @Discount decimal(18,3), @lineid bigint output", call => Data.Outputs("@lineid", 1L));
             Server.Query("INSERT INTO OrderPrices(FormCode,PriceTypeId,Amount)", call => Answer.Affected(2));
-            Server.Procedure("ProcOrderFormPayChange", PayChange, call => OrderKit.Out("@diff", 5m));
+            Server.Procedure("ProcOrderFormPayChange", PayChange, call => Data.Outputs("@diff", 5m));
             Server.Procedure("ProcOrderFormPayChangeEx2", PayChangeEx, call => Answer.Rows(Data.Table("Amount,Direction", Data.Row(50m, true), Data.Row(20m, false))));
             Server.Query("select count(*) from OrderPayment where Formcode=3010 and IsCancel=0", call => Answer.Scalar(1));
             Server.Query("select * from View_GoodsForOrder where productserialcode=", call => Answer.Rows(Goods()));

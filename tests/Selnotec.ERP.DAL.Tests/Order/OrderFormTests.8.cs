@@ -13,13 +13,13 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void File8_PointsFreightPricesAndNewOrderNumbersGoThroughTheirCommands()
         {
             int latest = 0;
-            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", 1));
-            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => OrderKit.Out("@rs", 0));
+            Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 1));
+            Server.Procedure("ProcOrderFormPayPointsWriteOffFreight", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 0));
             Server.Procedure("ProcIsPromotionOrder", "@formcode bigint", call => Answer.Scalar(true));
             Server.Procedure("ProcOrderExCSUpdateFreightFree", "@orderId bigint, @isFreightFree bit", call => Answer.Affected(1));
             Server.Query("SELECT isFreightFree FROM orderEx_CS WHERE Formcode='2012345'", call => Answer.Empty);
             Server.Query("INSERT INTO OrderPrices(FormCode,PriceTypeId,Amount) VALUES(2012345,2,15.5);", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderFormGetNo", "@OrderSource int, @len int, @LatestNo bigint output", call => OrderKit.Out("@LatestNo", (int)call["@OrderSource"] * 1000000L + ++latest));
+            Server.Procedure("ProcOrderFormGetNo", "@OrderSource int, @len int, @LatestNo bigint output", call => Data.Outputs("@LatestNo", (int)call["@OrderSource"] * 1000000L + ++latest));
             Server.Query("select * from View_GoodsForOrder where   ([productcode] in (", call => Answer.Rows(Goods()));
 
             OrderForm dal = new OrderForm();

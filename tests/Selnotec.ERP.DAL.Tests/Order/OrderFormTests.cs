@@ -40,14 +40,14 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void OrdersAreCreatedNewFromOldResentAndOnSite()
         {
-            Server.Procedure("ProcOrderFormInsertEx5", OrderKit.Sig(CreateHead + "sliL"), call => OrderKit.Out("@p41", 3001L));
-            Server.Procedure("ProcOrderFormInsertEx7", OrderKit.Sig(CreateHead + "sliiiL"), call => OrderKit.Out("@p43", 3002L));
-            Server.Procedure("ProcOrderFormInsertEx_a", OrderKit.Sig(CreateHead + "isliL"), call => OrderKit.Out("@p42", 3003L));
-            Server.Procedure("ProcOrderFormCreateByOld", OrderKit.Sig("ilsssL"), call => OrderKit.Out("@p5", 3004L));
-            Server.Procedure("ProcOrderFormInsertResent2", OrderKit.Sig(Resend), call => OrderKit.Out("@p16", 3005L));
-            Server.Procedure("ProcOrderFormInsertChange4", OrderKit.Sig(ChangeHead + "L"), call => OrderKit.Out("@p23", 3006L));
-            Server.Procedure("ProcOrderFormInsertChange2", OrderKit.Sig(ChangeHead + "L"), call => OrderKit.Out("@p23", 3007L));
-            Server.Procedure("ProcOrderFormPayChange", PayChange, call => OrderKit.Out("@diff", -12.5m));
+            Server.Procedure("ProcOrderFormInsertEx5", OrderKit.Sig(CreateHead + "sliL"), call => Data.Outputs("@p41", 3001L));
+            Server.Procedure("ProcOrderFormInsertEx7", OrderKit.Sig(CreateHead + "sliiiL"), call => Data.Outputs("@p43", 3002L));
+            Server.Procedure("ProcOrderFormInsertEx_a", OrderKit.Sig(CreateHead + "isliL"), call => Data.Outputs("@p42", 3003L));
+            Server.Procedure("ProcOrderFormCreateByOld", OrderKit.Sig("ilsssL"), call => Data.Outputs("@p5", 3004L));
+            Server.Procedure("ProcOrderFormInsertResent2", OrderKit.Sig(Resend), call => Data.Outputs("@p16", 3005L));
+            Server.Procedure("ProcOrderFormInsertChange4", OrderKit.Sig(ChangeHead + "L"), call => Data.Outputs("@p23", 3006L));
+            Server.Procedure("ProcOrderFormInsertChange2", OrderKit.Sig(ChangeHead + "L"), call => Data.Outputs("@p23", 3007L));
+            Server.Procedure("ProcOrderFormPayChange", PayChange, call => Data.Outputs("@diff", -12.5m));
             DeclareDetailBatch();
 
             OrderForm dal = new OrderForm();
@@ -84,8 +84,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void AChangeOrOnSiteOrderWhoseLinesFailIsRolledBackAndAResendRethrows()
         {
-            Server.Procedure("ProcOrderFormInsertChange2", OrderKit.Sig(ChangeHead + "L"), call => OrderKit.Out("@p23", 3007L));
-            Server.Procedure("ProcOrderFormInsertResent2", OrderKit.Sig(Resend), call => OrderKit.Out("@p16", 3005L));
+            Server.Procedure("ProcOrderFormInsertChange2", OrderKit.Sig(ChangeHead + "L"), call => Data.Outputs("@p23", 3007L));
+            Server.Procedure("ProcOrderFormInsertResent2", OrderKit.Sig(Resend), call => Data.Outputs("@p16", 3005L));
             Server.Query("INSERT INTO OrderDetail(FormCode", call => Answer.Fail(2627, "Violation of PRIMARY KEY constraint 'PK_OrderDetail'."));
 
             decimal diff;
@@ -99,8 +99,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
 
         private void DeclareReplacement()
         {
-            Server.Procedure("ProcOrderFormInsertChange3", OrderKit.Sig(ChangeHead + "iiL"), call => OrderKit.Out("@p25", 3008L));
-            Server.Procedure("ProcOrderFormPayChangeEx1", PayChangeEx, call => OrderKit.Out("@diff", 15m, Data.Table("UserId,Amount,Formcode,PaymentTypeID,Remark,Direction")));
+            Server.Procedure("ProcOrderFormInsertChange3", OrderKit.Sig(ChangeHead + "iiL"), call => Data.Outputs("@p25", 3008L));
+            Server.Procedure("ProcOrderFormPayChangeEx1", PayChangeEx, call => Data.Outputs("@diff", 15m, Data.Table("UserId,Amount,Formcode,PaymentTypeID,Remark,Direction")));
             Server.Procedure("ProcOrderFormPayChangeEx2", PayChangeEx, call => Answer.Rows(Data.Table("Amount,Direction", Data.Row(50m, true), Data.Row(20m, false), Data.Row(null, true))));
             DeclareDetailBatch();
         }
@@ -134,7 +134,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void AReplacementOrderInAUnitOfWorkWritesOrderAndLinesTogether()
         {
             Server.Procedure("ProcOrderFormInsertChange5", "@ReturnsCode nvarchar(50), @Price decimal(18,2), @transferPrice decimal(18,2), @transferID nvarchar(10), @transferWay nvarchar(50), @paymentTypeID nvarchar(10), @paymentType nvarchar(50), @phone nvarchar(30), @mobilePhone nvarchar(30), @receiveTime nvarchar(50), @callBefore bit, @remark nvarchar(200), @addressee nvarchar(50), @address nvarchar(200), @postalcode nvarchar(10), @premiumPartPrice decimal(18,2), @csNO nvarchar(20), @csName nvarchar(50), @housecode nvarchar(10), @province nvarchar(50), @city nvarchar(50), @area nvarchar(50), @areaId nvarchar(20), @backPoint int, @CancelPoint int, @returnID bigint output",
-                call => OrderKit.Out("@returnID", 3009L));
+                call => Data.Outputs("@returnID", 3009L));
             Server.Procedure("ProcOrderFormPayChangeEx", PayChangeEx, call => Answer.Empty);
             DeclareDetailBatch();
 

@@ -26,22 +26,6 @@ namespace Selnotec.ERP.DAL.Tests.Order
                 "@p" + i + " " + Types[char.ToLowerInvariant(c)] + (char.IsUpper(c) ? " output" : "")));
         }
 
-        /// <summary>An answer with these output values ("@name", value, "@name", value, ...) and tables.</summary>
-        public static Answer Out(params object[] pairs)
-        {
-            Answer answer = new Answer();
-            for (int i = 0; i + 1 < pairs.Length; i += 2)
-            {
-                if (pairs[i] is DataTable)
-                {
-                    break;
-                }
-                answer.Outputs[(string)pairs[i]] = pairs[i + 1];
-            }
-            answer.Tables.AddRange(pairs.OfType<DataTable>());
-            return answer;
-        }
-
         /// <summary>A one-row table with a FormCode column, for list procedures.</summary>
         public static DataTable Forms(params long[] codes)
         {
@@ -52,18 +36,6 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public static Answer Rows(params long[] codes)
         {
             return Answer.Rows(Forms(codes));
-        }
-
-        /// <summary>The first value of the first row.</summary>
-        public static object First(this DataSet data)
-        {
-            return data.Tables[0].First();
-        }
-
-        /// <summary>The first value of the first row.</summary>
-        public static object First(this DataTable table)
-        {
-            return table.Rows[0][0];
         }
 
         /// <summary>The parameter values of a request, in order.</summary>

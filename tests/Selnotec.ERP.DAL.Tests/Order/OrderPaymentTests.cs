@@ -19,15 +19,15 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void PaymentsAreAddedPaidFromTheAccountAndSummed()
         {
-            Server.Procedure("ProcOrderPaymentInsert2", Insert, call => OrderKit.Out("@diffsum", 12.5m, "@isSucc", true));
-            Server.Procedure("ProcBankPayOrder", BankPay, call => OrderKit.Out("@rs", 1, "@Balance", 80m, "@PaidSum", 120m));
+            Server.Procedure("ProcOrderPaymentInsert2", Insert, call => Data.Outputs("@diffsum", 12.5m, "@isSucc", true));
+            Server.Procedure("ProcBankPayOrder", BankPay, call => Data.Outputs("@rs", 1, "@Balance", 80m, "@PaidSum", 120m));
             Server.Procedure("ProcOrderPaymentSelectByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("PaymentSum", Data.Row(100m))));
             Server.Procedure("ProcOrderPaymentListValidByFormCode", "@FormCode bigint", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderPaymentForCard", "@FormCode bigint", call => OrderKit.Rows(2));
             foreach (string proc in new[] { "ProcOrderPaymentCardSum", "ProcOrderPaymentCardSumB", "ProcOrderPaymentCardSumC" })
             {
                 decimal sum = proc.Length;
-                Server.Procedure(proc, "@FormCode bigint, @Sum decimal(18,2) output", call => OrderKit.Out("@Sum", sum));
+                Server.Procedure(proc, "@FormCode bigint, @Sum decimal(18,2) output", call => Data.Outputs("@Sum", sum));
             }
             Server.Query("from orderpayment where formcode=2012345 and iscancel=0", call => Answer.Scalar(300m));
             Server.Query("dbo.IsCardPaid(paymenttypeid)=1", call => Answer.Scalar(50m));

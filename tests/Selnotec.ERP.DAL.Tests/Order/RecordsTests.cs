@@ -11,7 +11,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void AddGivesTheNewRecordIdAndEditAndListsUseIt()
         {
-            Server.Procedure("ProcRecordsInsert", "@CsNo nvarchar(20), @Direction nvarchar(10), @PhoneNumber nvarchar(30), @RecordPath nvarchar(200), @RecordID int output", call => OrderKit.Out("@RecordID", 88));
+            Server.Procedure("ProcRecordsInsert", "@CsNo nvarchar(20), @Direction nvarchar(10), @PhoneNumber nvarchar(30), @RecordPath nvarchar(200), @RecordID int output", call => Data.Outputs("@RecordID", 88));
             Server.Procedure("ProcRecordsUpdate", "@RecordID int, @FormCode bigint", call => Answer.Affected(1));
             Server.Procedure("ProcRecordsListByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("RecordID", Data.Row(88))));
             Server.Procedure("ProcRecordsListByUserID", "@UserID int", call => Answer.Rows(Data.Table("RecordID", Data.Row(89))));

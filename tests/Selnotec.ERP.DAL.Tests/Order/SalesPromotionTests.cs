@@ -17,7 +17,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             foreach (string proc in new[] { "IsOver_HD", "IsOver_Polo", "IsOver_0806", "IsOver_0808", "IsOver_199Add1", "IsOver_0825" })
             {
                 bool over = proc.EndsWith("8") || proc.EndsWith("HD");
-                Server.Procedure(proc, "@Time datetime, @IsOver bit output", call => OrderKit.Out("@IsOver", over));
+                Server.Procedure(proc, "@Time datetime, @IsOver bit output", call => Data.Outputs("@IsOver", over));
             }
             Server.Procedure("GetCodes1_0825", "", call => Answer.Scalar("A1"));
             Server.Procedure("GetCodes2_0825", "", call => Answer.Empty);

@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOSEWaitChangePriceOrderDetail", "@FormCode nvarchar(20)", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderSecondExchangeGetOrderInfo", "@DateFrom datetime, @DateTo datetime, @OrderType nvarchar(20), @OrderId nvarchar(20)", call => OrderKit.Rows(2));
             Server.Procedure("ProcOrderSecondExchangeFinanceGetDetail", "@FormCode nvarchar(20)", call => OrderKit.Rows(3));
-            Server.Procedure("ProcOSEFinanceExamineAndApprove1", "@formCode nvarchar(20), @result int, @remark nvarchar(200), @rs int output", call => OrderKit.Out("@rs", 1));
+            Server.Procedure("ProcOSEFinanceExamineAndApprove1", "@formCode nvarchar(20), @result int, @remark nvarchar(200), @rs int output", call => Data.Outputs("@rs", 1));
             Server.Procedure("ProcChangeOrderOperationState", "@FormCode nvarchar(20), @StateValue int", call => Answer.Affected(1));
 
             SecondExchangeOrderPrice dal = new SecondExchangeOrderPrice();

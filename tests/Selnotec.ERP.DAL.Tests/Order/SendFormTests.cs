@@ -20,24 +20,24 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void SendFormsAreCreatedChangedPaidAndLookedUpThroughTheirProcedures()
         {
-            Server.Procedure("ProcSendFormInsert", "@FormCode bigint, @OutStockCode nvarchar(50), @SendCode nvarchar(50) output", call => OrderKit.Out("@SendCode", "S001"));
-            Server.Procedure("ProcSendFormInsertByUnitwork", "@FormCode bigint, @OutstockCode varchar(50), @SendCode nvarchar(50) output, @Rs int output", call => OrderKit.Out("@SendCode", "S002", "@Rs", 1));
-            Server.Procedure("ProcSendFormInsertForBatchPickByUnitwork", "@FormCode bigint, @OutstockCode nvarchar(50), @batchPickCode nvarchar(50), @batchPickPosition nvarchar(20), @SendCode nvarchar(50) output", call => OrderKit.Out("@SendCode", "S003"));
-            Server.Procedure("ProcSendFormInsertChangeOutEx", ChangeOut + ", @p13 decimal(18,2), @p14 nvarchar(50) output", call => OrderKit.Out("@p14", "S004"));
-            Server.Procedure("ProcSendFormInsertAddition", OrderKit.Sig("lmssssbssssS"), call => OrderKit.Out("@p11", "S005"));
+            Server.Procedure("ProcSendFormInsert", "@FormCode bigint, @OutStockCode nvarchar(50), @SendCode nvarchar(50) output", call => Data.Outputs("@SendCode", "S001"));
+            Server.Procedure("ProcSendFormInsertByUnitwork", "@FormCode bigint, @OutstockCode varchar(50), @SendCode nvarchar(50) output, @Rs int output", call => Data.Outputs("@SendCode", "S002", "@Rs", 1));
+            Server.Procedure("ProcSendFormInsertForBatchPickByUnitwork", "@FormCode bigint, @OutstockCode nvarchar(50), @batchPickCode nvarchar(50), @batchPickPosition nvarchar(20), @SendCode nvarchar(50) output", call => Data.Outputs("@SendCode", "S003"));
+            Server.Procedure("ProcSendFormInsertChangeOutEx", ChangeOut + ", @p13 decimal(18,2), @p14 nvarchar(50) output", call => Data.Outputs("@p14", "S004"));
+            Server.Procedure("ProcSendFormInsertAddition", OrderKit.Sig("lmssssbssssS"), call => Data.Outputs("@p11", "S005"));
             Server.Procedure("ProcSendFormEditEx", ChangeOut + ", @p13 nvarchar(10), @p14 decimal(18,2)", call => Answer.Affected(1));
             Server.Procedure("ProcSendFormUpdateOutStockByFormCode", "@FormCode nvarchar(20), @OutStockCode nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcSendFormUpdateStatus", "@SendCode nvarchar(50), @Status int", call => Answer.Affected(1));
-            Server.Procedure("ProcSendFormUpdateDeliverStatus", "@SendCode nvarchar(50), @Status int, @Remark nvarchar(200), @Oper nvarchar(50), @IP nvarchar(20), @Log nvarchar(200), @Result int output", call => OrderKit.Out("@Result", 1));
-            Server.Procedure("procSendFormSendChange", "@SendCode nvarchar(50), @OutStockCode nvarchar(50), @Result int output", call => OrderKit.Out("@Result", 2));
-            Server.Procedure("procSendFormSendAppend", "@SendCode nvarchar(50), @OutCode nvarchar(50), @Result int output", call => OrderKit.Out("@Result", 3));
-            Server.Procedure("ProcSendFormGetSendCode", "@OutCode nvarchar(50), @FormCode bigint, @SendCode nvarchar(50) output", call => OrderKit.Out("@SendCode", "S006"));
-            Server.Procedure("ProcSendFormCanPrint", "@SendCode nvarchar(50), @Result bit output", call => OrderKit.Out("@Result", true));
+            Server.Procedure("ProcSendFormUpdateDeliverStatus", "@SendCode nvarchar(50), @Status int, @Remark nvarchar(200), @Oper nvarchar(50), @IP nvarchar(20), @Log nvarchar(200), @Result int output", call => Data.Outputs("@Result", 1));
+            Server.Procedure("procSendFormSendChange", "@SendCode nvarchar(50), @OutStockCode nvarchar(50), @Result int output", call => Data.Outputs("@Result", 2));
+            Server.Procedure("procSendFormSendAppend", "@SendCode nvarchar(50), @OutCode nvarchar(50), @Result int output", call => Data.Outputs("@Result", 3));
+            Server.Procedure("ProcSendFormGetSendCode", "@OutCode nvarchar(50), @FormCode bigint, @SendCode nvarchar(50) output", call => Data.Outputs("@SendCode", "S006"));
+            Server.Procedure("ProcSendFormCanPrint", "@SendCode nvarchar(50), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcSendChangeCancel", "@SendCode nvarchar(50), @Remark nvarchar(200)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderPaymentInsertForChange", "@SendCode nvarchar(50), @PaymentTypeID nvarchar(10), @Bank nvarchar(50), @Sum decimal(18,2), @CardNo nvarchar(50), @InputMan nvarchar(50), @IP nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderPaymentInsertForChangeBack", "@SendCode nvarchar(50), @Sum decimal(18,2), @Remark nvarchar(200), @InputMan nvarchar(50), @IP nvarchar(20), @Result bit output", call => OrderKit.Out("@Result", true));
-            Server.Procedure("ProcSendFormSearchEx", "@Condition nvarchar(1000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => OrderKit.Out("@Records", 45, "@Pages", 3, OrderKit.Forms(7)));
-            Server.Procedure("ProcSendFormCountByFormCode", "@Condition nvarchar(1000), @Count int output", call => OrderKit.Out("@Count", 4));
+            Server.Procedure("ProcOrderPaymentInsertForChangeBack", "@SendCode nvarchar(50), @Sum decimal(18,2), @Remark nvarchar(200), @InputMan nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
+            Server.Procedure("ProcSendFormSearchEx", "@Condition nvarchar(1000), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => Data.Outputs("@Records", 45, "@Pages", 3, OrderKit.Forms(7)));
+            Server.Procedure("ProcSendFormCountByFormCode", "@Condition nvarchar(1000), @Count int output", call => Data.Outputs("@Count", 4));
             Server.Procedure("ProcSendFormSearch", "@Condition nvarchar(1000)", call => OrderKit.Rows(8));
             Server.Procedure("ProcSendFormSearchChangeOutToSend", "@Condition nvarchar(1000)", call => OrderKit.Rows(9));
             Server.Procedure("ProcSendFormSelectByOutStockCode", "@OutStockCode nvarchar(50)", call => OrderKit.Rows(10));

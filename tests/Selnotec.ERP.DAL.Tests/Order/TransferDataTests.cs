@@ -12,7 +12,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void ListReadsTheTransfersAndAddGivesTheProcedureFlag()
         {
             Server.Procedure("ProcTransferList", "", call => Answer.Rows(Data.Table("TransferID,TransferWay", Data.Row("01", "快递"))));
-            Server.Procedure("ProcTransferInsert", "@TransferID nvarchar(10), @TransferWay nvarchar(50), @TransferPrice decimal(18,2), @Result bit output", call => OrderKit.Out("@Result", "EMS".Equals(call["@TransferWay"])));
+            Server.Procedure("ProcTransferInsert", "@TransferID nvarchar(10), @TransferWay nvarchar(50), @TransferPrice decimal(18,2), @Result bit output", call => Data.Outputs("@Result", "EMS".Equals(call["@TransferWay"])));
 
             TransferData dal = new TransferData();
             Assert.Equal("快递", dal.List().Tables[0].Rows[0]["TransferWay"]);

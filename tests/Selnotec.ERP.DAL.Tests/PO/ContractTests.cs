@@ -267,7 +267,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             dal.GetPrepay(contract, 1);
             Assert.Equal("C2", dal.GetPrepayBySupplier(7, 1).Single().ContractNo);
             Assert.Equal(23, dal.GetPrepayByPayInfoId(9).Single().PrePayDetailId);
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("paid", dal.GetPaidRecord(contract).First());
             }
@@ -343,7 +343,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             var cheque = new ChequeInfo { Paymode = new DictInfo(2, ""), Contract = contract, ChequeNo = "CK1", ChequeDate = Day, ShouldMoney = 100m, RealMoney = 90m, Recorder = "z10" };
             dal.AddCheque(cheque, 10m);
             dal.WriteLog("C1", "z10", "z9");
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(dal.AddPrepayDetail(new PrePayDetailInfo { Contract = contract, Type = 1, Money = 60m, Recorder = "z10", ChequeSerialNO = 6, Remarks = "r" }));
                 Assert.False(dal.ApproveOrCancell(21, "审", 1));
@@ -421,7 +421,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             Server.Query("Status=4,PayInfoSerialNo= null WHERE PayInfoSerialNo = 9 and status = 2", Answer.Affected(2));
             Server.Query("Status=0,PayInfoSerialNo= 0 WHERE PayInfoSerialNo = 9", Answer.Affected(1));
 
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 var dal = new Contract();
                 dal.SettleBalanceConfirm(new List<string> { "1", "2" }, 9);

@@ -35,7 +35,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
 
         private static void Add(bool complete)
         {
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 var notice = new PayNoticeInfo { ContractCode = "C1", SupplierID = 7, InTaxRate = 0.17m, TotalSum = 100m, Tax = 14.53m, Printer = "z5", Comments = "c" };
                 new PayNotice().Add(notice, new List<string> { "J1", "B1" }, new List<string> { "11", "12" });
@@ -83,7 +83,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             DeclareAdd();
 
             var notice = new PayNoticeInfo { ContractCode = "C1" };
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 new PayNotice().Add(notice, null, new List<string>());
                 uow.Complete();
@@ -125,7 +125,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             Assert.Equal(100m, dal.GetConfirmedPayInfoBySupplier(7)[0].TotalSum);
             dal.PrintAgain(new List<string> { "5", "6" });
             Assert.Equal("J1", dal.GetPurchaseDetail(5).Rows[0]["PurchaseCode"]);
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 dal.SettleBalanceApprove(5, "z2");
                 dal.SettleBalanceDefault(5);

@@ -37,7 +37,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Brand brand = new Brand();
             BrandInfo info = new BrandInfo { Name = "新品牌", DeductionRate = 0.85m, PointRate = 2m, VipDiscount = 0.95m, SVipDiscount = 0.9m };
             Assert.False(brand.Exist("新品牌"));
-            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork work = Data.UnitOfWork())
             {
                 brand.Create(info);
                 brand.InsertBrandParameters(info, "li");
@@ -48,7 +48,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             var all = brand.GetAll();
             BrandInfo byId = brand.GetBrandById(15);
             bool unchanged, changed;
-            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (Data.UnitOfWork())
             {
                 unchanged = brand.RateOrDiscountChanged(new BrandInfo { Id = 15, DeductionRate = 0.85m, PointRate = 2m, VipDiscount = 0.95m, SVipDiscount = 0.9m });
                 changed = brand.RateOrDiscountChanged(new BrandInfo { Id = 15, DeductionRate = 0.85m, PointRate = 2m, VipDiscount = 0.9m, SVipDiscount = 0.9m });

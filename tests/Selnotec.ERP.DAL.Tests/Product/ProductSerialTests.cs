@@ -101,7 +101,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             IProductSerialManagementService service = new ProductSerial();
             ProductSerialDTO serial, missing;
             IList<ProductSerialDTO> visible;
-            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (Data.UnitOfWork())
             {
                 serial = service.GetById("88");
                 visible = service.GetByCategoryId("12", true);

@@ -40,11 +40,6 @@ namespace Selnotec.ERP.DAL.Tests.Product
             };
         }
 
-        private static IUnitOfWork Unit()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
-
         private void DeclareAdd(bool failSecond)
         {
             Server.Procedure("ProcProductsGetSerial", "@products int, @skus int, @siteId int, @baseProductId int output, @baseSku int output",
@@ -183,7 +178,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             product.RenameStatus(5, "'");
             product.UpdateStatus("1000001", 6);
             Assert.True(product.IsDuanMa("1000001"));
-            using (Unit())
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("/p/1.jpg", product.getProductPhotoPath("1000001"));
                 Assert.Equal("", product.getProductPhotoPath("1000009"));
@@ -272,7 +267,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
 
             ProductDal product = new ProductDal();
             string[] old;
-            using (IUnitOfWork work = Unit())
+            using (IUnitOfWork work = Data.UnitOfWork())
             {
                 old = new[] { product.UpdateProductName("1000001", "新名"), product.UpdateProductColor("1000001", "蓝", "li"), product.UpdateProductSize("10000011", "L", "li") };
                 product.InsertProductOperationLog("1000001", "10000011", 3, "li", "改色");
@@ -280,7 +275,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
                 work.Complete();
             }
             string imported;
-            using (IUnitOfWork work = Unit())
+            using (IUnitOfWork work = Data.UnitOfWork())
             {
                 product.CreateTablesForImport();
                 product.AddProductsFromExcel("自有", "12", "春装", "1000001", "10000011", "D01", "红", "6901", "M", "件", "199", "99");

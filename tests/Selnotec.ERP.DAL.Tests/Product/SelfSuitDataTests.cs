@@ -47,7 +47,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Assert.Single(data.ListValid().Tables[0].Rows);
             Assert.Equal("1000003", data.GetWebProduct("A").Tables[0].Rows[0][0]);
             Assert.Equal("1000001", data.GetRelationProduct("S1", "A").Tables[0].Rows[0][0]);
-            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (Data.UnitOfWork())
             {
                 Assert.Equal("1000004", data.GetRelationProductForCustomSuitImport("S1", "A").Tables[0].Rows[0][0]);
                 Assert.Equal(12, data.GetCategorysFOrCustomSuitImport("5").Tables[0].Rows[0][0]);

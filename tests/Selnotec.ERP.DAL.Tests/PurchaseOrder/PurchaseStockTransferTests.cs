@@ -54,7 +54,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
             Assert.Equal(12, dal.GetMaxBatchCodeByPurchaseCode("J1"));
             Assert.Null(dal.GetPurchaseBatchById("J1_1"));
             IList<PurchaseBatchProcessLogDTO> logs;
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 logs = dal.QueryPurchaseBatchLog("J1_1");
             }
@@ -130,7 +130,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 
             var dal = new PurchaseStockTransfer();
             IList<PurchaseDTO> all;
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 all = dal.QueryPurchase(new BatchQueryCriteriaDTO
                 {
@@ -166,7 +166,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
 
             var dal = new PurchaseStockTransfer();
             IList<PurchaseBatchDTO> batches;
-            using (UnitOfWork())
+            using (Data.UnitOfWork())
             {
                 batches = dal.QueryPurchaseBatchByPurchaseId("J1", "J1_1", "3");
                 dal.QueryPurchaseBatchByPurchaseId("J1", "", null);

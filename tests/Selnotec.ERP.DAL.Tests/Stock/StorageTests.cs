@@ -18,16 +18,6 @@ namespace Selnotec.ERP.DAL.Tests.Stock
 
         public StorageTests(StandInFixture fixture) : base(fixture) { }
 
-        private static Answer Out(params object[] pairs)
-        {
-            var answer = new Answer();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                answer.Outputs[(string)pairs[i]] = pairs[i + 1];
-            }
-            return answer;
-        }
-
         private static Answer Rows(string column, object value)
         {
             return Answer.Rows(Data.Table(column, Data.Row(value)));
@@ -36,21 +26,21 @@ namespace Selnotec.ERP.DAL.Tests.Stock
         [Fact]
         public void PositionsLimitsAndStockFiguresGoThroughTheirProcedures()
         {
-            Server.Procedure("ProcStoragePosInsert", "@ProductCode varchar(20), @HouseCode varchar(20), @Pos varchar(20), @Result int output", c => Out("@Result", 1));
+            Server.Procedure("ProcStoragePosInsert", "@ProductCode varchar(20), @HouseCode varchar(20), @Pos varchar(20), @Result int output", c => Data.Outputs("@Result", 1));
             Server.Procedure("ProcStoragePosClear", "@Pos varchar(20)", c => Answer.Affected(1));
-            Server.Procedure("ProcStorageUpdateQualityPos", HP + ", @QualityPos varchar(20), @Result bit output", c => Out("@Result", true));
-            Server.Procedure("ProcStorageUpdateQualityLimit", HP + ", @LowerLimit int, @BoxCapability int, @Result bit output", c => Out("@Result", false));
+            Server.Procedure("ProcStorageUpdateQualityPos", HP + ", @QualityPos varchar(20), @Result bit output", c => Data.Outputs("@Result", true));
+            Server.Procedure("ProcStorageUpdateQualityLimit", HP + ", @LowerLimit int, @BoxCapability int, @Result bit output", c => Data.Outputs("@Result", false));
             Server.Procedure("ProcStorageUpdateBrokenPos", HP + ", @BrokenPos varchar(20)", c => Answer.Affected(1));
             Server.Procedure("ProcStorageGetQualityPos", HP, c => Answer.Scalar("A-01"));
             Server.Procedure("ProcStorageGetBrokenPos", HP, c => Answer.Empty);
-            Server.Procedure("ProcStorageIsOOS", "@ClothesCode varchar(20), @HouseCode varchar(20), @NeedNum int, @IsOOS bit output, @ForOrder int output", c => Out("@IsOOS", true, "@ForOrder", 2));
-            Server.Procedure("API_StorageIsOOS", "@Index int, @ClothesCode varchar(20), @HouseCode varchar(20), @NeedNum int, @OOSStatus int output, @ForOrder int output", c => Out("@OOSStatus", 0, "@ForOrder", 9));
-            Server.Procedure("ProcStorageForOrderStr", "@ProductCode varchar(20), @ForOrder varchar(20) output", c => Out("@ForOrder", "7"));
-            Server.Procedure("ProcStorageGetForOrderAndBroken", HP + ", @ForOrder int output, @Broken int output", c => Out("@ForOrder", 5, "@Broken", 1));
-            Server.Procedure("ProcStorageGetQualityAndBroken", HP + ", @Quality int output, @Broken int output", c => Out("@Quality", 8, "@Broken", 2));
+            Server.Procedure("ProcStorageIsOOS", "@ClothesCode varchar(20), @HouseCode varchar(20), @NeedNum int, @IsOOS bit output, @ForOrder int output", c => Data.Outputs("@IsOOS", true, "@ForOrder", 2));
+            Server.Procedure("API_StorageIsOOS", "@Index int, @ClothesCode varchar(20), @HouseCode varchar(20), @NeedNum int, @OOSStatus int output, @ForOrder int output", c => Data.Outputs("@OOSStatus", 0, "@ForOrder", 9));
+            Server.Procedure("ProcStorageForOrderStr", "@ProductCode varchar(20), @ForOrder varchar(20) output", c => Data.Outputs("@ForOrder", "7"));
+            Server.Procedure("ProcStorageGetForOrderAndBroken", HP + ", @ForOrder int output, @Broken int output", c => Data.Outputs("@ForOrder", 5, "@Broken", 1));
+            Server.Procedure("ProcStorageGetQualityAndBroken", HP + ", @Quality int output, @Broken int output", c => Data.Outputs("@Quality", 8, "@Broken", 2));
             Server.Procedure("ProcStorageIsOOSByOrder", "@housecode varchar(20), @productCode varchar(20), @formcode bigint, @suitRowNo int, @suitCode varchar(20), @amount int", c => Answer.Scalar(true));
             Server.Procedure("ProcStorageIsOOSByOrderLineId", "@housecode varchar(20), @LineId bigint, @productCode varchar(20), @amount int", c => Answer.Scalar(false));
-            Server.Procedure("CheckOrder_Warehouse", "@AreaId varchar(20), @Products varchar(200), @NewWarehouseId varchar(20) output, @isNoStock bit output", c => Out("@NewWarehouseId", "BJ", "@isNoStock", true));
+            Server.Procedure("CheckOrder_Warehouse", "@AreaId varchar(20), @Products varchar(200), @NewWarehouseId varchar(20) output, @isNoStock bit output", c => Data.Outputs("@NewWarehouseId", "BJ", "@isNoStock", true));
             Server.Query("select Fororder from Storage", c => Answer.Scalar(4));
             Server.Query("select Quality from Storage", c => Answer.Scalar(System.DBNull.Value));
 
@@ -73,7 +63,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock
             Assert.Equal(4, storage.GetForOrder("S'Z", "P1"));
             Assert.Equal(0, storage.GetQuality("SZ", "P1"));
             string warehouse;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(storage.IsOOSByOrder("SZ", "P1", 3001L, 2, "T1", 3));
                 Assert.False(storage.IsOOSByOrder("SZ", 77L, "P1", 3));
@@ -173,8 +163,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock
         public void PagingConditionsAreBuiltFromTheGivenCriteria()
         {
             var conditions = new List<string>();
-            Server.Procedure("ProcStoragePagingByCondition", "@Condition nvarchar(4000), " + Paging, c => { conditions.Add((string)c["@Condition"]); return Out("@Records", 1, "@Pages", 1); });
-            Server.Procedure("ProcStoragePagingByCondition4WMS", "@Condition nvarchar(4000), " + Paging, c => { conditions.Add((string)c["@Condition"]); return Out("@Records", 1, "@Pages", 1); });
+            Server.Procedure("ProcStoragePagingByCondition", "@Condition nvarchar(4000), " + Paging, c => { conditions.Add((string)c["@Condition"]); return Data.Outputs("@Records", 1, "@Pages", 1); });
+            Server.Procedure("ProcStoragePagingByCondition4WMS", "@Condition nvarchar(4000), " + Paging, c => { conditions.Add((string)c["@Condition"]); return Data.Outputs("@Records", 1, "@Pages", 1); });
             Server.Procedure("ProcStorageByCondition", "@Condition nvarchar(4000)", c => { conditions.Add((string)c["@Condition"]); return Answer.Empty; });
 
             var storage = new Storage();

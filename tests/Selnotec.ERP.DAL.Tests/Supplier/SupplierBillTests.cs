@@ -46,7 +46,7 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
             dal.Create(bill);
             Assert.Equal(31, bill.BillId);
             Assert.True(dal.Cancel(31));
-            using (IUnitOfWork uow = UnitOfWork())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 dal.SettleBalanceConfirm(new List<string> { "5", "6" }, 9);
                 dal.SettleBalanceApprove(9);

@@ -82,7 +82,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
         public void AnEditInsideAUnitOfWorkCommitsOrRollsBackTheHeaderTheClearAndTheLinesTogether()
         {
             DeclareEdit(false);
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Edit(new Notice1());
                 uow.Complete();
@@ -95,7 +95,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             DeclareEdit(true);
             Assert.Throws<SqlException>(() =>
             {
-                using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+                using (IUnitOfWork uow = Data.UnitOfWork())
                 {
                     Edit(new Notice1());
                     uow.Complete();

@@ -118,7 +118,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Server.Procedure("ProcReturnsFormGetRefundMoney", "@ReturnsCode varchar(20), @FormCode bigint, @RefundMoney decimal(18,2) output", call => new Answer { Outputs = { ["@RefundMoney"] = 80.5m } });
 
             decimal money;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Refund refund = new Refund();
                 refund.CreateRefundByPreRefundId("41");

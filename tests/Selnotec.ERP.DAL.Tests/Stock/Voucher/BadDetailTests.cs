@@ -25,7 +25,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             var detail = new BadDetail();
             detail.Add("BC1", "P1", "衬衫", "件", 2, "L", "03");
             int rs;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 rs = detail.AddByUnit("BC1", "P2", 1, "04");
             }

@@ -25,7 +25,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             var bad = new Bad();
             Assert.Equal("BC0", bad.Add("SZ", "maker", "by", "备注", "破损", "burden", 0));
             string id;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 id = bad.AddByUnitWork("SZ", "maker", "by", "备注", "破损", "burden", 2);
                 uow.Complete();

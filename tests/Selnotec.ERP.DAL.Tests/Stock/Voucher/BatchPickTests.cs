@@ -19,7 +19,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Procedure("ProcOrderDetailPrintByBatchPickCode", "@batchPickCode varchar(20), @housecode varchar(20)", c => Answer.Rows(Data.Table("ProductCode,Amount", Data.Row("P1", 2)), Data.Table("Other", Data.Row(1))));
 
             System.Data.DataTable table;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 table = new BatchPick().GetPrintTable("BP01", "SZ");
             }

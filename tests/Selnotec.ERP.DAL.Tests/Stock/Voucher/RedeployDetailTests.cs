@@ -31,7 +31,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             var detail = new RedeployDetail();
             Assert.Equal(1, detail.Add("DB1", "P1", "衬衫", "件", "L", 3, 1, out int curQuality, out int curBroken));
             Assert.Equal(new[] { 7, 1 }, new[] { curQuality, curBroken });
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.Equal(-1, detail.AddByIunitWork("DB1", "P2", "裤子", "件", "M", 1, 0, out curQuality, out curBroken));
                 uow.Complete();

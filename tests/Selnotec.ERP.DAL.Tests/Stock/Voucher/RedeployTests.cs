@@ -18,43 +18,33 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
         public RedeployTests(StandInFixture fixture) : base(fixture) { }
 
-        private static Answer Out(params object[] pairs)
-        {
-            var answer = new Answer();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                answer.Outputs[(string)pairs[i]] = pairs[i + 1];
-            }
-            return answer;
-        }
-
         [Fact]
         public void AVoucherIsAddedAgreedMovedAndStored()
         {
-            Server.Procedure("ProcRedeployInsert", "@RedeployTime datetime, @FromWhere varchar(20), @ToWhere varchar(20), @Remark nvarchar(200), @Maker varchar(20), @ByPeople varchar(20), @Status int, @RedeployCode nvarchar(20) output", c => Out("@RedeployCode", "DB" + c["@Status"]));
-            Server.Procedure("ProcRedeployInsertByPurchase", "@PurchaseCode varchar(20), @ToWhere varchar(20), @Percentage decimal(18,2), @Maker varchar(20), @RedeployCode varchar(20) output", c => Out("@RedeployCode", "DB9"));
-            Server.Procedure("ProcNoGenerateGet2", "@NoType varchar(10), @HouseCode varchar(20), @length int, @code varchar(20) output", c => Out("@code", "DB0001"));
+            Server.Procedure("ProcRedeployInsert", "@RedeployTime datetime, @FromWhere varchar(20), @ToWhere varchar(20), @Remark nvarchar(200), @Maker varchar(20), @ByPeople varchar(20), @Status int, @RedeployCode nvarchar(20) output", c => Data.Outputs("@RedeployCode", "DB" + c["@Status"]));
+            Server.Procedure("ProcRedeployInsertByPurchase", "@PurchaseCode varchar(20), @ToWhere varchar(20), @Percentage decimal(18,2), @Maker varchar(20), @RedeployCode varchar(20) output", c => Data.Outputs("@RedeployCode", "DB9"));
+            Server.Procedure("ProcNoGenerateGet2", "@NoType varchar(10), @HouseCode varchar(20), @length int, @code varchar(20) output", c => Data.Outputs("@code", "DB0001"));
             Server.Procedure("ProcRedeployDelete", Code, c => Answer.Affected(1));
             Server.Procedure("ProcRedeployManagerAgree", Code + ", @Manager varchar(20)", c => Answer.Affected(1));
-            Server.Procedure("ProcRedeployStorageAgree", Code + ", @HouseAdmin varchar(20)" + Result, c => Out("@Result", true));
+            Server.Procedure("ProcRedeployStorageAgree", Code + ", @HouseAdmin varchar(20)" + Result, c => Data.Outputs("@Result", true));
             Server.Procedure("ProcRedeployIn", Code + ", @HouseAdmin varchar(20), @ByPeople varchar(20), @Remark nvarchar(200)", c => Answer.Affected(1));
-            Server.Procedure("ProcRedeployStorageEx1", Code + ", @HouseAdmin varchar(20)" + Result, c => Out("@Result", false));
+            Server.Procedure("ProcRedeployStorageEx1", Code + ", @HouseAdmin varchar(20)" + Result, c => Data.Outputs("@Result", false));
             Server.Procedure("ProcRedeployDownConfirm", Code + ", @ByMan varchar(20)", c => Answer.Affected(1));
             Server.Procedure("ProcRedeployDetailUpQuantityModify", Code + ", @ProductCode varchar(20), @UpQuantity int, @LocationNo varchar(20)", c => Answer.Affected(1));
             Server.Procedure("ProcStockRedeployAutoJob", "@Index int", c => Answer.Affected(1));
-            Server.Procedure("ProcStockRedeployEdit", "@Mode int, " + Code + ", @Type int, @DistrictCode varchar(20), @FromWhere varchar(20), @ToWhere varchar(20), @Maker varchar(20), @HouseAdmin varchar(20), @Remark nvarchar(200)" + Result, c => Out("@Result", true));
-            Server.Procedure("ProcStockRedeployDetailEditBigToSmallEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @Staff varchar(20), @IfDelete int, @Return int output" + Result, c => Out("@Return", 2, "@Result", true));
-            Server.Procedure("ProcStockRedeployDetailEditSmallToBigEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @Staff varchar(20), @LocationNo varchar(20), @IfDelete int, @Return int output" + Result, c => Out("@Return", 3, "@Result", false));
-            Server.Procedure("ProcStockRedeployDetailModifyEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @LocationNo varchar(20), @LocationNoNew varchar(20), @Oper varchar(20), @Return int output" + Result, c => Out("@Return", 4, "@Result", true));
-            Server.Procedure("ProcStockRedeployDetailDeleteEx", "@Index int, " + Code + ", @DeleteReason nvarchar(200), @CancelBy varchar(20)" + Result, c => Out("@Result", true));
-            Server.Procedure("ProcUpdateRedeployPrintCountEx", Code + ", @DistrictCode varchar(20), @RedeployType int" + Result, c => Out("@Result", true));
+            Server.Procedure("ProcStockRedeployEdit", "@Mode int, " + Code + ", @Type int, @DistrictCode varchar(20), @FromWhere varchar(20), @ToWhere varchar(20), @Maker varchar(20), @HouseAdmin varchar(20), @Remark nvarchar(200)" + Result, c => Data.Outputs("@Result", true));
+            Server.Procedure("ProcStockRedeployDetailEditBigToSmallEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @Staff varchar(20), @IfDelete int, @Return int output" + Result, c => Data.Outputs("@Return", 2, "@Result", true));
+            Server.Procedure("ProcStockRedeployDetailEditSmallToBigEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @Staff varchar(20), @LocationNo varchar(20), @IfDelete int, @Return int output" + Result, c => Data.Outputs("@Return", 3, "@Result", false));
+            Server.Procedure("ProcStockRedeployDetailModifyEx", "@Index int, " + Code + ", @ProductCode varchar(20), @Quality int, @LocationNo varchar(20), @LocationNoNew varchar(20), @Oper varchar(20), @Return int output" + Result, c => Data.Outputs("@Return", 4, "@Result", true));
+            Server.Procedure("ProcStockRedeployDetailDeleteEx", "@Index int, " + Code + ", @DeleteReason nvarchar(200), @CancelBy varchar(20)" + Result, c => Data.Outputs("@Result", true));
+            Server.Procedure("ProcUpdateRedeployPrintCountEx", Code + ", @DistrictCode varchar(20), @RedeployType int" + Result, c => Data.Outputs("@Result", true));
             Server.Query("update Redeploy set status=", c => Answer.Affected((string)c["@RedeployCode"] == "DB1" ? 1 : 0));
 
             var redeploy = new Redeploy();
             DateTime time = new DateTime(2026, 12, 1, 8, 0, 0);
             Assert.Equal("DB0", redeploy.Add(time, "SZ", "BJ", "调拨", "maker", "by", 0));
             string inUnit;
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 inUnit = redeploy.AddByIunitWork(time, "SZ", "BJ", "调拨", "maker", "by", 1);
                 Assert.Same(redeploy.GetConnection(), redeploy.GetConnection());
@@ -113,7 +103,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Procedure("ProcStockRedeployQueryEx", "@Index int, " + Code + ", @ProductCode varchar(20), @DistrictCode varchar(20), @RedeployType int, @Status int", c => Answer.Rows(one));
             Server.Procedure("ProcStockRedeployQueryAutoEx", "@Index int, " + Code + ", @ProductCode varchar(20), @DistrictCode varchar(20), @RedeployType int", c => Answer.Rows(one));
             Server.Procedure("ProcStockRedeployQueryByConditionEx", "@Index int, @Condition nvarchar(2000)", c => Answer.Rows(one));
-            Server.Procedure("ProcRedeployQueryByProductAndHouseCode", "@ProductCode varchar(20), @HouseCode varchar(20)" + Result, c => Out("@Result", true));
+            Server.Procedure("ProcRedeployQueryByProductAndHouseCode", "@ProductCode varchar(20), @HouseCode varchar(20)" + Result, c => Data.Outputs("@Result", true));
             Server.Query("(status=1 or status=2)", c => Answer.Rows(one));
             Server.Query("(status=6 or status=5)", c => Answer.Rows(one));
             Server.Query("select * from Redeploy where RedeployCode=@RedeployCode", c => (string)c["@RedeployCode"] == "DB1" ? Answer.Rows(one) : Answer.Rows(one.Clone()));

@@ -29,7 +29,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Assert.True(batch.EditHead(1, new ReturnBatchHead { BatchNo = "PC1", CreatMan = "c", UpdateMan = "u", HouseCode = "SZ", BatchType = 1 }));
             Assert.False(batch.EditDetail(2, new ReturnBatchDetail { BatchNo = "PC1", ReturnsCode = "TH1", CreatMan = "c", UpdateMan = "u", Status = 1 }));
             Assert.Equal(3, batch.QueryBatch(3, "PC1").Tables[0].Rows[0]["Index"]);
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.Equal(4, batch.QueryBatchWithUnitWork(4, "PC1").Tables[0].Rows[0]["Index"]);
                 batch.AddLog(new ReturnBatchInHouseLog { BatchNo = "PC1", ProductCode = "P1", Quantity = 5, NormalQuantity = 3, ReturnBroken = 1, NoReturnBrokenA = 1, NoReturnBrokenB = 0 }, "oper");

@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             }
 
             var difference = new ReturnDifference();
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 difference.CreatTable();
                 difference.InsertTmp1("P1", 5, 10.5m, 1);

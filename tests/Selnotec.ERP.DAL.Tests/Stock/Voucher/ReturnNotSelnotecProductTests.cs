@@ -24,7 +24,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             var products = new ReturnNotSelnotecProduct();
             Assert.Equal("外品", products.GetProductCodes().Rows[0]["description"]);
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(products.AddProducts("TH1", 3001, 1, "X1", "杯子", 2, "oper", "SL1", "SZ"));
                 Assert.True(products.AddProducts(null, 3002, 0, "X2", "盘子", 1, "oper", null, "SZ"));

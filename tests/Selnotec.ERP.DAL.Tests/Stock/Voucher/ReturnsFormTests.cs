@@ -21,18 +21,6 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
         public ReturnsFormTests(StandInFixture fixture) : base(fixture) { }
 
-        private static Answer Out(string name, object value)
-        {
-            var answer = new Answer();
-            answer.Outputs[name] = value;
-            return answer;
-        }
-
-        private static IUnitOfWork Unit()
-        {
-            return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
-
         private static ReturnInVoucher Voucher(ReturnInVoucher.ReturnInVoucherType type)
         {
             return new ReturnInVoucher
@@ -73,10 +61,10 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Query("WHERE rf.AcceptCode=@AcceptCode AND rf.Status>=0", c => Answer.Scalar(0));
             Server.Query("update ReturnsDetail set ReasonId=", c => Answer.Affected(1));
             Server.Procedure("ProcReturnsFormSelectByFormCode", "@FormCode bigint", c => Answer.Rows(one));
-            Server.Procedure("ProcOrderFormCheckReturnMoney", "@FormCode bigint, @CanReturnMoney decimal(18,2) output", c => Out("@CanReturnMoney", 66.5m));
+            Server.Procedure("ProcOrderFormCheckReturnMoney", "@FormCode bigint, @CanReturnMoney decimal(18,2) output", c => Data.Outputs("@CanReturnMoney", 66.5m));
             Server.Procedure("ProcReturnsFormByCancel", "@FormCode bigint", c => Answer.Rows(one));
             Server.Procedure("ProcReturnsFormByChange", "@FormCode bigint", c => Answer.Rows(one));
-            Server.Procedure("ProcReturnsFormCancel", Code + ", @Oper varchar(20), @Ip varchar(20), @Reason nvarchar(200), @Result int output", c => Out("@Result", 0));
+            Server.Procedure("ProcReturnsFormCancel", Code + ", @Oper varchar(20), @Ip varchar(20), @Reason nvarchar(200), @Result int output", c => Data.Outputs("@Result", 0));
             Server.Procedure("ProcReturnsQueryByReturnsCode", Code + ", @Status int", c => Answer.Rows(one));
             Server.Procedure("ProcReturnsQueryByAll", "@Index int, @Condition nvarchar(2000)", c => Answer.Rows(one));
 
@@ -131,14 +119,14 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
                 Assert.Equal(30, reader["ReturnPoints"]);
             }
             string acceptId;
-            using (IUnitOfWork uow = Unit())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(form.AcceptAnalyzeException("TH1", out acceptId));
                 uow.Complete();
             }
             Assert.Equal("SL9", acceptId);
             Assert.False(form.AcceptAnalyzeExceptionUpdateUserPoints("TH1"));
-            using (IUnitOfWork uow = Unit())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.Equal(new[] { "TH1", "TH2" }, form.GetAnalyzeExceptionReturnsCode());
                 form.UpdateAnalyzeExceptionStatus("TH1", 1);
@@ -165,7 +153,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
                 "AcceptCode,AcceptType,FormCode,ReturnType,NewFormCode,UserID,Province,City,Area,Address,Addressee,ReceiveTime,Phone,MobilePhone,Postalcode,HouseCode,TransferID,PaymentTypeID,Remarks,IsPayByCarriage,IsManualHandling,PromotionDeductions,FreightDeductions,ExpressCompanyId,CalcPriceType,BalancePay,SnapshotId,Status,ReturnSum,ExchangeSum,ReturnCash,ReturnPoints,ExchangePoints,CashOnDeliveryType",
                 Data.Row("SL1", (byte)2, 3001L, (byte)2, 5001L, 88, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, (short)90, null, null, null, null, null, null))));
             Server.Procedure("ProcAcceptDetailSelect", "@AcceptCode varchar(20), @Direction varchar(1)", c => Answer.Rows(Data.Table("LineId")));
-            Server.Procedure("ProcBankSetPoints4", "@UserID int, @points int, @RelateCode varchar(20), @InputMan nvarchar(20), @ByPeople nvarchar(20), @Remark nvarchar(100), @IP varchar(20), @iotype int, @consume decimal(18,2), @pointRate decimal(18,2), @IsChangeTime bit, @SourceId smallint, @rs int output", c => Out("@rs", 1));
+            Server.Procedure("ProcBankSetPoints4", "@UserID int, @points int, @RelateCode varchar(20), @InputMan nvarchar(20), @ByPeople nvarchar(20), @Remark nvarchar(100), @IP varchar(20), @iotype int, @consume decimal(18,2), @pointRate decimal(18,2), @IsChangeTime bit, @SourceId smallint, @rs int output", c => Data.Outputs("@rs", 1));
 
             Assert.True(new ReturnsForm().AcceptAnalyzeExceptionUpdateUserPoints("TH1"));
 
@@ -242,7 +230,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         public void CreateWritesTheExchangeInOneTransactionAndRollsItBackOnFailure()
         {
             Server.Query("INSERT INTO ReturnsForm(", c => Answer.Affected(1));
-            Server.Procedure("ProcBankSetPointsByFormCode", "@formCode bigint, @points int, @InputMan varchar(20), @ByPeople varchar(20), @Remark nvarchar(100), @rs bigint output", c => Out("@rs", 1L));
+            Server.Procedure("ProcBankSetPointsByFormCode", "@formCode bigint, @points int, @InputMan varchar(20), @ByPeople varchar(20), @Remark nvarchar(100), @rs bigint output", c => Data.Outputs("@rs", 1L));
             DeclareStoreAndPayments();
 
             new ReturnsForm().Create(Voucher(ReturnInVoucher.ReturnInVoucherType.TypeExchange));
@@ -306,8 +294,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             bool accepted = true;
             Action declare = () =>
             {
-                Server.Procedure("ProcReturnsBatchStoreStatus", "@BatchNo varchar(20), @Oper varchar(20), @rs bit output", c => Out("@rs", accepted));
-                Server.Procedure("ProcReturnsBatchStoreStatusAbnormal", "@BatchNo varchar(20), @Oper varchar(20), @rs bit output", c => Out("@rs", accepted));
+                Server.Procedure("ProcReturnsBatchStoreStatus", "@BatchNo varchar(20), @Oper varchar(20), @rs bit output", c => Data.Outputs("@rs", accepted));
+                Server.Procedure("ProcReturnsBatchStoreStatusAbnormal", "@BatchNo varchar(20), @Oper varchar(20), @rs bit output", c => Data.Outputs("@rs", accepted));
                 Server.Procedure("ProcReturnsBatchStore", "@Type int, @BatchNo varchar(20), @Housecode varchar(20), @ProductCode nvarchar(20), @Amount int", c => Answer.Affected(1));
             };
             declare();
@@ -315,7 +303,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             var form = new ReturnsForm();
             Assert.True(form.EditReturnIn(head, "oper"));
-            using (IUnitOfWork uow = Unit())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(form.EditReturnInByUnit(head, "oper"));
                 uow.Complete();
@@ -344,13 +332,13 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         {
             bool accepted = true;
             Server.Query("INSERT INTO ReturnsForm(", c => Answer.Affected(1));
-            Server.Procedure("ProcReturnsFormStoreStatus", "@BatchNo varchar(20), " + Code + ", @Operator varchar(20), @rs bit output", c => Out("@rs", accepted));
-            Server.Procedure("ProcReturnsFormStoreStatusEx", "@BatchNo varchar(20), " + Code + ", @Operator varchar(20), @redeployOper varchar(20), @rs bit output", c => Out("@rs", accepted));
+            Server.Procedure("ProcReturnsFormStoreStatus", "@BatchNo varchar(20), " + Code + ", @Operator varchar(20), @rs bit output", c => Data.Outputs("@rs", accepted));
+            Server.Procedure("ProcReturnsFormStoreStatusEx", "@BatchNo varchar(20), " + Code + ", @Operator varchar(20), @redeployOper varchar(20), @rs bit output", c => Data.Outputs("@rs", accepted));
 
             var form = new ReturnsForm();
             ReturnInVoucher voucher = Voucher(ReturnInVoucher.ReturnInVoucherType.TypeExchange);
             Assert.True(form.ParcelDetailMatchingOrder(voucher, "张三E1", "10.0.0.1", "PC1"));
-            using (IUnitOfWork uow = Unit())
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.True(form.ParcelDetailMatchingOrderWithoutUnit(voucher, "张三E1", "E1", "10.0.0.1", "PC1"));
                 uow.Complete();
@@ -369,10 +357,10 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         public void CreateReplaceMentWritesTheExchangeAndPaysTheNewOrderInOneUnit()
         {
             Server.Query("select FormCode from Notice where NoticeCode=@NoticeCode", c => Answer.Scalar(3001L));
-            Server.Procedure("ProcOrderFormCheckReturnMoney", "@FormCode bigint, @CanReturnMoney decimal(18,2) output", c => Out("@CanReturnMoney", 88m));
+            Server.Procedure("ProcOrderFormCheckReturnMoney", "@FormCode bigint, @CanReturnMoney decimal(18,2) output", c => Data.Outputs("@CanReturnMoney", 88m));
             Server.Query("INSERT INTO ReturnsForm(", c => Answer.Affected(1));
             Server.Query("select top 1 FormCode,Price+TransferPrice as PaidAmount from OrderForm", c => Answer.Rows(Data.Table("FormCode,PaidAmount", Data.Row(5001L, 120m))));
-            Server.Procedure("ProcOrderFormPayChangeEx1", "@formCode bigint, @m decimal(18,2), @IsReturnVirtualAccount bit, @diff decimal(18,2) output", c => Out("@diff", 0m));
+            Server.Procedure("ProcOrderFormPayChangeEx1", "@formCode bigint, @m decimal(18,2), @IsReturnVirtualAccount bit, @diff decimal(18,2) output", c => Data.Outputs("@diff", 0m));
             Server.Query("update OnSitePayment set IsCancel=@IsCancel where FormCode=@FormCode", c => Answer.Affected(1));
             Server.Procedure("ProcInventoryException", Code, c => Answer.Affected(1));
             DeclareStoreAndPayments();

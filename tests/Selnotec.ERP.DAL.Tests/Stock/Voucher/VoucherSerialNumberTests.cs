@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         {
             Server.Procedure("ProcNoGenerateGet2", "@NoType varchar(10), @HouseCode varchar(20), @length int, @code varchar(20) output", c => new Answer { Outputs = { ["@code"] = "BS0042" } });
 
-            using (IUnitOfWork uow = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            using (IUnitOfWork uow = Data.UnitOfWork())
             {
                 Assert.Equal("BS0042", new VoucherSerialNumber().Get("BS", "SZ", 4));
                 uow.Complete();

@@ -6,7 +6,7 @@ using SqlServerStandIn;
 namespace Selnotec.ERP.DAL.Tests.Order
 {
     /// <summary>
-    /// Short forms for the Order tests: long positional parameter lists and answers with outputs.
+    /// Short forms for the Order tests: long positional parameter lists and FormCode tables.
     /// </summary>
     internal static class OrderKit
     {

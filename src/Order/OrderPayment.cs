@@ -88,7 +88,7 @@ namespace Selnotec.ERP.DAL.Order
                                                         new SqlParameter("@MoneyType",pay.MoneyType),
                                                         new SqlParameter("@InputMan",pay.ByPeople),
                                                         new SqlParameter("@ByPeople",pay.ByPeople),
-                                                        new SqlParameter("@diffsum",SqlDbType.Decimal),
+                                                        new SqlParameter("@diffsum",SqlDbType.Decimal) { Precision = 18, Scale = 2 },
                                                         new SqlParameter("@isSucc",SqlDbType.Bit)
                                                      };
             // Only the last two parameters are outputs. Their indexes must follow the array order

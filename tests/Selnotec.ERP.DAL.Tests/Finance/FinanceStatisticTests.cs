@@ -13,7 +13,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
         }
 
         [Fact]
-        public void OrderStatisticCountsUsersBetweenTheTwoDays()
+        public void OrderStatisticCountsUsersThroughTheWholeEndDay()
         {
             Server.Query("GROUP BY a.FormType, a.IsNew", call => Answer.Rows(Data.Table("FormType,IsOld,total", Data.Row("电话订单", "新用户", 12))));
             DateTime start = new DateTime(2026, 11, 1), end = new DateTime(2026, 11, 30);
@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
 
             Assert.Equal(12, ds.Tables[0].Rows[0]["total"]);
             string text = Assert.Single(Server.Requests).Text;
-            Assert.Contains("of1.PostTime >= '" + start.ToShortDateString() + "' AND of1.PostTime <= '" + end.ToShortDateString() + "'", Squeeze(text));
+            Assert.Contains("of1.PostTime >= '" + start.ToShortDateString() + "' AND of1.PostTime <= '" + end.AddDays(1).ToShortDateString() + "'", Squeeze(text));
         }
 
         private static string Squeeze(string text)

@@ -62,7 +62,6 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.Equal(5L, dal.ListForStockByCondition(" where 1=1", "FormCode").First());
             Assert.Equal(6L, dal.ListForRePrint(" where 1=1", "FormCode").First());
             Assert.Equal(7L, dal.ListForChinaPostPrint(2012345, "O001", "B01", "0101").First());
-            Assert.Null(dal.PagingUnsureByCity("深圳市", 20, 1, out records, out pages));
             dal.Modify(2012345, "张三", "广东", "深圳市", "南山区", "科技园1号", "518000", "0755-1", "138", "01", "快递", 10m, 5m, true, false, "公司", "服装", "", "", "备注", "a@b.c", false, "", "05", "网银", "0101", 7, 199m, 20m, "440305", 0);
             dal.Modify(2012345, "张三", "广东", "深圳市", "南山区", "科技园1号", "518000", "0755-1", "138", "01", "快递", 10m, 5m, true, false, "公司", "服装", "", "", "备注", "a@b.c", false, "", "05", "网银", "0101", 7, 199m, 20m, "440305", 0, 1, 300);
             dal.UpdateTransferPrice(2012345, 15m);

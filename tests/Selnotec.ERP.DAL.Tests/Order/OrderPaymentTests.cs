@@ -19,7 +19,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void PaymentsAreAddedPaidFromTheAccountAndSummed()
         {
-            Server.Procedure("ProcOrderPaymentInsert2", Insert, call => Data.Outputs("@diffsum", 12.5m, "@isSucc", true));
+            Server.Procedure("ProcOrderPaymentInsert2", Insert, call => Data.Outputs("@diffsum", 330.25m, "@isSucc", true));
             Server.Procedure("ProcBankPayOrder", BankPay, call => Data.Outputs("@rs", 1, "@Balance", 80m, "@PaidSum", 120m));
             Server.Procedure("ProcOrderPaymentSelectByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("PaymentSum", Data.Row(100m))));
             Server.Procedure("ProcOrderPaymentListValidByFormCode", "@FormCode bigint", call => OrderKit.Rows(1));
@@ -40,9 +40,10 @@ namespace Selnotec.ERP.DAL.Tests.Order
             DateTime time = new DateTime(2026, 12, 1, 10, 0, 0);
             decimal diff, balance, paid;
             Assert.True(dal.Add(2012345, "05", "工行", "网银", 100m, time, "", "RMB", "客服A", "张三", out diff));
-            Assert.Equal(12.5m, diff);
+            Assert.Equal(330.25m, diff);
             OrderPaymentInfo pay = new OrderPaymentInfo { Order = new OrderInfo { Id = 2012346 }, TypeId = "08", Paybank = "", Comment = "卡", PaySum = 30m, MoneyType = "RMB", ByPeople = "李四" };
             Assert.True(dal.Add(pay, out diff));
+            Assert.Equal(330.25m, diff);
             Assert.Equal(1, dal.PayByUserAccount(2012345, "张三", out balance, out paid));
             Assert.Equal(new[] { 80m, 120m }, new[] { balance, paid });
             Assert.Equal(1, dal.PayByUserAccountEx(2012346, "李四", out balance, out paid));

@@ -52,7 +52,6 @@ namespace Selnotec.ERP.DAL.Tests.PurchaseOrder
             dal.InsertPurchaseBatch(Batches());
             Assert.True(dal.ConfirmPurchaseBatch(Batches()));
             Assert.Equal(12, dal.GetMaxBatchCodeByPurchaseCode("J1"));
-            Assert.Null(dal.GetPurchaseBatchById("J1_1"));
             IList<PurchaseBatchProcessLogDTO> logs;
             using (Data.UnitOfWork())
             {

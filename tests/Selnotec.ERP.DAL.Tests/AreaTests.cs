@@ -87,8 +87,8 @@ namespace Selnotec.ERP.DAL.Tests
             Server.Query("Select IsReplacement from area", call => Answer.Scalar(true));
             Server.Query("Select IsPos from area(nolock)", call => Answer.Scalar(false));
             Server.Query("select max(AreaID) from Area,City", call => Answer.Scalar(call["@Father"].Equals("44") ? (object)440399 : System.DBNull.Value));
-            Server.Query("SELECT * FROM dbo.AreaExpress where", call => Answer.Rows(Data.Table("Seq", Data.Row(1))));
-            Server.Query("as Weight FROM dbo.AreaExpress", call => Answer.Rows(Data.Table("Weight", Data.Row(60))));
+            Server.Query("SELECT * FROM dbo.AreaExpress where", call => Data.One("Seq", 1));
+            Server.Query("as Weight FROM dbo.AreaExpress", call => Data.One("Weight", 60));
             Server.Query("FROM dbo.AreaWarehouse awh", call => Answer.Rows(Data.Table("HouseName", Data.Row("北京仓"), Data.Row("上海仓"))));
             Server.Query("FROM dbo.AreaWarehouseNew awh", call => Answer.Rows(Data.Table("HouseName")));
 
@@ -169,8 +169,8 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void ListByConditionJoinsStorehousesOrExpressesAndAddsTheFiltersGiven()
         {
-            Server.Query("from view_area as a(nolock)", call => Answer.Rows(Data.Table("AreaID", Data.Row("440305"))));
-            Server.Query("from view_areanew as a(nolock)", call => Answer.Rows(Data.Table("AreaID", Data.Row("440306"))));
+            Server.Query("from view_area as a(nolock)", call => Data.One("AreaID", "440305"));
+            Server.Query("from view_areanew as a(nolock)", call => Data.One("AreaID", "440306"));
 
             Area area = new Area();
             Assert.Equal("440305", area.ListByCondition(" where a.Province='广东'", "", 0).Tables[0].Rows[0]["AreaID"]);

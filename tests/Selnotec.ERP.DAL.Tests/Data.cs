@@ -51,6 +51,18 @@ namespace Selnotec.ERP.DAL.Tests
             return values;
         }
 
+        /// <summary>An answer of one row with one value in the named column.</summary>
+        public static Answer One(string column, object value)
+        {
+            return Answer.Rows(Table(column, Row(value)));
+        }
+
+        /// <summary>The text with each run of white space folded to one space, trimmed.</summary>
+        public static string Squeeze(string text)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(text.Trim(), @"\s+", " ");
+        }
+
         /// <summary>
         /// An answer with these output values ("@name", value, "@name", value, …) and, after them,
         /// these result tables.

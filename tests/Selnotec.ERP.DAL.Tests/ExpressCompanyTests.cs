@@ -22,9 +22,9 @@ namespace Selnotec.ERP.DAL.Tests
         {
             Server.Procedure("ProcExpressCompanyInsertEx4", Company + ", @IsOwn bit, @ParentID int, @Earnest decimal(18,2), " + Tail, call => Answer.Affected(1));
             Server.Procedure("ProcExpressCompanyUpdate7", "@ExpressCompanyID int, " + Company + ", @Earnest decimal(18,2), @ParentID int, @Cancelled bit, " + Tail, call => Answer.Affected(1));
-            Server.Procedure("ProcExpressCompanyView", "@ExpressCompanyID int", call => Answer.Rows(Data.Table("CompanyName", Data.Row("顺丰"))));
+            Server.Procedure("ProcExpressCompanyView", "@ExpressCompanyID int", call => Data.One("CompanyName", "顺丰"));
             Server.Procedure("ProcExpressCompanyDelete", "@ExpressCompanyID int", call => Answer.Affected(1));
-            Server.Procedure("ProcExpressCompanyByAreaAndHouse", "@AreaID nvarchar(50), @HouseCode nvarchar(50), @TransferID nvarchar(50)", call => Answer.Rows(Data.Table("ExpressCompanyID", Data.Row(3))));
+            Server.Procedure("ProcExpressCompanyByAreaAndHouse", "@AreaID nvarchar(50), @HouseCode nvarchar(50), @TransferID nvarchar(50)", call => Data.One("ExpressCompanyID", 3));
             Server.Procedure("ProcExpressCompanyCheckDMSUserID", "@ExpressCompanyID int, @DMSUserID nvarchar(50), @Exists bit output", call => new Answer { Outputs = { ["@Exists"] = call["@DMSUserID"].Equals("used") } });
 
             ExpressCompany company = new ExpressCompany();
@@ -56,8 +56,8 @@ namespace Selnotec.ERP.DAL.Tests
             Server.Procedure("ProcExpressCompanyFinishTimeDelete1", "@ExpressCompanyID int, @FinishTime varchar(50), @Oper nvarchar(50), @IP nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcExpressCompanyFinishTimeLocalDelete1", "@ExpressCompanyID int, @FinishTime varchar(50), @Oper nvarchar(50), @IP nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcExpressCompanyFinishTimeSelect", "@ExpressCompanyID int", call => Answer.Rows(Data.Table("FinishTime", Data.Row("18:00:00"), Data.Row("20:30:00"))));
-            Server.Procedure("ProcExpressCompanyFinishTimeLocalSelect", "@ExpressCompanyID int", call => Answer.Rows(Data.Table("FinishTime", Data.Row("17:00:00"))));
-            Server.Query("from ExpressCompanyFinishTime  where", call => Answer.Rows(Data.Table("FinishTime", Data.Row("18:00:00"))));
+            Server.Procedure("ProcExpressCompanyFinishTimeLocalSelect", "@ExpressCompanyID int", call => Data.One("FinishTime", "17:00:00"));
+            Server.Query("from ExpressCompanyFinishTime  where", call => Data.One("FinishTime", "18:00:00"));
             Server.Query("from ExpressCompanyFinishTimeLocal  where", call => Answer.Rows(Data.Table("FinishTime")));
 
             ExpressCompany company = new ExpressCompany();

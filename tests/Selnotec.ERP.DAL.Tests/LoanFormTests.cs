@@ -89,7 +89,7 @@ namespace Selnotec.ERP.DAL.Tests
         public void TheVoucherReportsFilterByEachGivenCriterionAndHideTheAmountsWhenAsked()
         {
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31);
-            Server.Query("e.EmployeeName 审批人", call => Answer.Rows(Data.Table("单据编号", Data.Row("LF001"))));
+            Server.Query("e.EmployeeName 审批人", call => Data.One("单据编号", "LF001"));
             Server.Query("isnull(sm,0) 成本小计,QualityPos 货位号", call => Answer.Rows(Data.Table("商品编码,成本小计", Data.Row("P01", 12.5m))));
             Server.Query("AuditTime 出库时间", call => Answer.Rows(Data.Table("单据编号,成本小计", Data.Row("LF001", 12.5m))));
             Server.Query("sum(broken) 残品数量", call => Answer.Rows(Data.Table("商品编码,数量", Data.Row("P01", 10))));

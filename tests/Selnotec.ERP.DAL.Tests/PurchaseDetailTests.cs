@@ -14,11 +14,6 @@ namespace Selnotec.ERP.DAL.Tests
 
         private const string InsertExParameters = "@PurchaseCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate int";
 
-        private static Answer One(object value)
-        {
-            return Answer.Rows(Data.Table("V", Data.Row(value)));
-        }
-
         private static DataTable Lines()
         {
             var table = Data.Table("PurchaseCode,ProductCode,ProductName,Unit,Size,Amount,UnitPrice,TaxRate",
@@ -40,17 +35,17 @@ namespace Selnotec.ERP.DAL.Tests
             Server.Procedure("ProcPurchaseDetailUpdateQuality", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Quality int", Answer.Affected(1));
             Server.Query("update PurchaseDetail set Unrepaired=@Unrepaired,Quality=@Quality where PurchaseCode=@PurchaseCode and ProductCode=@ProductCode", Answer.Affected(1));
             Server.Procedure("ProcPurchaseDetailUpdate", "@PurchaseCode varchar(20), @ProductCode varchar(20), @Amount int, @UnitPrice decimal(18,2), @TaxRate decimal(18,2)", Answer.Affected(1));
-            Server.Query("UnitPrice*Amount as  TotalPrice", One("A"));
-            Server.Query("WHERE pd.PurchaseCode in (@PurchaseCode0,@PurchaseCode1)", One("B"));
-            Server.Query("sum(s.Useable) Useable", One("C"));
-            Server.Query("SELECT d.*,QualityPos", One("D"));
-            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", One("E"));
-            Server.Query("from PurchaseDetail d,View_zxjStorageResult v", One("F"));
-            Server.Procedure("ProcPurchaseDetailSendMail", "@BeginTime datetime, @EndTime datetime", One("G"));
-            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductBarCode", "", One("H"));
-            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductCode", "", One("I"));
-            Server.Procedure("ProcPurchaseDetailGetPrintTableForMulti", "", One("J"));
-            Server.Procedure("ProcPurchaseDetailPlusGetPrintTableForMulti", "", One("K"));
+            Server.Query("UnitPrice*Amount as  TotalPrice", Data.One("V", "A"));
+            Server.Query("WHERE pd.PurchaseCode in (@PurchaseCode0,@PurchaseCode1)", Data.One("V", "B"));
+            Server.Query("sum(s.Useable) Useable", Data.One("V", "C"));
+            Server.Query("SELECT d.*,QualityPos", Data.One("V", "D"));
+            Server.Procedure("ProcPurchaseDetailSelectByPurchaseCode", "@PurchaseCode varchar(20)", Data.One("V", "E"));
+            Server.Query("from PurchaseDetail d,View_zxjStorageResult v", Data.One("V", "F"));
+            Server.Procedure("ProcPurchaseDetailSendMail", "@BeginTime datetime, @EndTime datetime", Data.One("V", "G"));
+            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductBarCode", "", Data.One("V", "H"));
+            Server.Procedure("ProcPurchaseDetailGetPurchaseByProductCode", "", Data.One("V", "I"));
+            Server.Procedure("ProcPurchaseDetailGetPrintTableForMulti", "", Data.One("V", "J"));
+            Server.Procedure("ProcPurchaseDetailPlusGetPrintTableForMulti", "", Data.One("V", "K"));
             Server.Query("UPDATE PurchaseDetail SET Amount=@Amount,UnitPrice=@UnitPrice,TaxRate=@TaxRate WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", Answer.Affected(1));
             Server.Query("INSERT INTO PurchaseDetail(PurchaseCode,ProductCode,ProductName,Unit,", Answer.Affected(1));
             Server.Query("delete from PurchaseDetail WHERE PurchaseCode=@PurchaseCode AND ProductCode=@ProductCode", Answer.Affected(1));
@@ -128,8 +123,8 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void StockSearchAddsOptionalFiltersAndAnEmptyCodeListStaysValid()
         {
-            Server.Query("HouseAdmin, HouseCode", One("A"));
-            Server.Query("WHERE pd.PurchaseCode in ('')", One("B"));
+            Server.Query("HouseAdmin, HouseCode", Data.One("V", "A"));
+            Server.Query("WHERE pd.PurchaseCode in ('')", Data.One("V", "B"));
 
             var dal = new PurchaseDetail();
             var begin = new DateTime(2012, 1, 1);

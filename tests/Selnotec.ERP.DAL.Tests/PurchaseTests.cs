@@ -17,11 +17,6 @@ namespace Selnotec.ERP.DAL.Tests
         private const string MultiInStoreParameters = "@purchaseCode varchar(20), @productCode varchar(20), @houseCode varchar(20), @locationNo varchar(20), @amount int, @isQuality bit, @oper nvarchar(20), @rs int output";
         private const string CheckProductParameters = "@ProductCode varchar(20), @Amount int output, @ArriveTime varchar(20) output";
 
-        private static Answer One(object value)
-        {
-            return Answer.Rows(Data.Table("V", Data.Row(value)));
-        }
-
         [Fact]
         public void WritesAPurchaseThroughItsSteps()
         {
@@ -97,40 +92,40 @@ namespace Selnotec.ERP.DAL.Tests
         public void ReadsPurchasesAndTheirFigures()
         {
             Server.Query("SELECT * FROM Purchase WHERE PurchaseCode='J''1'", Rows("PurchaseCode", Data.Row("J'1")));
-            Server.Procedure("ProcPurchaseSelectPassedOfStorehouse", "@HouseCode varchar(20)", One("J1"));
+            Server.Procedure("ProcPurchaseSelectPassedOfStorehouse", "@HouseCode varchar(20)", Data.One("V", "J1"));
             Server.Procedure("ProcPurchaseCheckProduct", CheckProductParameters, new Answer { Outputs = { ["@Amount"] = 6, ["@ArriveTime"] = "2012-07-01" } });
-            Server.Query("AND (p.SupplierID = 7) AND (p.HeTong IN ('C1','C''2'))", One("A"));
-            Server.Query("SELECT pnd.*,nps.ProductSerialName FROM", One("B"));
-            Server.Query("ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.Color", One("C"));
-            Server.Query("GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.UnitPrice,nps.ProductSerialName", One("D"));
-            Server.Query("SELECT p.*,sci.CodeDesc FROM Purchase p LEFT JOIN dbo.StatusCodeInfo AS sci ON p.PayState = sci.CodeNo AND sci.CodeType = '采购单结算状态' where p.Status=2", One("E"));
-            Server.Query("SELECT distinct p.*,sci.CodeDesc", One("F"));
-            Server.Query("as sumQuality,sum(isnull(pd.broken,0)) as sumBroken from PurchaseDetailPlus as pd (nolock) where pd.PurchaseCode in ('J1','J2')", One(9));
-            Server.Query("as 上架时间 FROM", One("G"));
+            Server.Query("AND (p.SupplierID = 7) AND (p.HeTong IN ('C1','C''2'))", Data.One("V", "A"));
+            Server.Query("SELECT pnd.*,nps.ProductSerialName FROM", Data.One("V", "B"));
+            Server.Query("ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.Color", Data.One("V", "C"));
+            Server.Query("GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.UnitPrice,nps.ProductSerialName", Data.One("V", "D"));
+            Server.Query("SELECT p.*,sci.CodeDesc FROM Purchase p LEFT JOIN dbo.StatusCodeInfo AS sci ON p.PayState = sci.CodeNo AND sci.CodeType = '采购单结算状态' where p.Status=2", Data.One("V", "E"));
+            Server.Query("SELECT distinct p.*,sci.CodeDesc", Data.One("V", "F"));
+            Server.Query("as sumQuality,sum(isnull(pd.broken,0)) as sumBroken from PurchaseDetailPlus as pd (nolock) where pd.PurchaseCode in ('J1','J2')", Data.One("V", 9));
+            Server.Query("as 上架时间 FROM", Data.One("V", "G"));
             Server.Query("case IsBackRepair when 1 then '返修品' end IsBackRepair1", Answer.Rows(Data.Table("PurchaseCode", Data.Row("J1")), Data.Table("Q,S", Data.Row(3, 30m))));
-            Server.Query("min(ArriveConfirmTime) 到货时间", One("H"));
-            Server.Query("p.OriginalPurchaseCode 红冲原始单号", One("I"));
-            Server.Procedure("ProcPurchaseDetailQueryPerMonth", "", One("J"));
-            Server.Query("Amount*UnitPrice as 小计 from Purchase p,PurchaseDetail d where p.PurchaseCode=d.PurchaseCode and status=11", One("K"));
-            Server.Query("and status=0 and HouseCode = 'H1'", One("L"));
+            Server.Query("min(ArriveConfirmTime) 到货时间", Data.One("V", "H"));
+            Server.Query("p.OriginalPurchaseCode 红冲原始单号", Data.One("V", "I"));
+            Server.Procedure("ProcPurchaseDetailQueryPerMonth", "", Data.One("V", "J"));
+            Server.Query("Amount*UnitPrice as 小计 from Purchase p,PurchaseDetail d where p.PurchaseCode=d.PurchaseCode and status=11", Data.One("V", "K"));
+            Server.Query("and status=0 and HouseCode = 'H1'", Data.One("V", "L"));
             Server.Procedure("ProcPurchaseFinishClothesPaging", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output",
                 new Answer { Outputs = { ["@Records"] = 45, ["@Pages"] = 3 }, Tables = { Data.Table("PurchaseCode", Data.Row("J1")) } });
-            Server.Procedure("ProcPurchaseFinishClothesStat", "@Condition nvarchar(2000)", One("M"));
-            Server.Procedure("ProcPurchaseFinishClothesList", "@Condition nvarchar(2000)", One("N"));
-            Server.Query("status=2 and Hetong='C1' order by StoreTime", One("O"));
+            Server.Procedure("ProcPurchaseFinishClothesStat", "@Condition nvarchar(2000)", Data.One("V", "M"));
+            Server.Procedure("ProcPurchaseFinishClothesList", "@Condition nvarchar(2000)", Data.One("V", "N"));
+            Server.Query("status=2 and Hetong='C1' order by StoreTime", Data.One("V", "O"));
             Server.Procedure("ProcContractGetOrderIn3", "", Rows("TotalSum,IsLast", Data.Row(10m, 0), Data.Row(5.5m, 1)));
             Server.Query("select count(*) from Purchase where hetong='C1' and IsLast=1 and status<>-1", Answer.Scalar(1));
-            Server.Query("sum(UnitPrice)  priceDiff", One("P"));
-            Server.Procedure("ProcPurchaseGetStoreInfosByCode", "", One("Q"));
-            Server.Procedure("ProcContractGetOrderIn_Ex", "", One("R"));
+            Server.Query("sum(UnitPrice)  priceDiff", Data.One("V", "P"));
+            Server.Procedure("ProcPurchaseGetStoreInfosByCode", "", Data.One("V", "Q"));
+            Server.Procedure("ProcContractGetOrderIn_Ex", "", Data.One("V", "R"));
             Server.Query("select count(*) from PurchaseLog where purchaseCode='J1' and type='改价' and Oper='丙'", Answer.Scalar(1));
             Server.Query("p.status=2 and productcode ='P1') select 1 else select 0", Answer.Scalar(1));
             Server.Query("(select clothesCode from Clothes where ProductCode='S1')) select 1 else select 0", Answer.Scalar(0));
-            Server.Query("WHERE PurchaseCode='J1' and ProductCode in('P1','P2') GROUP BY PurchaseCode,ProductCode", One("S"));
-            Server.Query("FROM dbo.PurchaseDetailPlus WHERE PurchaseCode='J1' GROUP BY PurchaseCode", One("T"));
+            Server.Query("WHERE PurchaseCode='J1' and ProductCode in('P1','P2') GROUP BY PurchaseCode,ProductCode", Data.One("V", "S"));
+            Server.Query("FROM dbo.PurchaseDetailPlus WHERE PurchaseCode='J1' GROUP BY PurchaseCode", Data.One("V", "T"));
             Server.Query("SELECT isnull(Amount,0) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1' and productCode='P1'", Rows("Amount", Data.Row(4)));
             Server.Query("SELECT SUM(isnull(Amount,0)) as Amount FROM dbo.PurchaseDetail WHERE PurchaseCode='J1'", Rows("Amount", Data.Row(12)));
-            Server.Procedure("ProcPurchaseExceedReason", "@ContractCode varchar(20), @PurchaseCode varchar(20), @ProductCode varchar(20), @Index int", One("U"));
+            Server.Procedure("ProcPurchaseExceedReason", "@ContractCode varchar(20), @PurchaseCode varchar(20), @ProductCode varchar(20), @Index int", Data.One("V", "U"));
 
             var dal = new Purchase();
             using (var reader = dal.View("J'1"))
@@ -198,7 +193,7 @@ namespace Selnotec.ERP.DAL.Tests
         [Fact]
         public void StatusListsBuildConditionsFromCriteria()
         {
-            Server.Query("select P.*,P.Hetong as ContractCode,f.FactoryName from Purchase p", One("J1"));
+            Server.Query("select P.*,P.Hetong as ContractCode,f.FactoryName from Purchase p", Data.One("V", "J1"));
 
             var dal = new Purchase();
             var houses = new List<string> { "H1", "H2" };

@@ -298,8 +298,8 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
                 call => new Answer { Tables = { Data.Table("AcceptCode", Data.Row("A100")) }, Outputs = { ["@records"] = 21, ["@pages"] = 3 } });
             Server.Procedure("ProcAcceptFormUpdateStationEx", "@FormCode bigint, @StationID int, @Oper nvarchar(20), @Ip nvarchar(30), @Rs bit output", call => new Answer { Outputs = { ["@Rs"] = true } });
             Server.Procedure("ProcAcceptFormAutoCancel", "@FormCode bigint, @Rs bit output", call => new Answer { Outputs = { ["@Rs"] = true } });
-            Server.Procedure("ProcOrderSuitSelectByAcceptDetail", "@AcceptCode bigint", call => Answer.Rows(Data.Table("SuitCode", Data.Row("S1"))));
-            Server.Procedure("ProcAcceptFormAutoCancelList", "", call => Answer.Rows(Data.Table("FormCode", Data.Row(9001L))));
+            Server.Procedure("ProcOrderSuitSelectByAcceptDetail", "@AcceptCode bigint", call => Data.One("SuitCode", "S1"));
+            Server.Procedure("ProcAcceptFormAutoCancelList", "", call => Data.One("FormCode", 9001L));
             foreach (string name in new[] { "ProcAcceptAnalyzeException", "ProcAcceptRejection", "ProcReturnExchangeTransact" })
             {
                 Server.Procedure(name, "", call => Answer.Affected(1));
@@ -343,7 +343,7 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
             Server.Procedure("ProcReturnsDetailSelectByReturnsCode", "", call => Answer.Rows(Data.Table("ProductCode,ProductName,Size,Amount,SellPrice,Discount,SuitCode,SuitRowNo,ProductCodeCom,AmountCom,SellPriceCom,SuitCodeCom,SuitRowNoCom,ReturnPoints,LineId,ReasonId",
                 Data.Row("SKU1", "衬衫", "L", 2, 100m, 10m, "S1", 1, "SKU9", 1, 90m, "S9", 2, 5, 7001L, " "), Data.Row("SKU2", "裤子", "M", 1, 50m, 0m, "", 0, "", 0, 0m, "", 0, 0, null, "R1"))));
             Server.Procedure("ProcAcceptGetDetailsOfInStock", "", call => Answer.Rows(Data.Table("ProductCode,ProductName,Size,Amount,unitprice,discount,Points,ReasonId,LineId,SuitCodeCom,SuitRowNoCom", Data.Row("SKU1", "衬衫", "L", 2, 100m, 10m, null, null, 7001L, "S9", 2))));
-            Server.Query("where ad.Direction=0 and ad.acceptCode=100", call => Answer.Rows(Data.Table("FormCode", Data.Row("100"))));
+            Server.Query("where ad.Direction=0 and ad.acceptCode=100", call => Data.One("FormCode", "100"));
             Server.Query("from Acceptform where AcceptCode=@AcceptCode and AcceptType=2", call => Answer.Rows(Data.Table("acceptCode,TotalPrice", Data.Row("A100", 100m))));
             var dal = new ApplicationDAL();
             var criteria = new CashPayableQueryCriteriaDTO { StartDate = Day, EndDate = Day.AddDays(1), Stationid = 12, ReturnType = -1 };

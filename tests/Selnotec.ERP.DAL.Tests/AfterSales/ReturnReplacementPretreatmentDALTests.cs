@@ -105,7 +105,7 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
         {
             foreach (string name in new[] { "ProcGetPretreatmentDetail", "ProcPretreatmentCSReport", "ProcPretreatmentTotalReport", "ProcPretreatmentTotalReportNew" })
             {
-                Server.Procedure(name, "", call => Answer.Rows(Data.Table("Name", Data.Row(call.Text))));
+                Server.Procedure(name, "", call => Data.One("Name", call.Text));
             }
             Server.Procedure("ProcGetPretreatmentInfo_EX", "", call => new Answer { Tables = { Data.Table("ReturnsCode", Data.Row("R100")) }, Outputs = { ["@ReturnCnt"] = 7 } });
             Server.Procedure("ProcGetAssignedPretreated_EX", "", call => new Answer { Tables = { Data.Table("ReturnsCode", Data.Row("R101")) }, Outputs = { ["@ReturnCnt"] = 3 } });
@@ -115,10 +115,10 @@ namespace Selnotec.ERP.DAL.Tests.AfterSales
             Server.Procedure("ProcGetCanRefundMoney", "", call => Answer.Scalar(88.5m));
             Server.Procedure("ProcUpdatePretreateFormStatus", "", call => Answer.Affected(1));
             Server.Procedure("ProcCancelReturn", "", call => Answer.Affected(1));
-            Server.Query("select distinct(CSNo)", call => Answer.Rows(Data.Table("CSNo", Data.Row("cs01"))));
+            Server.Query("select distinct(CSNo)", call => Data.One("CSNo", "cs01"));
             Server.Query("from PretreatmentLog p left join Employee", call => Answer.Rows(Data.Table("EmployeeName,LogTxt,LogTime", Data.Row("张三", "分配", Day))));
             Server.Query("PretreatmentReturnsDetail", call => Answer.Affected(1));
-            Server.Query("SELECT ProductCode,SuitCode,SuitRowNo,OrderAmount,SIZE,ReturnsType FROM PretreatmentReturnsDetail", call => Answer.Rows(Data.Table("ProductCode", Data.Row("SKU1"))));
+            Server.Query("SELECT ProductCode,SuitCode,SuitRowNo,OrderAmount,SIZE,ReturnsType FROM PretreatmentReturnsDetail", call => Data.One("ProductCode", "SKU1"));
             Server.Query("SELECT count(1) FROM PretreatmentReturnsDetail", call => Answer.Scalar(1));
             Server.Query("UPDATE PretreatmentForm SET ReturnsType", call => Answer.Affected(1));
             Server.Query("SELECT Status FROM ReturnsForm", call => Answer.Scalar(1));

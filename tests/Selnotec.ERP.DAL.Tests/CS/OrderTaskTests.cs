@@ -101,18 +101,13 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Assert.All(Server.Requests.Skip(r.Length), x => Assert.Equal(TransactionOutcome.RolledBack, x.Outcome));
         }
 
-        private static string Squeeze(string text)
-        {
-            return System.Text.RegularExpressions.Regex.Replace(text.Trim(), @"\s+", " ");
-        }
-
         [Fact]
         public void QueriesPlaceTheirConditionAndCallBackReportsJoinTheEmployeeLists()
         {
             var texts = new List<string>();
-            Server.Query("FROM View_CSWork (nolock)", call => { texts.Add(call.Text); return Answer.Rows(Data.Table("TaskID", Data.Row(500L))); });
-            Server.Query("From OrderTask(nolock) ot", call => { texts.Add(call.Text); return Answer.Rows(Data.Table("事件编号", Data.Row(500L))); });
-            Server.Query("From ordertask(nolock) o", call => { texts.Add(call.Text); return Answer.Rows(Data.Table("事件编号", Data.Row(500L))); });
+            Server.Query("FROM View_CSWork (nolock)", call => { texts.Add(call.Text); return Data.One("TaskID", 500L); });
+            Server.Query("From OrderTask(nolock) ot", call => { texts.Add(call.Text); return Data.One("事件编号", 500L); });
+            Server.Query("From ordertask(nolock) o", call => { texts.Add(call.Text); return Data.One("事件编号", 500L); });
             var dal = new OrderTask();
 
             dal.Query(" where TaskStatus=1");
@@ -124,9 +119,9 @@ namespace Selnotec.ERP.DAL.Tests.CS
                 + dal.GetComplainingCallBackData(Day, Day.AddDays(1), " and formCode=9001", "'E009'").Rows.Count;
 
             Assert.Equal(5, rows);
-            Assert.EndsWith("FROM View_CSWork (nolock) where TaskStatus=1", Squeeze(texts[0]));
-            Assert.StartsWith("with t as (select 1 x) SELECT TaskID", Squeeze(texts[1]));
-            Assert.EndsWith("(nolock) where TaskStatus=2", Squeeze(texts[1]));
+            Assert.EndsWith("FROM View_CSWork (nolock) where TaskStatus=1", Data.Squeeze(texts[0]));
+            Assert.StartsWith("with t as (select 1 x) SELECT TaskID", Data.Squeeze(texts[1]));
+            Assert.EndsWith("(nolock) where TaskStatus=2", Data.Squeeze(texts[1]));
             Assert.Contains("Where inputMan in('E001')", texts[2]);
             Assert.Contains("oper not in('E009')", texts[2]);
             Assert.EndsWith(") ) Order by inputMan", texts[2]);
@@ -153,12 +148,12 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Server.Procedure("ProcOrderTaskUpdateBackEx1", task + "@Comment nvarchar(1000)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderTaskCloseExpressTimeOut", task + "@OperName nvarchar(20), @Ip nvarchar(30), @IsUpdateOrderStatus bit", call => Answer.Affected(1));
             Server.Procedure("ProcOrderTaskCloseStockDiff", task + "@OperName nvarchar(20), @Ip nvarchar(30), @Remark nvarchar(500)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderTaskStatByTime2", "@Begin datetime, @End datetime, @Dept nvarchar(20)", call => Answer.Rows(Data.Table("n", Data.Row(1))));
-            Server.Procedure("ProcOrderTaskStatPeopleByTime2", "@Begin datetime, @End datetime, @Dept nvarchar(20)", call => Answer.Rows(Data.Table("n", Data.Row(2))));
+            Server.Procedure("ProcOrderTaskStatByTime2", "@Begin datetime, @End datetime, @Dept nvarchar(20)", call => Data.One("n", 1));
+            Server.Procedure("ProcOrderTaskStatPeopleByTime2", "@Begin datetime, @End datetime, @Dept nvarchar(20)", call => Data.One("n", 2));
             Server.Procedure("ProcOrderTaskTraceUpdate", "@TaskID int, @IsTrace int, @TraceTime datetime, @TraceComment nvarchar(500), @Oper nvarchar(20)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderTaskTraceEnd", "@TaskID int, @TraceResult nvarchar(500), @Oper nvarchar(20)", call => Answer.Affected(1));
-            Server.Procedure("ProcOrderTaskDataOutput", "", call => Answer.Rows(Data.Table("n", Data.Row(3))));
-            Server.Procedure("ProcGetAfterSalesData", "", call => Answer.Rows(Data.Table("内容", Data.Row("a,b\tc\r\nd"))));
+            Server.Procedure("ProcOrderTaskDataOutput", "", call => Data.One("n", 3));
+            Server.Procedure("ProcGetAfterSalesData", "", call => Data.One("内容", "a,b\tc\r\nd"));
             Server.Procedure("ProcTaskFormPagingByCondition", "", call => "1=1".Equals(call["@condition"])
                 ? new Answer { Tables = { Data.Table("TaskID", Data.Row(500L)) }, Outputs = { ["@records"] = 41, ["@pages"] = 3 } } : Answer.Rows(Data.Table("TaskID")));
             var dal = new OrderTask();
@@ -205,19 +200,19 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Server.Query("e.EmployeeNO=t.CurrentExecutor", call => Answer.Scalar("e1@x.com"));
             Server.Query("e.EmployeeNO=t.Distributor", call => Answer.Empty);
             Server.Query("SELECT * FROM OrderTask where TaskID=@TaskID", call => Answer.Rows("1".Equals(call["@TaskID"]) ? Data.Table("IsTrace", Data.Row(1)) : "2".Equals(call["@TaskID"]) ? Data.Table("IsTrace", Data.Row(0)) : "3".Equals(call["@TaskID"]) ? Data.Table("IsTrace", Data.Row(DBNull.Value)) : Data.Table("IsTrace")));
-            Server.Query("FROM View_ExceptionalOrdersEx", call => Answer.Rows(Data.Table("FormCode", Data.Row(9001L))));
-            Server.Query("from View_ExceptionalChanges", call => Answer.Rows(Data.Table("FormCode", Data.Row(9002L))));
+            Server.Query("FROM View_ExceptionalOrdersEx", call => Data.One("FormCode", 9001L));
+            Server.Query("from View_ExceptionalChanges", call => Data.One("FormCode", 9002L));
             Server.Query("from OrderTaskStatus", call => Answer.Rows(Data.Table("StatusID,StatusName", Data.Row(1, "处理中"))));
-            Server.Query("from View_CSWork where TaskID=500", call => Answer.Rows(Data.Table("TaskID", Data.Row(500L))));
-            Server.Query("from OrderTaskProductSuggest where TaskID=500", call => Answer.Rows(Data.Table("ProductCode", Data.Row("SKU1"))));
-            Server.Query("FROM OrderTask where Taskstatus='3' and", call => Answer.Rows(Data.Table("CurrentExecutor", Data.Row("E001"))));
-            Server.Query("from View_CSWorkExport", call => Answer.Rows(Data.Table("订单号", Data.Row(9001L))));
-            Server.Query("from deptGroup where isDelete=0 and groupNo=@GroupNo", call => Answer.Rows(Data.Table("employeeNo", Data.Row("E001"))));
-            Server.Query("select groupNo,codeDesc,d.employeeNo", call => Answer.Rows(Data.Table("groupNo", Data.Row("G1"))));
-            Server.Query("select codeNo,codeDesc from statuscodeinfo", call => Answer.Rows(Data.Table("codeNo", Data.Row("G1"))));
-            Server.Query("select employeeNo from deptgroup(nolock) d where employeeNo in('E001')", call => Answer.Rows(Data.Table("employeeNo", Data.Row("E001"))));
-            Server.Query("from ordertasklog(nolock) o left join employee", call => Answer.Rows(Data.Table("taskId", Data.Row(500L))));
-            Server.Query("from OrderTaskProductSuggest(nolock) ots", call => Answer.Rows(Data.Table("taskId", Data.Row(500L))));
+            Server.Query("from View_CSWork where TaskID=500", call => Data.One("TaskID", 500L));
+            Server.Query("from OrderTaskProductSuggest where TaskID=500", call => Data.One("ProductCode", "SKU1"));
+            Server.Query("FROM OrderTask where Taskstatus='3' and", call => Data.One("CurrentExecutor", "E001"));
+            Server.Query("from View_CSWorkExport", call => Data.One("订单号", 9001L));
+            Server.Query("from deptGroup where isDelete=0 and groupNo=@GroupNo", call => Data.One("employeeNo", "E001"));
+            Server.Query("select groupNo,codeDesc,d.employeeNo", call => Data.One("groupNo", "G1"));
+            Server.Query("select codeNo,codeDesc from statuscodeinfo", call => Data.One("codeNo", "G1"));
+            Server.Query("select employeeNo from deptgroup(nolock) d where employeeNo in('E001')", call => Data.One("employeeNo", "E001"));
+            Server.Query("from ordertasklog(nolock) o left join employee", call => Data.One("taskId", 500L));
+            Server.Query("from OrderTaskProductSuggest(nolock) ots", call => Data.One("taskId", 500L));
             Server.Query("Insert Into DeptGroup Values", call => Answer.Affected(1));
             Server.Query("Update deptgroup set", call => Answer.Affected(1));
             var dal = new OrderTask();

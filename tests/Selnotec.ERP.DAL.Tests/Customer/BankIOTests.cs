@@ -15,7 +15,7 @@ namespace Selnotec.ERP.DAL.Tests.Customer
         public void RecordsMoneyInAndOutAndListsItWithPoints()
         {
             Server.Procedure("ProcBankIOInsert", "@UserID int, @FormCode bigint, @MoneySum decimal(18,2), @Direction bit, @PaymentTypeID char(2), @GiftSum decimal(18,2), @InputMan varchar(50), @ByPeople varchar(50), @Remark nvarchar(200), @IP varchar(50)", call => Answer.Affected(1));
-            Server.Procedure("ProcBankIOSelectByUserID", "@userID int", call => Answer.Rows(Data.Table("MoneySum", Data.Row(30.5m))));
+            Server.Procedure("ProcBankIOSelectByUserID", "@userID int", call => Data.One("MoneySum", 30.5m));
             Server.Procedure("ProcPointsIOPagingByUserID", "@UserID int, @PageSize int, @PageIndex int, @TotalRecords int output, @TotalPages int output",
                 call => new Answer { Tables = { Data.Table("Points", Data.Row(200)) }, Outputs = { ["@TotalRecords"] = 1, ["@TotalPages"] = 1 } });
 

@@ -34,9 +34,9 @@ namespace Selnotec.ERP.DAL.Tests.Customer
                 + Place + ", @SourceID varchar(50), @Sex int, " + Messages + ", @SiteType int, @WebSourceUserName varchar(50), @UserID int output", call => new Answer { Outputs = { ["@UserID"] = 1001 } });
             Server.Procedure("ProcUsersUpdate_E1", "@UserID int, " + Contact + ", " + Place + ", " + Messages, call => Answer.Affected(1));
             Server.Procedure("ProcUsersAddCStoUser", "@UserID int, @CSID varchar(50), @CSName varchar(50)", call => Answer.Affected(1));
-            Server.Procedure("ProcUsersView_E1", "@UserID int", call => Answer.Rows(Data.Table("UserName", Data.Row("zhang"))));
-            Server.Procedure("ProcUsersViewByName_E1", "@UserName varchar(50)", call => Answer.Rows(Data.Table("UserID", Data.Row(1001))));
-            Server.Procedure("ProcUsersSelectByOrderForm", "@FormCode bigint", call => Answer.Rows(Data.Table("UserID", Data.Row(1001))));
+            Server.Procedure("ProcUsersView_E1", "@UserID int", call => Data.One("UserName", "zhang"));
+            Server.Procedure("ProcUsersViewByName_E1", "@UserName varchar(50)", call => Data.One("UserID", 1001));
+            Server.Procedure("ProcUsersSelectByOrderForm", "@FormCode bigint", call => Data.One("UserID", 1001));
             Server.Procedure("ProcUsersSelectAll", "", call => Answer.Rows(Data.Table("UserName", Data.Row("zhang"), Data.Row("li"))));
 
             Users dal = new Users();
@@ -95,18 +95,18 @@ namespace Selnotec.ERP.DAL.Tests.Customer
         [Fact]
         public void AnswersQuestionsAboutAUser()
         {
-            Server.Query("select UserID from Users where Email like '%x.com'", call => Answer.Rows(Data.Table("UserID", Data.Row(1001))));
+            Server.Query("select UserID from Users where Email like '%x.com'", call => Data.One("UserID", 1001));
             Server.Procedure("ProcUserFormPagingByCondition", Paging, call => new Answer { Tables = { Data.Table("UserID", Data.Row(1001)) }, Outputs = { ["@Records"] = 41, ["@Pages"] = 3 } });
             Server.Procedure("ProcOrderFormIsFirstShopEx", "@UserID int, @FormCode bigint, @IsFirst bit output", call => new Answer { Outputs = { ["@IsFirst"] = true } });
             Server.Query("select 1 from Users Where UserName=@UserName", call => Answer.Scalar(1));
             Server.Query("select 1 from Users where Email=@Email", call => Answer.Empty);
-            Server.Procedure("ProcUsersSelectByPhone", "@fromPhone varchar(50)", call => Answer.Rows(Data.Table("UserID", Data.Row(1001))));
+            Server.Procedure("ProcUsersSelectByPhone", "@fromPhone varchar(50)", call => Data.One("UserID", 1001));
             Server.Procedure("ProcCNCVIPCardActive", "@CardID varchar(50), @UserID int, @CSNo varchar(50), @CardSum int output", call => new Answer { Outputs = { ["@CardSum"] = 200 } });
             Server.Query("select IsOld from Users where UserID=1001", call => Answer.Scalar(true));
             Server.Procedure("ProcSPOldUserBuyTrousers", "@UserID int, @CanBuy bit output", call => new Answer { Outputs = { ["@CanBuy"] = false } });
             Server.Query("update users set", call => Answer.Affected(1));
-            Server.Procedure("ProcSP_Card_ExpGetValidByUserID", "@UserID int", call => Answer.Rows(Data.Table("CardID", Data.Row("C01"))));
-            Server.Query("LEFT JOIN dbo.UserLevel b ON a.LevelID=b.LevelID WHERE a.UserID=@UserID", call => Answer.Rows(Data.Table("LevelName", Data.Row("金卡"))));
+            Server.Procedure("ProcSP_Card_ExpGetValidByUserID", "@UserID int", call => Data.One("CardID", "C01"));
+            Server.Query("LEFT JOIN dbo.UserLevel b ON a.LevelID=b.LevelID WHERE a.UserID=@UserID", call => Data.One("LevelName", "金卡"));
             Server.Query("Select * From UserLevel Where LevelId=@LevelId", call => Answer.Rows(Data.Table("LevelId,PointRate", Data.Row("2", 1.5m))));
             Server.Query("WHERE u.Source <> 5 AND u.Source <> 8 AND u.IsOld = 1", call => Answer.Scalar(1));
 
@@ -144,8 +144,8 @@ namespace Selnotec.ERP.DAL.Tests.Customer
         public void ListsProtectivePricesAndSources()
         {
             Server.Procedure("ProcProtectivePriceList", "@UserID int, @Status int, @indexPage int, @PageSize int, @Recount int output", call => new Answer { Tables = { Data.Table("ProtectivePriceID", Data.Row(8)) }, Outputs = { ["@Recount"] = 21 } });
-            Server.Procedure("ProcProtectivePriceLogGetByID", "@ProtectivePriceID int", call => Answer.Rows(Data.Table("Remark", Data.Row("已退差价"))));
-            Server.Procedure("ProcUsersSourceTypeGetByUserid", "@userID int", call => Answer.Rows(Data.Table("SourceType", Data.Row(3))));
+            Server.Procedure("ProcProtectivePriceLogGetByID", "@ProtectivePriceID int", call => Data.One("Remark", "已退差价"));
+            Server.Procedure("ProcUsersSourceTypeGetByUserid", "@userID int", call => Data.One("SourceType", 3));
 
             Users dal = new Users();
             Assert.Equal(8, dal.GetProtectivePrice(1001, 1, 2, 10, out int records).Tables[0].Rows[0]["ProtectivePriceID"]);

@@ -200,10 +200,10 @@ namespace Selnotec.ERP.DAL.Tests.DMS
             Server.Query("SELECT 1 FROM OrderThirdParty otp", call => scalar == null ? Answer.Empty : Answer.Scalar(scalar));
             Server.Query("select replaceType from orderThirdParty", call => scalar == null ? Answer.Empty : Answer.Scalar(scalar));
             Server.Query("SELECT Status FROM OrderThirdParty where FormCode=@FormCode", call => Answer.Rows(scalar == null ? Data.Table("Status") : Data.Table("Status", Data.Row(scalar))));
-            Server.Query("SELECT * FROM OrderThirdParty where FormCode=@FormCode", call => Answer.Rows(Data.Table("FormCode", Data.Row(9001L))));
+            Server.Query("SELECT * FROM OrderThirdParty where FormCode=@FormCode", call => Data.One("FormCode", 9001L));
             Server.Query("select a.* from OrderThirdPartyLog a", call => Answer.Rows(Data.Table("FormCode")));
             Server.Query("sc.CodeType='配送管理系统订单状态'", call => Answer.Rows(status));
-            Server.Query("from OrderThirdPartyStationCheck(nolock) otpsc", call => Answer.Rows(Data.Table("FormCode", Data.Row(9001L))));
+            Server.Query("from OrderThirdPartyStationCheck(nolock) otpsc", call => Data.One("FormCode", 9001L));
             Server.Query("Update StationDailyOrderPrice set FinanceStatus=", call => Answer.Affected(1));
             var dal = new OrderThirdPartyData();
 

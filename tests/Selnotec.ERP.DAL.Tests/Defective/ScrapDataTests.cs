@@ -20,7 +20,7 @@ namespace Selnotec.ERP.DAL.Tests.Defective
             Server.Procedure("ProcScrapHeadInsert", "@Index int, @ScrapNo nvarchar(20), @HouseCode nvarchar(10), @QualitySum int, @MakeBy nvarchar(20), @RemarkMake nvarchar(200), @UpdateBy nvarchar(20), @rs bit output", call => new Answer { Outputs = { ["@rs"] = true } });
             Server.Query("select * from scrap where scrapNo='BF0101000123'", call => Answer.Rows(Data.Table("ScrapNo,Status", Data.Row("BF0101000123", 1))));
             Server.Query("Update scrap set UpdateTime=getdate()", call => Answer.Affected(1));
-            Server.Query("select distinct s.ScrapNo from scrap s", call => Answer.Rows(Data.Table("ScrapNo", Data.Row("BF0101000123"))));
+            Server.Query("select distinct s.ScrapNo from scrap s", call => Data.One("ScrapNo", "BF0101000123"));
             Server.Query("s.ScrapNo as 报废单号", call => Answer.Rows(Data.Table("报废单号,产品编码,报废数量", Data.Row("BF0101000123", "P01", 3))));
 
             ScrapData dal = new ScrapData();

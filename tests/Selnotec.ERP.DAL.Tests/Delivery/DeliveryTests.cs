@@ -14,7 +14,7 @@ namespace Selnotec.ERP.DAL.Tests.Delivery
         [Fact]
         public void DeliveryCompaniesAreListedAddedUpdatedAndCheckedForUse()
         {
-            Server.Procedure("ProcDeliveryCompanySelect", "@Condition nvarchar(1000)", call => Answer.Rows(Data.Table("DeliveryCompanyName", Data.Row("宅急送"))));
+            Server.Procedure("ProcDeliveryCompanySelect", "@Condition nvarchar(1000)", call => Data.One("DeliveryCompanyName", "宅急送"));
             Server.Procedure("ProcDeliveryCompanyInsert", "@DeliveryCompanyName nvarchar(50), @CreateBy nvarchar(20)", call => Answer.Affected(1));
             Server.Procedure("ProcDeliveryCompanyUpdate", "@DeliveryCompanyId int, @UpdateBy nvarchar(20)", call => Answer.Affected(1));
             Server.Procedure("ProcDeliveryIdCheck", "@DeliveryId int, @Used int output", call => new Answer { Outputs = { ["@Used"] = 2 } });

@@ -37,7 +37,7 @@ namespace Selnotec.ERP.DAL.Tests.Delivery
             Server.Procedure("ProcParcelListInsert", "@ParcelNo nvarchar(50), @HouseCode nvarchar(10), @DeliveryCompanyID int, @PaymentType int, @ByPeople nvarchar(50), @Status int, @Remark nvarchar(200), @CreateTime datetime, @Result int output", call => new Answer { Outputs = { ["@Result"] = 0 } });
             Server.Procedure("ProcParcelListDelete", "@ParcelNo nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcParcelListUpdate", "@ParcelNo nvarchar(50), @DeliveryCompanyID int, @PaymentType int, @UpdateBy nvarchar(50), @Remark nvarchar(200)", call => Answer.Affected(1));
-            Server.Procedure("ProcParcelListSelectByConditon1", "@Condition nvarchar(2000)", call => Answer.Rows(Data.Table("ParcelListNo", Data.Row("P01"))));
+            Server.Procedure("ProcParcelListSelectByConditon1", "@Condition nvarchar(2000)", call => Data.One("ParcelListNo", "P01"));
             Server.Query("FROM [ParcelListDetail] WHERE ParcelListNo = @ParcelListNo", call => Answer.Rows(Data.Table("ProductCode,UnitPrice", Data.Row("A100", 99m))));
             Server.Query("UnitPrice SellPrice,'' Remark FROM ParcelListDetail", call => Answer.Rows(Data.Table("ProductCode,SellPrice", Data.Row("A100", 99m))));
             Server.Query("select count(0) from ParcelList pl(nolock)", call => Answer.Scalar(call.Text.Contains("pl.housecode='BJ'") ? 1 : 0));

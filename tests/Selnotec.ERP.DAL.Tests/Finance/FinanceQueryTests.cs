@@ -20,7 +20,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
         public void AQueryTypeRunsItsStatementAndGivesTheFirstTable()
         {
             Server.Query("from Storehouse (nolock)", call => Answer.Rows(Data.Table("仓库编码,仓库名称,仓库类型", Data.Row("BJ01", "北京仓", "零库"))));
-            Server.Query("from supplier", call => Answer.Rows(Data.Table("供应商编号", Data.Row("7"))));
+            Server.Query("from supplier", call => Data.One("供应商编号", "7"));
             Server.Query("from dept d left join dept p", call => Answer.Rows(Data.Table("deptno,deptname", Data.Row("01", "财务部"))));
             Server.Query("from brand (nolock)", call => Answer.Rows(Data.Table("品牌编码,品牌名称", Data.Row(1, "Selnotec"))));
 

@@ -22,12 +22,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
 
             Assert.Equal(12, ds.Tables[0].Rows[0]["total"]);
             string text = Assert.Single(Server.Requests).Text;
-            Assert.Contains("of1.PostTime >= '" + start.ToShortDateString() + "' AND of1.PostTime <= '" + end.AddDays(1).ToShortDateString() + "'", Squeeze(text));
-        }
-
-        private static string Squeeze(string text)
-        {
-            return System.Text.RegularExpressions.Regex.Replace(text, @"\s+", " ");
+            Assert.Contains("of1.PostTime >= '" + start.ToShortDateString() + "' AND of1.PostTime <= '" + end.AddDays(1).ToShortDateString() + "'", Data.Squeeze(text));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
         {
             Server.Query("FROM PrePayMonthReport ppmr GROUP BY ppmr.Date", call => Answer.Rows(Data.Table("Date,PrePayPrice", Data.Row("202611", 120.5m))));
             Server.Query("SELECT * FROM PrePayMonthReport where date = @Date", call => Answer.Rows(Data.Table("Date,PrePayPrice", Data.Row(call["@Date"], 20m))));
-            Server.Procedure("ProcPrePayAnalyzeReport", "@Condition nvarchar(4000)", call => Answer.Rows(Data.Table("FormCode", Data.Row(2012345L))));
+            Server.Procedure("ProcPrePayAnalyzeReport", "@Condition nvarchar(4000)", call => Data.One("FormCode", 2012345L));
 
             MonthReport report = new MonthReport();
             Assert.Equal(120.5m, report.GetMonthMaster().Tables[0].Rows[0]["PrePayPrice"]);

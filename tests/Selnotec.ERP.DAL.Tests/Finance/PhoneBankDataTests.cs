@@ -16,9 +16,9 @@ namespace Selnotec.ERP.DAL.Tests.Finance
         public void TheRefundQueueIsQueriedPagedAndHandledThroughItsProcedures()
         {
             Server.Procedure("ProcPhoneBankQueryByOrder", "@Index int, @FormCode bigint, @Result bit output", call => new Answer { Outputs = { ["@Result"] = call["@FormCode"].Equals(2012345L) } });
-            Server.Procedure("ProcPhoneBankQueryByFinance", "@Index int, @Type nvarchar(10)", call => Answer.Rows(Data.Table("CreditID", Data.Row(8))));
+            Server.Procedure("ProcPhoneBankQueryByFinance", "@Index int, @Type nvarchar(10)", call => Data.One("CreditID", 8));
             Server.Procedure("ProcPhoneBankEdit", "@Index int, @CreditID int, @Oper nvarchar(50), @IP nvarchar(50), @FailureReason nvarchar(500), @Result bit output", call => new Answer { Outputs = { ["@Result"] = true } });
-            Server.Procedure("ProcPhoneBankIOQuery", "@Index int, @FormCode bigint", call => Answer.Rows(Data.Table("BatchNo", Data.Row("B1"))));
+            Server.Procedure("ProcPhoneBankIOQuery", "@Index int, @FormCode bigint", call => Data.One("BatchNo", "B1"));
             Server.Procedure("ProcPhoneBankByCondition", "@Index int, @Condition nvarchar(4000), @PageSize int, @PageNo int, @Records int output, @Pages int output",
                 call => new Answer { Tables = { Data.Table("CreditID", Data.Row(8)) }, Outputs = { ["@Records"] = 45, ["@Pages"] = 3 } });
 

@@ -76,7 +76,7 @@ namespace Selnotec.ERP.DAL.Tests.Logistics
         [Fact]
         public void TheDelaySearchFiltersByEachGivenCriterionAndFallsBackToTheThreeHouses()
         {
-            Server.Query("where a.IsDelay='1'", call => Answer.Rows(Data.Table("FormCode", Data.Row("2026120100001"))));
+            Server.Query("where a.IsDelay='1'", call => Data.One("FormCode", "2026120100001"));
 
             OnTimeRateDal dal = new OnTimeRateDal();
             DataSet found = dal.OnTimeRateDelaySearch("0101", "2026-12-01", "2026-12-02", "6");
@@ -93,8 +93,8 @@ namespace Selnotec.ERP.DAL.Tests.Logistics
         [Fact]
         public void TheSendWindowsFollowTheCutOffTimes()
         {
-            Server.Query("WHERE b.handintime BETWEEN @BeginTime AND @EndTime", call => Answer.Rows(Data.Table("ActualSendNumber", Data.Row(45))));
-            Server.Query("WHERE b.AvailableTime BETWEEN @BeginTime AND @EndTime", call => Answer.Rows(Data.Table("ActualSendNumber", Data.Row(50))));
+            Server.Query("WHERE b.handintime BETWEEN @BeginTime AND @EndTime", call => Data.One("ActualSendNumber", 45));
+            Server.Query("WHERE b.AvailableTime BETWEEN @BeginTime AND @EndTime", call => Data.One("ActualSendNumber", 50));
             DateTime day = new DateTime(2026, 12, 2);
             TimeSpan ten = TimeSpan.FromHours(10), four = TimeSpan.FromHours(16), six = TimeSpan.FromHours(18);
 

@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.Tests.Logistics
             Server.Procedure("ProcRedeployAutoToDifferentHouse", "@Result bit output", call => new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcDifferenceRedeployAutoConvertStaus", "", call => Answer.Affected(2));
             Server.Procedure("ProcRedeployCancelForOrder", "", call => Answer.Affected(1));
-            Server.Query("SELECT ISNULL(@RedeployCode,'') as RedeployCodeList", call => Answer.Rows(Data.Table("RedeployCodeList", Data.Row("A1,B2"))));
+            Server.Query("SELECT ISNULL(@RedeployCode,'') as RedeployCodeList", call => Data.One("RedeployCodeList", "A1,B2"));
 
             OrderRedeployDAL dal = new OrderRedeployDAL();
             bool redeployed = dal.AuotoRedeploy();

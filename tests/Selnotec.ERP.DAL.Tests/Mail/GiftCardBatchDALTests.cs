@@ -46,9 +46,9 @@ namespace Selnotec.ERP.DAL.Tests.Mail
             DateTime day = new DateTime(2026, 1, 1);
             Server.Query("from GiftCardBatch where BatchID=@BatchID", call => Answer.Rows(Data.Table(Columns,
                 Data.Row(32, "GB02", day, 20m, 10, 2, day, day.AddDays(30), 99.5m, -1, true, false, "1", "0", "true", 4, "D02", 1, "李四", "备注", day, "admin", "批次说明"))));
-            Server.Query("SELECT * FROM dbo.GiftCardBatch where CardBatchID=@CardBatchID", call => Answer.Rows(Data.Table("BatchID", Data.Row(32))));
+            Server.Query("SELECT * FROM dbo.GiftCardBatch where CardBatchID=@CardBatchID", call => Data.One("BatchID", 32));
             Server.Query("FROM dbo.GiftCardBatch b,GiftCard c WHERE", call => Answer.Rows(Data.Table("BatchID,Remarks,Memo", Data.Row(32, "备注", "批次说明"))));
-            Server.Query("FROM GiftCard gc WHERE CardID LIKE @BatchId + '%'", call => Answer.Rows(Data.Table("CardID", Data.Row("GB020001"))));
+            Server.Query("FROM GiftCard gc WHERE CardID LIKE @BatchId + '%'", call => Data.One("CardID", "GB020001"));
 
             GiftCardBatchDAL dal = new GiftCardBatchDAL();
             GiftCardBatch model = dal.GetGiftCardBatchModel(32);

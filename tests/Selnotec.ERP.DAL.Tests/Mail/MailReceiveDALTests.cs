@@ -77,13 +77,13 @@ namespace Selnotec.ERP.DAL.Tests.Mail
         [Fact]
         public void ReportsStatusesAndDepartments()
         {
-            Server.Query("select MessageID from MailLoaded(NOLOCK)", call => Answer.Rows(Data.Table("MessageID", Data.Row("<m1@b.com>"))));
+            Server.Query("select MessageID from MailLoaded(NOLOCK)", call => Data.One("MessageID", "<m1@b.com>"));
             Server.Query("WHERE CodeType='MailReceiveStatus' UNION SELECT '6'+CodeNo", call => Answer.Rows(Data.Table("StatusID,StatusName", Data.Row("61", "已发送"))));
-            Server.Procedure("ProcMailStatByTime", "@Begin datetime, @End datetime, @HandlePerson varchar(50), @CreatePerson varchar(50), @MailFrom varchar(100)", call => Answer.Rows(Data.Table("Total", Data.Row(7))));
-            Server.Procedure("ProcMailStatDetailByTime", "@Begin datetime, @End datetime, @HandledPerson varchar(50), @HandledPerson1 varchar(50), @MailFrom varchar(100)", call => Answer.Rows(Data.Table("Total", Data.Row(3))));
-            Server.Query("SELECT dbo.MailDeliverCount(", call => Answer.Rows(Data.Table("count", Data.Row(4))));
-            Server.Procedure("ProcMailDeptSelect", "", call => Answer.Rows(Data.Table("DeptNo", Data.Row("D01"))));
-            Server.Procedure("ProcMailEmployeeSelect", "@DeptNo varchar(20)", call => Answer.Rows(Data.Table("UserCode", Data.Row("u01"))));
+            Server.Procedure("ProcMailStatByTime", "@Begin datetime, @End datetime, @HandlePerson varchar(50), @CreatePerson varchar(50), @MailFrom varchar(100)", call => Data.One("Total", 7));
+            Server.Procedure("ProcMailStatDetailByTime", "@Begin datetime, @End datetime, @HandledPerson varchar(50), @HandledPerson1 varchar(50), @MailFrom varchar(100)", call => Data.One("Total", 3));
+            Server.Query("SELECT dbo.MailDeliverCount(", call => Data.One("count", 4));
+            Server.Procedure("ProcMailDeptSelect", "", call => Data.One("DeptNo", "D01"));
+            Server.Procedure("ProcMailEmployeeSelect", "@DeptNo varchar(20)", call => Data.One("UserCode", "u01"));
 
             MailReceiveDAL dal = new MailReceiveDAL();
             DateTime begin = new DateTime(2026, 11, 1), end = new DateTime(2026, 11, 30);

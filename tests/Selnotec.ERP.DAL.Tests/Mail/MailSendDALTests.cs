@@ -32,7 +32,7 @@ namespace Selnotec.ERP.DAL.Tests.Mail
                 Server.Procedure(name, "@MailSendID int, @UserCode varchar(50), @UserName nvarchar(50)", call => Answer.Affected(1));
             }
             Server.Query("select * from MailSend where MailSendID=@MailSendID", call => Answer.Rows(Data.Table("MailSendID,MailID,BodyText", Data.Row(61, 501, "回复正文"))));
-            Server.Query("SELECT *FROM dbo.OrderForm WHERE FormCode=@FormCode", call => Answer.Rows(Data.Table("FormCode", Data.Row(2012345678L))));
+            Server.Query("SELECT *FROM dbo.OrderForm WHERE FormCode=@FormCode", call => Data.One("FormCode", 2012345678L));
             Server.Query("WHERE CodeType='MailSendStatus' ORDER BY OrderBy", call => Answer.Rows(Data.Table("StatusID,StatusName", Data.Row("1", "已发送"))));
             Server.Query("SELECT *FROM dbo.MailSend WHERE MailID=@MailID", call => Answer.Rows(Data.Table("MailSendID,TaskID", Data.Row(61, 77))));
 

@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Marketing
         public void TellsVipMembersAndVipProducts()
         {
             Server.Query("WHERE u.Source <> 5 AND u.Source <> 8 AND u.IsOld = 1", call => Answer.Scalar(call.Text.EndsWith("= 1001") ? 1 : 0));
-            Server.Query("FROM Clothes(nolock) WHERE clothescode in (@Sku0,@Sku1)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P01"))));
+            Server.Query("FROM Clothes(nolock) WHERE clothescode in (@Sku0,@Sku1)", call => Data.One("ProductCode", "P01"));
             Server.Query("from w_Vip_Products(nolock) where ProductCode=@ProductCode", call => Answer.Rows(Data.Table("x")));
 
             VipMemberArea dal = new VipMemberArea();

@@ -21,12 +21,12 @@ namespace Selnotec.ERP.DAL.Tests.Order
                 Server.Procedure(proc, "@Index int, @BatchNo nvarchar(50), @FormCode bigint, @CreatMan nvarchar(50), @UpdateMan nvarchar(50), @Status int, @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
             }
             Server.Procedure("ProcOrderBatchMoveBatch", "@ToBatchNo nvarchar(50), @FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @RealMove bit, @Result int output", call => Data.Outputs("@Result", 3));
-            Server.Procedure("ProcOrderBatchQuery", "@Index int, @BatchNo nvarchar(50), @Status int", call => Answer.Rows(Data.Table("BatchNo", Data.Row("B20261201"))));
+            Server.Procedure("ProcOrderBatchQuery", "@Index int, @BatchNo nvarchar(50), @Status int", call => Data.One("BatchNo", "B20261201"));
             Server.Procedure("ProcOrderBatchQueryByCondition", "@Index int, @Condition nvarchar(1000)", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderBatchHeadQueryByConditionEx", "@Index int, @Condition nvarchar(1000)", call => OrderKit.Rows(2));
             Server.Procedure("ProcOrderBatchQueryByOrder", "@Index int, @FormCode bigint, @Oper nvarchar(50)", call => OrderKit.Rows(3));
             Server.Query("JOIN OrderBatchDetail obd(nolock)", call => OrderKit.Rows(2012345));
-            Server.Query("SELECT SUM(price) AS Price FROM dbo.OrderForm", call => Answer.Rows(Data.Table("Price", Data.Row(318.5m))));
+            Server.Query("SELECT SUM(price) AS Price FROM dbo.OrderForm", call => Data.One("Price", 318.5m));
             Server.Procedure("ProcOrderFormBatchUpdateStatusSent", "@BatchNo nvarchar(50), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Err nvarchar(500) output, @OrderIds nvarchar(max) output",
                 call => Data.Outputs("@Result", true, "@Err", "", "@OrderIds", "101,102,"));
             Server.Procedure("ProcOrderBatchPartReceiveSend", "@Index int, @BatchNo nvarchar(50), @HouseCode nvarchar(10), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output, @Err nvarchar(500) output, @OrderIds nvarchar(max) output",
@@ -72,7 +72,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void ABatchWithoutPriceCostsNothingAndAnEmptyMailListSendsNothing()
         {
-            Server.Query("SELECT SUM(price) AS Price FROM dbo.OrderForm", call => Answer.Rows(Data.Table("Price", Data.Row(new object[] { null }))));
+            Server.Query("SELECT SUM(price) AS Price FROM dbo.OrderForm", call => Data.One("Price", null));
 
             Assert.Equal(0m, new OrderBatch().GetOrderBatchPrice(null));
             new OrderBatch().UpdateOrderBatchSendMailCount(" , ''");

@@ -33,14 +33,14 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderDetailByProvince", "@Province nvarchar(50), @Begin datetime, @End datetime", call => OrderKit.Rows(5));
             Server.Procedure("ProcOrderDetailByArea", "@Province nvarchar(50), @City nvarchar(50), @Area nvarchar(50), @Begin datetime, @End datetime", call => OrderKit.Rows(6));
             Server.Query("Select *, isnull(Points, 0) OrderPoints from OrderDetail where FormCode=2012345", call => Answer.Rows(Data.Table("ProductCode,OrderPoints", Data.Row("P01", 10))));
-            Server.Query("select isnull(ReturnCash,0.00) as ReturnCash from AcceptForm where AcceptCode=@AcceptCode", call => "A1".Equals(call["@AcceptCode"]) ? Answer.Rows(Data.Table("ReturnCash", Data.Row(25.5m))) : Answer.Rows(Data.Table("ReturnCash")));
+            Server.Query("select isnull(ReturnCash,0.00) as ReturnCash from AcceptForm where AcceptCode=@AcceptCode", call => "A1".Equals(call["@AcceptCode"]) ? Data.One("ReturnCash", 25.5m) : Answer.Rows(Data.Table("ReturnCash")));
             Server.Query("select FormCode 订单号,ProductCode 商品编码", call => OrderKit.Rows(7));
             Server.Query("sum(OrderAmount) 数量", call => OrderKit.Rows(8));
             Server.Query("sum(OrderAmount) Amount from OrderDetail(nolock) where formcode=@FormCode", call => OrderKit.Rows(9));
             Server.Query("select sum(OrderAmount) from OrderDetail(nolock)", call => Answer.Scalar(call.Text.Contains("status=1") ? (object)12 : DBNull.Value));
             Server.Query("select d.*,c.ForOrder ForOrder", call => OrderKit.Rows(10));
             Server.Query("and ProductCode like @ProductCode + '%'", call => Answer.Scalar(2));
-            Server.Query("s.QualityPos  FROM OrderDetail od", call => Answer.Rows(Data.Table("QualityPos", Data.Row("A-01"))));
+            Server.Query("s.QualityPos  FROM OrderDetail od", call => Data.One("QualityPos", "A-01"));
 
             OrderDetail dal = new OrderDetail();
             DateTime day = new DateTime(2026, 12, 1);

@@ -29,10 +29,10 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormListByCondition", "@Condition nvarchar(2000)", call => OrderKit.Rows(4));
             Server.Query("select * from View_OrderForm where Status=", call => OrderKit.Rows(5));
             Server.Query("*,(TransferPrice+AdditionalPrice+Price) as TotalPrice FROM View_OrderForm", call => OrderKit.Rows(6));
-            Server.Query("count(*) as orderCount FROM dbo.View_OrderForm vo", call => Answer.Rows(Data.Table("orderCount", Data.Row(8))));
-            Server.Query("SUM(ISNULL(cixiu,0)+ISNULL(zhiban,0)) as sum FROM dbo.View_OrderForm vo", call => Answer.Rows(Data.Table("sum", Data.Row(call.Text.Contains("status=1") ? (object)36.5m : null))));
+            Server.Query("count(*) as orderCount FROM dbo.View_OrderForm vo", call => Data.One("orderCount", 8));
+            Server.Query("SUM(ISNULL(cixiu,0)+ISNULL(zhiban,0)) as sum FROM dbo.View_OrderForm vo", call => Data.One("sum", call.Text.Contains("status=1") ? (object)36.5m : null));
             Server.Query("SUM(c.OrderAmount) AS 数量", call => OrderKit.Rows(9));
-            Server.Query("SELECT count(*) as count FROM OrderSuit WHERE FormCode=@formCode", call => Answer.Rows(Data.Table("count", Data.Row(2))));
+            Server.Query("SELECT count(*) as count FROM OrderSuit WHERE FormCode=@formCode", call => Data.One("count", 2));
             Server.Query("from View_OrderForm_ForExport as vo(nolock)", call => OrderKit.Rows(10));
 
             OrderForm dal = new OrderForm();

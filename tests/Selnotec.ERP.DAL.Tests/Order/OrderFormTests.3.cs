@@ -41,7 +41,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             foreach (string proc in new[] { "ProcOrderFormAutoCancelList", "ProcOrderFormAutoRemindList", "ProcOrderFormAutoValidList", "ProcOrderFormNoStockList", "ProcOrderFormBuildUserList" })
             {
                 string name = proc;
-                Server.Procedure(name, "", call => Answer.Rows(Data.Table("Proc", Data.Row(name))));
+                Server.Procedure(name, "", call => Data.One("Proc", name));
             }
             Server.Procedure("ProcOrderFormUpdateNoStock", "", call => Answer.Affected(1));
             Server.Procedure("ProcGetDailyAccount", "@StationID int, @IsCOD int, @IsMainHouse int, @DeliverTime nvarchar(20)", call => OrderKit.Rows(11));
@@ -113,10 +113,10 @@ namespace Selnotec.ERP.DAL.Tests.Order
         [Fact]
         public void File3_TheTextQueriesTakeCodesAsParametersAndTheInvoiceListItsTypeAndRegion()
         {
-            Server.Query("Select StatusID,StatusName From OrderStatus", call => Answer.Rows(Data.Table("StatusID", Data.Row(call.Text.Contains("statusID in") ? 2 : 0))));
+            Server.Query("Select StatusID,StatusName From OrderStatus", call => Data.One("StatusID", call.Text.Contains("statusID in") ? 2 : 0));
             Server.Query("from OrderForm where needinvoice=1", call => OrderKit.Rows(1));
             Server.Query("update OrderForm set SysInvoiceNo='1' where FormCode=2012345", call => Answer.Affected(1));
-            Server.Query("where ( DistributeStatus is null or DistributeStatus=0) and f.status>-1 and f.FormCode=2012345", call => Answer.Rows(Data.Table("HouseCode", Data.Row("0101"))));
+            Server.Query("where ( DistributeStatus is null or DistributeStatus=0) and f.status>-1 and f.FormCode=2012345", call => Data.One("HouseCode", "0101"));
             Server.Query("inner join ExpressCompany c2(nolock) on a.ExpressCompanyID=c2.ExpressCompanyID", call => OrderKit.Rows(2));
             Server.Query("select v.*,s.Price as TotalPrice from View_OrderForm v", call => OrderKit.Rows(3));
             Server.Query("WHERE do.DispatchStation = ec.ExpressCompanyID AND of1.FormCode = do.FormCode AND do.FormCode = @FormCode", call => OrderKit.Rows(4));

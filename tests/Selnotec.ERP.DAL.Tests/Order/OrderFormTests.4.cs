@@ -40,7 +40,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormUpdateStatusForDeliveryEx", "@FormCode bigint, @Status int, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderFormUpdateForDeliveryEx", OrderKit.Sig("lisssssssB"), call => Data.Outputs("@p9", true));
             Server.Procedure("ProcOrderFormUpdateDeliverMan", "@FormCode bigint, @DeliverMan nvarchar(20), @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
-            Server.Procedure("ProcOrderBarCodeViewByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("BarCode", Data.Row("BC01"))));
+            Server.Procedure("ProcOrderBarCodeViewByFormCode", "@FormCode bigint", call => Data.One("BarCode", "BC01"));
             Server.Procedure("ProcOrderFormListForMan", "@Condition nvarchar(2000), @Fields nvarchar(1000)", call => OrderKit.Rows(13));
             Server.Procedure("ProcOrderFormUndoStatusForDelivery", "@FormCode bigint, @Oper nvarchar(50), @IP nvarchar(20), @Result bit output", call => Data.Outputs("@Result", true));
             Server.Procedure("ProcOrderPaymentCheckCard", "@FormCode bigint, @CardID nvarchar(50) output, @NeedSum decimal(18,2) output, @PaymentTypeID nvarchar(10) output, @PaymentSum decimal(18,2) output", call => Data.Outputs("@CardID", "C01", "@NeedSum", 100m, "@PaymentTypeID", "05", "@PaymentSum", 60m));

@@ -33,7 +33,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcStockRedeployAutoFormCode", "@Index int, @FormCode bigint", call => Answer.Affected(1));
             Server.Procedure("ProcBatchPickGetFormCodeByBatchPickCode", "@batchPickCode nvarchar(50)", call => OrderKit.Rows(2012345, 2012346));
             Server.Query("SELECT COUNT(0) FROM dbo.CreditCard(nolock)", call => Answer.Scalar(0));
-            Server.Query("select NoticeCode from notice where FormCode = 2012345", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("N001"))));
+            Server.Query("select NoticeCode from notice where FormCode = 2012345", call => Data.One("NoticeCode", "N001"));
             Server.Query("SELECT FORMCODE FROM NOTICE WHERE NOTICECODE = @NoticeCode", call => "N001".Equals(call["@NoticeCode"]) ? Answer.Scalar(2012345L) : Answer.Empty);
             Server.Query("SELECT isnull(Points,0) Points FROM bank WHERE UserID = (SELECT UserID", call => Answer.Scalar(500));
             Server.Query("SELECT isnull(Points,0) Points FROM bank WHERE UserID = 1001", call => Answer.Empty);
@@ -54,8 +54,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderFormUpdateStatusPrintByUnitwork", "@FormCode bigint, @oper nvarchar(50), @ip varchar(20), @rs int output", call => Data.Outputs("@rs", 1));
             Server.Query("UPDATE OrderForm SET Status = 8,UpdateTime = getdate() WHERE (Status=6 or Status>=20) and formCode=2012345", call => Answer.Affected(2));
             Server.Query("from View_OrderForm(nolock)  where 1=1", call => OrderKit.Rows(5));
-            Server.Query("SELECT *FROM dbo.BatchPick WHERE BatchPickCode=@BatchPickCode", call => Answer.Rows(Data.Table("BatchPickPosition", Data.Row(1))));
-            Server.Query("SELECT Top 1 BatchPickCode FROM dbo.BatchPick WHERE FormCode=@FormCode", call => Answer.Rows(Data.Table("BatchPickCode", Data.Row("BP01"))));
+            Server.Query("SELECT *FROM dbo.BatchPick WHERE BatchPickCode=@BatchPickCode", call => Data.One("BatchPickPosition", 1));
+            Server.Query("SELECT Top 1 BatchPickCode FROM dbo.BatchPick WHERE FormCode=@FormCode", call => Data.One("BatchPickCode", "BP01"));
             Server.Query("FROM w_vip_order(NOLOCK) WHERE OrderCode = 2012345 AND IsPoint = 1", call => Answer.Scalar(1));
             Server.Query("SELECT COUNT(1) FROM AcceptForm(NOLOCK) WHERE NewFormCode = 2012345", call => Answer.Scalar(0));
             Server.Query("select * from AcceptForm(nolock) where FormCode=@FormCode", call => OrderKit.Rows(6));

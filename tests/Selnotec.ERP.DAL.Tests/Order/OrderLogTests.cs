@@ -15,7 +15,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         {
             Server.Procedure("ProcOrderLogInsertSub", "@FormCode bigint, @Operater nvarchar(50), @IP nvarchar(50), @LogTxt nvarchar(500)", call => Answer.Affected(1));
             Server.Query("INSERT INTO OrderLog(FormCode,Operater,IP,LogTxt,LogTime,StatusID,LogType)", call => Answer.Affected(2));
-            Server.Procedure("ProcOrderLogSelectByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("LogTxt", Data.Row("审核"))));
+            Server.Procedure("ProcOrderLogSelectByFormCode", "@FormCode bigint", call => Data.One("LogTxt", "审核"));
 
             OrderLog dal = new OrderLog();
             dal.Add(2012345, "客服A", "10.0.0.1", "审核");

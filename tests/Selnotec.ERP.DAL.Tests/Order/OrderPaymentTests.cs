@@ -21,7 +21,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         {
             Server.Procedure("ProcOrderPaymentInsert2", Insert, call => Data.Outputs("@diffsum", 330.25m, "@isSucc", true));
             Server.Procedure("ProcBankPayOrder", BankPay, call => Data.Outputs("@rs", 1, "@Balance", 80m, "@PaidSum", 120m));
-            Server.Procedure("ProcOrderPaymentSelectByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("PaymentSum", Data.Row(100m))));
+            Server.Procedure("ProcOrderPaymentSelectByFormCode", "@FormCode bigint", call => Data.One("PaymentSum", 100m));
             Server.Procedure("ProcOrderPaymentListValidByFormCode", "@FormCode bigint", call => OrderKit.Rows(1));
             Server.Procedure("ProcOrderPaymentForCard", "@FormCode bigint", call => OrderKit.Rows(2));
             foreach (string proc in new[] { "ProcOrderPaymentCardSum", "ProcOrderPaymentCardSumB", "ProcOrderPaymentCardSumC" })
@@ -33,7 +33,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("dbo.IsCardPaid(paymenttypeid)=1", call => Answer.Scalar(50m));
             Server.Query("and paymentTypeID='08' and IsCancel=0", call => Answer.Scalar(20m));
             Server.Query("p.canreturn is null", call => Answer.Scalar(250m));
-            Server.Query("Select PaymentTypeID,PaymentSum,CardNum from orderpayment", call => Answer.Rows(Data.Table("CardNum", Data.Row("C01"))));
+            Server.Query("Select PaymentTypeID,PaymentSum,CardNum from orderpayment", call => Data.One("CardNum", "C01"));
             Server.Query("select Formcode,PaymentTime,paymenttype from orderpayment op,payments p", call => OrderKit.Rows(2012345, 2012346));
 
             OrderPayment dal = new OrderPayment();

@@ -21,7 +21,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Query("Delete OrderPromotion where formcode=2012345", call => Answer.Affected(1));
             Server.Query("INSERT INTO OrderPromotion(FormCode,LineID,PromotionId,PromotionName)", call => Answer.Affected(2));
             Server.Query("Select 1 from OrderPromotion(nolock) where formcode=2012345 and promotionid=@promotionId", call => "P1".Equals(call["@promotionId"]) ? Answer.Scalar(1) : Answer.Empty);
-            Server.Query("Select distinct promotionname from OrderPromotion(nolock) where formcode=2012345", call => Answer.Rows(Data.Table("promotionname", Data.Row("满200减20"))));
+            Server.Query("Select distinct promotionname from OrderPromotion(nolock) where formcode=2012345", call => Data.One("promotionname", "满200减20"));
 
             OrderPromotionData dal = new OrderPromotionData();
             dal.ClearAndInsert(2012345, new List<OrderPromotionInfo> { Promotion("P1", "满200减20"), Promotion("P2", "买一送一") });

@@ -13,11 +13,11 @@ namespace Selnotec.ERP.DAL.Tests.Order
         public void TheStatisticsRunOnTheReadOnlyDatabaseWithTheirValuesInOrder()
         {
             const string Five = "@end datetime, @byDayOrByWeek int, @personOrGroup int, @employeeNo nvarchar(20), @slHour int";
-            Server.Procedure("ProcOrderSendStat", "@Begin datetime, @End datetime", call => Answer.Rows(Data.Table("Sent", Data.Row(12))));
+            Server.Procedure("ProcOrderSendStat", "@Begin datetime, @End datetime", call => Data.One("Sent", 12));
             foreach (string proc in new[] { "ProcMailReceiveStat", "ProcWebOrderConfirmStat", "ProcQuestionReplyStat" })
             {
                 string name = proc;
-                Server.Procedure(name, Five, call => Answer.Rows(Data.Table("Name", Data.Row(name))));
+                Server.Procedure(name, Five, call => Data.One("Name", name));
             }
             Server.Query("select Id,TrueName from admin_users(nolock) where enabled=0", call => Answer.Rows(Data.Table("Id,TrueName", Data.Row(7, "张三"))));
 

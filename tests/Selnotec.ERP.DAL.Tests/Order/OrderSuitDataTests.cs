@@ -15,8 +15,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcOrderSuitInsert", "@FormCode bigint, @SuitRowNo int, @SuitCode nvarchar(50), @SuitName nvarchar(100), @VPrice decimal(18,2), @Price decimal(18,2)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderSuitDelete", "@FormCode bigint, @SuitRowNo int, @SuitCode nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcOrderSuitDeleteByFormCode", "@FormCode bigint", call => Answer.Affected(2));
-            Server.Procedure("ProcOrderSuitSelectByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("SuitCode", Data.Row("S1"))));
-            Server.Procedure("ProcOrderSuitSelectByOrderDetail", "@FormCode bigint", call => Answer.Rows(Data.Table("SuitCode", Data.Row("S2"))));
+            Server.Procedure("ProcOrderSuitSelectByFormCode", "@FormCode bigint", call => Data.One("SuitCode", "S1"));
+            Server.Procedure("ProcOrderSuitSelectByOrderDetail", "@FormCode bigint", call => Data.One("SuitCode", "S2"));
 
             OrderSuitData dal = new OrderSuitData();
             dal.Add(2012345, 1, "S1", "夏季套装", 199m, 299m);

@@ -13,8 +13,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
         {
             Server.Procedure("ProcRecordsInsert", "@CsNo nvarchar(20), @Direction nvarchar(10), @PhoneNumber nvarchar(30), @RecordPath nvarchar(200), @RecordID int output", call => Data.Outputs("@RecordID", 88));
             Server.Procedure("ProcRecordsUpdate", "@RecordID int, @FormCode bigint", call => Answer.Affected(1));
-            Server.Procedure("ProcRecordsListByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("RecordID", Data.Row(88))));
-            Server.Procedure("ProcRecordsListByUserID", "@UserID int", call => Answer.Rows(Data.Table("RecordID", Data.Row(89))));
+            Server.Procedure("ProcRecordsListByFormCode", "@FormCode bigint", call => Data.One("RecordID", 88));
+            Server.Procedure("ProcRecordsListByUserID", "@UserID int", call => Data.One("RecordID", 89));
 
             Records dal = new Records();
             int id = dal.Add("E01", "in", "13800000000", "/rec/1.wav");

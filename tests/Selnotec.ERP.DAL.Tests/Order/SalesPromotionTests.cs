@@ -22,12 +22,12 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("GetCodes1_0825", "", call => Answer.Scalar("A1"));
             Server.Procedure("GetCodes2_0825", "", call => Answer.Empty);
             Server.Procedure("GetCodes_TenPay", "", call => Answer.Scalar("P01,P02"));
-            Server.Procedure("w_Select_Largess", "", call => Answer.Rows(Data.Table("Code", Data.Row("L1"))));
-            Server.Procedure("GetCodes_0408", "@Time datetime", call => Answer.Rows(Data.Table("Code", Data.Row("C0408"))));
-            Server.Procedure("GetCodes_0506", "@Time datetime", call => Answer.Rows(Data.Table("Code", Data.Row("C0506"))));
-            Server.Procedure("GetCodes_0727", "@time datetime", call => Answer.Rows(Data.Table("Code", Data.Row("C0727"))));
+            Server.Procedure("w_Select_Largess", "", call => Data.One("Code", "L1"));
+            Server.Procedure("GetCodes_0408", "@Time datetime", call => Data.One("Code", "C0408"));
+            Server.Procedure("GetCodes_0506", "@Time datetime", call => Data.One("Code", "C0506"));
+            Server.Procedure("GetCodes_0727", "@time datetime", call => Data.One("Code", "C0727"));
             Server.Procedure("SP_ClothesCodeIsInCate", "@ClothesCode nvarchar(50), @CategoryId int", call => new Answer { ReturnStatus = "P01".Equals(call["@ClothesCode"]) ? 2 : 0 });
-            Server.Procedure("ProcPromotion_0621", "@formcode bigint, @Price decimal(18,2)", call => Answer.Rows(Data.Table("Gift", Data.Row("G1"))));
+            Server.Procedure("ProcPromotion_0621", "@formcode bigint, @Price decimal(18,2)", call => Data.One("Gift", "G1"));
 
             SalesPromotion dal = new SalesPromotion();
             Assert.Equal(new[] { true, false, false, true, false, false },

@@ -20,7 +20,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Server.Procedure("ProcSendDetailSelectByChangeOut", "@ReturnsCode nvarchar(50)", call => OrderKit.Rows(3));
             Server.Procedure("ProcSendDetailClear", "@SendCode nvarchar(50)", call => Answer.Affected(2));
             Server.Query("and Sendform.Status=2 and Productcode=@productCode", call => OrderKit.Rows(4));
-            Server.Query("group by d.ProductCode,d.ProductName,d.Size,QualityPos", call => Answer.Rows(Data.Table("QualityPos", Data.Row("A-01"))));
+            Server.Query("group by d.ProductCode,d.ProductName,d.Size,QualityPos", call => Data.One("QualityPos", "A-01"));
 
             SendDetail dal = new SendDetail();
             dal.Add("S001", "P01", "衬衫", "件", "XL", 2, 99m, 0, "", 0);

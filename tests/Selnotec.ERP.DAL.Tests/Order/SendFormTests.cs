@@ -45,7 +45,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             foreach (string proc in new[] { "ProcSendFormSelectChangeUnpay", "ProcSendFormGetChangeOutByOrder", "ProcSendFormByOrder", "ProcSendFormGetCodeByFormCode" })
             {
                 string name = proc;
-                Server.Procedure(name, "@FormCode bigint", call => Answer.Rows(Data.Table("Proc", Data.Row(name))));
+                Server.Procedure(name, "@FormCode bigint", call => Data.One("Proc", name));
             }
 
             SendForm dal = new SendForm();

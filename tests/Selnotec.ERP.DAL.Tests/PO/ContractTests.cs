@@ -27,11 +27,6 @@ namespace Selnotec.ERP.DAL.Tests.PO
             return Data.Row(code, supplierId, "甲", 1.1m, 0.9m, 1000m, (short)1, 0.17m, 30, 50m, 100m, payAfterDays, "z10", Day, (short)1, "审", null, 1, false, null, 3);
         }
 
-        private static Answer One(object value)
-        {
-            return Answer.Rows(Data.Table("V", Data.Row(value)));
-        }
-
         private static ContractInfo NewContract()
         {
             return new ContractInfo
@@ -230,7 +225,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
                 Data.Row(22, "C1", 7, (short)1, 50m, "z10", Day, 6, null, "z6", "0", null, null, 0m, null)));
             Server.Query("where supplierId ='7' and status='1'", Rows(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m)));
             Server.Query("where ppi.PayInfoSerialNo='9'", Rows(PrePayColumns, Data.Row(23, "C2", 7, (short)0, 10m, "z10", Day, 7, "r", "z7", "1", null, null, 0m)));
-            Server.Procedure("ProcContractGetPaidRecord", "", One("paid"));
+            Server.Procedure("ProcContractGetPaidRecord", "", Data.One("V", "paid"));
             Server.Query("from Contract where SupplierId=7 and RatifyFlag <> 2 and ExecuteStatus<>3", Rows("ContractCode,InTaxRate,AmountTopRate,RatifyFlag,ExecuteStatus", Data.Row("C1", 0.17m, 1.1m, (short)1, (short)2)));
             Server.Query("select distinct convert(varchar(10),ArriveTime,120) from Contract_Purchase_Project", Rows("D", Data.Row("2012-10-01"), Data.Row("2012-10-05")));
             Server.Query("select convert(varchar(10),max(ArriveTime),120) from Contract_Purchase_Project", Answer.Scalar("2012-10-05"));
@@ -384,7 +379,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
         public void AssureMoneyIsRecordedInsideItsTransaction()
         {
             DeclareAssureMoney(call => Answer.Affected(3));
-            Server.Query("JOIN [Contract] c ON c.ContractCode = amd.ContractCode WHERE 1 = 1 and amd.Status <> -100 and amd.ContractCode='C1'", One("amd"));
+            Server.Query("JOIN [Contract] c ON c.ContractCode = amd.ContractCode WHERE 1 = 1 and amd.Status <> -100 and amd.ContractCode='C1'", Data.One("V", "amd"));
 
             var dal = new Contract();
             dal.AddAssureMoney(0, "7", "C1", -20m, Day, "z10", "z11", "0");
@@ -500,7 +495,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void PlanSearchBuildsItsConditionFromCriteria()
         {
-            Server.Procedure("ProcContract_Purchase_Project_PlanSelect", "@Where nvarchar(2000), @IsGroupBySupplier bit, @IsGroupByTime bit, @IsGroupByClothes bit", One("plan"));
+            Server.Procedure("ProcContract_Purchase_Project_PlanSelect", "@Where nvarchar(2000), @IsGroupBySupplier bit, @IsGroupByTime bit, @IsGroupByClothes bit", Data.One("V", "plan"));
 
             var dal = new Contract();
             Assert.Equal("plan", dal.SelectPurchaseProjectPlan(Day, Day, 7, 12, "P'1", true, false, true).First());
@@ -519,21 +514,21 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void ReadsPrintDataPlansAndProducts()
         {
-            Server.Procedure("ProcSupplierFinanceStatEx_new2", "", One("all"));
-            Server.Procedure("ProcSupplierFinanceStatEx2_new2", "@EmployeeNo varchar(20)", One("mine"));
+            Server.Procedure("ProcSupplierFinanceStatEx_new2", "", Data.One("V", "all"));
+            Server.Procedure("ProcSupplierFinanceStatEx2_new2", "@EmployeeNo varchar(20)", Data.One("V", "mine"));
             Server.Procedure("ProcContractGetPrintingInfo", "@PayInfoSerialNo int, @InvoiceBalance decimal(18,2) output, @BackSum decimal(18,2) output, @DeductSum decimal(18,2) output, @PayPlan nvarchar(200) output",
                 new Answer { Outputs = { ["@InvoiceBalance"] = 1.5m, ["@BackSum"] = 2m, ["@DeductSum"] = 3m, ["@PayPlan"] = "z12" }, Tables = { Data.Table("V", Data.Row("print")) } });
-            Server.Procedure("ProcContractPayInfoPrint", "@PayInfoSerialNo int", One("pay"));
-            Server.Procedure("ProcContractPrePayPrint", "@PrePayDetailId int", One("prepay"));
-            Server.Procedure("ProcGetPayInfo5", "@PayInfoSerialNo varchar(20)", One("info5"));
+            Server.Procedure("ProcContractPayInfoPrint", "@PayInfoSerialNo int", Data.One("V", "pay"));
+            Server.Procedure("ProcContractPrePayPrint", "@PrePayDetailId int", Data.One("V", "prepay"));
+            Server.Procedure("ProcGetPayInfo5", "@PayInfoSerialNo varchar(20)", Data.One("V", "info5"));
             Server.Query("select isnull(IsPrint,0) as IsPrint from PayInfo", Rows("IsPrint", Data.Row(true)));
-            Server.Query("select isnull(Oper,'') as Oper", One("z2"));
+            Server.Query("select isnull(Oper,'') as Oper", Data.One("V", "z2"));
             Server.Procedure("ProcPurchasePlanIdCheck", "@PlanId varchar(20), @Result int output", new Answer { Outputs = { ["@Result"] = 2 } });
-            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", "@PlanId varchar(20)", One("detail"));
-            Server.Procedure("ProcPurchasePlanDetailsSelectForContractModify", "@PlanId varchar(20), @ContractCode varchar(20)", One("modify"));
+            Server.Procedure("ProcPurchasePlanDetailsSelectForContract", "@PlanId varchar(20)", Data.One("V", "detail"));
+            Server.Procedure("ProcPurchasePlanDetailsSelectForContractModify", "@PlanId varchar(20), @ContractCode varchar(20)", Data.One("V", "modify"));
             Server.Procedure("ProcPurchasePlanClothesCodeExistsCheck", "@ClothesCode varchar(20), @PlanId varchar(20), @Exists bit output", new Answer { Outputs = { ["@Exists"] = true } });
-            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", One("P1"));
-            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", One(10m));
+            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", Data.One("V", "P1"));
+            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", Data.One("V", 10m));
 
             var dal = new Contract();
             Assert.Equal("all", dal.StatCurrentUncompletedPaymentBySupplier("").First());

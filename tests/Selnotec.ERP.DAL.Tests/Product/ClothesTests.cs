@@ -31,12 +31,12 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Server.Procedure("ProcClothesSelectSizeByProductCode", "@ProductCode varchar(20)", call => Answer.Rows(Data.Table("Size", Data.Row("M"), Data.Row("L"))));
             Server.Procedure("ProcClothesSelectByProductCodeWithStock", "@ProductCode varchar(20)", call => Answer.Rows(Data.Table("Size,Stock", Data.Row("M", 5))));
             Server.Procedure("ProcClothesPagingAllByDirCode", "@DirCode varchar(10), @PageSize int, @PageNo int, @Records int output, @Pages int output", call => Page("10000011", 31, 4));
-            Server.Procedure("ProcClothesListAlarm", "", call => Answer.Rows(Data.Table("ClothesCode", Data.Row("10000012"))));
+            Server.Procedure("ProcClothesListAlarm", "", call => Data.One("ClothesCode", "10000012"));
             Server.Procedure("ProcClothesPagingByCondition", Paging, call => Page("10000013", 5, 1));
             Server.Procedure("ProcClothesSelfPagingByCondition", Paging, call => Page("10000014", 6, 2));
             Server.Procedure("ProcClothesSelfPagingByWebCondition", Paging, call => Page("10000015", 7, 3));
-            Server.Procedure("ProcSizeSelectBySerialId", "@SerialId int", call => Answer.Rows(Data.Table("Size", Data.Row("S"))));
-            Server.Procedure("ProcSizeSelectByProductId", "@ProductId varchar(20)", call => Answer.Rows(Data.Table("Size", Data.Row("XL"))));
+            Server.Procedure("ProcSizeSelectBySerialId", "@SerialId int", call => Data.One("Size", "S"));
+            Server.Procedure("ProcSizeSelectByProductId", "@ProductId varchar(20)", call => Data.One("Size", "XL"));
 
             Clothes clothes = new Clothes();
             clothes.Add("10000011", "1000001", "棉", "红", "M", "女", "印花", "修身", "标准", 99.5m, 6, true);
@@ -110,7 +110,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Server.Query("select ProductName,Unit,Size from Clothes c,Product p", call => Answer.Rows(Data.Table("ProductName,Unit,Size", Data.Row("衬衫", "件", "M"))));
             Server.Query("select count(0) from View_Clothes where IsSpe=1 and clothescode in (@Code0,@Code1)", call => Answer.Scalar(1));
             Server.Query("as finalPrice from Clothes Where ClothesCode=@ClothesCode", call => Answer.Scalar(79.5m));
-            Server.Query("select ClothesCode,ProductName,Size from Product p,Clothes c where p.ProductCode=c.ProductCode and RootCode='9'", call => Answer.Rows(Data.Table("ClothesCode", Data.Row("90000011"))));
+            Server.Query("select ClothesCode,ProductName,Size from Product p,Clothes c where p.ProductCode=c.ProductCode and RootCode='9'", call => Data.One("ClothesCode", "90000011"));
             Server.Query("select ClothesCode,Size from Clothes where ( ProductCode=(select ProductCode from Clothes where ClothesCode=@ClothesCode)", call => Answer.Rows(Data.Table("ClothesCode,Size", Data.Row("10000011", "M"), Data.Row("10000012", "L"))));
             Server.Query("Select XPrice from Clothes Where ClothesCode=@ClothesCode", call => "10000011".Equals(call["@ClothesCode"]) ? Answer.Scalar(99.5m) : Answer.Rows(Data.Table("XPrice")));
             Server.Query("SELECT psi.InputValue", call => Answer.Scalar("纯棉"));

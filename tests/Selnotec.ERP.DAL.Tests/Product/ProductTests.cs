@@ -154,18 +154,18 @@ namespace Selnotec.ERP.DAL.Tests.Product
         [Fact]
         public void ProductsAreListedSearchedReadAndTheirStatusAndNameTextsSent()
         {
-            Server.Query("RootCode=@RootCode and DirCode=@DirCode", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000001"))));
-            Server.Query("(ProductName like @name or productcode like @name)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000002"))));
-            Server.Query("select productCode,productName,Unit from Product where BrandID=3", call => Answer.Rows(Data.Table("productCode", Data.Row("1000003"))));
+            Server.Query("RootCode=@RootCode and DirCode=@DirCode", call => Data.One("ProductCode", "1000001"));
+            Server.Query("(ProductName like @name or productcode like @name)", call => Data.One("ProductCode", "1000002"));
+            Server.Query("select productCode,productName,Unit from Product where BrandID=3", call => Data.One("productCode", "1000003"));
             Server.Query("select * from ProductStatus", call => Answer.Rows(Data.Table("StatusID,StatusName", Data.Row(6, "在售"))));
             Server.Query("Update ProductStatus set StatusName=@StatusName where StatusID=5", call => Answer.Affected(1));
             Server.Query("update Product set StatusID=6 where ProductCode=@ProductCode", call => Answer.Affected(1));
             Server.Query("select IsDuanMa from Product where ProductCode=@ProductCode", call => Answer.Scalar(true));
-            Server.Query("select top 1 PhotoPath from w_ProductPhotos(nolock)", call => "1000001".Equals(call["@ProductCode"]) ? Answer.Rows(Data.Table("PhotoPath", Data.Row("/p/1.jpg"))) : Answer.Rows(Data.Table("PhotoPath")));
-            Server.Query("ISNULL(psi.inputvalue,'') AS inputvalue", call => Answer.Rows(Data.Table("inputvalue", Data.Row("腰带"))));
-            Server.Query("where c.productserialcode=@SerialId", call => Answer.Rows(Data.Table("ClothesCode", Data.Row("10000011"))));
-            Server.Query("(select productcode FROM product(nolock) where productserialcode=7)", call => Answer.Rows(Data.Table("Percentage", Data.Row(0.3m))));
-            Server.Query("WHERE productCode in ('1000001','1000002') order by c.ProductCode", call => Answer.Rows(Data.Table("ClothesCode", Data.Row("10000011"))));
+            Server.Query("select top 1 PhotoPath from w_ProductPhotos(nolock)", call => "1000001".Equals(call["@ProductCode"]) ? Data.One("PhotoPath", "/p/1.jpg") : Answer.Rows(Data.Table("PhotoPath")));
+            Server.Query("ISNULL(psi.inputvalue,'') AS inputvalue", call => Data.One("inputvalue", "腰带"));
+            Server.Query("where c.productserialcode=@SerialId", call => Data.One("ClothesCode", "10000011"));
+            Server.Query("(select productcode FROM product(nolock) where productserialcode=7)", call => Data.One("Percentage", 0.3m));
+            Server.Query("WHERE productCode in ('1000001','1000002') order by c.ProductCode", call => Data.One("ClothesCode", "10000011"));
             Server.Query("WHERE p.ProductCode IN ('1000001','1000002')", call => Answer.Rows(Data.Table("ProductCode,SalesFlagValue", Data.Row("1000001", "2"))));
             Server.Query("if not exists(select 0 from Clothes where ProductCode=@ProductCode and IsOff=0)", call => Answer.Affected(1));
 

@@ -13,26 +13,21 @@ namespace Selnotec.ERP.DAL.Tests.Product
         {
         }
 
-        private static Answer One(string column, object value)
-        {
-            return Answer.Rows(Data.Table(column, Data.Row(value)));
-        }
-
         [Fact]
         public void ProductsSkusSeriesAndPurchaseArrivalFiguresAreQueried()
         {
-            Server.Procedure("ProcProductsSelectBySerialId", "@SerialId int", call => One("ProductCode", "1000001"));
-            Server.Procedure("ProcSkuSelectByProductId", "@ProductId varchar(20)", call => One("ClothesCode", "10000011"));
-            Server.Procedure("ProcQualityInspectionSelectSeriesByCondition", "@Condition nvarchar(1000)", call => One("ProductSerialName", "春装"));
-            Server.Procedure("ProcProductSerialSelect", "@SupplierId int, @ContractId varchar(20)", call => One("ProductSerialCode", 7));
-            Server.Procedure("ProcPurchaseContractArrivalNumberSelect", "", call => One("ContractCode", "HT01"));
-            Server.Procedure("ProcPurchaseArrivalRateStatisticByCondition", "@From datetime, @To datetime, @SupplierId int, @EmployeeNo varchar(20), @Condition nvarchar(1000)", call => One("Rate", 0.9m));
-            Server.Procedure("ProcPurchaseArrivalRateStatisticArriveNumbers", "@From datetime, @To datetime, @EmployeeNo varchar(20), @PurchaseCondition nvarchar(1000), @ContractCondition nvarchar(1000)", call => One("Num", 30));
+            Server.Procedure("ProcProductsSelectBySerialId", "@SerialId int", call => Data.One("ProductCode", "1000001"));
+            Server.Procedure("ProcSkuSelectByProductId", "@ProductId varchar(20)", call => Data.One("ClothesCode", "10000011"));
+            Server.Procedure("ProcQualityInspectionSelectSeriesByCondition", "@Condition nvarchar(1000)", call => Data.One("ProductSerialName", "春装"));
+            Server.Procedure("ProcProductSerialSelect", "@SupplierId int, @ContractId varchar(20)", call => Data.One("ProductSerialCode", 7));
+            Server.Procedure("ProcPurchaseContractArrivalNumberSelect", "", call => Data.One("ContractCode", "HT01"));
+            Server.Procedure("ProcPurchaseArrivalRateStatisticByCondition", "@From datetime, @To datetime, @SupplierId int, @EmployeeNo varchar(20), @Condition nvarchar(1000)", call => Data.One("Rate", 0.9m));
+            Server.Procedure("ProcPurchaseArrivalRateStatisticArriveNumbers", "@From datetime, @To datetime, @EmployeeNo varchar(20), @PurchaseCondition nvarchar(1000), @ContractCondition nvarchar(1000)", call => Data.One("Num", 30));
             Server.Procedure("ProcContractArriveNumberFirstSelect", "@SupplierId int, @ContractCode varchar(20), @SkuId varchar(20), @ArriveTime varchar(20), @ProductSerialCode int, @ProductCode varchar(20), @StatisticType int",
-                call => One("合同签订最早到货数量", 120));
+                call => Data.One("合同签订最早到货数量", 120));
             Server.Procedure("ProcPurchaseArrivalRateStatisticsByCondition", "@From datetime, @To datetime, @SupplierId int, @EmployeeNo varchar(20), @Condition nvarchar(1000), @ConditionOne nvarchar(1000), @ConditionTwo nvarchar(1000), @ArriveTimeCheck bit",
-                call => One("Rate", 0.8m));
-            Server.Procedure("ProcPurchaseArrivalStatistics", "@ContractCode varchar(20)", call => One("DelayDays", 3));
+                call => Data.One("Rate", 0.8m));
+            Server.Procedure("ProcPurchaseArrivalStatistics", "@ContractCode varchar(20)", call => Data.One("DelayDays", 3));
 
             ProductUnitData data = new ProductUnitData();
             DateTime from = new DateTime(2026, 11, 1), to = new DateTime(2026, 11, 30);
@@ -65,8 +60,8 @@ namespace Selnotec.ERP.DAL.Tests.Product
             foreach (string name in new[] { "BySerial", "ByColor", "" })
             {
                 string plain = "ProcPurchaseArrivalStatisticSelect" + name, ex = plain + "Ex";
-                Server.Procedure(plain, "@Condition nvarchar(1000)", call => One("Proc", plain));
-                Server.Procedure(ex, "@Condition nvarchar(1000)", call => One("Proc", ex));
+                Server.Procedure(plain, "@Condition nvarchar(1000)", call => Data.One("Proc", plain));
+                Server.Procedure(ex, "@Condition nvarchar(1000)", call => Data.One("Proc", ex));
             }
             Server.Procedure("ProcContractArriveNumberFirstSelect", "@SupplierId int, @ContractCode varchar(20), @SkuId varchar(20), @ArriveTime varchar(20), @ProductSerialCode int, @ProductCode varchar(20), @StatisticType int",
                 call => Answer.Rows(Data.Table("合同签订最早到货数量")));

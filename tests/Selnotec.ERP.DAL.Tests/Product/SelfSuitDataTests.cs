@@ -25,15 +25,15 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Server.Procedure("ProcSP_SelfSuitUpdate", SuitColumns, call => Answer.Affected(1));
             Server.Procedure("ProcSP_SelfSuitDelete", "@SelfCode varchar(20)", call => Answer.Affected(1));
             Server.Procedure("ProcSP_SelfSuitView", "@SelfCode varchar(20)", call => Answer.Rows(Data.Table("SelfCode,SelfName", Data.Row(call["@SelfCode"], "三件套"))));
-            Server.Procedure("ProcSP_SelfSuitRelationView", "@SelfCode varchar(20)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000001"))));
+            Server.Procedure("ProcSP_SelfSuitRelationView", "@SelfCode varchar(20)", call => Data.One("ProductCode", "1000001"));
             Server.Procedure("ProcSP_SelfSuitSelectAll", "", call => Answer.Rows(Data.Table("SelfCode", Data.Row("S1"), Data.Row("S2"))));
-            Server.Procedure("ProcSP_SelfSuitSelectValid", "", call => Answer.Rows(Data.Table("SelfCode", Data.Row("S1"))));
+            Server.Procedure("ProcSP_SelfSuitSelectValid", "", call => Data.One("SelfCode", "S1"));
             Server.Procedure("ProcSP_SelfDetailInsert", "@SelfCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(50), @MustNum int, @OrderBy int, @ProductList varchar(500), @ClassType varchar(10)", call => Answer.Affected(1));
             Server.Procedure("ProcSP_SelfDetailClear", "@SelfCode varchar(20)", call => Answer.Affected(3));
-            Server.Procedure("ProcSP_SelfDetailSelectWeb", "@SuitType varchar(10)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000003"))));
-            Server.Procedure("ProcSP_SelfDetailSelect", "@SelfCode varchar(20), @SuitType varchar(10)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000001"))));
-            Server.Query("select ProductCode FROM dbo.SP_SelfRelation WHERE SelfCode =@SelfCode AND SelfType =@SelfType", call => Answer.Rows(Data.Table("ProductCode", Data.Row("1000004"))));
-            Server.Query("select w_P_PCID from w_Cateselect(nolock) a WHERE PCID=@CategoryId", call => Answer.Rows(Data.Table("w_P_PCID", Data.Row(12))));
+            Server.Procedure("ProcSP_SelfDetailSelectWeb", "@SuitType varchar(10)", call => Data.One("ProductCode", "1000003"));
+            Server.Procedure("ProcSP_SelfDetailSelect", "@SelfCode varchar(20), @SuitType varchar(10)", call => Data.One("ProductCode", "1000001"));
+            Server.Query("select ProductCode FROM dbo.SP_SelfRelation WHERE SelfCode =@SelfCode AND SelfType =@SelfType", call => Data.One("ProductCode", "1000004"));
+            Server.Query("select w_P_PCID from w_Cateselect(nolock) a WHERE PCID=@CategoryId", call => Data.One("w_P_PCID", 12));
 
             SelfSuitData data = new SelfSuitData();
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31);

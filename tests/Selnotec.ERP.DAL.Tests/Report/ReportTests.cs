@@ -27,7 +27,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
         public void StockAndSummaryReportsReadTheDayOfTheReadOnlyDatabase()
         {
             DataTable stock = Data.Table("ProductCode,Storage", Data.Row("A100", 5));
-            Server.Procedure("ProcReportSummaryStat", "@Begin varchar(8), @End varchar(8)", call => Answer.Rows(Data.Table("Orders", Data.Row(42))));
+            Server.Procedure("ProcReportSummaryStat", "@Begin varchar(8), @End varchar(8)", call => Data.One("Orders", 42));
             Server.Procedure("ProcReportStoragePagingByDateNo", "@DateNo varchar(8), @ProductCode varchar(50), @HouseCode varchar(20), @PageSize int, @PageNo int, @Records int output, @Pages int output, @SumType decimal(18,2) output, @SumStorage decimal(18,2) output",
                 call => new Answer { Tables = { stock }, Outputs = { ["@Records"] = 31, ["@Pages"] = 4, ["@SumType"] = 12m, ["@SumStorage"] = 300m } });
             Server.Query("select count(distinct  ProductCode)  from ReportStorage", call => Answer.Scalar(2));
@@ -71,7 +71,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
         {
             Server.Procedure("ProcSalesAmountByCondition", "@startDate varchar(30), @endDate varchar(30), @houseCode varchar(20), @condition nvarchar(3000), @iscollect bit, @pageSize int, @pageNo int, @records int output, @pages int output, @SumForOrder decimal(18,2) output, @SumOrderTotal decimal(18,2) output, @SumPurchaseOnWay decimal(18,2) output, @SumRedeployQuantity decimal(18,2) output, @SumType decimal(18,2) output",
                 call => new Answer { Tables = { Data.Table("ProductCode", Data.Row("A100")) }, Outputs = { ["@records"] = 1, ["@pages"] = 1, ["@SumForOrder"] = 2m, ["@SumOrderTotal"] = 3m, ["@SumPurchaseOnWay"] = 4m, ["@SumRedeployQuantity"] = 5m, ["@SumType"] = 6m } });
-            Server.Procedure("ProcSalesAmountByConditionExcel", "@Condition nvarchar(3000), @IsCollect bit, @StartDate varchar(30), @EndDate varchar(30), @HouseCode varchar(20)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("A100"))));
+            Server.Procedure("ProcSalesAmountByConditionExcel", "@Condition nvarchar(3000), @IsCollect bit, @StartDate varchar(30), @EndDate varchar(30), @HouseCode varchar(20)", call => Data.One("ProductCode", "A100"));
 
             int records, pages;
             decimal forOrder, orderTotal, onWay, redeploy, type;
@@ -105,8 +105,8 @@ namespace Selnotec.ERP.DAL.Tests.Report
             foreach (var q in queries)
             {
                 string parameters = q.Point == "ProcProductSealPointQueryStatx" ? SaleQuery : SaleQuery + ", @DevelopId varchar(20)";
-                Server.Procedure(q.Point, parameters, call => Answer.Rows(Data.Table("Kind", Data.Row("point"))));
-                Server.Procedure(q.Plain, parameters, call => Answer.Rows(Data.Table("Kind", Data.Row("plain"))));
+                Server.Procedure(q.Point, parameters, call => Data.One("Kind", "point"));
+                Server.Procedure(q.Plain, parameters, call => Data.One("Kind", "plain"));
                 query["@productType"] = "1";
                 Assert.Equal("point", ((DataTable)q.Run(query)).Rows[0][0]);
                 query["@productType"] = "0";
@@ -123,7 +123,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
         [Fact]
         public void ProductSalesAreFilteredByCodeOrByCategoryPropertiesAndBrandsAndPaged()
         {
-            Server.Query("FROM ReportSales a", call => Answer.Rows(Data.Table("商品编码", Data.Row("A100"))));
+            Server.Query("FROM ReportSales a", call => Data.One("商品编码", "A100"));
             Server.Query("select count(*) from (select  a.ProductCode", call => Answer.Scalar(42));
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31);
 

@@ -36,7 +36,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
             };
             foreach (var s in stats)
             {
-                Server.Procedure(s.Procedure, "@BeginTime datetime, @EndTime datetime", call => Answer.Rows(Data.Table("Name", Data.Row(call.Text.Trim('[', ']')))));
+                Server.Procedure(s.Procedure, "@BeginTime datetime, @EndTime datetime", call => Data.One("Name", call.Text.Trim('[', ']')));
                 Assert.Equal(s.Procedure, s.Run().Rows[0][0]);
             }
 
@@ -123,14 +123,14 @@ namespace Selnotec.ERP.DAL.Tests.Report
         [Fact]
         public void ReturnAndSendStatisticsAddMonthSeriesAndFilterOnlyWhenAsked()
         {
-            Server.Query("FROM dbo.ReturnsDetail(nolock) T1", call => Answer.Rows(Data.Table("SumAmount", Data.Row(3))));
-            Server.Query("into #orderForm_table from orderForm(nolock)", call => Answer.Rows(Data.Table("OrderSumAmount", Data.Row(9))));
-            Server.Query("Select HouseCode,HouseName From StoreHouse Where HouseName Like'%零库%'", call => Answer.Rows(Data.Table("HouseCode", Data.Row("BJ"))));
-            Server.Query("Select BrandId,Brand From Brand", call => Answer.Rows(Data.Table("Brand", Data.Row("S"))));
-            Server.Query("From ReturnReason Where isDelete=0", call => Answer.Rows(Data.Table("Reason", Data.Row("偏大"))));
-            Server.Query("from ReturnReasonReportTemplate(nolock)", call => Answer.Rows(Data.Table("columnName", Data.Row("质量"))));
-            Server.Query("select reason from returnReason(nolock)", call => Answer.Rows(Data.Table("reason", Data.Row("偏小"))));
-            Server.Query("dbo.GetCategoryName(c.categorycode) CategoryName", call => Answer.Rows(Data.Table("CategoryName", Data.Row("衬衫"))));
+            Server.Query("FROM dbo.ReturnsDetail(nolock) T1", call => Data.One("SumAmount", 3));
+            Server.Query("into #orderForm_table from orderForm(nolock)", call => Data.One("OrderSumAmount", 9));
+            Server.Query("Select HouseCode,HouseName From StoreHouse Where HouseName Like'%零库%'", call => Data.One("HouseCode", "BJ"));
+            Server.Query("Select BrandId,Brand From Brand", call => Data.One("Brand", "S"));
+            Server.Query("From ReturnReason Where isDelete=0", call => Data.One("Reason", "偏大"));
+            Server.Query("from ReturnReasonReportTemplate(nolock)", call => Data.One("columnName", "质量"));
+            Server.Query("select reason from returnReason(nolock)", call => Data.One("reason", "偏小"));
+            Server.Query("dbo.GetCategoryName(c.categorycode) CategoryName", call => Data.One("CategoryName", "衬衫"));
 
             Stat stat = new Stat();
             stat.GetReturnReplaceProductsStatForNew(Begin, End, " and Brand='S'", true, true);

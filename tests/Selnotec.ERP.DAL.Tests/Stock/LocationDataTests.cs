@@ -18,8 +18,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock
             Server.Query("from location l,locationstorage ls", c => Answer.Rows(Data.Table("amount,locationNo,belongto", Data.Row(3, "A-01", "00"))));
             Server.Query("from LocationMoveLog LEFT JOIN dbo.Clothes", c => Answer.Rows(Data.Table("ProductCode,ClothesName", Data.Row("P1", "衬衫"))));
             Server.Query("insert into LocationMoveLog", c => Answer.Affected(1));
-            Server.Query("from locationstorage(nolock) group by locationid", c => Answer.Rows(Data.Table("locationNo", Data.Row("A-01"))));
-            Server.Query("from storage(nolock) group by qualityPos", c => Answer.Rows(Data.Table("locationNo", Data.Row("B-02"))));
+            Server.Query("from locationstorage(nolock) group by locationid", c => Data.One("locationNo", "A-01"));
+            Server.Query("from storage(nolock) group by qualityPos", c => Data.One("locationNo", "B-02"));
             Server.Procedure("ProcLocationMove", "@RealMove bit, @ProductCode varchar(20), @LocationIn varchar(20), @LocationOut varchar(20), @MoveAmount int, @MoveMan varchar(20), @Result int output", c => new Answer { Outputs = { ["@Result"] = 1 } });
             Server.Procedure("ProcLocationMoveSmall", "@RealMove bit, @ProductCode varchar(20), @LocationIn varchar(20), @LocationOut varchar(20), @MoveMan varchar(20), @Result int output", c => new Answer { Outputs = { ["@Result"] = -2 } });
             Server.Procedure("ProcLocationPagingByCondition", "@Index int, @Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output", c => new Answer { Tables = { Data.Table("LocationNo", Data.Row("A-01")) }, Outputs = { ["@Records"] = 21, ["@Pages"] = 3 } });

@@ -14,32 +14,27 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
 
         private const string Address = "@Province nvarchar(20), @City nvarchar(20), @Address nvarchar(200), @Postalcode varchar(10), @Bank nvarchar(50), @BankAccount varchar(50), @BankCard varchar(50), @TaxRate decimal(18,2), @SupplierCode varchar(20), @Email varchar(50), @Mobile varchar(20), @ReturnAddress nvarchar(200), @SettlementType int";
 
-        private static Answer One(string column, object value)
-        {
-            return Answer.Rows(Data.Table(column, Data.Row(value)));
-        }
-
         [Fact]
         public void MaintainsAndListsSuppliers()
         {
             Server.Query("select count(*) from Supplier where SupplierName=@SupplierName", Answer.Scalar(1));
             Server.Procedure("ProcSupplierInsert3", "@SupplierName nvarchar(60), @SupplierType tinyint, @Linkman nvarchar(20), @Phone varchar(20), " + Address, Answer.Affected(1));
             Server.Procedure("ProcSupplierUpdate3", "@SupplierID int, @SupplierType tinyint, @SupplierName nvarchar(60), @Linkman nvarchar(20), @Phone varchar(20), " + Address, Answer.Affected(1));
-            Server.Query("select * from Supplier where SupplierId=7", One("SupplierName", "z5"));
-            Server.Query("FROM Supplier WHERE SupplierType=2 AND status=0", One("SupplierCode", "S7"));
-            Server.Query("select SupplierID,SupplierName from Supplier where status=0 and SupplierType=2", One("SupplierID", 7));
-            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0", One("SupplierID", 8));
-            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0 and SupplierName not like '%凡库%'", One("SupplierID", 9));
-            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0", One("SupplierID", 10));
-            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and SupplierType=2", One("SupplierID", 11));
-            Server.Query("Select SupplierID,SupplierName from Supplier Where status=0 and IsFinishClothes=1", One("SupplierID", 12));
+            Server.Query("select * from Supplier where SupplierId=7", Data.One("SupplierName", "z5"));
+            Server.Query("FROM Supplier WHERE SupplierType=2 AND status=0", Data.One("SupplierCode", "S7"));
+            Server.Query("select SupplierID,SupplierName from Supplier where status=0 and SupplierType=2", Data.One("SupplierID", 7));
+            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0", Data.One("SupplierID", 8));
+            Server.Query("select SupplierID,SupplierName,SupplierType from Supplier where status=0 and SupplierName not like '%凡库%'", Data.One("SupplierID", 9));
+            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0", Data.One("SupplierID", 10));
+            Server.Query("where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and SupplierType=2", Data.One("SupplierID", 11));
+            Server.Query("Select SupplierID,SupplierName from Supplier Where status=0 and IsFinishClothes=1", Data.One("SupplierID", 12));
             Server.Procedure("ProcSupplierProductInsert", "@SupplierID int, @ProductCode nvarchar(20), @UnitPrice decimal(18,2), @TaxRate int",
                 call => (string)call["@ProductCode"] == "P1" ? Answer.Affected(1) : Answer.Fail(2627, "Violation of PRIMARY KEY constraint"));
-            Server.Procedure("ProcGetSupplierByProductCode", "@ProductCode varchar(20)", One("SupplierID", 13));
+            Server.Procedure("ProcGetSupplierByProductCode", "@ProductCode varchar(20)", Data.One("SupplierID", 13));
             Server.Query("delete from EmployeeSupplier where supplierId=7;", Answer.Affected(3));
             Server.Query("select EmployeeNo from EmployeeSupplier where supplierId=7", Rows("EmployeeNo", Data.Row("E1"), Data.Row("E2")));
-            Server.Query("select * from SupplierMonthSettlement;", One("SupplierID", 14));
-            Server.Query("select * from SupplierMonthSettlementDetail where Date = @Date", One("SupplierID", 15));
+            Server.Query("select * from SupplierMonthSettlement;", Data.One("SupplierID", 14));
+            Server.Query("select * from SupplierMonthSettlementDetail where Date = @Date", Data.One("SupplierID", 15));
 
             var dal = new SupplierDal();
             Assert.True(dal.Exists("z5"));
@@ -85,8 +80,8 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void EntrustReportsAddOptionalFilters()
         {
-            Server.Query("as outSourceFee", One("Quantity", 5));
-            Server.Query("as DOutSourceFee", One("DQuantity", 6));
+            Server.Query("as outSourceFee", Data.One("Quantity", 5));
+            Server.Query("as DOutSourceFee", Data.One("DQuantity", 6));
 
             var dal = new SupplierDal();
             var begin = new DateTime(2012, 1, 1);
@@ -111,15 +106,15 @@ namespace Selnotec.ERP.DAL.Tests.Supplier
         [Fact]
         public void JointAndAgentReportsPickTheirProcedure()
         {
-            Server.Procedure("ProcSupplierJointReportDetail", "@BeginDate varchar(30), @EndDate varchar(30), @SupplierID int", One("N", 1));
-            Server.Procedure("ProcSupplierJointReportSum", "@BeginDate varchar(30), @EndDate varchar(30)", One("N", 2));
-            Server.Procedure("ProcSupplierJointReportSumEx", "@BeginDate varchar(30), @EndDate varchar(30), @EmployeeNo varchar(20)", One("N", 3));
-            Server.Procedure("ProcJointStatementPrimaryStatX", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50)", One("N", 4));
-            Server.Procedure("ProcJointStatementDetailStatX2", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50), @contractCode varchar(50)", One("N", 5));
-            Server.Procedure("ProcJointStatementDetailStatX", "", One("N", 6));
-            Server.Procedure("ProcSupplierAgentReport", "@EndDate varchar(30)", One("N", 7));
-            Server.Procedure("ProcSupplierAgentReportEx", "@EndDate varchar(30), @EmployeeNo varchar(20)", One("N", 8));
-            Server.Procedure("ProcSupplierAgentReportDetails", "@EndDate varchar(30), @EmployeeNo int", One("N", 9));
+            Server.Procedure("ProcSupplierJointReportDetail", "@BeginDate varchar(30), @EndDate varchar(30), @SupplierID int", Data.One("N", 1));
+            Server.Procedure("ProcSupplierJointReportSum", "@BeginDate varchar(30), @EndDate varchar(30)", Data.One("N", 2));
+            Server.Procedure("ProcSupplierJointReportSumEx", "@BeginDate varchar(30), @EndDate varchar(30), @EmployeeNo varchar(20)", Data.One("N", 3));
+            Server.Procedure("ProcJointStatementPrimaryStatX", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50)", Data.One("N", 4));
+            Server.Procedure("ProcJointStatementDetailStatX2", "@begindate varchar(50), @enddate varchar(50), @supplierid varchar(50), @contractCode varchar(50)", Data.One("N", 5));
+            Server.Procedure("ProcJointStatementDetailStatX", "", Data.One("N", 6));
+            Server.Procedure("ProcSupplierAgentReport", "@EndDate varchar(30)", Data.One("N", 7));
+            Server.Procedure("ProcSupplierAgentReportEx", "@EndDate varchar(30), @EmployeeNo varchar(20)", Data.One("N", 8));
+            Server.Procedure("ProcSupplierAgentReportDetails", "@EndDate varchar(30), @EmployeeNo int", Data.One("N", 9));
 
             var dal = new SupplierDal();
             var begin = new DateTime(2012, 1, 1);

@@ -18,8 +18,8 @@ namespace Selnotec.ERP.DAL.Tests.ThirdExpress
             Server.Procedure("ProcOrderNoSendBackEdit", "@Index int, @FormCode bigint, @Status int, @RemarkLog nvarchar(200), @RemarkHouse nvarchar(200), @BackLoger nvarchar(50), @InnHouser nvarchar(50), @ServiceMan nvarchar(50), @Result bit output",
                 call => new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcOrderNoSendBackQuery", "@Index int, @FormCode bigint, @Status int, @RemarkLog nvarchar(200), @RemarkHouse nvarchar(200), @TimeBegin datetime, @TimeEnd datetime, @TimeType int",
-                call => Answer.Rows(Data.Table("FormCode", Data.Row(2001L))));
-            Server.Query("select * from OrderNoSendBack where formcode = 2001", call => Answer.Rows(Data.Table("FormCode", Data.Row(2001L))));
+                call => Data.One("FormCode", 2001L));
+            Server.Query("select * from OrderNoSendBack where formcode = 2001", call => Data.One("FormCode", 2001L));
 
             ERP.DAL.ThirdExpress.NoSendReject reject = new ERP.DAL.ThirdExpress.NoSendReject();
             Assert.Equal("已退回", reject.BindStatus().Tables[0].Rows[0]["CodeDesc"]);

@@ -78,7 +78,7 @@ namespace Selnotec.ERP.DAL.Tests.ThirdExpress
             }
             Server.Procedure("ProcOrderThirdPartyDispatchingSearch", "@FormCode bigint", call => Answer.Rows(orders));
             Server.Query("FROM OrderThirdPartylog(nolock) ot", call => Answer.Rows(Data.Table("StatusName", Data.Row("待接收"), Data.Row("已接收"), Data.Row("妥投"), Data.Row("拒收"))));
-            Server.Query("Where ec1.CompanyName like '%如风达%'", call => Answer.Rows(Data.Table("expressCompanyId", Data.Row(31))));
+            Server.Query("Where ec1.CompanyName like '%如风达%'", call => Data.One("expressCompanyId", 31));
 
             OrderExpress express = new OrderExpress();
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31);

@@ -43,9 +43,9 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             DeclareEdit(false);
             Server.Query("select ns.Status,ns.StatusName from dbo.NoticeStatus", call => Answer.Rows(Data.Table("Status,StatusName", Data.Row(31, "待审核"))));
             Server.Procedure("ProcNoticeSelectByNoticeId", "@NoticeId nvarchar(20)", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN0001")), Data.Table("ProductCode", Data.Row("P001"))));
-            Server.Procedure("ProcNoticeDetailSelectByNoticeId", "@NoticeId nvarchar(20)", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P001"))));
-            Server.Procedure("ProcNoticeSelectByOrderId", "@OrderId bigint", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN0001"))));
-            Server.Procedure("ProcNoticeSelectByCondition", "@Condition nvarchar(4000)", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN0001"))));
+            Server.Procedure("ProcNoticeDetailSelectByNoticeId", "@NoticeId nvarchar(20)", call => Data.One("ProductCode", "P001"));
+            Server.Procedure("ProcNoticeSelectByOrderId", "@OrderId bigint", call => Data.One("NoticeCode", "IN0001"));
+            Server.Procedure("ProcNoticeSelectByCondition", "@Condition nvarchar(4000)", call => Data.One("NoticeCode", "IN0001"));
             Server.Procedure("ProcNoticeSelectPagingByCondition", "@Condition nvarchar(4000), @PageSize int, @PageNo int, @Records int output, @Pages int output",
                 call => new Answer { Tables = { Data.Table("NoticeCode", Data.Row("IN0002")) }, Outputs = { ["@Records"] = 12, ["@Pages"] = 2 } });
             Server.Query("update notice set Status = @Status where NoticeCode = @NoticeCode", call => Answer.Affected(1));

@@ -21,7 +21,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Server.Procedure("ProcNoticeDetailSelectByNoticeCode", "@NoticeCode nvarchar(20)", call => Answer.Rows(Data.Table("ProductCode,Amount", Data.Row("P001", 2))));
             Server.Procedure("ProcNoticeDetailStoreCheck", "@NoticeCode nvarchar(20), @ProductCode nvarchar(20), @Quality int, @Broken int", call => Answer.Affected(1));
             Server.Procedure("ProcNoticeDetailClear", "@NoticeCode nvarchar(20)", call => Answer.Affected(2));
-            Server.Procedure("ProcNoticeDetailSelectReturns", "@NoticeCode nvarchar(20)", call => Answer.Rows(Data.Table("Reason", Data.Row("尺码"))));
+            Server.Procedure("ProcNoticeDetailSelectReturns", "@NoticeCode nvarchar(20)", call => Data.One("Reason", "尺码"));
             Server.Procedure("ProcNoticeDetailPrintByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("ProductCode", Data.Row("P001"), Data.Row("P002"))));
 
             NoticeDetail detail = new NoticeDetail();

@@ -87,8 +87,8 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
         {
             Server.Procedure("ProcNoticeView", "@NoticeCode nvarchar(20)", call => Answer.Rows(Data.Table("NoticeCode,FormCode", Data.Row(call["@NoticeCode"], 2012345L))));
             Server.Procedure("ProcNoticeSelectPrintedByFormCode", "@FormCode bigint", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN1"), Data.Row("IN2"))));
-            Server.Procedure("ProcNoticeSelectLatestByOrder", "@FormCode bigint, @NoticeType int", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN3"))));
-            Server.Procedure("ProcNoticeSelectByNewFormCode", "@Index int, @NewFormCode bigint", call => Answer.Rows(Data.Table("NoticeCode", Data.Row("IN4"))));
+            Server.Procedure("ProcNoticeSelectLatestByOrder", "@FormCode bigint, @NoticeType int", call => Data.One("NoticeCode", "IN3"));
+            Server.Procedure("ProcNoticeSelectByNewFormCode", "@Index int, @NewFormCode bigint", call => Data.One("NoticeCode", "IN4"));
             Server.Procedure("ProcNoticePagingByCondition", PagingParams, call => Paged(Data.Table("NoticeCode", Data.Row("IN5")), 41, 3));
             Server.Query("select isnull(ExpressCompanyId,0) from Notice where NoticeCode=@NoticeCode", call => Answer.Scalar(call["@NoticeCode"].Equals("IN1") ? 9 : 0));
 

@@ -23,7 +23,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Server.Procedure("ProcPhoneLogTypeSelectAll", "", call => Answer.Rows(Data.Table("TypeID,TypeName", Data.Row(15, "退货"), Data.Row(16, "换货"))));
             Server.Query("FROM PhoneLogType where IsExpire=0", call => Answer.Rows(Data.Table("TypeID,TypeName,ParentID", Data.Row(15, "退货", 0))));
             Server.Procedure("ProcPhoneLogTypeRename", "@TypeID int, @TypeName nvarchar(50)", call => Answer.Affected(1));
-            Server.Procedure("ProcPhoneLogTypeSelectByTypeName", "@TypeName nvarchar(50)", call => Answer.Rows(Data.Table("TypeID", Data.Row(16))));
+            Server.Procedure("ProcPhoneLogTypeSelectByTypeName", "@TypeName nvarchar(50)", call => Data.One("TypeID", 16));
             Server.Procedure("ProcPhoneLogTypeView", "@TypeID int", call => Answer.Rows(Data.Table("TypeID,TypeName", Data.Row(15, "退货"))));
             Server.Procedure("ProcPhoneLogTypeUpdateParentID", "@TypeID int, @ParentID int", call => Answer.Affected(1));
 

@@ -44,7 +44,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
                 call => new Answer { Tables = { Data.Table("RefundID", Data.Row(41)) }, Outputs = { ["@Records"] = 3, ["@Pages"] = 1 } });
             Server.Query("update PreRefund set status=@status where RefundID=@refundId", call => Answer.Affected(1));
             Server.Query("WHERE RefundID=@RefundID", call => Answer.Rows(Data.Table("RefundID,Codedesc", Data.Row(41, "银行"))));
-            Server.Query("WHERE NoticeCode = @NoticeCode AND status <> -1", call => Answer.Rows(Data.Table("RefundID", Data.Row(42))));
+            Server.Query("WHERE NoticeCode = @NoticeCode AND status <> -1", call => Data.One("RefundID", 42));
 
             PreRefund preRefund = new PreRefund();
             RefundLogModel log = new RefundLogModel { Operater = "E01", IP = "10.0.0.1", LogTxt = "新增" };

@@ -143,18 +143,18 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Server.Procedure("ProcRefundPagingByConditionEx2", "@Index int, @Condition nvarchar(4000), @PageSize int, @PageNo int, @Records int output, @Pages int output, @GatherSum decimal(18,2) output",
                 call => new Answer { Tables = { Data.Table("RefundID", Data.Row(53)) }, Outputs = { ["@Records"] = 21, ["@Pages"] = 3, ["@GatherSum"] = 160.5m } });
             Server.Query("left join OrderForm o on tt.FormCode=o.FormCode", call => Answer.Rows(Data.Table("RefundID,Addressee", Data.Row(52, "张三"))));
-            Server.Query("select CreateTime,FormCode,GatherSum,sci1.codedesc,InputManName,InputMan FROM Refund", call => Answer.Rows(Data.Table("FormCode", Data.Row(2012345L))));
-            Server.Procedure("ProcRefundTransferForExcel", "@condition nvarchar(4000)", call => Answer.Rows(Data.Table("FormCode", Data.Row(2012345L))));
+            Server.Query("select CreateTime,FormCode,GatherSum,sci1.codedesc,InputManName,InputMan FROM Refund", call => Data.One("FormCode", 2012345L));
+            Server.Procedure("ProcRefundTransferForExcel", "@condition nvarchar(4000)", call => Data.One("FormCode", 2012345L));
             Server.Query("SELECT FormCode,GatherSum FROM Refund tt", call => Answer.Rows(Data.Table("FormCode,GatherSum", Data.Row(2012345L, 80m))));
             Server.Query("sci3.codedesc RefundBankName", call => Answer.Rows(Data.Table("FormCode,RefundBankName", Data.Row(2012345L, "工行"))));
-            Server.Procedure("ProcGetRefundInfoByReturnCode", "@ReturnsCode nvarchar(20)", call => Answer.Rows(Data.Table("RefundID", Data.Row(52))));
+            Server.Procedure("ProcGetRefundInfoByReturnCode", "@ReturnsCode nvarchar(20)", call => Data.One("RefundID", 52));
             Server.Query("FROM dbo.Refund(Nolock) WHERE [Type]=2 AND ReturnsCode=@ReturnsCode", call => Answer.Scalar(call["@ReturnsCode"].Equals("R001") ? 1 : 0));
-            Server.Query("SELECT top 1 RefundId FROM dbo.Refund WHERE [Type]=2 AND FormCode='2012345'", call => Answer.Rows(Data.Table("RefundId", Data.Row(54))));
+            Server.Query("SELECT top 1 RefundId FROM dbo.Refund WHERE [Type]=2 AND FormCode='2012345'", call => Data.One("RefundId", 54));
             Server.Query("SELECT top 1 RefundId FROM dbo.Refund WHERE [Type]=2 AND FormCode='2099999'", call => Answer.Rows(Data.Table("RefundId")));
             Server.Query("SELECT SUM(GatherSum) FROM dbo.Refund WHERE [Type]=2", call => Answer.Scalar(12.5m));
             Server.Query("SELECT COUNT(1) FROM dbo.Refund WHERE ReturnsCode = @ReturnsCode AND Status = 1", call => Answer.Scalar(1));
             Server.Query("UPDATE dbo.Refund SET GatherSum = @GatherSum", call => Answer.Affected(1));
-            Server.Query("SELECT Reason FROM ReturnsDetail d", call => Answer.Rows(Data.Table("Reason", Data.Row("尺码"))));
+            Server.Query("SELECT Reason FROM ReturnsDetail d", call => Data.One("Reason", "尺码"));
             Server.Procedure("ProcReturnsFormGetRefundMoney", "@ReturnsCode varchar(20), @FormCode bigint, @RefundMoney decimal(18,2) output", call => new Answer { Outputs = { ["@RefundMoney"] = 80.5m } });
 
             Refund refund = new Refund();

@@ -17,7 +17,7 @@ namespace Selnotec.ERP.DAL.Tests.Product.DictData
             Server.Procedure("ProcDictCategoryInsert", "@CategoryCode char(1), @RootCode char(1), @CategoryName nvarchar(50), @Added bit output", call => new Answer { Outputs = { ["@Added"] = true } });
             Server.Procedure("ProcDictCategoryUpdate", "@CategoryCode char(1), @RootCode char(1), @CategoryName nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcDictCategorySelectAll", "", call => Answer.Rows(Data.Table("CategoryCode", Data.Row("1"), Data.Row("2"))));
-            Server.Procedure("ProcDictCategorySelectByRootCode", "@RootCode char(1)", call => Answer.Rows(Data.Table("CategoryName", Data.Row("衬衫"))));
+            Server.Procedure("ProcDictCategorySelectByRootCode", "@RootCode char(1)", call => Data.One("CategoryName", "衬衫"));
             Server.Procedure("ProcDictCategoryDelete", "@CategoryCode char(1), @RootCode char(1), @Deleted bit output", call => new Answer { Outputs = { ["@Deleted"] = false } });
 
             DictCategory category = new DictCategory();

@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.Tests.Product.DictData
             Server.Procedure("ProcDictProductUpdate", "@RootCode char(1), @RootName nvarchar(50)", call => Answer.Affected(1));
             Server.Procedure("ProcDictProductSelectAll", "", call => Answer.Rows(Data.Table("RootCode", Data.Row("0"), Data.Row("A"))));
             Server.Query("SELECT RootCode,RootName FROM DictProduct where RootCode<>'0'", call => Answer.Rows(Data.Table("RootCode,RootName", Data.Row("A", "上衣"))));
-            Server.Query("Select PurchaseProductTypeCode, PurchaseProductTypeName FROM PurchaseProductType", call => Answer.Rows(Data.Table("PurchaseProductTypeCode", Data.Row(1))));
+            Server.Query("Select PurchaseProductTypeCode, PurchaseProductTypeName FROM PurchaseProductType", call => Data.One("PurchaseProductTypeCode", 1));
 
             DictProduct product = new DictProduct();
             product.Add("A", "上衣");

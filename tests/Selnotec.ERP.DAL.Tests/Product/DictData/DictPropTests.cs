@@ -17,7 +17,7 @@ namespace Selnotec.ERP.DAL.Tests.Product.DictData
             const string Columns = "@RootCode char(1), @CategoryCode char(1), @ParaNo int, @PropCode varchar(10), @PropName nvarchar(50)";
             Server.Procedure("ProcDictPropInsert", Columns + ", @Added bit output", call => new Answer { Outputs = { ["@Added"] = true } });
             Server.Procedure("ProcDictPropUpdate", Columns, call => Answer.Affected(1));
-            Server.Procedure("ProcDictPropSelect", "@RootCode char(1), @CategoryCode char(1), @ParaNo int", call => Answer.Rows(Data.Table("PropName", Data.Row("红"))));
+            Server.Procedure("ProcDictPropSelect", "@RootCode char(1), @CategoryCode char(1), @ParaNo int", call => Data.One("PropName", "红"));
             Server.Procedure("ProcDictPropSelectAllPara", "@RootCode char(1), @CategoryCode char(1)", call => Answer.Rows(Data.Table("ParaNo", Data.Row(1), Data.Row(2))));
             Server.Procedure("ProcDictPropSelectName", "@RootCode char(1), @CategoryCode char(1), @Code1 varchar(10), @Code2 varchar(10), @Code3 varchar(10), @Code4 varchar(10), @Code5 varchar(10), @Code6 varchar(10), "
                 + "@Name1 nvarchar(50) output, @Name2 nvarchar(50) output, @Name3 nvarchar(50) output, @Name4 nvarchar(50) output, @Name5 nvarchar(50) output, @Name6 nvarchar(50) output",

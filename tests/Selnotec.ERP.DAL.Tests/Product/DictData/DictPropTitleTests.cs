@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.Tests.Product.DictData
             Server.Procedure("ProcDictPropTitleInsert", Columns, call => Answer.Affected(1));
             Server.Procedure("ProcDictPropTitleUpdate", Columns, call => Answer.Affected(1));
             Server.Procedure("ProcDictPropTitleSelectAll", "", call => Answer.Rows(Data.Table("PropName", Data.Row("颜色"), Data.Row("尺码"))));
-            Server.Procedure("ProcDictPropTitleSelectByCate", "@RootCode char(1), @CategoryCode char(1)", call => Answer.Rows(Data.Table("PropName", Data.Row("颜色"))));
+            Server.Procedure("ProcDictPropTitleSelectByCate", "@RootCode char(1), @CategoryCode char(1)", call => Data.One("PropName", "颜色"));
 
             DictPropTitle title = new DictPropTitle();
             title.Add("A", "1", 1, "颜色");

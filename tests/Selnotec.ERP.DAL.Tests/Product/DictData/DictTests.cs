@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Product.DictData
         {
             Server.Procedure("ProcDictSelect", "", call => Answer.Rows(Data.Table("RootCode", Data.Row("A"), Data.Row("B"))));
             Server.Procedure("ProcDictSelectByRootCode", "@RootCode char(1)", call => Answer.Rows(Data.Table("RootCode,RootName", Data.Row(call["@RootCode"], "上衣"))));
-            Server.Procedure("ProcDictSelectCategory", "", call => Answer.Rows(Data.Table("CategoryCode", Data.Row("1"))));
+            Server.Procedure("ProcDictSelectCategory", "", call => Data.One("CategoryCode", "1"));
 
             Dict dict = new Dict();
             Assert.Equal(2, dict.GetAllDict().Tables[0].Rows.Count);

@@ -17,7 +17,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Procedure("ProcBacktrackDetailInsert", "@BacktrackCode varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Quality int, @Broken int, @Unrepaired int, @UnitPrice decimal(18,2), @TaxRate decimal(18,4), @Result int output", c => new Answer { Outputs = { ["@Result"] = 1 } });
             Server.Query("insert into Backtrack_Syn", c => Answer.Affected(1));
             Server.Query("as TotalAmount FROM BacktrackDetail WHERE BacktrackCode=@BacktrackCode", c => Answer.Rows(Data.Table("ProductCode,TotalAmount", Data.Row("P1", 5))));
-            Server.Query("FROM BacktrackDetail bd left JOIN Clothes c", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Query("FROM BacktrackDetail bd left JOIN Clothes c", c => Data.One("ProductCode", "P1"));
             Server.Query("from Backtrack b,BacktrackDetail d,Storage s", c => Answer.Rows(Data.Table("ProductCode,QualityPos", Data.Row("P1", "A-01"))));
 
             var detail = new BacktrackDetail();

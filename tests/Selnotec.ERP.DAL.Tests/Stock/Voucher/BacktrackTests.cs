@@ -72,10 +72,10 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Query("select b.*,s.SupplierName,f.FactoryName from Backtrack b", c => Answer.Rows(rows));
             Server.Query("select b.*,SupplierName from Backtrack b ,Supplier s", c => Answer.Rows(rows));
             Server.Query("SELECT bt.* FROM Backtrack bt JOIN CONTRACT cc", c => Answer.Rows(rows));
-            Server.Query("from Contract_Purchase_Project", c => Answer.Rows(Data.Table("UnitPrice", Data.Row(12.5m))));
-            Server.Query("select InTaxRate from contract", c => (string)c["@ContractCode"] == "HT1" ? Answer.Rows(Data.Table("InTaxRate", Data.Row(0.17m))) : Answer.Rows(Data.Table("InTaxRate")));
-            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", c => Answer.Rows(Data.Table("ClothesCode", Data.Row("P1"))));
-            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", c => Answer.Rows(Data.Table("UnitPrice", Data.Row(9.9m))));
+            Server.Query("from Contract_Purchase_Project", c => Data.One("UnitPrice", 12.5m));
+            Server.Query("select InTaxRate from contract", c => (string)c["@ContractCode"] == "HT1" ? Data.One("InTaxRate", 0.17m) : Answer.Rows(Data.Table("InTaxRate")));
+            Server.Procedure("ProcProductCodeGetByContractCode", "@ContractCode varchar(20)", c => Data.One("ClothesCode", "P1"));
+            Server.Procedure("ProcUnitPriceGetByContractCodeClothesCode", "@ContractCode varchar(20), @ClothesCode varchar(20)", c => Data.One("UnitPrice", 9.9m));
 
             var backtrack = new Backtrack();
             Assert.Single(backtrack.ListByStatus(1, "E01", new List<string> { "SZ", "BJ" }).Rows);
@@ -108,8 +108,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         public void OutStockSearchAndExportFilterByTheGivenCriteria()
         {
             Server.Query("from Backtrack b,BacktrackDetail d where b.BacktrackCode=d.BacktrackCode", c => Answer.Rows(Data.Table("Amount,Sum", Data.Row(6, 120.5m))));
-            Server.Query("StatusName from Backtrack b LEFT OUTER JOIN Factory f", c => Answer.Rows(Data.Table("BacktrackCode", Data.Row("FC0001"))));
-            Server.Query("from Backtrack b,BacktrackDetail d ,Supplier s", c => Answer.Rows(Data.Table("返厂单号", Data.Row("FC0001"))));
+            Server.Query("StatusName from Backtrack b LEFT OUTER JOIN Factory f", c => Data.One("BacktrackCode", "FC0001"));
+            Server.Query("from Backtrack b,BacktrackDetail d ,Supplier s", c => Data.One("返厂单号", "FC0001"));
 
             var backtrack = new Backtrack();
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31);

@@ -18,9 +18,9 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         {
             Server.Procedure("ProcBadDetailInsertEx1", "@BadID nvarchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Amount int, @Size nvarchar(20), @BadType varchar(200)", c => Answer.Affected(1));
             Server.Procedure("ProcBadDetailInsertExByUnitwork", "@BadID nvarchar(20), @ProductCode varchar(20), @Amount int, @BadType varchar(200), @Rs int output", c => new Answer { Outputs = { ["@Rs"] = 1 } });
-            Server.Procedure("ProcBadDetailSelectByBadIDEx", "@BadID nvarchar(20)", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Procedure("ProcBadDetailSelectByBadIDEx", "@BadID nvarchar(20)", c => Data.One("ProductCode", "P1"));
             Server.Query("ORDER BY QualityPos", c => Answer.Rows(Data.Table("ProductCode,QualityPos,BadTypeName", Data.Row("P1", null, "破损"))));
-            Server.Query("ORDER BY ProductCode", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Query("ORDER BY ProductCode", c => Data.One("ProductCode", "P1"));
 
             var detail = new BadDetail();
             detail.Add("BC1", "P1", "衬衫", "件", 2, "L", "03");

@@ -20,7 +20,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         public void AddsVouchersAlsoInsideAUnitOfWorkAndReportsBrokenReturns()
         {
             Server.Procedure("ProcBadInsert", Insert, c => new Answer { Outputs = { ["@BadID"] = "BC" + c["@TypeNo"] } });
-            Server.Procedure("ProcReturnBrokenQuery", "@ClothesCode varchar(20), @HouseCode varchar(20), @InStoreTimeBegin datetime, @InStoreTimeEnd datetime, @Index int", c => Answer.Rows(Data.Table("ClothesCode", Data.Row("P1"))));
+            Server.Procedure("ProcReturnBrokenQuery", "@ClothesCode varchar(20), @HouseCode varchar(20), @InStoreTimeBegin datetime, @InStoreTimeEnd datetime, @Index int", c => Data.One("ClothesCode", "P1"));
 
             var bad = new Bad();
             Assert.Equal("BC0", bad.Add("SZ", "maker", "by", "备注", "破损", "burden", 0));
@@ -44,8 +44,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         [Fact]
         public void SearchAndExportFilterByTheGivenCriteria()
         {
-            Server.Query("select distinct a.* from Bad a left join BadDetail c", c => Answer.Rows(Data.Table("BadID", Data.Row("BC1"))));
-            Server.Query("from BadDetail c left join Bad a", c => Answer.Rows(Data.Table("单号", Data.Row("BC1"))));
+            Server.Query("select distinct a.* from Bad a left join BadDetail c", c => Data.One("BadID", "BC1"));
+            Server.Query("from BadDetail c left join Bad a", c => Data.One("单号", "BC1"));
 
             var bad = new Bad();
             DateTime day = new DateTime(2026, 12, 1);

@@ -136,7 +136,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         [Fact]
         public void ReportsFilterByTheGivenCriteria()
         {
-            Server.Query("Where Isvalid=1", c => Answer.Rows(Data.Table("单据号", Data.Row("QT01"))));
+            Server.Query("Where Isvalid=1", c => Data.One("单据号", "QT01"));
 
             var form = new OtherForm();
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 2);

@@ -23,10 +23,10 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Procedure("ProcRedeployDetailDelete", "@RedeployCode varchar(20), @ProductCode varchar(20)", c => Answer.Affected(1));
             Server.Procedure("ProcRedeployDetailUpdateQuality", "@RedeployCode varchar(20), @ProductCode varchar(20), @Amount int, @Result int output, @CurAmount int output", c => new Answer { Outputs = { ["@Result"] = 1, ["@CurAmount"] = 5 } });
             Server.Procedure("ProcRedeployDetailUpdateBroken", "@RedeployCode varchar(20), @ProductCode varchar(20), @Amount int, @Result int output, @CurAmount int output", c => new Answer { Outputs = { ["@Result"] = 0, ["@CurAmount"] = 1 } });
-            Server.Procedure("ProcRedeployDetailSelectByRedeployCode", "@RedeployCode varchar(20)", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Procedure("ProcRedeployDetailSelectByRedeployCode", "@RedeployCode varchar(20)", c => Data.One("ProductCode", "P1"));
             Server.Query("s.Quality as QualityStorage from RedeployDetail d,Redeploy r,Storage s", c => Answer.Rows(Data.Table("ProductCode,QualityStorage", Data.Row("P1", 9))));
-            Server.Query("r.FromWhere=s.HouseCode and s.ProductCode=d.ProductCode and d.RedeployCode=@redeployCode order by QualityPos", c => Answer.Rows(Data.Table("QualityPos", Data.Row("A-01"))));
-            Server.Query("r.ToWhere=s.HouseCode and s.ProductCode=d.ProductCode and d.RedeployCode=@redeployCode order by QualityPos", c => Answer.Rows(Data.Table("QualityPos", Data.Row("B-01"))));
+            Server.Query("r.FromWhere=s.HouseCode and s.ProductCode=d.ProductCode and d.RedeployCode=@redeployCode order by QualityPos", c => Data.One("QualityPos", "A-01"));
+            Server.Query("r.ToWhere=s.HouseCode and s.ProductCode=d.ProductCode and d.RedeployCode=@redeployCode order by QualityPos", c => Data.One("QualityPos", "B-01"));
 
             var detail = new RedeployDetail();
             Assert.Equal(1, detail.Add("DB1", "P1", "衬衫", "件", "L", 3, 1, out int curQuality, out int curBroken));

@@ -146,7 +146,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         [Fact]
         public void ConditionListsFollowTheDirectionTimeAndCriteria()
         {
-            Server.Query("from Redeploy r left outer join Employee e", c => Answer.Rows(Data.Table("RedeployCode", Data.Row("DB1"))));
+            Server.Query("from Redeploy r left outer join Employee e", c => Data.One("RedeployCode", "DB1"));
 
             var redeploy = new Redeploy();
             DateTime begin = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 2);

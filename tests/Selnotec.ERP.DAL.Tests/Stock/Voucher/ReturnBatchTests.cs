@@ -49,9 +49,9 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         [Fact]
         public void PrintAndExportReadTheBatchByItsType()
         {
-            Server.Procedure("ProcReturnsBatchQuery", Query, c => Answer.Rows(Data.Table("ProductCode", Data.Row("P6"))));
-            Server.Query("join returnsdetail rd on rf.returnscode = rd.returnscode", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P0"))));
-            Server.Query("JOIN ReturnBatchDetailAbnormity rbd", c => Answer.Rows(Data.Table("ProductCode", Data.Row("PA"))));
+            Server.Procedure("ProcReturnsBatchQuery", Query, c => Data.One("ProductCode", "P6"));
+            Server.Query("join returnsdetail rd on rf.returnscode = rd.returnscode", c => Data.One("ProductCode", "P0"));
+            Server.Query("JOIN ReturnBatchDetailAbnormity rbd", c => Data.One("ProductCode", "PA"));
 
             var batch = new ReturnBatch();
             var read = new[] { batch.GetReaderByBatchNo(0, "PC1"), batch.GetReaderByBatchNo(1, "PC1"), batch.ExportByBatchNo(0, "PC1"), batch.ExportByBatchNo(1, "PC1") }

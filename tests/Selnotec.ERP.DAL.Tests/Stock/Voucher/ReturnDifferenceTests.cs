@@ -59,8 +59,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         {
             Server.Procedure("ProcReturnInCallDiffQuery", "@Condition nvarchar(2000), @ConditionEx nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output",
                 c => (int)c["@PageNo"] == 1 ? new Answer { Tables = { Data.Table("ReturnCode", Data.Row("TH1")) }, Outputs = { ["@Records"] = 8, ["@Pages"] = 1 } } : Answer.Empty);
-            Server.Procedure("ProcReturnInCallDiffQueryExport", "@Condition nvarchar(2000), @ConditionEx nvarchar(2000)", c => Answer.Rows(Data.Table("ReturnCode", Data.Row("TH1"))));
-            Server.Procedure("ProcReturnInCallDiffQueryDetail", "@ReturnsCode varchar(20), @AcceptCode varchar(20)", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
+            Server.Procedure("ProcReturnInCallDiffQueryExport", "@Condition nvarchar(2000), @ConditionEx nvarchar(2000)", c => Data.One("ReturnCode", "TH1"));
+            Server.Procedure("ProcReturnInCallDiffQueryDetail", "@ReturnsCode varchar(20), @AcceptCode varchar(20)", c => Data.One("ProductCode", "P1"));
 
             var difference = new ReturnDifference();
             Assert.Single(difference.PagingByCondition("a=1", "b=2", 20, 1, out int records, out int pages).Tables[0].Rows);

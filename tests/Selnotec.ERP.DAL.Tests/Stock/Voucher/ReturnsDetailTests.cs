@@ -16,11 +16,11 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         public void LinesAreAddedAndListedByReturnNoticeAndCondition()
         {
             Server.Procedure("ProcReturnsDetailInsertEx", Code + ", @ProductCode varchar(20), @SuitCode varchar(20), @SuitRowNo int, @ProductName nvarchar(100), @Amount int, @SellPrice decimal(18,2), @Discount decimal(18,2), @Size nvarchar(20), @ReasonID varchar(10), @Remark nvarchar(200)", c => Answer.Affected(1));
-            Server.Procedure("ProcReturnsDetailSelectByReturnsCode", Code, c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))));
-            Server.Procedure("ProcReturnsDetailSelectByReturnsCodeWithPos", Code, c => Answer.Rows(Data.Table("QualityPos", Data.Row("A-01"))));
-            Server.Procedure("ProcReturnsSumPoints", Code, c => Answer.Rows(Data.Table("Points", Data.Row(30))));
-            Server.Procedure("ProcReturnsDetailSelectByNoticeCode", "@NoticeCode varchar(20)", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P2"))));
-            Server.Procedure("ProcReturnsDetailSumByCondition", "@Condition nvarchar(2000), @HouseCode varchar(20)", c => Answer.Rows(Data.Table("Amount", Data.Row(9))));
+            Server.Procedure("ProcReturnsDetailSelectByReturnsCode", Code, c => Data.One("ProductCode", "P1"));
+            Server.Procedure("ProcReturnsDetailSelectByReturnsCodeWithPos", Code, c => Data.One("QualityPos", "A-01"));
+            Server.Procedure("ProcReturnsSumPoints", Code, c => Data.One("Points", 30));
+            Server.Procedure("ProcReturnsDetailSelectByNoticeCode", "@NoticeCode varchar(20)", c => Data.One("ProductCode", "P2"));
+            Server.Procedure("ProcReturnsDetailSumByCondition", "@Condition nvarchar(2000), @HouseCode varchar(20)", c => Data.One("Amount", 9));
 
             var detail = new ReturnsDetail();
             detail.Add("TH1", "P1", "T1", 2, "衬衫", 1, 99.5m, 0.9m, "L", "03", "退货");

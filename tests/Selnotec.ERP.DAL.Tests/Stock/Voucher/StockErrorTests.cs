@@ -17,8 +17,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Server.Procedure("ProcStockErrorInsertEx", "@HouseCode varchar(20), @Maker varchar(20), @ByPeople varchar(20), @Remark nvarchar(200), @StockErrorID varchar(20) output", c => new Answer { Outputs = { ["@StockErrorID"] = "SY01" } });
             Server.Procedure("ProcStockErrorDetailInsertEx", "@StockErrorID varchar(20), @ProductCode varchar(20), @ProductName nvarchar(100), @Unit nvarchar(10), @Size nvarchar(20), @Amount int, @Remark nvarchar(200), @Result bit output, @TypeNo int, @Reason varchar(10), @RedStockErrorNo varchar(20)", c => new Answer { Outputs = { ["@Result"] = true } });
             Server.Query("WHERE e.StockErrorID=@StockErrorID", c => Answer.Rows(Data.Table("产品编码,类型", Data.Row("P1", "盘盈"))));
-            Server.Query("select * from StockError where StockErrorID=@StockErrorId", c => (string)c["@StockErrorId"] == "SY01" ? Answer.Rows(Data.Table("StockErrorID", Data.Row("SY01"))) : Answer.Rows(Data.Table("StockErrorID")));
-            Server.Query("SELECT pd.ProductCode FROM purchasedetail pd", c => (string)c["@ProductCode"] == "P1" ? Answer.Rows(Data.Table("ProductCode", Data.Row("P1"))) : Answer.Rows(Data.Table("ProductCode")));
+            Server.Query("select * from StockError where StockErrorID=@StockErrorId", c => (string)c["@StockErrorId"] == "SY01" ? Data.One("StockErrorID", "SY01") : Answer.Rows(Data.Table("StockErrorID")));
+            Server.Query("SELECT pd.ProductCode FROM purchasedetail pd", c => (string)c["@ProductCode"] == "P1" ? Data.One("ProductCode", "P1") : Answer.Rows(Data.Table("ProductCode")));
             Server.Query("SELECT DISTINCT ProductCode FROM dbo.StockErrorDetail", c => Answer.Rows(Data.Table("ProductCode", Data.Row("P1"), Data.Row("P2"))));
 
             var error = new StockError();
@@ -46,8 +46,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         [Fact]
         public void SearchesFilterByTheGivenCriteriaAndSumsGroupByProduct()
         {
-            Server.Query("from StockError s left join dbo.StockErrorDetail se", c => Answer.Rows(Data.Table("单据编号", Data.Row("SY01"))));
-            Server.Query("from StockErrorDetail d LEFT JOIN StockError s", c => Answer.Rows(Data.Table("单据编号", Data.Row("SY01"))));
+            Server.Query("from StockError s left join dbo.StockErrorDetail se", c => Data.One("单据编号", "SY01"));
+            Server.Query("from StockErrorDetail d LEFT JOIN StockError s", c => Data.One("单据编号", "SY01"));
             Server.Query("sum(amount) 合计 from StockError s,StockErrorDetail d", c => Answer.Rows(Data.Table("产品编码,合计", Data.Row("P1", -3))));
 
             var error = new StockError();

@@ -23,7 +23,7 @@ namespace Selnotec.ERP.DAL
         {
             string strSQL = "select  father from  City where CityName =@CityName and IsShow=1";
             object obj = SqlHelper.ExecuteScalar(connString, CommandType.Text, strSQL, new SqlParameter("@CityName", pCityName ?? string.Empty));
-            return obj.ToString();
+            return obj == null ? string.Empty : obj.ToString();
         }
         public DataSet GetAreasByCity(string pCityId)
         {
@@ -383,7 +383,7 @@ where area.father in (select cityID from city where HasRuFengDa = 1)";
             }
             else
             {
-                tableSql = " AreaExpress as t(nolock) on a.areaID=t.areaID ";
+                tableSql = " AreaExpressNew as t(nolock) on a.areaID=t.areaID ";
                 sql = string.Format("{0}{1}{2}{3}", selectSql, tableSql, condition, " and t.houseCode=@houseCode and t.ExpressCompanyID=" + expressID);
             }
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, sql, new SqlParameter("@houseCode", houseCode ?? string.Empty));

@@ -187,6 +187,7 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.EndsWith("and t.houseCode=@houseCode and t.ExpressCompanyID=3", texts[2]);
             Assert.EndsWith("AreaStoreHouseNew as t(nolock) on a.areaID=t.areaID  where 1=1", texts[3]);
             Assert.EndsWith(" where 1=1 and t.houseCode=@houseCode", texts[4]);
+            Assert.Contains("AreaExpressNew as t(nolock)", texts[5]);
             Assert.EndsWith("and t.houseCode=@houseCode and t.ExpressCompanyID=3", texts[5]);
             Assert.Equal("BJ", Server.Requests[1]["@houseCode"]);
         }

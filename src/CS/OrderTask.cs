@@ -6,6 +6,7 @@ using Selnotec.ERP.Model.CS;
 using Selnotec.Domain.Repository;
 using Selnotec.Services;
 using System.Text;
+using System.Collections.Generic;
 
 namespace Selnotec.ERP.DAL.CS
 {
@@ -593,10 +594,10 @@ View_CSWorkExport ";
             builder.Append(" Left Join ordertasklog(nolock) l on o.taskid = l.taskid");
             builder.Append(" Left Join employee(nolock) e on l.oper=e.employeeno");
             builder.Append(" Where (o.taskstatus = 3 or o.taskstatus = 10 or o.taskStatus=-1)");
-            builder.Append(string.Format(" and logTime>='{0}' and logTime<='{1}'" , begin,end));
-            builder.Append(string.Format(" and Oper in({0})",complainingEmployees));
+            builder.Append(string.Format(" and (( logTime>='{0}' and logTime<='{1}'" , begin,end));
+            builder.Append(string.Format(" and Oper in({0}))",complainingEmployees));
             builder.Append(string.Format(" or ( inputMan in({0})", complainingEmployees));
-            builder.Append(string.Format(" and createTime>='{0}' and createTime<='{1}')", begin, end));
+            builder.Append(string.Format(" and createTime>='{0}' and createTime<='{1}'))", begin, end));
             if (!string.IsNullOrEmpty(queryString))
             {
                 builder.Append(queryString);
@@ -652,6 +653,19 @@ View_CSWorkExport ";
         private static object ToSqlText(object value)
         {
             return value == null ? string.Empty : value.ToString();
+        }
+
+        //逗号分隔的值(可带单引号)转为IN参数列表
+        private static string BuildInParameters(string values, string prefix, List<SqlParameter> pms)
+        {
+            string[] array = values.Split(',');
+            string[] names = new string[array.Length];
+            for (int i = 0; i < array.Length; i++)
+            {
+                names[i] = "@" + prefix + i;
+                pms.Add(new SqlParameter(names[i], array[i].Trim().Trim('\'')));
+            }
+            return string.Join(",", names);
         }
 
         /// <summary>
@@ -786,8 +800,9 @@ View_CSWorkExport ";
         {
             StringBuilder builder = new StringBuilder();
             builder.Append("select employeeNo from deptgroup(nolock) d");
-            builder.AppendFormat(" where employeeNo in({0})", employeeIds);
-            return SqlHelper.ExecuteDataset(connString, CommandType.Text, builder.ToString()).Tables[0];
+            List<SqlParameter> pms = new List<SqlParameter>();
+            builder.AppendFormat(" where employeeNo in({0})", BuildInParameters(employeeIds, "EmployeeNo", pms));
+            return SqlHelper.ExecuteDataset(connString, CommandType.Text, builder.ToString(), pms.ToArray()).Tables[0];
         }
 
         /// <summary>
@@ -826,10 +841,11 @@ View_CSWorkExport ";
         {
             string sql;
             sql = "Update deptgroup set groupNo=@GroupNo,updater=@Updater,updatetime=getdate() Where employeeno in ({0})";
-            sql = string.Format(sql, employeeIds);
-            SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, sql,
-                new SqlParameter("@GroupNo", ToSqlText(groupNo)),
-                new SqlParameter("@Updater", ToSqlText(updatorId)));
+            List<SqlParameter> pms = new List<SqlParameter>();
+            sql = string.Format(sql, BuildInParameters(employeeIds, "EmployeeNo", pms));
+            pms.Add(new SqlParameter("@GroupNo", ToSqlText(groupNo)));
+            pms.Add(new SqlParameter("@Updater", ToSqlText(updatorId)));
+            SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, sql, pms.ToArray());
         }
 
         /// <summary>
@@ -841,9 +857,10 @@ View_CSWorkExport ";
         {
             string sql;
             sql = "Update deptgroup set isDelete=1,updater=@Updater,updatetime=getdate() Where employeeno in ({0})";
-            sql = string.Format(sql, employeeIds);
-            SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, sql,
-                new SqlParameter("@Updater", ToSqlText(updatorId)));
+            List<SqlParameter> pms = new List<SqlParameter>();
+            sql = string.Format(sql, BuildInParameters(employeeIds, "EmployeeNo", pms));
+            pms.Add(new SqlParameter("@Updater", ToSqlText(updatorId)));
+            SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, sql, pms.ToArray());
         }
     }
 }

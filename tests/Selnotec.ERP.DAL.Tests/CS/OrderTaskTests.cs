@@ -129,8 +129,9 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Assert.Contains("Where inputMan in('E003')", texts[4]);
             Assert.Contains("and oper in('E004')", texts[5]);
             Assert.EndsWith(" and formCode=9001 Order by inputMan", texts[5]);
-            Assert.Contains("and Oper in('E009') or ( inputMan in('E009')", texts[6]);
-            Assert.EndsWith("and formCode=9001 group by o.taskid,oper,employeeName,title,formCode,phone order by oper", texts[6]);
+            Assert.Contains("taskStatus=-1) and (( logTime>=", texts[6]);
+            Assert.Contains("and Oper in('E009')) or ( inputMan in('E009')", texts[6]);
+            Assert.EndsWith("')) and formCode=9001 group by o.taskid,oper,employeeName,title,formCode,phone order by oper", texts[6]);
         }
 
         [Fact]
@@ -210,7 +211,7 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Server.Query("from deptGroup where isDelete=0 and groupNo=@GroupNo", call => Data.One("employeeNo", "E001"));
             Server.Query("select groupNo,codeDesc,d.employeeNo", call => Data.One("groupNo", "G1"));
             Server.Query("select codeNo,codeDesc from statuscodeinfo", call => Data.One("codeNo", "G1"));
-            Server.Query("select employeeNo from deptgroup(nolock) d where employeeNo in('E001')", call => Data.One("employeeNo", "E001"));
+            Server.Query("select employeeNo from deptgroup(nolock) d where employeeNo in(@EmployeeNo0)", call => Data.One("employeeNo", "E001"));
             Server.Query("from ordertasklog(nolock) o left join employee", call => Data.One("taskId", 500L));
             Server.Query("from OrderTaskProductSuggest(nolock) ots", call => Data.One("taskId", 500L));
             Server.Query("Insert Into DeptGroup Values", call => Answer.Affected(1));
@@ -241,7 +242,7 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Assert.Null(dal.GetProductSuggestByTaskIds(null));
             int before = Server.Requests.Count;
             dal.InsertDeptGroupEmployees("E001,E002", "G1", "E009");
-            dal.UpdateDeptGroupEmployees("'E001'", "G2", "E009");
+            dal.UpdateDeptGroupEmployees("E001, E002", "G2", "E009");
             dal.DeleteDeptGroupEmployees("'E001'", "E009");
 
             Request[] r = Server.Requests.ToArray();
@@ -254,7 +255,8 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Assert.Equal(new object[] { "G1", "E001", "E009", "E002", "G2", "E009" }, new[] { groups[0]["@GroupNo"], groups[0]["@EmployeeNo"], groups[0]["@Creator"], groups[1]["@EmployeeNo"], groups[2]["@GroupNo"], groups[3]["@Updater"] });
             Assert.Equal(TransactionOutcome.Committed, groups[1].Outcome);
             Assert.Equal(groups[0].TransactionId, groups[1].TransactionId);
-            Assert.EndsWith("Where employeeno in ('E001')", groups[3].Text);
+            Assert.EndsWith("Where employeeno in (@EmployeeNo0,@EmployeeNo1)", groups[2].Text);
+            Assert.Equal(new object[] { "E001", "E002", "E001" }, new[] { groups[2]["@EmployeeNo0"], groups[2]["@EmployeeNo1"], groups[3]["@EmployeeNo0"] });
             Assert.Contains("isDelete=1", groups[3].Text);
         }
     }

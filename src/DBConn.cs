@@ -68,6 +68,7 @@ namespace Selnotec.ERP.DAL
         }
 
 
+        [ThreadStatic]
         private static SqlConnection sqlConn;
         /// <summary>
         /// 返回和数据库的连接对象实例
@@ -78,7 +79,7 @@ namespace Selnotec.ERP.DAL
             {
                 if (sqlConn == null)
                 {
-                    // Built once from the ConnString value at first use. A later server switch
+                    // Built once per thread from the ConnString value at first use. A later server switch
                     // does not change this instance.
                     sqlConn = new SqlConnection(ConnString);
                 }

@@ -709,7 +709,7 @@ WHERE otp.FormCode={0} AND otp.ReplaceType=2", formCode);
         public string GetDMSStatus(long formCode)
         {
             cmdText = string.Format(@"select status from orderThirdParty where formCode={0}",formCode);
-            return SqlHelper.ExecuteScalar(connString, CommandType.Text, cmdText).ToString();
+            return Convert.ToString(SqlHelper.ExecuteScalar(connString, CommandType.Text, cmdText));
         }
 
         public DataTable GetDMSReturnOrderByCondition(string condition)
@@ -1145,7 +1145,7 @@ select OrderThirdParty.FormCode,areaForm.area,OrderThirdParty.ReplaceType,Area.E
 OrderThirdParty.CreateTime,OrderThirdParty.ExpressCompanyID,areaForm.city,sci.codedesc as StatusName,
 sc2.codedesc as ReplaceTypeName,areaForm.Weight,areaForm.TransferPrice from OrderThirdParty
 inner join OrderForm as areaForm (nolock) on OrderThirdParty.FormCode = areaForm.FormCode
-inner join Area (nolock) on areaForm.Area = Area.area and isShow = 1 and father = '{0}'
+inner join Area (nolock) on areaForm.Area = Area.area and isShow = 1 and father = @CityID
 inner join StatusCodeInfo (nolock) sci on sci.CodeType = '配送管理系统订单状态'
 	and OrderThirdParty.status = sci.codeno 
  join StatusCodeInfo (nolock)  sc2 on sc2.CodeType = '配送订单退换货类型'
@@ -1155,13 +1155,14 @@ select OrderThirdParty.FormCode,areaForm.area,OrderThirdParty.ReplaceType,Area.E
 OrderThirdParty.CreateTime,OrderThirdParty.ExpressCompanyID,areaForm.city,sci.codedesc as StatusName,
 sc2.codedesc as ReplaceTypeName,0 as Weight,0 as TransferPrice from OrderThirdParty
 inner join AcceptForm as areaForm (nolock) on OrderThirdParty.FormCode = areaForm.AcceptCode
-inner join Area (nolock) on areaForm.Area = Area.area and area.isShow = 1 and father = '{0}'
+inner join Area (nolock) on areaForm.Area = Area.area and area.isShow = 1 and father = @CityID
 inner join StatusCodeInfo (nolock) sci on sci.CodeType = '配送管理系统订单状态'
 	and OrderThirdParty.status = sci.codeno 
  join StatusCodeInfo (nolock)  sc2 on sc2.CodeType = '配送订单退换货类型'
 and OrderThirdParty.replaceType = sc2.codeno where {1} 
 ) as t", cityID, sql);
-            return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText).Tables[0];
+            return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText,
+                new SqlParameter("@CityID", cityID ?? string.Empty)).Tables[0];
         }
 
         /// <summary>
@@ -1201,7 +1202,7 @@ where otp.status in (5,7) and posttime > '{0}' and posttime < '{1}' and otp.Expr
             cmdText = string.Format(@"Update StationDailySum set FinanceStatus=1 where ID = {0};
             update StationDailyOrderPrice set FinanceStatus=1,MoneyInTime=getdate() from StationDailyOrderPrice
     inner join OrderThirdParty on StationDailyOrderPrice.FormCode=OrderThirdParty.FormCode where StationDailyOrderPrice.PostTime>'{1}' and
-    StationDailyOrderPrice.PostTime<'{2}' and AcceptType=@AcceptType", id, reportTimeBegin,reportTimeEnd);
+    StationDailyOrderPrice.PostTime<'{2}' and AcceptType=@AcceptType and OrderThirdParty.ExpressCompanyID=(select StationID from StationDailySum where ID = {0})", id, reportTimeBegin,reportTimeEnd);
             return SqlHelper.ExecuteNonQuery(connString, CommandType.Text, cmdText, new SqlParameter("@AcceptType", accpetType ?? string.Empty)) > 0;
         }
 
@@ -1556,7 +1557,7 @@ join StationDailyOrderPrice as sdop (nolock) on otp.FormCode = sdop.FormCode
 	left outer join employee ee (nolock) on ee.EmployeeNo=otp.deliverManId
 	where 
 otp.status in (1,2,4) and otp.ExpressCompanyID={0}
-or (otp.status in (3,5) and otp.returntime>'{1}' and otp.returntime<'{2}' and otp.ExpressCompanyID={0})
+or (otp.status in (3,5) and otp.returntime>@BeginTime and otp.returntime<@EndTime and otp.ExpressCompanyID={0})
 	union all
 	select af.acceptCode as formCode,otp.ReplaceType,	
 	sc2.codedesc as replaceTypeName,
@@ -1582,11 +1583,12 @@ or (otp.status in (3,5) and otp.returntime>'{1}' and otp.returntime<'{2}' and ot
 	left outer join employee ee (nolock) on ee.EmployeeNo=otp.deliverManId
 	where
 otp.status in (1,2,4) and otp.ExpressCompanyID={0}
-or (otp.status in (3,5) and otp.returntime>'{1}' and otp.returntime<'{2}' and otp.ExpressCompanyID={0})
+or (otp.status in (3,5) and otp.returntime>@BeginTime and otp.returntime<@EndTime and otp.ExpressCompanyID={0})
 
 ) as t where {3}", stationId, beginTime, endTime,sqlStr);
 
-            return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText);
+            return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText,
+                new SqlParameter("@BeginTime", beginTime ?? string.Empty), new SqlParameter("@EndTime", endTime ?? string.Empty));
         }
 
         /// <summary>

@@ -250,7 +250,7 @@ namespace Selnotec.ERP.DAL.Tests.DMS
                 "OrderThirdParty.BeforeTransferStation = 13", "View_OrderForm.* from OrderThirdParty", "update OrderThirdParty set Status = @Status where FormCode = @FormCode",
                 "left join ExpressCompany as ex (nolock) on OrderthirdParty.ExpressCompanyID = ex.ExpressCompanyID where 1=1", "join warehouse w on sci.codeno=w.warehouseid",
                 "on ex.ExpressCompanyID = StationDailySum.StationID where 1=2", "from StationDailyOrder where CreateTime=", "cityid=area.father where 1=3",
-                "father = '440300'", "otp.ExpressCompanyID = 12", "Update StationDailySum set FinanceStatus=1 where ID = 7;", "where sec.subexpresscompanyid =21",
+                "father = @CityID", "otp.ExpressCompanyID = 12", "Update StationDailySum set FinanceStatus=1 where ID = 7;", "where sec.subexpresscompanyid =21",
                 "select * from DeliveryMan dm where deliveryManID=@DeliveryManID", "as t where DeliverMan='E001'", "oth.Status in (1,2) AND oth.ReceiveTime between @BeginTime",
                 "SET OpType=1", "INSERT INTO dbo.OrderThirdPartyStationCheck", "where otp.FormCode = @FormCode"
             };
@@ -279,7 +279,9 @@ namespace Selnotec.ERP.DAL.Tests.DMS
             Request[] r = Server.Requests.ToArray();
             Assert.Equal(new object[] { "u1", "ip", "u1", "ip", "", "A1", "8", "", "9", "9001" }, new[] { r[4]["@Oper"], r[4]["@Ip"], r[5]["@Oper"], r[5]["@Ip"], r[5]["@Log"], r[6]["@FormCode"], r[9]["@Status"], r[10]["@ETime"], r[12]["@Status"], r[12]["@FormCode"] });
             Assert.Contains("WHERE FormCode=9001", r[5].Text);
-            Assert.Equal(new object[] { "12", "1", "1" }, new[] { r[16]["@StationID"], r[16]["@AcceptType"], r[20]["@AcceptType"] });
+            Assert.Equal(new object[] { "12", "1", "440300", "1" }, new[] { r[16]["@StationID"], r[16]["@AcceptType"], r[18]["@CityID"], r[20]["@AcceptType"] });
+            Assert.EndsWith("and OrderThirdParty.ExpressCompanyID=(select StationID from StationDailySum where ID = 7)", r[20].Text);
+            Assert.Equal(new object[] { "2026-12-01", "2026-12-02" }, r[23].Parameters.Select(p => p.Value));
             Assert.Equal(new object[] { "2026-12-01", "2026-12-02", "900" }, r[24].Parameters.Select(p => p.Value));
             Assert.Contains("and oth.ExpressCompanyId='12'", r[24].Text);
             Assert.Contains("StationID=12 AND OpType=0", r[25].Text);

@@ -141,11 +141,10 @@ namespace Selnotec.ERP.DAL.Delivery
                     _params[8].Value = parcelInfo.IsUnClear;
                     SqlHelper.ExecuteNonQuery(trans, CommandType.StoredProcedure, sql, _params);
                     // When the procedure reports failure through slot 9, the method rolls back and
-                    // returns normally. The caller gets no sign that nothing was saved.
+                    // throws, so the caller knows that nothing was saved.
                     if (!Convert.ToBoolean(_params[9].Value))
                     {
-                        trans.Rollback();
-                        return;
+                        throw new DataException("ProcReturnAbnormityMakeBill reported failure.");
                     }
 
                     //插入包裹清单
@@ -169,8 +168,7 @@ namespace Selnotec.ERP.DAL.Delivery
                         SqlHelper.ExecuteNonQuery(trans, CommandType.StoredProcedure, sql, _params1);
                         if (!Convert.ToBoolean(_params1[9].Value))
                         {
-                            trans.Rollback();
-                            return;
+                            throw new DataException("ProcParcelDetailInsert reported failure.");
                         }
                     }
                     trans.Commit();
@@ -220,10 +218,12 @@ namespace Selnotec.ERP.DAL.Delivery
                         _params[6].Value = obj.Unit;
                         _params[7].Value = parcelInfo.BatchNo;
                         _params[8].Value = false;
-                        // This overload passes no CommandType, so what it runs rests on
-                        // SqlHelper's default. The success flag is not checked here, unlike in
-                        // ParcelMakeBill.
-                        SqlHelper.ExecuteNonQuery(trans, sql, _params);
+                        // The success flag is checked here, as in ParcelMakeBill.
+                        SqlHelper.ExecuteNonQuery(trans, CommandType.StoredProcedure, sql, _params);
+                        if (!Convert.ToBoolean(_params[9].Value))
+                        {
+                            throw new DataException("ProcParcelDetailInsert reported failure.");
+                        }
                     }
 
                     trans.Commit();

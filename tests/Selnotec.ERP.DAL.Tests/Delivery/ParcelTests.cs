@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Selnotec.ERP.DAL.Delivery;
 using Selnotec.Services.Delivery.DTO;
@@ -82,7 +83,7 @@ namespace Selnotec.ERP.DAL.Tests.Delivery
             Server.Procedure("ProcReturnAbnormityMakeBill", MakeBill, call => new Answer { Outputs = { ["@Result"] = true } });
             Server.Procedure("ProcParcelDetailInsert", DetailInsert, call => new Answer { Outputs = { ["@Result"] = lineAccepted } });
             lineAccepted = false;
-            new Parcel().ParcelMakeBill(Parcel(), Lines(), "10.0.0.1");
+            Assert.Throws<DataException>(() => new Parcel().ParcelMakeBill(Parcel(), Lines(), "10.0.0.1"));
             Assert.Equal(2, Server.Requests.Count);
             Assert.All(Server.Requests, r => Assert.Equal(TransactionOutcome.RolledBack, r.Outcome));
         }
@@ -90,8 +91,9 @@ namespace Selnotec.ERP.DAL.Tests.Delivery
         [Fact]
         public void UpdatingABillRewritesItsLinesAndDeletingOneLogsItFirst()
         {
+            bool lineAccepted = true;
             Server.Query("UPDATE ParcelList SET Phone = @Phone", call => Answer.Affected(1));
-            Server.Procedure("ProcParcelDetailInsert", DetailInsert, call => new Answer { Outputs = { ["@Result"] = true } });
+            Server.Procedure("ProcParcelDetailInsert", DetailInsert, call => new Answer { Outputs = { ["@Result"] = lineAccepted } });
             Server.Query("insert into ParcelTransferFeeLog", call => Answer.Affected(1));
 
             new Parcel().ParcelBillUpdate(Parcel(), Lines());
@@ -103,9 +105,14 @@ namespace Selnotec.ERP.DAL.Tests.Delivery
             Assert.Equal(new object[] { "A100", false }, new[] { "@ProductCode", "@FromBill" }.Select(n => requests[1][n]));
             Assert.Equal(requests[0].TransactionId, requests[2].TransactionId);
             Assert.Equal(TransactionOutcome.Committed, requests[2].Outcome);
+            Assert.Equal("ProcParcelDetailInsert", requests[1].Text);
             Assert.StartsWith("insert into ParcelTransferFeeLog", requests[3].Text);
             Assert.Contains("UPDATE ParcelList SET Phone = NULL", requests[3].Text);
             Assert.Equal(new object[] { "admin", "10.0.0.1", "P01" }, requests[3].Parameters.Select(p => p.Value));
+
+            lineAccepted = false;
+            Assert.Throws<DataException>(() => new Parcel().ParcelBillUpdate(Parcel(), Lines()));
+            Assert.All(Server.Requests.Skip(requests.Length), r => Assert.Equal(TransactionOutcome.RolledBack, r.Outcome));
         }
     }
 }

@@ -316,10 +316,12 @@ group by operationcode,ProductCode
             // form.
             string direction = type == 2 ? "=" : "<>";
 
-            // The dates are written into the SQL text with DateTime.ToString under the current
-            // culture, so SQL Server must be able to parse that culture's date format. Both bounds
-            // are exclusive.
-            string whereText = string.Format(WhereText, beginTime, endTime, direction);
+            // The dates are written into the SQL text in the ISO 8601 format, which SQL Server
+            // parses the same way under any language setting. Both bounds are exclusive.
+            string whereText = string.Format(WhereText,
+                beginTime.ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture),
+                endTime.ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture),
+                direction);
             if (!string.IsNullOrEmpty(houseCode))
             {
                 whereText += " and  f.HouseCode=@HouseCode";

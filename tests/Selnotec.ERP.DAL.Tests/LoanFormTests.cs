@@ -104,7 +104,7 @@ namespace Selnotec.ERP.DAL.Tests
             dal.GetDetailSum(2, null, begin, end, null, null);
 
             Request[] requests = Server.Requests.ToArray();
-            string period = string.Format("and  auditTime>'{0}'  and  auditTime<'{1}' ", begin, end);
+            string period = "and  auditTime>'2026-12-01T00:00:00.000'  and  auditTime<'2026-12-31T00:00:00.000' ";
             Assert.Contains("f.PassTime 审批时间,Price 金额", requests[0].Text);
             Assert.EndsWith("WHERE f.Status=2 and FormType<>2 " + period + " and  f.HouseCode=@HouseCode and Borrower=@Borrower and  FormCode in (select FormCode from LoanDetail where ProductCode=@ProductCode) order by AuditTime", requests[0].Text);
             Assert.Equal(new object[] { "0101", "张三", "P01" }, requests[0].Parameters.Select(p => p.Value));

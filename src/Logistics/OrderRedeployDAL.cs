@@ -57,7 +57,7 @@ namespace Selnotec.ERP.DAL.Logistics
             // Joins every matching code into one comma-separated string. For codes A1 and B2 in
             // range, the result is "A1,B2". If nothing matches, ISNULL turns the result into an
             // empty string instead of NULL. BETWEEN includes both ends of the range.
-            sqlstr = "declare\t@RedeployCode varchar(4000) " +
+            sqlstr = "declare\t@RedeployCode varchar(max) " +
                       "SELECT @RedeployCode=ISNULL(@RedeployCode+',','')+redeploycode " +
                       "FROM orderredeploy WHERE redeploycode<>''  AND redeployTime " +
                       "BETWEEN @BeginTime AND @EndTime " +

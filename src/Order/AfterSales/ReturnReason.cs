@@ -165,7 +165,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         public void UpdateReasonDetail(string reasonId, string reason)
         {
-            string sql = @"update ReturnReasonNew set Reason=@Reason where ReasonId=@ReasonId";
+            string sql = @"update ReturnReasonNew set Reason=@Reason where ReasonId=@ReasonId and typeId='0'";
             SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sql,
                 CreateParameter("@Reason", reason),
                 CreateParameter("@ReasonId", reasonId));
@@ -198,8 +198,8 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         public void DeleteReasonDetail(string reasonId)
         {
-            // Soft delete by id alone; no typeId filter, so it flags any reason row with this id.
-            string sql = @"update ReturnReasonNew set isDelete=1 where ReasonId=@ReasonId";
+            // Soft delete by id among ordinary reasons (typeId '0') only.
+            string sql = @"update ReturnReasonNew set isDelete=1 where ReasonId=@ReasonId and typeId='0'";
             SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sql, CreateParameter("@ReasonId", reasonId));
         }
 

@@ -55,6 +55,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Assert.Equal(new object[] { "admin", "01" }, r[6].Parameters.Select(p => p.Value));
             Assert.Equal("3", r[7]["@CategoryId"]);
             Assert.Equal("001", r[8]["@ReasonId"]);
+            Assert.All(new[] { r[5], r[8] }, x => Assert.EndsWith("where ReasonId=@ReasonId and typeId='0'", x.Text));
             Assert.Equal("01", r[9]["@ProductType"]);
             Assert.Equal("鞋", r[11]["@CodeDesc"]);
             Assert.Equal(new object[] { "01", "质量" }, r[13].Parameters.Select(p => p.Value));

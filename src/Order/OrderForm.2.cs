@@ -62,7 +62,7 @@ namespace Selnotec.ERP.DAL.Order
 
                 if (account == null)
                 {
-                    account = new TransferAccount(userId.Value.ToString(), amount);
+                    account = new TransferAccount(userId.Value.ToString(), direction ? amount : -amount);
                 }
                 else
                 {

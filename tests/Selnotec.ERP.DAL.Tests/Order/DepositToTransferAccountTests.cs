@@ -41,7 +41,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void AWithdrawalLowersTheBalanceANewAccountOpensWithTheAmountAndNoUserMeansNothing()
+        public void AWithdrawalLowersTheBalanceANewAccountOpensWithTheSignedAmountAndNoUserMeansNothing()
         {
             decimal? balance = 100m;
             Server.Query("select Balance from TransferAccount where UserId=@UserId", call => balance.HasValue ? Answer.Scalar(balance.Value) : Answer.Empty);
@@ -54,9 +54,11 @@ namespace Selnotec.ERP.DAL.Tests.Order
             balance = null;
             OrderForm.DepositToTransferAccount(Refund(1002, true));
             Assert.Equal(30.5m, Server.Requests[4]["@Balance"]);
+            OrderForm.DepositToTransferAccount(Refund(1003, false));
+            Assert.Equal(-30.5m, Server.Requests[7]["@Balance"]);
 
             OrderForm.DepositToTransferAccount(Refund(null, true));
-            Assert.Equal(6, Server.Requests.Count);
+            Assert.Equal(9, Server.Requests.Count);
         }
     }
 }

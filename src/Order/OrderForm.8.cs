@@ -166,9 +166,10 @@ and AvilableStockInMainWarehouse>0", productCodeString, pcidString);
                 // sum, for example (1001, 2, 15.00).
                 detailBuilder.AppendFormat(SavePriceSql, orderId, (int)detail.PriceType, detail.Sum);
             }
-            // An empty details list yields an empty batch string, which is still sent to the
+            // An empty details list yields an empty batch string, which is not sent to the
             // server.
-            SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, detailBuilder.ToString());
+            if (detailBuilder.Length > 0)
+                SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, detailBuilder.ToString());
         }
 
         private static readonly  string insertDetailSQL = "INSERT INTO OrderDetail(FormCode,ProductCode,ProductName,Unit,OrderAmount,SellPrice,Discount,Size,SuitCode,SuitRowNo,Points,PresentPoint) VALUES({0},'{1}','{2}','{3}',{4},{5},{6},'{7}','{8}',{9},{10},{11})";

@@ -29,6 +29,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             dal.SetOrderExCsIsFreightFree(2012345, true);
             Assert.False(dal.GetOrderExCsIsFreightFree(2012345));
             dal.SavePrice(2012345, new List<OrderPriceDetail> { new OrderPriceDetail { PriceType = 2, Sum = 15.5m } });
+            dal.SavePrice(2012345, new List<OrderPriceDetail>());
             OrderInfo fromCallCenter = new OrderInfo { PrevOrderID = 3012345 };
             dal.GenerateOrderId(fromCallCenter);
             OrderInfo fresh = new OrderInfo();

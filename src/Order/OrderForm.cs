@@ -595,6 +595,7 @@ namespace Selnotec.ERP.DAL.Order
                 catch
                 {
                     tran.Rollback();
+                    throw;
                 }
                 finally
                 {
@@ -927,6 +928,7 @@ namespace Selnotec.ERP.DAL.Order
                 catch
                 {
                     tran.Rollback();
+                    throw;
                 }
                 finally
                 {

@@ -82,18 +82,19 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void AChangeOrOnSiteOrderWhoseLinesFailIsRolledBackAndAResendRethrows()
+        public void AChangeOnSiteOrResendOrderWhoseLinesFailIsRolledBackAndRethrows()
         {
+            Server.Procedure("ProcOrderFormInsertChange4", OrderKit.Sig(ChangeHead + "L"), call => Data.Outputs("@p23", 3006L));
             Server.Procedure("ProcOrderFormInsertChange2", OrderKit.Sig(ChangeHead + "L"), call => Data.Outputs("@p23", 3007L));
             Server.Procedure("ProcOrderFormInsertResent2", OrderKit.Sig(Resend), call => Data.Outputs("@p16", 3005L));
             Server.Query("INSERT INTO OrderDetail(FormCode", call => Answer.Fail(2627, "Violation of PRIMARY KEY constraint 'PK_OrderDetail'."));
 
             decimal diff;
-            new OrderForm().CreateChangeOrder("N002", 199m, 10m, "01", "快递", "05", "网银", "0755-1", "138", "周末", true, "改派", "张三", "科技园1号", "518000", 5m, "E01", "客服A", "0101", "广东", "深圳市", "南山区", "440305", Lines(), out diff);
-            Assert.Equal(0m, diff);
+            Assert.Equal(2627, Assert.Throws<SqlException>(() => new OrderForm().CreateOnSiteOrder("N001", 199m, 10m, "01", "快递", "05", "网银", "0755-1", "138", "周末", true, "现场", "张三", "科技园1号", "518000", 5m, "E01", "客服A", "0101", "广东", "深圳市", "南山区", "440305", Lines(), out diff)).Number);
+            Assert.Equal(2627, Assert.Throws<SqlException>(() => new OrderForm().CreateChangeOrder("N002", 199m, 10m, "01", "快递", "05", "网银", "0755-1", "138", "周末", true, "改派", "张三", "科技园1号", "518000", 5m, "E01", "客服A", "0101", "广东", "深圳市", "南山区", "440305", Lines(), out diff)).Number);
             Assert.Equal(2627, Assert.Throws<SqlException>(() => new OrderForm().CreateResendOrder(2012345, 199m, "01", "快递", "0755-1", "138", "周末", true, "补发", "张三", "科技园1号", "518000", "E01", "客服A", "0101", 7, Lines())).Number);
 
-            Assert.Equal(new[] { "ProcOrderFormInsertChange2", null, "ProcOrderFormInsertResent2", null }, Server.Requests.Select(x => x.IsProcedure ? x.Text : null));
+            Assert.Equal(new[] { "ProcOrderFormInsertChange4", null, "ProcOrderFormInsertChange2", null, "ProcOrderFormInsertResent2", null }, Server.Requests.Select(x => x.IsProcedure ? x.Text : null));
             Assert.All(Server.Requests, x => Assert.Equal(TransactionOutcome.RolledBack, x.Outcome));
         }
 

@@ -17,7 +17,7 @@ namespace Selnotec.ERP.DAL.Product
             SqlParameter[] parameters = new SqlParameter[5];
             parameters[0] = new SqlParameter("@Brand", SqlDbType.VarChar);
             parameters[1] = new SqlParameter("@DeductionRate", SqlDbType.Decimal);
-            parameters[1].Precision = 3;
+            parameters[1].Precision = 4;
             parameters[1].Scale = 3;
 
             parameters[2] = new SqlParameter("@PointRate", SqlDbType.Decimal);
@@ -50,7 +50,7 @@ namespace Selnotec.ERP.DAL.Product
             SqlParameter[] parameters = new SqlParameter[6];
             parameters[0] = new SqlParameter("@NewBrand", SqlDbType.VarChar);
             parameters[1] = new SqlParameter("@NewDeductionRate", SqlDbType.Decimal);
-            parameters[1].Precision = 3;
+            parameters[1].Precision = 4;
             parameters[1].Scale = 3;
 
             parameters[2] = new SqlParameter("@NewPointRate", SqlDbType.Decimal);

@@ -67,6 +67,10 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Assert.Equal(requests[1].TransactionId, requests[2].TransactionId);
             Assert.Equal(TransactionOutcome.Committed, requests[2].Outcome);
             Assert.Equal(new object[] { "新品牌2", 0.85m, 2m, 15, 0.95m, 0.9m }, new[] { "@NewBrand", "@NewDeductionRate", "@NewPointRate", "@BrandID", "@VIPDiscount", "@SVIPDiscount" }.Select(n => requests[3][n]));
+
+            info.DeductionRate = 1m;
+            brand.Modify(info);
+            Assert.Equal(1m, Server.Requests.Last()["@NewDeductionRate"]);
         }
 
         [Fact]

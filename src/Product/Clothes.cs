@@ -413,9 +413,9 @@ where pc.PCID=pac.PCID and  c.ProductCode=pac.ProductCode and c.ClothesCode=@Clo
 					  LEFT JOIN New_Property np(NOLOCK) ON np.CategoryCode=c.CategoryCode AND np.PropertyName=@PropertyName
 					  LEFT JOIN Product_Serial_Info psi(NOLOCK) ON psi.ProductSerialCode=c.productserialcode AND psi.PropertyID=np.PropertyID
 					WHERE c.ClothesCode=@ClothesCode";
-            return SqlHelper.ExecuteScalar(connString, CommandType.Text, sqlProcName,
+            return Convert.ToString(SqlHelper.ExecuteScalar(connString, CommandType.Text, sqlProcName,
                                            new SqlParameter("@PropertyName", propertyName ?? string.Empty),
-                                           new SqlParameter("@ClothesCode", clothesId ?? string.Empty)).ToString();
+                                           new SqlParameter("@ClothesCode", clothesId ?? string.Empty)));
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Server.Query("select ClothesCode,ProductName,Size from Product p,Clothes c where p.ProductCode=c.ProductCode and RootCode='9'", call => Data.One("ClothesCode", "90000011"));
             Server.Query("select ClothesCode,Size from Clothes where ( ProductCode=(select ProductCode from Clothes where ClothesCode=@ClothesCode)", call => Answer.Rows(Data.Table("ClothesCode,Size", Data.Row("10000011", "M"), Data.Row("10000012", "L"))));
             Server.Query("Select XPrice from Clothes Where ClothesCode=@ClothesCode", call => "10000011".Equals(call["@ClothesCode"]) ? Answer.Scalar(99.5m) : Answer.Rows(Data.Table("XPrice")));
-            Server.Query("SELECT psi.InputValue", call => Answer.Scalar("纯棉"));
+            Server.Query("SELECT psi.InputValue", call => (string)call["@ClothesCode"] == "10000011" ? Answer.Scalar("纯棉") : Answer.Empty);
             Server.Query("WHERE p.BrandID=1 AND c.ClothesCode=@ClothesCode", call => "10000011".Equals(call["@ClothesCode"]) ? Answer.Scalar(1) : Answer.Empty);
             Server.Query("LEFT JOIN ClothesRedeployLocked crl(NOLOCK)", call => Answer.Rows(Data.Table("ClothesCode,IsLocked", Data.Row("10000011", true))));
             Server.Query("WHERE ClothesCode in ('10000011','10000012')", call => Answer.Rows(Data.Table("ClothesCode,总库存量", Data.Row("10000011", 8))));
@@ -145,6 +145,7 @@ namespace Selnotec.ERP.DAL.Tests.Product
             Assert.Equal("6901234567890", requests[0]["@BarCode"]);
             Assert.Equal(new object[] { "10000011", "10000012" }, new[] { requests[2]["@Code0"], requests[2]["@Code1"] });
             Assert.Equal(new object[] { "面料", "10000011" }, new[] { requests[8]["@PropertyName"], requests[8]["@ClothesCode"] });
+            Assert.Equal("", clothes.GetPropertyValue("99999999", "面料"));
         }
 
         [Fact]

@@ -327,7 +327,7 @@ ORDER BY t.HeTong,t.BillType,t.Status desc,t.ArriveTime";
 	SELECT b.ContractCode, bd.BacktrackCode,bd.ProductCode,	bd.ProductName,	bd.Unit,c.[Size],0 Amount,0 as Quality,0 DifferentQuality,
 	bd.UnitPrice,bd.TaxRate,-(isnull(Quality,0) + isnull(Broken,0) + isnull(Unrepaired,0)) * bd.UnitPrice as TotalStorageAmount,0 TotalPurchaseAmount,c.productserialcode,c.Color
 	FROM BacktrackDetail bd (NOLOCK) INNER JOIN Backtrack b (NOLOCK) ON b.BacktrackCode=bd.BacktrackCode left JOIN Clothes c (NOLOCK) ON c.ClothesCode=bd.ProductCode
-	WHERE b.[Status]=3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')
+	WHERE b.[Status]=-3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')
 ) pnd LEFT JOIN New_ProductSerial nps (NOLOCK) ON nps.ProductSerialCode=pnd.productserialcode
 ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.productserialcode";
         private const string GroupDetailPurchaseBackTrackByColorSql = @"SELECT pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.Color,SUM(Quality) Quality, SUM(Amount) Amount,SUM(DifferentQuality) DifferentQuality,
@@ -352,7 +352,7 @@ FROM
 	SELECT b.ContractCode, bd.BacktrackCode,bd.ProductCode,	bd.ProductName,	bd.Unit,c.[Size],0 Amount,0 as Quality,0 DifferentQuality,
 	bd.UnitPrice,bd.TaxRate,-(isnull(Quality,0) + isnull(Broken,0) + isnull(Unrepaired,0)) * bd.UnitPrice as TotalStorageAmount,0 TotalPurchaseAmount,c.productserialcode,c.Color
 	FROM BacktrackDetail bd (NOLOCK) INNER JOIN Backtrack b (NOLOCK) ON b.BacktrackCode=bd.BacktrackCode left JOIN Clothes c (NOLOCK) ON c.ClothesCode=bd.ProductCode
-	WHERE b.[Status]=3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')-- status =-3 单价红冲不计算数量
+	WHERE b.[Status]=-3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')-- status =-3 单价红冲不计算数量
 ) PND
  LEFT JOIN New_ProductSerial nps (NOLOCK) ON nps.ProductSerialCode=pnd.productserialcode
 GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.Color,pnd.UnitPrice,nps.ProductSerialName,pnd.productserialcode,pnd.UnitPrice,pnd.ProductName
@@ -379,7 +379,7 @@ FROM
 	SELECT b.ContractCode, bd.BacktrackCode,bd.ProductCode,	bd.ProductName,	bd.Unit,c.[Size],0 Amount,0 as Quality,0 DifferentQuality,
 	bd.UnitPrice,bd.TaxRate,-(isnull(Quality,0) + isnull(Broken,0) + isnull(Unrepaired,0)) * bd.UnitPrice as TotalStorageAmount,0 TotalPurchaseAmount,c.productserialcode,c.Color
 	FROM BacktrackDetail bd (NOLOCK) INNER JOIN Backtrack b (NOLOCK) ON b.BacktrackCode=bd.BacktrackCode left JOIN Clothes c (NOLOCK) ON c.ClothesCode=bd.ProductCode
-	WHERE b.[Status]=3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')-- status =-3 单价红冲不计算数量
+	WHERE b.[Status]=-3 AND b.HouseCode<>'0902'  AND  bd.BacktrackCode in ('{1}')-- status =-3 单价红冲不计算数量
 ) PND LEFT JOIN New_ProductSerial nps (NOLOCK) ON nps.ProductSerialCode=pnd.productserialcode
 GROUP BY pnd.HeTong,pnd.PurchaseCode,pnd.productserialcode,pnd.UnitPrice,nps.ProductSerialName
 ORDER BY PND.HeTong,pnd.PurchaseCode,pnd.productserialcode";

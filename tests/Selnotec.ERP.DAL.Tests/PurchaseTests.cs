@@ -142,6 +142,7 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.Equal("B", dal.SearchDetailPurchaseAndBackTrack(codes, back).First());
             Assert.Equal("C", dal.GroupPurchaseDetailAndBackTrackDetailByColor(codes, back).First());
             Assert.Equal("D", dal.GroupPurchaseDetailAndBackTrackDetailBySerial(codes, back).First());
+            Assert.Equal(3, Server.Requests.Count(x => x.Text.Contains("WHERE b.[Status]=-3 AND")));
             Assert.Equal("E", dal.SearchPurchase(" where p.Status=2").First());
             Assert.Equal("F", dal.SearchPurchaseCheckDetail(" where 1=1").First());
             Assert.Equal(9, dal.sumQualityAndBrokenByPurchases(new List<string> { "J1", "J2" }).First());

@@ -258,7 +258,7 @@ namespace Selnotec.ERP.DAL
             updDetail.Parameters.Add(pd);
             updDetail.Parameters.Add("@Amount", SqlDbType.Int, 4, "Amount");
             updDetail.Parameters.Add("@UnitPrice", SqlDbType.Decimal, 20, "UnitPrice");
-            updDetail.Parameters.Add("@TaxRate", SqlDbType.Int, 4, "TaxRate");
+            updDetail.Parameters.Add("@TaxRate", SqlDbType.Decimal, 20, "TaxRate");
             dapDetail.UpdateCommand = updDetail;
 
             //	inscommand for insert
@@ -284,7 +284,7 @@ namespace Selnotec.ERP.DAL
             insCommand.Parameters.Add("@Amount", SqlDbType.Int, 4, "Amount");
              insCommand.Parameters.Add
           ("@UnitPrice", SqlDbType.Decimal, 20, "UnitPrice");
-            insCommand.Parameters.Add("@TaxRate",SqlDbType.Int,4,"TaxRate");
+            insCommand.Parameters.Add("@TaxRate",SqlDbType.Decimal,20,"TaxRate");
 
 
             dapDetail.InsertCommand = insCommand;

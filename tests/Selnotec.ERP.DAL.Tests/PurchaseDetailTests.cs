@@ -91,11 +91,11 @@ namespace Selnotec.ERP.DAL.Tests
             Assert.Equal(day.AddDays(1), r.Single(q => q.Text == "ProcPurchaseDetailPlusGetPrintTableForMulti")["@endDate"]);
             var update = r.Single(q => q.Text.StartsWith("UPDATE PurchaseDetail SET"));
             Assert.Equal("P1", update["@ProductCode"]);
-            Assert.Equal(8, update["@Amount"]);
+            Assert.Equal(new object[] { 8, 17m }, new[] { update["@Amount"], update["@TaxRate"] });
             Assert.Equal("P2", r.Single(q => q.Text.StartsWith("delete from PurchaseDetail"))["@ProductCode"]);
             var insert = r.Single(q => q.Text.StartsWith("INSERT INTO PurchaseDetail"));
             Assert.Equal("P4", insert["@ProductCode"]);
-            Assert.Equal("L", insert["@Size"]);
+            Assert.Equal(new object[] { "L", 13m }, new[] { insert["@Size"], insert["@TaxRate"] });
         }
 
         [Fact]

@@ -264,17 +264,24 @@ left outer join Brand bd on p.brandid=bd.brandid
             parm.Scale = 2;
             command.Parameters.Add(parm);
                     
-            connection.Open();
-            mySqlDataAdapt.SelectCommand = command;
-            mySqlDataAdapt.Fill(myDataSet);
-            records = Convert.ToInt32(command.Parameters["@records"].Value);
-            pages = Convert.ToInt32(command.Parameters["@pages"].Value);
-            sumForOrder = Convert.ToDecimal(command.Parameters["@SumForOrder"].Value);
-            sumOrderTotal = Convert.ToDecimal(command.Parameters["@SumOrderTotal"].Value);
-            SumPurchaseOnWay = Convert.ToDecimal(command.Parameters["@SumPurchaseOnWay"].Value);
-            SumRedeployQuantity = Convert.ToDecimal(command.Parameters["@SumRedeployQuantity"].Value);
-            SumType = Convert.ToDecimal(command.Parameters["@SumType"].Value);
-            return myDataSet;
+            try
+            {
+                connection.Open();
+                mySqlDataAdapt.SelectCommand = command;
+                mySqlDataAdapt.Fill(myDataSet);
+                records = Convert.ToInt32(command.Parameters["@records"].Value);
+                pages = Convert.ToInt32(command.Parameters["@pages"].Value);
+                sumForOrder = Convert.ToDecimal(command.Parameters["@SumForOrder"].Value);
+                sumOrderTotal = Convert.ToDecimal(command.Parameters["@SumOrderTotal"].Value);
+                SumPurchaseOnWay = Convert.ToDecimal(command.Parameters["@SumPurchaseOnWay"].Value);
+                SumRedeployQuantity = Convert.ToDecimal(command.Parameters["@SumRedeployQuantity"].Value);
+                SumType = Convert.ToDecimal(command.Parameters["@SumType"].Value);
+                return myDataSet;
+            }
+            finally
+            {
+                connection.Dispose();
+            }
         }
 
 
@@ -362,7 +369,7 @@ left outer join Brand bd on p.brandid=bd.brandid
             IList<string> categoryIds, IList<string> brandIds)
         {
             StringBuilder strCondition = new StringBuilder();
-            strCondition.AppendFormat(" where a.DateNo>='{0}' and a.DateNo<='{1}'", beginTime.ToString("yyyyMMdd"), endTime.AddDays(1).ToString("yyyyMMdd"));
+            strCondition.AppendFormat(" where a.DateNo>='{0}' and a.DateNo<'{1}'", beginTime.ToString("yyyyMMdd"), endTime.AddDays(1).ToString("yyyyMMdd"));
             if (!string.IsNullOrEmpty(productId) && productId.Trim().Length > 0)
             {
                 strCondition.AppendFormat(" and a.ProductCode like '{0}%'", productId.Trim().Replace("'", "''"));

@@ -134,7 +134,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
             Report().QueryProductSalesByPager(pager, "A1", 0, null, begin, end, null, null);
 
             string[] texts = Server.Requests.Select(r => r.Text).ToArray();
-            Assert.Contains("where a.DateNo>='20261201' and a.DateNo<='20270101' and a.ProductCode like 'A1%' group by", texts[0]);
+            Assert.Contains("where a.DateNo>='20261201' and a.DateNo<'20270101' and a.ProductCode like 'A1%' group by", texts[0]);
             Assert.DoesNotContain("BrandId", texts[0]);
             Assert.Contains("b.CategoryCode in (select ChildCategoryCode from New_Category_Relation \r\nwhere categorycode= 5) or b.CategoryCode=5)", texts[1]);
             Assert.Contains("and b.ClothesCode in (  (SELECT ClothesCode FROM New_Clothes_Info where PropertyID=7 and PropertyValueID=70))", texts[1]);

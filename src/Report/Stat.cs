@@ -715,17 +715,17 @@ where c.UsedSum>0 and BatchId=@BatchId";
             queryStr.Append(" select DeliverMonth,productCode from #ReturnsForm_table(nolock) r left join returnsDetail(nolock) d on r.returnsCode=d.returnsCode");
             queryStr.Append(" ) as t");
 
-            queryStr.Append(" select productCode,sum(orderAmount) OrderSumAmount");
+            queryStr.Append(" select f.DeliverMonth,productCode,sum(orderAmount) OrderSumAmount");
             queryStr.Append(" into #ProductSum_table");
-            queryStr.Append(" from #orderForm_table(nolock) f left join orderdetail(nolock) o on f.formcode=o.formcode group by productCode");
+            queryStr.Append(" from #orderForm_table(nolock) f left join orderdetail(nolock) o on f.formcode=o.formcode group by f.DeliverMonth,productCode");
 
             string SelectMonthString = string.Empty;
-            if (isByMonth) SelectMonthString = "DeliverMonth,";
+            if (isByMonth) SelectMonthString = "p.DeliverMonth,";
             string serialName = string.Empty;
             if (isContainsSerialName) serialName = ",ProductSerialName,Color";
             queryStr.AppendFormat(" select {0}c.Categorycode,sum(isnull(OrderSumAmount,0)) OrderSumAmount,Brand{1}",SelectMonthString,serialName);
             queryStr.AppendFormat(" from #Product_table(nolock) p");
-            queryStr.AppendFormat(" left join #ProductSum_table(nolock) t on p.productCode=t.productCode");
+            queryStr.AppendFormat(" left join #ProductSum_table(nolock) t on p.productCode=t.productCode and p.DeliverMonth=t.DeliverMonth");
             queryStr.AppendFormat(" left join clothes(nolock) c on c.clothescode=p.productcode");
             queryStr.AppendFormat(" left join New_ProductSerial(nolock) n on c.productSerialCode=n.productSerialCode");
             queryStr.AppendFormat(" left join Brand b(nolock) on n.BrandId = b.BrandId");

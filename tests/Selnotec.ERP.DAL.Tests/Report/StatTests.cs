@@ -151,8 +151,10 @@ namespace Selnotec.ERP.DAL.Tests.Report
             Assert.Contains("left join  ReturnReason (nolock)T3", texts[2]);
             Assert.EndsWith("end)<>3 Group By T2.Categorycode,Reason,Brand Order By Brand", texts[3]);
             Assert.Contains("OrderType=1  and HouseCode='BJ' select returnsCode", texts[4]);
-            Assert.Contains(" select DeliverMonth,c.Categorycode,sum(isnull(OrderSumAmount,0)) OrderSumAmount,Brand,ProductSerialName,Color from", texts[4]);
-            Assert.Contains("where 1=1  and Brand='S' group by DeliverMonth,c.Categorycode,Brand,ProductSerialName,Color drop table", texts[4]);
+            Assert.Contains(" select p.DeliverMonth,c.Categorycode,sum(isnull(OrderSumAmount,0)) OrderSumAmount,Brand,ProductSerialName,Color from", texts[4]);
+            Assert.Contains("group by f.DeliverMonth,productCode", texts[5]);
+            Assert.Contains("on p.productCode=t.productCode and p.DeliverMonth=t.DeliverMonth", texts[5]);
+            Assert.Contains("where 1=1  and Brand='S' group by p.DeliverMonth,c.Categorycode,Brand,ProductSerialName,Color drop table", texts[4]);
             Assert.Contains(" select c.Categorycode,sum(isnull(OrderSumAmount,0)) OrderSumAmount,Brand from", texts[5]);
             Assert.Contains("and OrderType=1  and HouseCode='BJ' select DateName(month ,DeliverTime) DeliverMonth", texts[6]);
             Assert.EndsWith("group by c.Categorycode,Brand drop table #orderForm_table", texts[7]);

@@ -472,7 +472,9 @@ namespace Selnotec.ERP.DAL.Stock
         #region 按条件进行查询
         public DataSet QueryByCondition(string houseCode, string productCode, string stockPos, int filterIndex, IList<string> productCategories)
         {
-            string condition = GetConditionOfStockQuery(houseCode, productCode, stockPos, filterIndex);
+            string condition = (productCategories != null && productCategories.Count > 0)
+                ? GetConditionOfStockQuery(houseCode, productCode, stockPos, productCategories, filterIndex)
+                : GetConditionOfStockQuery(houseCode, productCode, stockPos, filterIndex);
 
             sql = "ProcStorageByCondition";
             SqlParameter[] sprs = SqlHelperParameterCache.GetSpParameterSet(connString, sql);
@@ -1028,6 +1030,9 @@ namespace Selnotec.ERP.DAL.Stock
             else
             {
                 this.sql = "";
+                DataSet emptyResult = new DataSet();
+                emptyResult.Tables.Add();
+                return emptyResult;
             }
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.Text, this.sql);
         }
@@ -1121,6 +1126,7 @@ namespace Selnotec.ERP.DAL.Stock
             else
             {
                 this.sql = "";
+                return 0;
             }
             DataSet ds = SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.Text, this.sql);
             if (ds.Tables[0].Rows.Count > 0) return Convert.ToInt32(ds.Tables[0].Rows[0]["BoxNumber"]);

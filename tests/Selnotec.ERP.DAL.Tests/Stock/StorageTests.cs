@@ -174,6 +174,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock
             storage.PagingByCondition(null, null, null, null, 0, 10, 1, out records, out pages, 0);
             storage.PagingByCondition("SZ", "", "", 2, 10, 1, out records, out pages);
             storage.QueryByCondition("SZ", "P1", "", 6);
+            storage.QueryByCondition("SZ", "", "", 0, new List<string> { "03" });
 
             Assert.Equal("where 1=1  and HouseCode='SZ'and ClothesCode like 'P1%' and QualityPos like 'A-%' and CategoryCode in ('01','02') and (Quality>0 or Broken>0 or Unrepaired>0)", conditions[0]);
             Assert.Equal("where 1=1  and CategoryCode='0'", conditions[1]);
@@ -182,6 +183,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock
             Assert.Equal("where 1=1 ", conditions[3]);
             Assert.Equal("where 1=1  and HouseCode='SZ' and ForOrder>0", conditions[4]);
             Assert.Equal("where 1=1  and HouseCode='SZ'and ClothesCode like 'P1%' and Quality <> ForOrder", conditions[5]);
+            Assert.Equal("where 1=1  and HouseCode='SZ' and CategoryCode in ('03')", conditions[6]);
         }
 
         [Fact]
@@ -215,6 +217,9 @@ namespace Selnotec.ERP.DAL.Tests.Stock
             Assert.Contains(") union (SELECT 'B9' AS BoxType,'BX003' AS BoxType1", r[1].Text);
             Assert.DoesNotContain("PackTime", r[1].Text);
             Assert.EndsWith("where   PackTime between '2026-12-01' and '2026-12-02' and (UPPER(BoxNo)=UPPER('B7') or UPPER(BoxNo)=UPPER('BX001') OR UPPER(BoxNo)=UPPER(REPLACE('BX001','BX','Box')))", r[2].Text);
+            Assert.Empty(storage.OrderBoxConsumeStat("", "", "", "", "").Tables[0].Rows);
+            Assert.Equal(0, storage.GetOrderBoxCount("", "", "", ""));
+            Assert.Equal(3, Server.Requests.Count);
         }
     }
 }

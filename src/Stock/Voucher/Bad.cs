@@ -92,11 +92,12 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
             }
             else
             {
-                condition += " where  OrderTime between '{0}' and '{1}' and IsCancel=0 ";
+                condition += " where  OrderTime between @BeginTime and @EndTime and IsCancel=0 ";
 
                 // Widens the range to whole days: the end becomes 23:59:59 of endTime's date. The
-                // dates are written into the SQL as text.
-                condition = string.Format(condition, beginTime.Date, endTime.Date.AddDays(1).AddSeconds(-1));
+                // dates are passed as parameters.
+                parms.Add(new SqlParameter("@BeginTime", beginTime.Date));
+                parms.Add(new SqlParameter("@EndTime", endTime.Date.AddDays(1).AddSeconds(-1)));
                 if (!string.IsNullOrEmpty(byPeople))//被报残人
                 {
                     condition = condition + " and ByPeople =@ByPeople";

@@ -55,10 +55,10 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             Request[] r = Server.Requests.ToArray();
             Assert.Contains("IsCancel=0  and ByPeople =@ByPeople and HouseCode = @HouseCode  and TypeNo=1  and BadType=@BadType  and ProductCode=@ProductCode", r[0].Text);
-            Assert.Contains(string.Format(" where  OrderTime between '{0}' and '{1}'", day, day.AddDays(1).AddSeconds(-1)), r[0].Text);
-            Assert.Equal(new object[] { "by", "SZ", "03", "P1" }, r[0].Parameters.Select(p => p.Value));
+            Assert.Contains(" where  OrderTime between @BeginTime and @EndTime", r[0].Text);
+            Assert.Equal(new object[] { day, day.AddDays(1).AddSeconds(-1), "by", "SZ", "03", "P1" }, r[0].Parameters.Select(p => p.Value));
             Assert.EndsWith("and IsCancel=0 ", r[1].Text);
-            Assert.Empty(r[1].Parameters);
+            Assert.Equal(2, r[1].Parameters.Count);
             Assert.EndsWith(" where a.BadID=@BadID and IsCancel=0", r[2].Text);
             Assert.Equal("BC1", r[2].Parameters.Single().Value);
         }

@@ -138,7 +138,8 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
                  join returnsdetail rd on rf.returnscode = rd.returnscode
                  join orderform oof on rf.formcode = oof.formcode
                  join storage st on rd.productcode = st.productcode and st.housecode = rbh.housecode
-                 where rbh.batchno = @BatchNo group by rbh.batchno,st.qualitypos,rd.ProductCode, rd.Size, rd.ProductName order by st.qualitypos";
+                 where rbh.batchno = @BatchNo and rbd.status = 1 --未删除的单据
+                 group by rbh.batchno,st.qualitypos,rd.ProductCode, rd.Size, rd.ProductName order by st.qualitypos";
             }
             else
             {

@@ -63,6 +63,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Assert.Equal("PC1", r[0]["@BatchNo"]);
             Assert.Equal(new object[] { 6, "PC1" }, r[1].Parameters.Select(p => p.Value));
             Assert.DoesNotContain("rbh.status = 2", r[2].Text);
+            Assert.Contains("rbd.status = 1", r[2].Text);
             Assert.Equal("PC1", r[3]["@BatchNo"]);
         }
     }

@@ -115,9 +115,9 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
             string delSql = @"delete from ReturnDifference where ReturnCode=@ReturnCode and Status=0";
             cmdText = delSql;
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, cmdText, new SqlParameter("@ReturnCode", returnsId ?? string.Empty));
-            // The Qty column comes from the diff row, not from amount. For products in both
-            // tables, that is the quantity of whichever table has more.
-            string sql = "insert into ReturnDifference(ReturnCode,ReturnType,ProductCode,Qty,Price,Type,Status) (select @ReturnCode," + returnType + ",ProductCode,Qty,Price,Type,Status=0 from " + diff + ")";
+            // The Qty column comes from amount. For products in both tables, that is the
+            // signed difference between the two quantities.
+            string sql = "insert into ReturnDifference(ReturnCode,ReturnType,ProductCode,Qty,Price,Type,Status) (select @ReturnCode," + returnType + ",ProductCode,amount,Price,Type,Status=0 from " + diff + ")";
             cmdText = sql;
             SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, cmdText, new SqlParameter("@ReturnCode", returnsId ?? string.Empty));
         }

@@ -46,7 +46,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Assert.StartsWith("Update [#chengdan-b] set qty=qty+3", r[3].Text);
             Assert.Equal("P1", r[3]["@ProductCode"]);
             Assert.Equal("TH1", r[4]["@ReturnCode"]);
-            Assert.StartsWith("insert into ReturnDifference(ReturnCode,ReturnType,ProductCode,Qty,Price,Type,Status) (select @ReturnCode,2,ProductCode", r[5].Text);
+            Assert.StartsWith("insert into ReturnDifference(ReturnCode,ReturnType,ProductCode,Qty,Price,Type,Status) (select @ReturnCode,2,ProductCode,amount,Price,Type,Status=0 from", r[5].Text);
             Assert.Contains("[#chengdan-b] c2 ON c.productcode = c2.productcode", r[5].Text);
             Assert.Equal("update ReturnDifference set status=-1 where ReturnCode='TH0'", r[6].Text);
             Assert.Equal("TH1", r[7]["@ReturnCode"]);

@@ -230,12 +230,16 @@ namespace Selnotec.ERP.DAL.Subcontract
                 {
                     throw new ArgumentException("Invalid column name", "queryCriteria");
                 }
-                sbWhere.AppendFormat(" and {0} >= @BeginTime and {0} <= @EndTime",
+                sbWhere.AppendFormat(" and {0} >= @BeginTime",
                                      queryCriteria.QueryTimeColumnName);
-                // A null time is sent as an empty string, which SQL Server converts to 1900-01-01
-                // when compared with a datetime column.
+                // A null begin time is sent as an empty string, which SQL Server converts to 1900-01-01
+                // when compared with a datetime column. A null end time adds no upper bound.
                 parms.Add(new SqlParameter("@BeginTime", (object)queryCriteria.BeginTime ?? string.Empty));
-                parms.Add(new SqlParameter("@EndTime", (object)queryCriteria.EndTime ?? string.Empty));
+                if (queryCriteria.EndTime != null)
+                {
+                    sbWhere.AppendFormat(" and {0} <= @EndTime", queryCriteria.QueryTimeColumnName);
+                    parms.Add(new SqlParameter("@EndTime", queryCriteria.EndTime));
+                }
             }
 
             return sbWhere.ToString();

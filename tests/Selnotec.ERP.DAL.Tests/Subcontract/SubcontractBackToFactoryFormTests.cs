@@ -75,8 +75,8 @@ namespace Selnotec.ERP.DAL.Tests.Subcontract
             new SubcontractBackToFactoryForm().Query(new SubcontractBackToFactoryQueryCriteria());
 
             Request all = Server.Requests[0];
-            Assert.EndsWith(" where 1=1 and SubcontractBackToFactoryFormId = @Id and sbtff.SupplierId = @SupplierId and HouseCode = @HouseCode and sbtff.Status in (@Status0,@Status1) and sbtff.MakeTime >= @BeginTime and sbtff.MakeTime <= @EndTime", all.Text);
-            Assert.Equal(new object[] { "BF001", "12", "0101", "1", "3", begin, "" }, all.Parameters.Select(p => p.Value));
+            Assert.EndsWith(" where 1=1 and SubcontractBackToFactoryFormId = @Id and sbtff.SupplierId = @SupplierId and HouseCode = @HouseCode and sbtff.Status in (@Status0,@Status1) and sbtff.MakeTime >= @BeginTime", all.Text);
+            Assert.Equal(new object[] { "BF001", "12", "0101", "1", "3", begin }, all.Parameters.Select(p => p.Value));
             Assert.EndsWith(" where 1=1", Server.Requests[1].Text);
             Assert.Empty(Server.Requests[1].Parameters);
             Assert.Equal(8, form.TotalAmount);

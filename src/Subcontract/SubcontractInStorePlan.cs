@@ -26,7 +26,7 @@ namespace Selnotec.ERP.DAL.Subcontract
             else if (result == -1)
                 throw new Exception(string.Format("委托加工入库计划单号{0}不存在", inStorePlan.SubcontractOutFormId));
             else
-                return result.ToString();
+                throw new Exception(string.Format("委托加工入库计划创建失败:原因不明({0})", result));
         }
         /// <summary>
         /// 设置入库单传递参数
@@ -255,9 +255,13 @@ namespace Selnotec.ERP.DAL.Subcontract
             {
                 if (!Regex.IsMatch(queryCriteria.QueryTimeColumnName, @"^[A-Za-z_][A-Za-z0-9_]*(\.[A-Za-z_][A-Za-z0-9_]*)?$"))
                     throw new ArgumentException("查询时间列名无效");
-                whereString.AppendFormat(" and {0} >= @BeginTime and {0} <= @EndTime", queryCriteria.QueryTimeColumnName);
+                whereString.AppendFormat(" and {0} >= @BeginTime", queryCriteria.QueryTimeColumnName);
                 parameters.Add(new SqlParameter("@BeginTime", (object)queryCriteria.BeginTime ?? string.Empty));
-                parameters.Add(new SqlParameter("@EndTime", (object)queryCriteria.EndTime ?? string.Empty));
+                if (queryCriteria.EndTime != null)
+                {
+                    whereString.AppendFormat(" and {0} <= @EndTime", queryCriteria.QueryTimeColumnName);
+                    parameters.Add(new SqlParameter("@EndTime", queryCriteria.EndTime));
+                }
             }
             return whereString.ToString();
         }

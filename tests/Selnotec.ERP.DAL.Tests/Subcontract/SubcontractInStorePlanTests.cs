@@ -111,7 +111,7 @@ namespace Selnotec.ERP.DAL.Tests.Subcontract
             Assert.Equal("委托加工入库计划单号SO001不存在", Assert.Throws<Exception>(() => new SubcontractInStorePlan().Create(plan)).Message);
             rs = -2;
             Assert.Equal("委托加工出库单号SO001不存在", Assert.Throws<Exception>(() => new SubcontractInStorePlan().Modify(plan)).Message);
-            Assert.Equal("-2", new SubcontractInStorePlan().Create(plan));
+            Assert.Equal("委托加工入库计划创建失败:原因不明(-2)", Assert.Throws<Exception>(() => new SubcontractInStorePlan().Create(plan)).Message);
         }
     }
 }

@@ -130,9 +130,13 @@ namespace Selnotec.ERP.DAL.Subcontract
             parms[0].Value = formId;
             parms[1].Value = operateBy;
             IList<SubcontractOutDetailDTO> list = new List<SubcontractOutDetailDTO>();
-            // The @rs output is never read here, so a failure code from the procedure is lost
-            // unless the procedure also returns no result set.
+            // The @rs output is read after execution; any value other than 1 is turned into an
+            // exception, as in Save.
             DataSet ds = SqlHelper.ExecuteDataset(CurrentConnection, CommandType.StoredProcedure, sql, parms);
+            if (p_RS.Value != null && p_RS.Value != DBNull.Value && (int)p_RS.Value != 1)
+            {
+                throw new Exception(string.Format("委托加工出库单{0}确认失败\r\n代码：{1}", formId, p_RS.Value));
+            }
             if (ds == null || ds.Tables.Count == 0)
             {
                 return null;

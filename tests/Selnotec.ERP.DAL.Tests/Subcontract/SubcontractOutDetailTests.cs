@@ -47,13 +47,16 @@ namespace Selnotec.ERP.DAL.Tests.Subcontract
         }
 
         [Fact]
-        public void SaveThrowsTheReasonOfAFailureCodeAndAConfirmWithoutRowsGivesNull()
+        public void SaveAndConfirmThrowTheirFailureCodesAndAConfirmWithoutRowsGivesNull()
         {
+            int confirmed = 1;
             Server.Procedure("ProcSubcontractOutDetailInsert", SaveParameters, call => new Answer { Outputs = { ["@Rs"] = -2 } });
-            Server.Procedure("ProcSubcontractOutDetailConfirm", "@subcontractOutFormId nvarchar(20), @operator nvarchar(40), @rs int output", call => new Answer { Outputs = { ["@rs"] = -1 } });
+            Server.Procedure("ProcSubcontractOutDetailConfirm", "@subcontractOutFormId nvarchar(20), @operator nvarchar(40), @rs int output", call => new Answer { Outputs = { ["@rs"] = confirmed } });
 
             Assert.Equal("出库商品P01添加失败\r\n原因：可订量不足", Assert.Throws<Exception>(() => new SubcontractOutDetail().Save(new SubcontractOutDetailDTO { ProductId = "P01" })).Message);
             Assert.Null(new SubcontractOutDetail().GetDetailsByFormId("SO009", "closer"));
+            confirmed = -1;
+            Assert.Equal("委托加工出库单SO009确认失败\r\n代码：-1", Assert.Throws<Exception>(() => new SubcontractOutDetail().GetDetailsByFormId("SO009", "closer")).Message);
         }
     }
 }

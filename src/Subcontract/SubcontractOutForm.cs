@@ -372,11 +372,15 @@ namespace Selnotec.ERP.DAL.Subcontract
                 {
                     throw new ArgumentException("Invalid QueryTimeColumnName");
                 }
-                comTxt.AppendFormat(" and {0} >= @BeginTime and {0} <= @EndTime", queryCriteria.QueryTimeColumnName);
-                // Both time bounds are added together. A missing bound becomes an empty string,
-                // which SQL Server reads as 1900-01-01 when compared with a datetime.
+                comTxt.AppendFormat(" and {0} >= @BeginTime", queryCriteria.QueryTimeColumnName);
+                // A missing begin bound becomes an empty string, which SQL Server reads as
+                // 1900-01-01 when compared with a datetime. A missing end bound adds no upper limit.
                 sqlParams.Add(new SqlParameter("@BeginTime", (object)queryCriteria.BeginTime ?? string.Empty));
-                sqlParams.Add(new SqlParameter("@EndTime", (object)queryCriteria.EndTime ?? string.Empty));
+                if (queryCriteria.EndTime != null)
+                {
+                    comTxt.AppendFormat(" and {0} <= @EndTime", queryCriteria.QueryTimeColumnName);
+                    sqlParams.Add(new SqlParameter("@EndTime", queryCriteria.EndTime));
+                }
             }
             if (!string.IsNullOrEmpty(queryCriteria.Status))
             {

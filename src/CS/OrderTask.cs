@@ -291,7 +291,7 @@ namespace Selnotec.ERP.DAL.CS
         public void IncLevel(long taskID, int level, DateTime expireTime)
         {
             sql = string.Format("update OrderTask set Level={2},OffTime='{1}' where TaskID={0}  and Level<5 and TaskStatus<>10",
-                taskID, expireTime, level);
+                taskID, expireTime.ToString("s"), level);
             SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, sql);
         }
 
@@ -536,15 +536,15 @@ View_CSWorkExport ";
             builder.Append(string.Format("Select inputMan as 录入工号,employeeName as 录入人,ot.taskID as 事件编号,ot.title as 工单标题,formCode as 订单号,phone as 来电号码,createTime as 录入时间 From OrderTask(nolock) ot" +
                        " Left Join Employee(nolock) e On ot.inputMan=e.EmployeeNo" +
                        " Where inputMan in({0})" +
-                       " and (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{1}' and createTime<='{2}'", employees, begin, end));
+                       " and (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{1}' and createTime<='{2}'", employees, begin.ToString("s"), end.ToString("s")));
 
             string closedTasks = string.Format("Select distinct ot.taskid From ordertask(nolock) ot" +
                        " Left Join ordertasklog(nolock) ol On ot.taskid=ol.taskid" +
-                       " Where taskStatus=-1 and ActionDesp like '%人工关闭%'and createTime>='{0}' and createTime<='{1}' and oper not in({2})", begin, end, complainingEmployees);
+                       " Where taskStatus=-1 and ActionDesp like '%人工关闭%'and createTime>='{0}' and createTime<='{1}' and oper not in({2})", begin.ToString("s"), end.ToString("s"), complainingEmployees);
 
             string deliveredTasks = string.Format("Select distinct ot.taskid From ordertask(nolock) ot" +
                        " Left Join ordertasklog(nolock) ol On ot.taskid=ol.taskid" +
-                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}' and ( deliverto not in({2}) or deliverto is null )", begin, end, complainingEmployees);
+                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}' and ( deliverto not in({2}) or deliverto is null )", begin.ToString("s"), end.ToString("s"), complainingEmployees);
 
             builder.Append(string.Format(" and ( taskid in({0}) or taskid in({1}) )", closedTasks, deliveredTasks));
 
@@ -563,19 +563,19 @@ View_CSWorkExport ";
             builder.Append(" Left Join ordertasklog(nolock) l on ot.taskid = l.taskid");
             builder.Append(" Left Join Employee(nolock) e On ot.inputMan=e.EmployeeNo");
             builder.Append(string.Format(" Where inputMan in({0})", syntheticServiceEmployees));
-            builder.Append(string.Format(" and (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}'", begin, end));
+            builder.Append(string.Format(" and (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}'", begin.ToString("s"), end.ToString("s")));
 
             string closedTasks = string.Format("Select distinct ot.taskid From ordertask(nolock) ot" +
                        " Left Join ordertasklog(nolock) ol On ot.taskid=ol.taskid" +
-                       " Where taskStatus=-1 and ActionDesp like '%人工关闭%' and createTime>='{0}' and createTime<='{1}' and oper not in({2})", begin, end, complainingEmployees);
+                       " Where taskStatus=-1 and ActionDesp like '%人工关闭%' and createTime>='{0}' and createTime<='{1}' and oper not in({2})", begin.ToString("s"), end.ToString("s"), complainingEmployees);
 
             string deliveredTasks = string.Format("Select distinct ot.taskid From ordertask(nolock) ot" +
                        " Left Join ordertasklog(nolock) ol On ot.taskid=ol.taskid" +
-                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}' and ( deliverto not in({2}) or deliverto is null )", begin, end, complainingEmployees);
+                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and createTime>='{0}' and createTime<='{1}' and ( deliverto not in({2}) or deliverto is null )", begin.ToString("s"), end.ToString("s"), complainingEmployees);
 
             string handledTasks = string.Format("Select distinct ot.taskid From ordertask(nolock) ot" +
                        " Left Join ordertasklog(nolock) ol On ot.taskid=ol.taskid" +
-                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and (ActionDesp like '%人工关闭%' or ActionDesp like '%已处理%' or ActionDesp like '%已解决%') and createTime>='{0}' and createTime<='{1}' and oper in({2})", begin, end, syntheticServiceEmployees);
+                       " Where (taskStatus=-1 or taskStatus=3 or taskStatus=10) and (ActionDesp like '%人工关闭%' or ActionDesp like '%已处理%' or ActionDesp like '%已解决%') and createTime>='{0}' and createTime<='{1}' and oper in({2})", begin.ToString("s"), end.ToString("s"), syntheticServiceEmployees);
 
             builder.Append(string.Format(" and ( ot.taskid in({0}) or ot.taskid in({1}) or ot.taskid in({2}))", closedTasks, deliveredTasks, handledTasks));
 
@@ -594,10 +594,10 @@ View_CSWorkExport ";
             builder.Append(" Left Join ordertasklog(nolock) l on o.taskid = l.taskid");
             builder.Append(" Left Join employee(nolock) e on l.oper=e.employeeno");
             builder.Append(" Where (o.taskstatus = 3 or o.taskstatus = 10 or o.taskStatus=-1)");
-            builder.Append(string.Format(" and (( logTime>='{0}' and logTime<='{1}'" , begin,end));
+            builder.Append(string.Format(" and (( logTime>='{0}' and logTime<='{1}'" , begin.ToString("s"),end.ToString("s")));
             builder.Append(string.Format(" and Oper in({0}))",complainingEmployees));
             builder.Append(string.Format(" or ( inputMan in({0})", complainingEmployees));
-            builder.Append(string.Format(" and createTime>='{0}' and createTime<='{1}'))", begin, end));
+            builder.Append(string.Format(" and createTime>='{0}' and createTime<='{1}'))", begin.ToString("s"), end.ToString("s")));
             if (!string.IsNullOrEmpty(queryString))
             {
                 builder.Append(queryString);

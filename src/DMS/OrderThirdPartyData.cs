@@ -1106,7 +1106,7 @@ left join ExpressCompany as ex (nolock) on ex.ExpressCompanyID = StationDailySum
         public DataTable OrderThridPartyFinanceInMoneySumReportDetail(DateTime dailyTime, string stationID, string acceptType)
         {
             string sql = string.Format(@"select ROW_NUMBER() OVER (ORDER BY StationDailyOrder.CreateTime) AS Num, StationDailyOrder.* 
-from StationDailyOrder where CreateTime='{0}' and StationID=@StationID and AcceptType=@AcceptType and Status=3", dailyTime);
+from StationDailyOrder where CreateTime='{0}' and StationID=@StationID and AcceptType=@AcceptType and Status=3", dailyTime.ToString("s"));
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, sql,
                 new SqlParameter("@StationID", stationID ?? string.Empty), new SqlParameter("@AcceptType", acceptType ?? string.Empty)).Tables[0];
         }
@@ -1179,7 +1179,7 @@ inner join OrderThirdParty as otp (nolock) on sdop.FormCode = otp.FormCode
 		join StatusCodeInfo (nolock)  sc2 on sc2.CodeType = '配送订单退换货类型'
 		and otp.replaceType = sc2.codeno
 left join StatusCodeInfo sci3 (nolock) on otp.RejectReason = sci3.CodeNo and sci3.CodeType='配送管理系统拒收原因' and sci3.Enabled=1
-where otp.status in (5,7) and posttime > '{0}' and posttime < '{1}' and otp.ExpressCompanyID = {2}", begin, end, stationID);
+where otp.status in (5,7) and posttime > '{0}' and posttime < '{1}' and otp.ExpressCompanyID = {2}", begin.ToString("s"), end.ToString("s"), stationID);
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText).Tables[0];
         }
 
@@ -1202,7 +1202,7 @@ where otp.status in (5,7) and posttime > '{0}' and posttime < '{1}' and otp.Expr
             cmdText = string.Format(@"Update StationDailySum set FinanceStatus=1 where ID = {0};
             update StationDailyOrderPrice set FinanceStatus=1,MoneyInTime=getdate() from StationDailyOrderPrice
     inner join OrderThirdParty on StationDailyOrderPrice.FormCode=OrderThirdParty.FormCode where StationDailyOrderPrice.PostTime>'{1}' and
-    StationDailyOrderPrice.PostTime<'{2}' and AcceptType=@AcceptType and OrderThirdParty.ExpressCompanyID=(select StationID from StationDailySum where ID = {0})", id, reportTimeBegin,reportTimeEnd);
+    StationDailyOrderPrice.PostTime<'{2}' and AcceptType=@AcceptType and OrderThirdParty.ExpressCompanyID=(select StationID from StationDailySum where ID = {0})", id, reportTimeBegin.ToString("s"),reportTimeEnd.ToString("s"));
             return SqlHelper.ExecuteNonQuery(connString, CommandType.Text, cmdText, new SqlParameter("@AcceptType", accpetType ?? string.Empty)) > 0;
         }
 

@@ -22,8 +22,8 @@ namespace Selnotec.ERP.DAL.Finance
        END IsOld, 
        COUNT(a.UserID) total FROM  
 (SELECT of1.FormType, of1.IsNew, of1.UserID FROM OrderForm of1(nolock) 
-       WHERE  of1.PostTime >= '" + dtStart.ToShortDateString() + "' " +
-       "       AND of1.PostTime <= '" + dtEnd.AddDays(+1).ToShortDateString() + "' " +
+       WHERE  of1.PostTime >= '" + dtStart.Date.ToString("s") + "' " +
+       "       AND of1.PostTime <= '" + dtEnd.AddDays(+1).Date.ToString("s") + "' " +
        "       AND of1.OrderType = 1 " +
        @"       AND of1.[Status] NOT IN (-1, -5) 
 GROUP BY of1.FormType, of1.IsNew,of1.UserID 

@@ -496,9 +496,9 @@ namespace Selnotec.ERP.DAL.Mail
         }
         public string MailDeliverCount(DateTime begin, DateTime end,string deliverto)
         {
-            // The dates are formatted with the current culture's DateTime.ToString, so the server
-            // must read that format.
-            sqlcmd = "SELECT dbo.MailDeliverCount('"+begin+"','"+end+"','"+EscapeSql(deliverto)+"') as count";
+            // The dates are written in the ISO 8601 form, which the server reads the same way
+            // under any culture or language setting.
+            sqlcmd = "SELECT dbo.MailDeliverCount('"+begin.ToString("s")+"','"+end.ToString("s")+"','"+EscapeSql(deliverto)+"') as count";
             DataTable dt=SqlHelper.ExecuteDataset(connString, CommandType.Text, sqlcmd).Tables[0];
             // Assumes the function returns exactly one row; Rows[0] throws otherwise.
             return dt.Rows[0]["count"].ToString();

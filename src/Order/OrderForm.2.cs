@@ -309,7 +309,7 @@ namespace Selnotec.ERP.DAL.Order
         private static string CreateConditionStringForFinancy(int expressCom, DateTime beginTime, DateTime endTime, int statusFlag, int payFlag, int iSendHouseSign)
         {
             string condition = " where  DeliverTime>='{0}' and   DeliverTime<='{1}'";
-            condition = string.Format(condition, beginTime.Date, endTime.Date.AddDays(+1).AddSeconds(-1));
+            condition = string.Format(condition, beginTime.Date.ToString("s"), endTime.Date.AddDays(+1).AddSeconds(-1).ToString("s"));
             if (expressCom > 0)
             {
                 condition += string.Format(" and ExpressCompanyID={0}  ", expressCom);
@@ -400,15 +400,15 @@ namespace Selnotec.ERP.DAL.Order
             string condition = " where 1 = 1";
             if (iTime==1 && iWhichTime == 0)
             {
-                condition = string.Format(" where DeliverTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where DeliverTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
             else if (iTime == 1 && iWhichTime==1)
             {
-                condition = string.Format(" where PostTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where PostTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
             else if (iTime == 1 && iWhichTime ==2)
             {
-                condition = string.Format(" where HandInTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where HandInTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
             
             if (expressCom > 0)
@@ -457,15 +457,15 @@ namespace Selnotec.ERP.DAL.Order
             string condition = " where 1 = 1";
             if (iTime == 1 && iWhichTime == 0)
             {
-                condition = string.Format(" where DeliverTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where DeliverTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
             else if (iTime == 1 && iWhichTime == 1)
             {
-                condition = string.Format(" where PostTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where PostTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
             else if (iTime == 1 && iWhichTime == 2)
             {
-                condition = string.Format(" where HandInTime between '{0}' and '{1}' ", beginTime.ToShortDateString(), endTime.AddDays(+1).ToShortDateString());
+                condition = string.Format(" where HandInTime between '{0}' and '{1}' ", beginTime.Date.ToString("s"), endTime.AddDays(+1).Date.ToString("s"));
             }
 
             if (!string.IsNullOrEmpty(expressComList))

@@ -440,7 +440,7 @@ namespace Selnotec.ERP.DAL.Order
                 "InvoiceTitle 抬头,InvoiceType 内容,(price+TransferPrice+AdditionalPrice) as 金额 " +
                 "from OrderForm where needinvoice=1 and datediff(d,DeliverTime,'{0}')<=0" +
                 " and datediff(d,DeliverTime,'{1}')>=0  ";
-            spName = string.Format(spName, beginTime, endTime);
+            spName = string.Format(spName, beginTime.ToString("s"), endTime.ToString("s"));
 
             string condition = "";
             if (type == 0)
@@ -626,7 +626,7 @@ namespace Selnotec.ERP.DAL.Order
             + " v.FormCode=s.FormCode and (v.status=-5 or v.Status=-1) " 
             + " and s.CreateTime>='{0}' and s.CreateTime<='{1}'";
 
-            spName = string.Format(spName, beginTime, endTime);
+            spName = string.Format(spName, beginTime.ToString("s"), endTime.ToString("s"));
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, spName);
         }
 

@@ -154,8 +154,8 @@ namespace Selnotec.ERP.DAL.Order
             SqlParameter[] parameterArr = SqlHelperParameterCache.GetSpParameterSet(connString, strSqlCommText);
             parameterArr[0].Value = condition;
             parameterArr[1].Value = operateType;
-            parameterArr[2].Value = startDate.ToString();
-            parameterArr[3].Value = eDate.ToString();
+            parameterArr[2].Value = startDate.ToString("s");
+            parameterArr[3].Value = eDate.ToString("s");
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, strSqlCommText, parameterArr).Tables[0];
         }
 
@@ -170,8 +170,8 @@ namespace Selnotec.ERP.DAL.Order
             SqlParameter[] parameterArr = SqlHelperParameterCache.GetSpParameterSet(connString, strSqlCommText);
             parameterArr[0].Value = condition;
             parameterArr[1].Value = operateType;
-            parameterArr[2].Value = startDate.ToString();
-            parameterArr[3].Value = endDate.ToString();
+            parameterArr[2].Value = startDate.ToString("s");
+            parameterArr[3].Value = endDate.ToString("s");
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, strSqlCommText, parameterArr).Tables[0];
         }
 
@@ -186,8 +186,8 @@ namespace Selnotec.ERP.DAL.Order
             SqlParameter[] parameterArr = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, strSqlCommText);
             parameterArr[0].Value = condition;
             parameterArr[1].Value = operateType;
-            parameterArr[2].Value = startDate.ToString();
-            parameterArr[3].Value = endDate.ToString();
+            parameterArr[2].Value = startDate.ToString("s");
+            parameterArr[3].Value = endDate.ToString("s");
             parameterArr[4].Value = days;
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, strSqlCommText, parameterArr).Tables[0];
         }
@@ -204,8 +204,8 @@ namespace Selnotec.ERP.DAL.Order
             SqlParameter[] parameterArr = SqlHelperParameterCache.GetSpParameterSet(connString, strSqlCommText);
             parameterArr[0].Value = condition;
             parameterArr[1].Value = operateType;
-            parameterArr[2].Value = startDate.ToString();
-            parameterArr[3].Value = endDate.ToString();
+            parameterArr[2].Value = startDate.ToString("s");
+            parameterArr[3].Value = endDate.ToString("s");
             parameterArr[4].Value = days;
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, strSqlCommText, parameterArr).Tables[0];
         }
@@ -525,7 +525,7 @@ namespace Selnotec.ERP.DAL.Order
             string fieldTable = "[View_SendFormForDistribute]";
             string fieldOrder = "order by SendCode";
             string fieldWhere = string.Format(" where datediff(d,UpdateTime,'{0}')<=0 "
-            + "and datediff(d,UpdateTime,'{1}')>=0 and Status=2 and FormType=1 and  DistributeStatus=1  ", beginTime, endTime);
+            + "and datediff(d,UpdateTime,'{1}')>=0 and Status=2 and FormType=1 and  DistributeStatus=1  ", beginTime.ToString("s"), endTime.ToString("s"));
             if (expressCompanyID > 0)
             {
                 fieldWhere += "  and ExpressCompanyID=" + expressCompanyID;
@@ -578,7 +578,7 @@ namespace Selnotec.ERP.DAL.Order
             {
                 //根据出库时间段筛选
                 fieldWhere += string.Format(" and datediff(d,DeliverTime,'{0}')<=0 "
-            + "and datediff(d,DeliverTime,'{1}')>=0", beginTime, endTime);
+            + "and datediff(d,DeliverTime,'{1}')>=0", beginTime.ToString("s"), endTime.ToString("s"));
             }
             if (!string.IsNullOrEmpty(deliverMan))
                 fieldWhere += " and DeliverMan='" + EscapeSql(deliverMan) + "'";
@@ -596,7 +596,7 @@ namespace Selnotec.ERP.DAL.Order
             string fieldOrder = "order by delivertime asc";
             string fieldWhere = "where ((datediff(d,DeliverTime,'{0}')<=0 "
             + "and datediff(d,DeliverTime,'{1}')>=0 and Status>23 and status<=25) or Status=23)";
-            fieldWhere = string.Format(fieldWhere, timeBegin, timeEnd);
+            fieldWhere = string.Format(fieldWhere, timeBegin.ToString("s"), timeEnd.ToString("s"));
             if (stationID > 0)
             {
                 fieldWhere += string.Format(" and ExpressCompanyID={0}", stationID);
@@ -748,7 +748,7 @@ Update orderThirdParty Set DeliverRemark=@DeliverComment  where FormCode=@FormCo
         /// </summary>
         public int UpdateAccountTime(DateTime newTime, string condition)
         {
-            strSqlCommText = "Update SendForm set AccountTime='" + newTime + "' " + condition;
+            strSqlCommText = "Update SendForm set AccountTime='" + newTime.ToString("s") + "' " + condition;
             return SqlHelper.ExecuteNonQuery(connString, CommandType.Text, strSqlCommText);
         }
 

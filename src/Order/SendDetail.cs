@@ -134,9 +134,9 @@ and SendForm.OutStockCode=OutStock.OutStockCode and OutStock.InputMan=e.Employee
 
             if (checkTime)
             {
-                // DateTime values are formatted with the current culture's default format and
-                // compared by whole days through datediff.
-                queryText += string.Format(" and  datediff(d,'{0}',SendTime)>=0 and datediff(d,'{1}',SendTime)<=0", beginTime, endTime);
+                // DateTime values are written in the ISO 8601 form and compared by whole days
+                // through datediff.
+                queryText += string.Format(" and  datediff(d,'{0}',SendTime)>=0 and datediff(d,'{1}',SendTime)<=0", beginTime.ToString("s"), endTime.ToString("s"));
             }
             if (!string.IsNullOrEmpty(houseCode))
             {

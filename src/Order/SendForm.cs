@@ -402,9 +402,8 @@ namespace Selnotec.ERP.DAL.Order
       string str2 = "[View_SendFormForDistribute]";
       string str3 = " ";
       string str4 = "where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and DistributeStatus>1 and FormType={2}";
-      // The DateTime values are formatted with the current culture's default format before being
-      // embedded in the SQL text.
-      string format1 = string.Format(str4, (object) timeBegin, (object) timeEnd, (object) formTypeID);
+      // The DateTime values are embedded in the SQL text in the ISO 8601 form.
+      string format1 = string.Format(str4, (object) timeBegin.ToString("s"), (object) timeEnd.ToString("s"), (object) formTypeID);
       // A stationID of zero or less means no company filter, so all companies are included.
       if (stationID > 0)
         format1 += string.Format(" and ExpressCompanyID={0}", (object) stationID);
@@ -429,7 +428,7 @@ namespace Selnotec.ERP.DAL.Order
       string str2 = "[View_SendFormForDistribute]";
       string str3 = "order by SendCode";
       string format1 = " where  DistributeStatus={2} and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0 ";
-      string str4 = string.Format(format1, (object) beginTime, (object) endTime, (object) status);
+      string str4 = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"), (object) status);
       if (stationID > 0)
         str4 = str4 + " and ExpressCompanyID=" + (object) stationID;
       // For status 3, only rows whose paid amount is still below order price plus transfer and
@@ -457,7 +456,7 @@ namespace Selnotec.ERP.DAL.Order
       // Fully collected means PaidPrice >= OrderPrice+TransferPrice+AdditionalPrice. For example,
       // 50 paid against 40+5+5 qualifies.
       string format1 = " where  DistributeStatus=3 and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0   and PaidPrice>=OrderPrice+TransferPrice+AdditionalPrice";
-      string str4 = string.Format(format1, (object) beginTime, (object) endTime);
+      string str4 = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
       if (stationID > 0)
         str4 = str4 + " and ExpressCompanyID=" + (object) stationID;
       string format2 = "select {0} from {1} {2} {3}";
@@ -527,7 +526,7 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and ( DistributeStatus=2 or  DistributeStatus=0 )  and Status=2 and FormType=1";
-      string strWhere = string.Format(format, (object) beginTime, (object) endTime);
+      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
       if (expressCompanyID > 0)
         strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
       DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, strOrder, strWhere, pageInfo);
@@ -547,7 +546,7 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and Status=2 and FormType=1 and  DistributeStatus=1  ";
-      string strWhere = string.Format(format, (object) beginTime, (object) endTime);
+      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
       if (expressCompanyID > 0)
         strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
       if (!string.IsNullOrEmpty(deliverMan))
@@ -567,7 +566,7 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and DistributeStatus={2} and Status=2 and FormType=1  ";
-      string strWhere = string.Format(format, (object) beginTime, (object) endTime, (object) distributeStatus);
+      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"), (object) distributeStatus);
       if (expressCompanyID > 0)
         strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
       if (!string.IsNullOrEmpty(deliverMan))
@@ -587,7 +586,7 @@ namespace Selnotec.ERP.DAL.Order
       string queryFields = "SendCode,Formcode,SendTime,Addressee,Address,Phone,MobilePhone,CompanyName";
       string strTables = "View_SendFormForDistribute";
       string format1 = " where  datediff(d,SendTime,'{0}')<=0 and  datediff(d,SendTime,'{1}')>=0 and DistributeStatus>=0 and  DistributeStatus<3 and FormType=1 and Status=2";
-      string str = string.Format(format1, (object) beginTime, (object) endTime);
+      string str = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
       // A station also covers every company whose ParentID equals it. For example, station 5
       // includes companies 12 and 13 when their ParentID is 5.
       if (stationID > 0)

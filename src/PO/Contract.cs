@@ -396,7 +396,7 @@ VALUES(@ContractCode,'{0}','{1}',{2});SELECT scope_identity()";
             if (contract.Promotions == null) return;
             foreach (var promo in contract.Promotions)
             {
-                sql = string.Format(InsertPromotionSql, promo.StartTime, promo.EndTime, promo.DeductionRate);
+                sql = string.Format(InsertPromotionSql, promo.StartTime.ToString("s"), promo.EndTime.ToString("s"), promo.DeductionRate);
                 var id = SqlHelper.ExecuteScalar(tran, CommandType.Text, sql, ContractCodeParameter(contract.Code));
                 promo.SetId(Convert.ToInt32(id));
             }
@@ -681,7 +681,7 @@ VALUES(@ContractCode,'{0}','{1}',{2});SELECT scope_identity()";
             {
                 beginTime = beginTime.Date;
                 endTime = endTime.Date.AddDays(1).AddSeconds(-1);
-                sb.AppendFormat(" and c.RecordTime>'{0}' and c.RecordTime<'{1}'", beginTime, endTime);
+                sb.AppendFormat(" and c.RecordTime>'{0}' and c.RecordTime<'{1}'", beginTime.ToString("s"), endTime.ToString("s"));
             }
 
             if (ratifyStatus >= 0)
@@ -2174,7 +2174,7 @@ left outer join PayModeName p on c.PayMode=p.PayModeId where ContractCode=@Contr
         {
             StringBuilder sbWhere = new StringBuilder("WHERE 1=1 ");
 
-            sbWhere.AppendFormat(" AND cpp.ArriveTime>='{0}' AND cpp.ArriveTime<='{1}'", dtBegin.Date, dtEnd.Date.AddDays(1).AddSeconds(-1));
+            sbWhere.AppendFormat(" AND cpp.ArriveTime>='{0}' AND cpp.ArriveTime<='{1}'", dtBegin.Date.ToString("s"), dtEnd.Date.AddDays(1).AddSeconds(-1).ToString("s"));
 
             if (isGroupBySupplier && supplierID > 0)
             {

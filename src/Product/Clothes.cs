@@ -206,7 +206,7 @@ where pc.PCID=pac.PCID and  c.ProductCode=pac.ProductCode and c.ClothesCode=@Clo
         public void UpdatePurchasePlan(string clothesCode, int planNum, DateTime planTime)
         {
             sqlProcName = "Update Clothes set PurchaseNum={0},PurchaseTime='{1}' where ClothesCode=@ClothesCode";
-            sqlProcName = string.Format(sqlProcName, planNum, planTime);
+            sqlProcName = string.Format(sqlProcName, planNum, planTime.ToString("s"));
             SqlHelper.ExecuteNonQuery(connString, CommandType.Text, sqlProcName,
                                       new SqlParameter("@ClothesCode", clothesCode ?? string.Empty));
         }

@@ -384,7 +384,7 @@ namespace Selnotec.ERP.DAL.PurchaseOrder
             if (!string.IsNullOrEmpty(queryCriteria.BeginTime.ToString()) && !string.IsNullOrEmpty(queryCriteria.EndTime.ToString()))
             {
                 // Both bounds of the arrival confirmation range are inclusive.
-                sqlSearch.AppendFormat(" and p.ArriveConfirmTime >= '{0}' and p.ArriveConfirmTime <= '{1}'", queryCriteria.BeginTime, queryCriteria.EndTime);
+                sqlSearch.AppendFormat(" and p.ArriveConfirmTime >= '{0}' and p.ArriveConfirmTime <= '{1}'", queryCriteria.BeginTime.Value.ToString("s"), queryCriteria.EndTime.Value.ToString("s"));
             }
             return sqlSearch.ToString();
         }

@@ -246,7 +246,7 @@ namespace Selnotec.ERP.DAL.PurchasePlan
             //3、创建时间
             if (createrTimeChecked)
             {
-                where.AppendFormat(" and datediff(d,'{0}',v1.CreateTime)>=0 and datediff(d,'{1}',v1.CreateTime)<=0 ", createrTimeFrom, createrTimeTo);
+                where.AppendFormat(" and datediff(d,'{0}',v1.CreateTime)>=0 and datediff(d,'{1}',v1.CreateTime)<=0 ", createrTimeFrom.ToString("s"), createrTimeTo.ToString("s"));
             }
 
             //4、分类ID
@@ -284,8 +284,8 @@ namespace Selnotec.ERP.DAL.PurchasePlan
                 where.AppendFormat("and v1.PlanSeason ='{0}' ",planSeason.Replace("'", "''"));
             }
 
-            // Text values are embedded with doubled single quotes, and dates are formatted with
-            // the current culture before the datediff comparison.
+            // Text values are embedded with doubled single quotes, and dates in the ISO 8601 form
+            // before the datediff comparison.
             string strWhere = where.ToString();
             prcName = "ProcPurchasePlanSelectByCondition";
             SqlParameter[] paramters = SqlHelperParameterCache.GetSpParameterSet(connString, prcName);

@@ -316,8 +316,8 @@ namespace Selnotec.ERP.DAL.Report
             SqlParameter[] parameters = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, spName);
             parameters[0].Value = condition;
             parameters[1].Value = groupBy;
-            parameters[2].Value = startDate.ToString();
-            parameters[3].Value = endDate.ToString();
+            parameters[2].Value = startDate.ToString("s");
+            parameters[3].Value = endDate.ToString("s");
             parameters[4].Value = dept;
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, spName,
                 parameters);

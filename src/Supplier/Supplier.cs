@@ -345,10 +345,8 @@ where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and Sup
         {
             sql = "ProcSupplierJointReportDetail";
             SqlParameter[] ps = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, sql);
-            // Plain ToString follows the current culture's date format, unlike the fixed format
-            // the other report methods use.
-            ps[0].Value = dtBegin.ToString();
-            ps[1].Value = dtEnd.ToString();
+            ps[0].Value = dtBegin.ToString("s");
+            ps[1].Value = dtEnd.ToString("s");
             ps[2].Value = supplierID;
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, sql, ps);
         }
@@ -363,13 +361,13 @@ where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and Sup
 
             if (strEmployeeNo == string.Empty)
             {
-                ps[0].Value = dtBegin.ToString();
-                ps[1].Value = dtEnd.ToString();
+                ps[0].Value = dtBegin.ToString("s");
+                ps[1].Value = dtEnd.ToString("s");
             }
             else
             {
-                ps[0].Value = dtBegin.ToString();
-                ps[1].Value = dtEnd.ToString();
+                ps[0].Value = dtBegin.ToString("s");
+                ps[1].Value = dtEnd.ToString("s");
                 ps[2].Value = strEmployeeNo;
             }
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, sql, ps);
@@ -421,11 +419,11 @@ where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and Sup
 
             if(strEmployeeNo == string.Empty)
             {
-                ps[0].Value = dtEnd.ToString();
+                ps[0].Value = dtEnd.ToString("s");
             }
             else
             {
-                ps[0].Value = dtEnd.ToString();
+                ps[0].Value = dtEnd.ToString("s");
                 ps[1].Value = strEmployeeNo;
             }
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, sql, ps);
@@ -434,7 +432,7 @@ where s.SupplierId=es.SupplierId and EmployeeNo=@EmployeeNo and status=0 and Sup
         {
             sql = "ProcSupplierAgentReportDetails";
             SqlParameter[] ps = SqlHelperParameterCache.GetSpParameterSet(readOnlyConnString, sql);
-            ps[0].Value = dtEnd.ToString();
+            ps[0].Value = dtEnd.ToString("s");
             ps[1].Value = employeeNo;
             return SqlHelper.ExecuteDataset(readOnlyConnString, CommandType.StoredProcedure, sql, ps);
         }

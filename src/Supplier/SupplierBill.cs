@@ -127,7 +127,7 @@ namespace Selnotec.ERP.DAL.Supplier
                case when BillType = 10 then '运费' when BillType = 20 then '延期到货扣款' when BillType = 21 then '质量扣款' end BillType2,  
                case when State = 0 then '未结算' when State = 5 then '待结算' when State = 10 then '已结算' end State2  
             FROM SupplierBill where (RecordTime between '{0}' and '{1}') and state != - 1 and SupplierId={2} {3} ORDER BY RecordTime ";
-            cmdText = String.Format(cmdText, begin, end, supplierId, state < 0 ? "" : " and state=" + state);
+            cmdText = String.Format(cmdText, begin.ToString("s"), end.ToString("s"), supplierId, state < 0 ? "" : " and state=" + state);
             IList<SupplierBillInfo> list = new List<SupplierBillInfo>();
             using (IDataReader dr = SqlHelper.ExecuteReader(base.connString, CommandType.Text, cmdText))
             {
@@ -155,7 +155,7 @@ namespace Selnotec.ERP.DAL.Supplier
                case when BillType = 10 then '运费' when BillType = 20 then '延期到货扣款' when BillType = 21 then '质量扣款' end BillType2,  
                case when State = 0 then '未结算' when State = 5 then '待结算' when State = 10 then '已结算' end State2  
             FROM SupplierBill where (RecordTime between '{0}' and '{1}') and state != - 1 and BalanceContractCode=@ContractCode {2} ORDER BY RecordTime ";
-            cmdText = String.Format(cmdText, begin, end, state == "" ? "" : " and state = @State");
+            cmdText = String.Format(cmdText, begin.ToString("s"), end.ToString("s"), state == "" ? "" : " and state = @State");
             SqlParameter[] paramArray = { new SqlParameter("@ContractCode", SqlDbType.NVarChar),
                                           new SqlParameter("@State", SqlDbType.NVarChar) };
             paramArray[0].Value = contractCode ?? "";

@@ -193,7 +193,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 				//---审核时间
 				if(validTime)
 				{
-					where+=string.Format(" and datediff(d,'{0}',CreateTime)>=0 and datediff(d,'{1}',CreateTime)<=0",beginTime,endTime);
+					where+=string.Format(" and datediff(d,'{0}',CreateTime)>=0 and datediff(d,'{1}',CreateTime)<=0",beginTime.ToString("s"),endTime.ToString("s"));
 				}
                 //---GetType　操作类型（0-普通订单退货申请 1-外部订单退货申请）
                 where += " and GetType=1";
@@ -386,7 +386,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 				//通知单生成时间
 				if (timeEnable)
 				{
-					strCondition+=" and datediff(d,UpdateTime,'"+beginTime+"')<=0 and datediff(d,UpdateTime,'"+endTime+"')>=0 ";
+					strCondition+=" and datediff(d,UpdateTime,'"+beginTime.ToString("s")+"')<=0 and datediff(d,UpdateTime,'"+endTime.ToString("s")+"')>=0 ";
 				}
 				//配送点
 				if (curStation > 0)
@@ -416,7 +416,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 			
 			string strCondition=" where datediff(d,UpdateTime,'{0}')<=0 and  datediff(d,UpdateTime,'{1}')>=0 and (Status=12 or Status=22) and "+
 				"( DistributeStatus=0 or  DistributeStatus=2 ) ";
-			strCondition=string.Format(strCondition,beginTime,endTime);
+			strCondition=string.Format(strCondition,beginTime.ToString("s"),endTime.ToString("s"));
 			if(stationID>0)
 			{
 				strCondition+=" and ExpressCompanyID="+stationID;
@@ -445,7 +445,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 			
 			string strCondition=" where datediff(d,UpdateTime,'{0}')<=0 and  datediff(d,UpdateTime,'{1}')>=0 and (Status=12 or Status=22) and "+
 				"DistributeStatus=1 ";
-			strCondition=string.Format(strCondition,beginTime,endTime);
+			strCondition=string.Format(strCondition,beginTime.ToString("s"),endTime.ToString("s"));
 			if(stationID>0)
 			{
 				strCondition+=" and ExpressCompanyID="+stationID;

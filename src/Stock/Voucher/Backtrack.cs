@@ -296,7 +296,7 @@ FROM Backtrack b inner join Supplier s on b.SupplierID=s.SupplierID
                     }
                 }
                 if (payState >= 0) sb.Append(" and paystate=" + payState);
-                sb.AppendFormat("  and  b.AuditTime>='{0}' and AuditTime<='{1}'", beginTime, endTime);
+                sb.AppendFormat("  and  b.AuditTime>='{0}' and AuditTime<='{1}'", beginTime.ToString("s"), endTime.ToString("s"));
                 if (!string.IsNullOrEmpty(contractId))
                 {
                     sb.Append(" and b.ContractCode=@ContractCode");

@@ -114,7 +114,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         public DataSet GetMoveOut(DateTime beginTime, DateTime endTime, string myHouse)
         {
             m_Command = "select * from Redeploy  where RedeployType not in (3,4,5) and (status=1 or status=2)  and MakeTime between '{0}' and '{1}' and FromWhere=@FromWhere ";
-            m_Command = string.Format(m_Command, beginTime, endTime);
+            m_Command = string.Format(m_Command, beginTime.ToString("s"), endTime.ToString("s"));
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, m_Command, new SqlParameter("@FromWhere", myHouse ?? string.Empty));
         }
         /// <summary>
@@ -132,7 +132,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         public DataSet GetMoveIn(DateTime beginTime, DateTime endTime, string targetHouse)
         {
             m_Command = "select * from Redeploy where RedeployType not in (3,4,5) and (status=6 or status=5) and ConfirmTime between '{0}' and '{1}'and ToWhere=@ToWhere ";
-            m_Command = string.Format(m_Command, beginTime, endTime);
+            m_Command = string.Format(m_Command, beginTime.ToString("s"), endTime.ToString("s"));
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, m_Command, new SqlParameter("@ToWhere", targetHouse ?? string.Empty));
         }
         /// <summary>
@@ -220,23 +220,23 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
                 }
                 if (timeFlag == 0)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',MakeTime)>=0 and datediff(d,'" + endTime + "',MakeTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',MakeTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',MakeTime)<=0";
                 }
                 else if (timeFlag == 1)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',ConfirmTime)>=0 and datediff(d,'" + endTime + "',ConfirmTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',ConfirmTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',ConfirmTime)<=0";
                 }
                 else if (timeFlag == 2)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',SendTime)>=0 and datediff(d,'" + endTime + "',SendTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',SendTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',SendTime)<=0";
                 }
                 else if (timeFlag == 3)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',ReceiveTime)>=0 and datediff(d,'" + endTime + "',ReceiveTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',ReceiveTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',ReceiveTime)<=0";
                 }
                 else if (timeFlag == 4)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',TargetInTime)>=0 and datediff(d,'" + endTime + "',TargetInTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',TargetInTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',TargetInTime)<=0";
                 }
                 if (productCode.Trim().Length > 0)
                 {
@@ -296,11 +296,11 @@ left outer join Employee e3 on r.TargetByPeople = e3.EmployeeNo ";
                 }
                 if (timeFlag == 0)
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',ConfirmTime)>=0 and datediff(d,'" + endTime + "',ConfirmTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',ConfirmTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',ConfirmTime)<=0";
                 }
                 else
                 {
-                    m_Command += " and datediff(d,'" + beginTime + "',TargetInTime)>=0 and datediff(d,'" + endTime + "',TargetInTime)<=0";
+                    m_Command += " and datediff(d,'" + beginTime.ToString("s") + "',TargetInTime)>=0 and datediff(d,'" + endTime.ToString("s") + "',TargetInTime)<=0";
                 }
                 if (productCode.Trim().Length > 0)
                 {

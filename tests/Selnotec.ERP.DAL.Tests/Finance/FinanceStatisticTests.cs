@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.Tests.Finance
 
             Assert.Equal(12, ds.Tables[0].Rows[0]["total"]);
             string text = Assert.Single(Server.Requests).Text;
-            Assert.Contains("of1.PostTime >= '" + start.ToShortDateString() + "' AND of1.PostTime <= '" + end.AddDays(1).ToShortDateString() + "'", Data.Squeeze(text));
+            Assert.Contains("of1.PostTime >= '" + start.Date.ToString("s") + "' AND of1.PostTime <= '" + end.AddDays(1).Date.ToString("s") + "'", Data.Squeeze(text));
         }
     }
 }

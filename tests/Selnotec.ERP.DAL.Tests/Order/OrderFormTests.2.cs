@@ -162,8 +162,8 @@ namespace Selnotec.ERP.DAL.Tests.Order
             dal.ListForHouse(2, 1, "7,9", day, day, 2, 1, 4);
 
             string[] t = Server.Requests.Select(x => Regex.Replace(x.Text, @"\s+", " ")).ToArray();
-            string range = string.Format(" where DeliverTime>='{0}' and DeliverTime<='{1}'", day.Date, day.Date.AddDays(1).AddSeconds(-1));
-            string between = string.Format(" between '{0}' and '{1}' ", day.ToShortDateString(), day.AddDays(1).ToShortDateString());
+            string range = string.Format(" where DeliverTime>='{0:s}' and DeliverTime<='{1:s}'", day.Date, day.Date.AddDays(1).AddSeconds(-1));
+            string between = string.Format(" between '{0:s}' and '{1:s}' ", day.Date.ToString("s"), day.AddDays(1).Date.ToString("s"));
             Assert.EndsWith("from View_OrderPay" + range, t[0]);
             Assert.EndsWith(range + " and ExpressCompanyID=7 and (status=5 or status=6 or status=-6 or status>=20 ) and SendHouseSign=0 and PaidPrice<(Price+TransferPrice+AdditionalPrice) order by DeliverTime", t[2]);
             Assert.EndsWith("from OrderForm" + range + " and ExpressCompanyID=7 and (status=5 or status=6 or status>=20 ) and SendHouseSign=1 and PaidPrice>=(Price+TransferPrice+AdditionalPrice) ", t[3]);

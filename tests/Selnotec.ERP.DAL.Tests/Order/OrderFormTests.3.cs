@@ -146,7 +146,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.Equal(6L, dal.ListForGatheringByOrderNumber("2012345").First());
 
             IReadOnlyList<Request> r = Server.Requests;
-            Assert.Contains(string.Format("datediff(d,DeliverTime,'{0}')<=0", day), r[2].Text);
+            Assert.Contains(string.Format("datediff(d,DeliverTime,'{0:s}')<=0", day), r[2].Text);
             Assert.EndsWith(" and status>1 and status<5  and (SysInvoiceNo is null or len(SysInvoiceNo)=0) AND Area=@Area", r[2].Text);
             Assert.Equal(new object[] { "南山区" }, r[2].Values());
             Assert.EndsWith(" and status=5  and (SysInvoiceNo is null or len(SysInvoiceNo)=0) AND City=@City", r[3].Text);
@@ -155,7 +155,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.EndsWith(">=0  ", r[5].Text);
             Assert.Empty(r[5].Parameters);
             Assert.EndsWith(" where f.Status=2", r[8].Text);
-            Assert.Contains(string.Format("s.CreateTime>='{0}' and s.CreateTime<='{1}'", day, day.AddDays(1)), r[9].Text);
+            Assert.Contains(string.Format("s.CreateTime>='{0:s}' and s.CreateTime<='{1:s}'", day, day.AddDays(1)), r[9].Text);
             Assert.Equal("2012345", r[10]["@FormCode"]);
             Assert.Equal("SelnotecQuery", r[10].Database);
             Assert.Contains("FormCode in (@FormCode0,@FormCode1) order by", r[13].Text);

@@ -93,7 +93,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             }
 
             IReadOnlyList<Request> r = Server.Requests;
-            Assert.Equal(new object[] { " and 1=1", "1", day.ToString(), day.ToString() }, r[4].Values());
+            Assert.Equal(new object[] { " and 1=1", "1", day.ToString("s"), day.ToString("s") }, r[4].Values());
             Assert.Equal(new[] { "SelnotecQuery", "SelnotecQuery", "SelnotecQuery", "SelnotecQuery" }, r.Skip(4).Take(4).Select(x => x.Database));
             Assert.Equal(3, r[6]["@Days"]);
             Assert.Equal(new object[] { " and 1=1", "库管", "10.0.0.1", "交接", 7, day, 1 }, r[8].Values());
@@ -188,7 +188,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.EndsWith("DistributeStatus=1  ", r[8].Text);
             Assert.EndsWith("DistributeStatus=1    and ExpressCompanyID=7 and DeliverMan='O''Neil'", r[10].Text);
             Assert.EndsWith("from [View_OrderFormDistribution]  where status= 23", r[12].Text);
-            Assert.EndsWith(string.Format(" where status= 24 and ExpressCompanyID=7 and datediff(d,DeliverTime,'{0}')<=0 and datediff(d,DeliverTime,'{0}')>=0 and DeliverMan='D01'", day), r[14].Text);
+            Assert.EndsWith(string.Format(" where status= 24 and ExpressCompanyID=7 and datediff(d,DeliverTime,'{0:s}')<=0 and datediff(d,DeliverTime,'{0:s}')>=0 and DeliverMan='D01'", day), r[14].Text);
             Assert.DoesNotContain("ExpressCompanyID=", r[16].Text);
             Assert.Contains("or Status=23) and ExpressCompanyID=9 order by", r[17].Text);
             Assert.Equal(new object[] { "已签收", 2012345L }, r[18].Values());
@@ -198,7 +198,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.Contains("status=0,Price=199,AdditionalPrice=PackageSum+50,HouseCode='0101',PremiumPartPrice=20,Province='广东',City='深圳市',Area='南山区',AreaID='440305',Address='O''Neil路' where FormCode=2012345", gp.Text);
             Assert.Contains("update GroupPurchase set zhiban=30,cixiu=20,State=0 where Formcode=2012345", gp.Text);
             Assert.Contains("update OrderDetail set discount=0.9,CiXiu=3,ZhiBan=0 where Formcode=2012345 and ProductCode='P01' and SuitCode='S''1' and SuitRowNO=0", gp.Text);
-            Assert.Equal("Update SendForm set AccountTime='" + day + "'  where SendCode='S001'", r[24].Text);
+            Assert.Equal("Update SendForm set AccountTime='" + day.ToString("s") + "'  where SendCode='S001'", r[24].Text);
         }
     }
 }

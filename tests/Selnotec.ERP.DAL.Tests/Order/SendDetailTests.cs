@@ -53,7 +53,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.DoesNotContain("datediff", plain.Text);
             Assert.DoesNotContain("HouseCode=@houseCode", plain.Text);
             Assert.Equal(new object[] { "P01" }, plain.Values());
-            Assert.Contains(string.Format("datediff(d,'{0}',SendTime)>=0 and datediff(d,'{1}',SendTime)<=0", day, day.AddDays(3)), full.Text);
+            Assert.Contains(string.Format("datediff(d,'{0:s}',SendTime)>=0 and datediff(d,'{1:s}',SendTime)<=0", day, day.AddDays(3)), full.Text);
             Assert.EndsWith("and SendForm.HouseCode=@houseCode", full.Text);
             Assert.Equal(new object[] { "", "0101" }, full.Values());
         }

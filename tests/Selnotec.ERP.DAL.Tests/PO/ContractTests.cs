@@ -79,7 +79,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             Assert.Equal(4, r[3]["@TermNameID"]);
             Assert.Equal(Day, r[4]["@ArriveTime"]);
             Assert.Equal(1, r[4]["@InStoreAmount"]);
-            Assert.Contains("VALUES(@ContractCode,'" + Day + "','" + Day.AddDays(30) + "',0.05)", r[5].Text);
+            Assert.Contains("VALUES(@ContractCode,'" + Day.ToString("s") + "','" + Day.AddDays(30).ToString("s") + "',0.05)", r[5].Text);
             Assert.Equal(61, contract.Promotions[0].Id);
             Assert.All(r, q => Assert.Equal(TransactionOutcome.Committed, q.Outcome));
             Assert.Single(r.Select(q => q.TransactionId).Distinct());
@@ -160,7 +160,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             var r = Server.Requests;
             Assert.EndsWith(" where c.ContractCode='C''1' ", r[0].Text);
             Assert.EndsWith(" where 1=1  order by c.RecordTime  ", r[1].Text);
-            Assert.EndsWith(string.Format(" where 1=1  and SupplierId=7 and c.RecordTime>'{0}' and c.RecordTime<'{1}' and RatifyFlag=0 and ExecuteStatus=2 and IsPurchaseFinished=1 order by c.RecordTime  ",
+            Assert.EndsWith(string.Format(" where 1=1  and SupplierId=7 and c.RecordTime>'{0:s}' and c.RecordTime<'{1:s}' and RatifyFlag=0 and ExecuteStatus=2 and IsPurchaseFinished=1 order by c.RecordTime  ",
                 Day, Day.AddDays(3).AddSeconds(-1)), r[2].Text);
         }
 
@@ -503,7 +503,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
             dal.SelectPurchaseProjectPlan(Day, Day, 0, 0, null, true, false, false);
 
             var where = Server.Requests.Select(q => (string)q["@Where"]).ToList();
-            var range = string.Format("WHERE 1=1  AND cpp.ArriveTime>='{0}' AND cpp.ArriveTime<='{1}'", Day, Day.AddDays(1).AddSeconds(-1));
+            var range = string.Format("WHERE 1=1  AND cpp.ArriveTime>='{0:s}' AND cpp.ArriveTime<='{1:s}'", Day, Day.AddDays(1).AddSeconds(-1));
             Assert.Equal(range + " AND sp.SupplierID = 7 AND (p.CategoryCode IN (SELECT ChildCategoryCode FROM New_Category_Relation WHERE CategoryCode = 12) OR p.CategoryCode = 12) AND cpp.ProductCode = 'P''1'", where[0]);
             Assert.Equal(range + " AND p.ProductCode = 'S1'", where[1]);
             Assert.Equal(range, where[2]);

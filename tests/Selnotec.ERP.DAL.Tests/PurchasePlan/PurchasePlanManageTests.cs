@@ -113,7 +113,7 @@ namespace Selnotec.ERP.DAL.Tests.PurchasePlan
 
             var where = Server.Requests.Select(q => (string)q["@Where"]).ToList();
             Assert.Equal(" and 1=1  and v1.PlanId='P''1'  and (v1.Status =1)"
-                + string.Format(" and datediff(d,'{0}',v1.CreateTime)>=0 and datediff(d,'{1}',v1.CreateTime)<=0 ", from, to)
+                + string.Format(" and datediff(d,'{0:s}',v1.CreateTime)>=0 and datediff(d,'{1:s}',v1.CreateTime)<=0 ", from, to)
                 + " and v2.CategoryCode =5 and v1.PlanYear ='2012' and v1.PlanSeason ='春' ", where[0]);
             Assert.Equal(" and 1=1 ", where[1]);
             Assert.Equal(" and 1=1  and v1.Status > -1 and v2.TopCategoryCode =5 ", where[2]);

@@ -100,7 +100,7 @@ namespace Selnotec.ERP.DAL.Tests.Report
 
             Request[] requests = Server.Requests.ToArray();
             Assert.Equal(20, requests[0]["@Rows"]);
-            Assert.Equal(new object[] { " and 1=1", "Dept", Begin.ToString(), End.ToString(), "客服部" }, requests[2].Parameters.Select(p => p.Value));
+            Assert.Equal(new object[] { " and 1=1", "Dept", Begin.ToString("s"), End.ToString("s"), "客服部" }, requests[2].Parameters.Select(p => p.Value));
             Assert.Equal("Selnotec", requests[5].Database);
             Assert.Equal(new object[] { Begin, Begin.AddDays(1) }, requests[6].Parameters.Select(p => p.Value));
             Assert.Equal(new object[] { End, 1, 0, "E001" }, requests[7].Parameters.Select(p => p.Value));

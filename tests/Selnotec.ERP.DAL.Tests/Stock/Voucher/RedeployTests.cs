@@ -132,9 +132,9 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Assert.Single(redeploy.ExportRedeployDetail("'DB1', DB2,,").Tables[0].Rows);
 
             Request[] r = Server.Requests.ToArray();
-            Assert.Contains(string.Format("MakeTime between '{0}' and '{1}' and FromWhere=@FromWhere", begin, end), r[1].Text);
+            Assert.Contains(string.Format("MakeTime between '{0:s}' and '{1:s}' and FromWhere=@FromWhere", begin, end), r[1].Text);
             Assert.Equal("SZ", r[2]["@FromWhere"]);
-            Assert.Contains(string.Format("ConfirmTime between '{0}' and '{1}'and ToWhere=@ToWhere", begin, end), r[3].Text);
+            Assert.Contains(string.Format("ConfirmTime between '{0:s}' and '{1:s}'and ToWhere=@ToWhere", begin, end), r[3].Text);
             Assert.Equal(new object[] { 3, "DB1", "P1", "D1", 2, 6 }, r[6].Parameters.Select(p => p.Value));
             Assert.Equal(new object[] { 1, "DB1", "P1", "D1", 3 }, r[7].Parameters.Select(p => p.Value));
             Assert.Equal(new object[] { 1, "where 1=1" }, r[8].Parameters.Select(p => p.Value));
@@ -158,15 +158,15 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             Request[] r = Server.Requests.ToArray();
             Assert.Contains("as StatusName", r[0].Text);
-            Assert.EndsWith(string.Format("EmployeeNo where r.RedeployType not in (3,4,5) and (r.status=3 or r.status=5) and FromWhere=@FromWhere and ToWhere=@ToWhere and datediff(d,'{0}',SendTime)>=0 and datediff(d,'{1}',SendTime)<=0 and RedeployCode in (select RedeployCode from RedeployDetail where ProductCode=@ProductCode) and RedeployType=2", begin, end), r[0].Text);
+            Assert.EndsWith(string.Format("EmployeeNo where r.RedeployType not in (3,4,5) and (r.status=3 or r.status=5) and FromWhere=@FromWhere and ToWhere=@ToWhere and datediff(d,'{0:s}',SendTime)>=0 and datediff(d,'{1:s}',SendTime)<=0 and RedeployCode in (select RedeployCode from RedeployDetail where ProductCode=@ProductCode) and RedeployType=2", begin, end), r[0].Text);
             Assert.Equal(new object[] { "SZ", "BJ", "P1" }, r[0].Parameters.Select(p => p.Value));
             Assert.EndsWith("where r.RedeployType not in (3,4,5) and r.status>=2 and RedeployCode=@RedeployCode", r[1].Text);
             Assert.Equal("DB1", r[1].Parameters.Single().Value);
             Assert.EndsWith("EmployeeNo  where r.RedeployType not in (3,4,5)", r[2].Text);
             Assert.Empty(r[2].Parameters);
             Assert.DoesNotContain("StatusName", r[3].Text);
-            Assert.EndsWith(string.Format("and (r.status=3 or r.status=5) and FromWhere=@FromWhere and ToWhere=@ToWhere and datediff(d,'{0}',ConfirmTime)>=0 and datediff(d,'{1}',ConfirmTime)<=0 and RedeployCode in (select RedeployCode from RedeployDetail where ProductCode=@ProductCode) and RedeployType=0", begin, end), r[3].Text);
-            Assert.EndsWith(string.Format("r.status>=2 and datediff(d,'{0}',TargetInTime)>=0 and datediff(d,'{1}',TargetInTime)<=0", begin, end), r[4].Text);
+            Assert.EndsWith(string.Format("and (r.status=3 or r.status=5) and FromWhere=@FromWhere and ToWhere=@ToWhere and datediff(d,'{0:s}',ConfirmTime)>=0 and datediff(d,'{1:s}',ConfirmTime)<=0 and RedeployCode in (select RedeployCode from RedeployDetail where ProductCode=@ProductCode) and RedeployType=0", begin, end), r[3].Text);
+            Assert.EndsWith(string.Format("r.status>=2 and datediff(d,'{0:s}',TargetInTime)>=0 and datediff(d,'{1:s}',TargetInTime)<=0", begin, end), r[4].Text);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace Selnotec.ERP.DAL.Order
       // read back as the new send code, so adding or reordering procedure parameters shifts every
       // index below.
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pFormCode;
-      spParameterSet[1].Value = (object) pOutStockCode;
+      spParameterSet[0].Value = pFormCode;
+      spParameterSet[1].Value = pOutStockCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       // The output value is turned into a string with ToString, so this is the only place the send
       // code comes from.
@@ -30,21 +30,21 @@ namespace Selnotec.ERP.DAL.Order
     public int AddByUnitwork(long pFormCode, string pOutStockCode, out string sendCode)
     {
       this.CommandText = "ProcSendFormInsertByUnitwork";
-      SqlParameter sqlParameter1 = new SqlParameter("@Rs", SqlDbType.Int);
-      sqlParameter1.Direction = ParameterDirection.Output;
-      SqlParameter sqlParameter2 = new SqlParameter("@SendCode", SqlDbType.NVarChar, 50);
-      sqlParameter2.Direction = ParameterDirection.Output;
+      SqlParameter resultParameter = new SqlParameter("@Rs", SqlDbType.Int);
+      resultParameter.Direction = ParameterDirection.Output;
+      SqlParameter sendCodeParameter = new SqlParameter("@SendCode", SqlDbType.NVarChar, 50);
+      sendCodeParameter.Direction = ParameterDirection.Output;
       // Parameters are built by hand here instead of taken from the cache, so the names and sizes
       // must match the procedure exactly. The array order matters only for the index reads below.
       SqlParameter[] commandParameters = new SqlParameter[4]
       {
         new SqlParameter("@FormCode", SqlDbType.BigInt),
         new SqlParameter("@OutstockCode", SqlDbType.VarChar, 50),
-        sqlParameter2,
-        sqlParameter1
+        sendCodeParameter,
+        resultParameter
       };
-      commandParameters[0].Value = (object) pFormCode;
-      commandParameters[1].Value = (object) pOutStockCode;
+      commandParameters[0].Value = pFormCode;
+      commandParameters[1].Value = pOutStockCode;
       SqlHelper.ExecuteNonQuery(this.CurrentConnection, CommandType.StoredProcedure, this.CommandText, commandParameters);
       sendCode = commandParameters[2].Value.ToString();
       // The cast expects @Rs to come back as an int. A DBNull output value makes this cast throw.
@@ -58,10 +58,10 @@ namespace Selnotec.ERP.DAL.Order
       sqlParameter.Direction = ParameterDirection.InputOutput;
       SqlParameter[] commandParameters = new SqlParameter[5]
       {
-        new SqlParameter("@FormCode", (object) formCode),
-        new SqlParameter("@OutstockCode", (object) outStockCode),
-        new SqlParameter("@batchPickCode", (object) batchPickCode),
-        new SqlParameter("@batchPickPosition", (object) batchPickPosition),
+        new SqlParameter("@FormCode", formCode),
+        new SqlParameter("@OutstockCode", outStockCode),
+        new SqlParameter("@batchPickCode", batchPickCode),
+        new SqlParameter("@batchPickPosition", batchPickPosition),
         sqlParameter
       };
       SqlHelper.ExecuteNonQuery(this.CurrentConnection, CommandType.StoredProcedure, this.CommandText, commandParameters);
@@ -76,20 +76,20 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormInsertChangeOutEx";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pNoticeCode;
-      spParameterSet[1].Value = (object) price;
-      spParameterSet[2].Value = (object) paid;
-      spParameterSet[3].Value = (object) extra;
-      spParameterSet[4].Value = (object) pTransferID;
-      spParameterSet[5].Value = (object) pPaymentTypeID;
-      spParameterSet[6].Value = (object) pPhone;
-      spParameterSet[7].Value = (object) pMobilePhone;
-      spParameterSet[8].Value = (object) pReceiveTime;
-      spParameterSet[9].Value = (object) pCallBefore;
-      spParameterSet[10].Value = (object) pRemark;
-      spParameterSet[11].Value = (object) pAddressee;
-      spParameterSet[12].Value = (object) pAddress;
-      spParameterSet[13].Value = (object) premiumPartPrice;
+      spParameterSet[0].Value = pNoticeCode;
+      spParameterSet[1].Value = price;
+      spParameterSet[2].Value = paid;
+      spParameterSet[3].Value = extra;
+      spParameterSet[4].Value = pTransferID;
+      spParameterSet[5].Value = pPaymentTypeID;
+      spParameterSet[6].Value = pPhone;
+      spParameterSet[7].Value = pMobilePhone;
+      spParameterSet[8].Value = pReceiveTime;
+      spParameterSet[9].Value = pCallBefore;
+      spParameterSet[10].Value = pRemark;
+      spParameterSet[11].Value = pAddressee;
+      spParameterSet[12].Value = pAddress;
+      spParameterSet[13].Value = premiumPartPrice;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return spParameterSet[14].Value.ToString();
     }
@@ -102,17 +102,17 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "[ProcSendFormInsertAddition]";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pFormCode;
-      spParameterSet[1].Value = (object) extra;
-      spParameterSet[2].Value = (object) transferID;
-      spParameterSet[3].Value = (object) pPhone;
-      spParameterSet[4].Value = (object) pMobilePhone;
-      spParameterSet[5].Value = (object) pReceiveTime;
-      spParameterSet[6].Value = (object) pCallBefore;
-      spParameterSet[7].Value = (object) pRemark;
-      spParameterSet[8].Value = (object) addressee;
-      spParameterSet[9].Value = (object) address;
-      spParameterSet[10].Value = (object) postalCode;
+      spParameterSet[0].Value = pFormCode;
+      spParameterSet[1].Value = extra;
+      spParameterSet[2].Value = transferID;
+      spParameterSet[3].Value = pPhone;
+      spParameterSet[4].Value = pMobilePhone;
+      spParameterSet[5].Value = pReceiveTime;
+      spParameterSet[6].Value = pCallBefore;
+      spParameterSet[7].Value = pRemark;
+      spParameterSet[8].Value = addressee;
+      spParameterSet[9].Value = address;
+      spParameterSet[10].Value = postalCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return spParameterSet[11].Value.ToString();
     }
@@ -121,8 +121,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormUpdateOutStockByFormCode";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pOrderCode;
-      spParameterSet[1].Value = (object) pOutStockCode;
+      spParameterSet[0].Value = pOrderCode;
+      spParameterSet[1].Value = pOutStockCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -130,8 +130,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormUpdateStatus";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pSendCode;
-      spParameterSet[1].Value = (object) pStatus;
+      spParameterSet[0].Value = pSendCode;
+      spParameterSet[1].Value = pStatus;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -143,12 +143,12 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormUpdateDeliverStatus";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
-      spParameterSet[1].Value = (object) status;
-      spParameterSet[2].Value = (object) remark;
-      spParameterSet[3].Value = (object) oper;
-      spParameterSet[4].Value = (object) ip;
-      spParameterSet[5].Value = (object) log;
+      spParameterSet[0].Value = sendCode;
+      spParameterSet[1].Value = status;
+      spParameterSet[2].Value = remark;
+      spParameterSet[3].Value = oper;
+      spParameterSet[4].Value = ip;
+      spParameterSet[5].Value = log;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToInt32(spParameterSet[6].Value);
     }
@@ -157,7 +157,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormSearchChangeOutToSend";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) condition;
+      spParameterSet[0].Value = condition;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -165,8 +165,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "procSendFormSendChange";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pSendCode;
-      spParameterSet[1].Value = (object) outStockCode;
+      spParameterSet[0].Value = pSendCode;
+      spParameterSet[1].Value = outStockCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToInt32(spParameterSet[2].Value);
     }
@@ -179,7 +179,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormSearch";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.readOnlyConnString, this.CommandText);
-      spParameterSet[0].Value = (object) condition;
+      spParameterSet[0].Value = condition;
       return SqlHelper.ExecuteDataset(this.readOnlyConnString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -191,9 +191,9 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormSearchEx";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) condition;
-      spParameterSet[1].Value = (object) pageSize;
-      spParameterSet[2].Value = (object) pageNo;
+      spParameterSet[0].Value = condition;
+      spParameterSet[1].Value = pageSize;
+      spParameterSet[2].Value = pageNo;
       DataSet dataset = SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       records = Convert.ToInt32(spParameterSet[3].Value);
       pages = Convert.ToInt32(spParameterSet[4].Value);
@@ -204,7 +204,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormSelectByOutStockCode";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pOutStockCode;
+      spParameterSet[0].Value = pOutStockCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -212,7 +212,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormSelectChangeUnpay";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pFormCode;
+      spParameterSet[0].Value = pFormCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -220,7 +220,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormView";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pSendCode;
+      spParameterSet[0].Value = pSendCode;
       return SqlHelper.ExecuteReader(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -231,7 +231,7 @@ namespace Selnotec.ERP.DAL.Order
     public SqlDataReader ViewByOrderNo(long orderNo, int sendType)
     {
       // Example: orderNo 1001 and sendType 1 give "... and FormCode=1001 and FormType=1".
-      this.CommandText = "select SendForm.*,Users.UserID as UserID from SendForm,Users where SendForm.UserName=Users.UserName and FormCode=" + ((object) orderNo).ToString() + " and FormType=" + ((object) sendType).ToString();
+      this.CommandText = "select SendForm.*,Users.UserID as UserID from SendForm,Users where SendForm.UserName=Users.UserName and FormCode=" + orderNo.ToString() + " and FormType=" + sendType.ToString();
       return SqlHelper.ExecuteReader(this.connString, CommandType.Text, this.CommandText);
     }
 
@@ -239,8 +239,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormGetSendCode";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) outCode;
-      spParameterSet[1].Value = (object) formCode;
+      spParameterSet[0].Value = outCode;
+      spParameterSet[1].Value = formCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return spParameterSet[2].Value.ToString();
     }
@@ -249,8 +249,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "[procSendFormSendAppend]";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
-      spParameterSet[1].Value = (object) outCode;
+      spParameterSet[0].Value = sendCode;
+      spParameterSet[1].Value = outCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToInt32(spParameterSet[2].Value);
     }
@@ -262,7 +262,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "[ProcSendFormCanPrint]";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
+      spParameterSet[0].Value = sendCode;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToBoolean(spParameterSet[1].Value);
     }
@@ -271,8 +271,8 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendChangeCancel";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
-      spParameterSet[1].Value = (object) remark;
+      spParameterSet[0].Value = sendCode;
+      spParameterSet[1].Value = remark;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -280,7 +280,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormGetChangeOutByOrder";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) orderCode;
+      spParameterSet[0].Value = orderCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -288,7 +288,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormByOrder";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) orderCode;
+      spParameterSet[0].Value = orderCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -298,7 +298,7 @@ namespace Selnotec.ERP.DAL.Order
       {
         new SqlParameter("@formcode", SqlDbType.BigInt)
       };
-      commandParameters[0].Value = (object) orderCode;
+      commandParameters[0].Value = orderCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, GetAllSendSql, commandParameters);
     }
 
@@ -310,21 +310,21 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormEditEx";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) pSendCode;
-      spParameterSet[1].Value = (object) price;
-      spParameterSet[2].Value = (object) paid;
-      spParameterSet[3].Value = (object) extra;
-      spParameterSet[4].Value = (object) pTransferID;
-      spParameterSet[5].Value = (object) pPaymentTypeID;
-      spParameterSet[6].Value = (object) pPhone;
-      spParameterSet[7].Value = (object) pMobilePhone;
-      spParameterSet[8].Value = (object) pReceiveTime;
-      spParameterSet[9].Value = (object) pCallBefore;
-      spParameterSet[10].Value = (object) pRemark;
-      spParameterSet[11].Value = (object) pAddressee;
-      spParameterSet[12].Value = (object) pAddress;
-      spParameterSet[13].Value = (object) pPostalCode;
-      spParameterSet[14].Value = (object) premiumPartPrice;
+      spParameterSet[0].Value = pSendCode;
+      spParameterSet[1].Value = price;
+      spParameterSet[2].Value = paid;
+      spParameterSet[3].Value = extra;
+      spParameterSet[4].Value = pTransferID;
+      spParameterSet[5].Value = pPaymentTypeID;
+      spParameterSet[6].Value = pPhone;
+      spParameterSet[7].Value = pMobilePhone;
+      spParameterSet[8].Value = pReceiveTime;
+      spParameterSet[9].Value = pCallBefore;
+      spParameterSet[10].Value = pRemark;
+      spParameterSet[11].Value = pAddressee;
+      spParameterSet[12].Value = pAddress;
+      spParameterSet[13].Value = pPostalCode;
+      spParameterSet[14].Value = premiumPartPrice;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -332,13 +332,13 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcOrderPaymentInsertForChange";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
-      spParameterSet[1].Value = (object) paymentID;
-      spParameterSet[2].Value = (object) bank;
-      spParameterSet[3].Value = (object) sum;
-      spParameterSet[4].Value = (object) cardNo;
-      spParameterSet[5].Value = (object) inputMan;
-      spParameterSet[6].Value = (object) ip;
+      spParameterSet[0].Value = sendCode;
+      spParameterSet[1].Value = paymentID;
+      spParameterSet[2].Value = bank;
+      spParameterSet[3].Value = sum;
+      spParameterSet[4].Value = cardNo;
+      spParameterSet[5].Value = inputMan;
+      spParameterSet[6].Value = ip;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
 
@@ -349,11 +349,11 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcOrderPaymentInsertForChangeBack";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) sendCode;
-      spParameterSet[1].Value = (object) sum;
-      spParameterSet[2].Value = (object) remark;
-      spParameterSet[3].Value = (object) inputMan;
-      spParameterSet[4].Value = (object) ip;
+      spParameterSet[0].Value = sendCode;
+      spParameterSet[1].Value = sum;
+      spParameterSet[2].Value = remark;
+      spParameterSet[3].Value = inputMan;
+      spParameterSet[4].Value = ip;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToBoolean(spParameterSet[5].Value);
     }
@@ -365,7 +365,7 @@ namespace Selnotec.ERP.DAL.Order
     public void UpdateDeliverMan(string sendCode, string deliverMan)
     {
       this.CommandText = "update Sendform set DeliverMan=@DeliverMan,DistributeStatus=1,UpdateTime=getdate() where SendCode=@SendCode";
-      SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@DeliverMan", (object) (deliverMan ?? string.Empty)), new SqlParameter("@SendCode", (object) (sendCode ?? string.Empty)));
+      SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@DeliverMan", deliverMan ?? string.Empty), new SqlParameter("@SendCode", sendCode ?? string.Empty));
     }
 
     /// <summary>
@@ -375,7 +375,7 @@ namespace Selnotec.ERP.DAL.Order
     public void CancelDeliverMan(string sendCode)
     {
       this.CommandText = "update Sendform set DistributeStatus=0,UpdateTime=getdate() where SendCode=@SendCode";
-      SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@SendCode", (object) (sendCode ?? string.Empty)));
+      SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@SendCode", sendCode ?? string.Empty));
     }
 
     /// <summary>
@@ -384,7 +384,7 @@ namespace Selnotec.ERP.DAL.Order
     public int GetStatus(string sendCode)
     {
       this.CommandText = "select Status from SendForm where SendCode=@SendCode";
-      object obj = SqlHelper.ExecuteScalar(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@SendCode", (object) (sendCode ?? string.Empty)));
+      object obj = SqlHelper.ExecuteScalar(this.connString, CommandType.Text, this.CommandText, new SqlParameter("@SendCode", sendCode ?? string.Empty));
       if (obj == null)
         return -1;
       return Convert.ToInt32(obj);
@@ -398,25 +398,18 @@ namespace Selnotec.ERP.DAL.Order
     public DataSet GetDeliverReport(DateTime timeBegin, DateTime timeEnd, int stationID, int formTypeID)
     {
       // PriceDiff is the amount still owed. For example, Price 120 with PayedPrice 80 gives 40.
-      string str1 = "FormCode,SendCode,UpdateTime,DistributeStatus,Price,Price-PayedPrice as PriceDiff,DeliverMan,DeliverManName,DistributeRemark";
-      string str2 = "[View_SendFormForDistribute]";
-      string str3 = " ";
-      string str4 = "where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and DistributeStatus>1 and FormType={2}";
+      string columns = "FormCode,SendCode,UpdateTime,DistributeStatus,Price,Price-PayedPrice as PriceDiff,DeliverMan,DeliverManName,DistributeRemark";
+      string table = "[View_SendFormForDistribute]";
+      string orderBy = " ";
+      string whereFormat = "where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and DistributeStatus>1 and FormType={2}";
       // The DateTime values are embedded in the SQL text in the ISO 8601 form.
-      string format1 = string.Format(str4, (object) timeBegin.ToString("s"), (object) timeEnd.ToString("s"), (object) formTypeID);
+      string where = string.Format(whereFormat, timeBegin.ToString("s"), timeEnd.ToString("s"), formTypeID);
       // A stationID of zero or less means no company filter, so all companies are included.
       if (stationID > 0)
-        format1 += string.Format(" and ExpressCompanyID={0}", (object) stationID);
-      string format2 = "select  {0}  from {1} {2} {3}";
-      string[] array = new string[4]
-      {
-        str1,
-        str2,
-        format1,
-        str3
-      };
-      string str5 = string.Format(format2, (object[]) array);
-      return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, str5);
+        where += string.Format(" and ExpressCompanyID={0}", stationID);
+      string sqlFormat = "select  {0}  from {1} {2} {3}";
+      string sql = string.Format(sqlFormat, columns, table, where, orderBy);
+      return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, sql);
     }
 
     /// <summary>
@@ -424,50 +417,36 @@ namespace Selnotec.ERP.DAL.Order
     /// </summary>
     public DataSet GetForFinancy(DateTime beginTime, DateTime endTime, int stationID, int status)
     {
-      string str1 = "SendCode,FormCode,FormType,Price,Price-PayedPrice as PriceDiff,Extra,Addressee,Province,City,Area,\r\nPhone,MobilePhone,HouseCode,Remark,SendTime,DeliverMan,DeliverManName,UpdateTime,UserName,UserTrueName,SendTime,\r\nCompanyName";
-      string str2 = "[View_SendFormForDistribute]";
-      string str3 = "order by SendCode";
-      string format1 = " where  DistributeStatus={2} and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0 ";
-      string str4 = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"), (object) status);
+      string columns = "SendCode,FormCode,FormType,Price,Price-PayedPrice as PriceDiff,Extra,Addressee,Province,City,Area,\r\nPhone,MobilePhone,HouseCode,Remark,SendTime,DeliverMan,DeliverManName,UpdateTime,UserName,UserTrueName,SendTime,\r\nCompanyName";
+      string table = "[View_SendFormForDistribute]";
+      string orderBy = "order by SendCode";
+      string whereFormat = " where  DistributeStatus={2} and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0 ";
+      string where = string.Format(whereFormat, beginTime.ToString("s"), endTime.ToString("s"), status);
       if (stationID > 0)
-        str4 = str4 + " and ExpressCompanyID=" + (object) stationID;
+        where = where + " and ExpressCompanyID=" + stationID;
       // For status 3, only rows whose paid amount is still below order price plus transfer and
       // additional price are kept. GetGathered returns the opposite set, where the paid amount
       // covers the total.
       if (status == 3)
-        str4 += " and PaidPrice<OrderPrice+TransferPrice+AdditionalPrice";
-      string format2 = "select {0} from {1} {2} {3}";
-      string[] array = new string[4]
-      {
-        str1,
-        str2,
-        str4,
-        str3
-      };
-      this.CommandText = string.Format(format2, (object[]) array);
+        where += " and PaidPrice<OrderPrice+TransferPrice+AdditionalPrice";
+      string sqlFormat = "select {0} from {1} {2} {3}";
+      this.CommandText = string.Format(sqlFormat, columns, table, where, orderBy);
       return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, this.CommandText);
     }
 
     public DataSet GetGathered(DateTime beginTime, DateTime endTime, int stationID)
     {
-      string str1 = "SendCode,FormCode,FormType,Price,Price-PayedPrice as PriceDiff,Extra,Addressee,Province,City,Area,\r\nPhone,MobilePhone,HouseCode,Remark,SendTime,DeliverMan,DeliverManName,UpdateTime,UserName,UserTrueName,SendTime,\r\nCompanyName";
-      string str2 = "[View_SendFormForDistribute]";
-      string str3 = "order by SendCode";
+      string columns = "SendCode,FormCode,FormType,Price,Price-PayedPrice as PriceDiff,Extra,Addressee,Province,City,Area,\r\nPhone,MobilePhone,HouseCode,Remark,SendTime,DeliverMan,DeliverManName,UpdateTime,UserName,UserTrueName,SendTime,\r\nCompanyName";
+      string table = "[View_SendFormForDistribute]";
+      string orderBy = "order by SendCode";
       // Fully collected means PaidPrice >= OrderPrice+TransferPrice+AdditionalPrice. For example,
       // 50 paid against 40+5+5 qualifies.
-      string format1 = " where  DistributeStatus=3 and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0   and PaidPrice>=OrderPrice+TransferPrice+AdditionalPrice";
-      string str4 = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
+      string whereFormat = " where  DistributeStatus=3 and  Datediff(d,'{0}',UpdateTime)>=0 and Datediff(d,'{1}',UpdateTime)<=0   and PaidPrice>=OrderPrice+TransferPrice+AdditionalPrice";
+      string where = string.Format(whereFormat, beginTime.ToString("s"), endTime.ToString("s"));
       if (stationID > 0)
-        str4 = str4 + " and ExpressCompanyID=" + (object) stationID;
-      string format2 = "select {0} from {1} {2} {3}";
-      string[] array = new string[4]
-      {
-        str1,
-        str2,
-        str4,
-        str3
-      };
-      this.CommandText = string.Format(format2, (object[]) array);
+        where = where + " and ExpressCompanyID=" + stationID;
+      string sqlFormat = "select {0} from {1} {2} {3}";
+      this.CommandText = string.Format(sqlFormat, columns, table, where, orderBy);
       return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, this.CommandText);
     }
 
@@ -485,7 +464,7 @@ namespace Selnotec.ERP.DAL.Order
         string name = "@FormCode" + commandParameters.Count.ToString();
         SqlParameter parameter = new SqlParameter(name, SqlDbType.BigInt);
         // long.Parse throws on any entry that is not an integer once the quotes are stripped.
-        parameter.Value = (object) long.Parse(value);
+        parameter.Value = long.Parse(value);
         names.Add(name);
         commandParameters.Add(parameter);
       }
@@ -495,24 +474,24 @@ namespace Selnotec.ERP.DAL.Order
 
     public void UpdateExpressCompany(ArrayList sendCodeList, int expressCompanyID)
     {
-      string str;
+      string sendCodes;
       // A null from ValueArrayToQueryString makes the method return without touching the database.
-      if ((str = Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(sendCodeList)) == null)
+      if ((sendCodes = Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(sendCodeList)) == null)
         return;
       this.CommandText = "Update SendForm set ExpressCompanyID={0},UpdateTime=getdate() where SendCode in ({1})";
-      this.CommandText = string.Format(this.CommandText, (object) expressCompanyID, (object) str);
+      this.CommandText = string.Format(this.CommandText, expressCompanyID, sendCodes);
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.Text, this.CommandText);
     }
 
     public DataSet GetOrdersInfoBySendCodeArray(ArrayList sendCodeList)
     {
-      string str;
+      string sendCodes;
       // Returns null rather than an empty DataSet when the list yields no query string.
-      if ((str = Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(sendCodeList)) == null)
-        return (DataSet) null;
+      if ((sendCodes = Selnotec.ERP.Common.Data.Common.ValueArrayToQueryString(sendCodeList)) == null)
+        return null;
       // The inner join to ExpressCompany drops shipments whose ExpressCompanyID has no company
       // row. The difference column is returned unnamed.
-      this.CommandText = "select FormCode,f.Address,Price,PayedPrice,Price-PayedPrice,Addressee,f.PostalCode,CompanyName,SendTime from  SendForm f,ExpressCompany e where f.ExpressCompanyID=e.ExpressCompanyID and SendCode in (" + str + ")";
+      this.CommandText = "select FormCode,f.Address,Price,PayedPrice,Price-PayedPrice,Addressee,f.PostalCode,CompanyName,SendTime from  SendForm f,ExpressCompany e where f.ExpressCompanyID=e.ExpressCompanyID and SendCode in (" + sendCodes + ")";
       return SqlHelper.ExecuteDataset(this.connString, CommandType.Text, this.CommandText);
     }
 
@@ -526,13 +505,13 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and ( DistributeStatus=2 or  DistributeStatus=0 )  and Status=2 and FormType=1";
-      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
+      string strWhere = string.Format(format, beginTime.ToString("s"), endTime.ToString("s"));
       if (expressCompanyID > 0)
-        strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
+        strWhere = strWhere + "  and ExpressCompanyID=" + expressCompanyID;
       DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, strOrder, strWhere, pageInfo);
       // An empty result is reported as null, so callers test for null rather than Rows.Count.
       if (Selnotec.ERP.Common.Data.Common.DataSetIsEmpty(dataSet))
-        return (DataTable) null;
+        return null;
       return dataSet.Tables[0];
     }
 
@@ -546,14 +525,14 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and Status=2 and FormType=1 and  DistributeStatus=1  ";
-      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
+      string strWhere = string.Format(format, beginTime.ToString("s"), endTime.ToString("s"));
       if (expressCompanyID > 0)
-        strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
+        strWhere = strWhere + "  and ExpressCompanyID=" + expressCompanyID;
       if (!string.IsNullOrEmpty(deliverMan))
         strWhere = strWhere + " and DeliverMan='" + deliverMan.Replace("'", "''") + "'";
       DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, strOrder, strWhere, pageInfo);
       if (Selnotec.ERP.Common.Data.Common.DataSetIsEmpty(dataSet))
-        return (DataTable) null;
+        return null;
       return dataSet.Tables[0];
     }
 
@@ -566,14 +545,14 @@ namespace Selnotec.ERP.DAL.Order
       string strTables = "[View_SendFormForDistribute]";
       string strOrder = "order by SendCode";
       string format = " where datediff(d,UpdateTime,'{0}')<=0 and datediff(d,UpdateTime,'{1}')>=0 and DistributeStatus={2} and Status=2 and FormType=1  ";
-      string strWhere = string.Format(format, (object) beginTime.ToString("s"), (object) endTime.ToString("s"), (object) distributeStatus);
+      string strWhere = string.Format(format, beginTime.ToString("s"), endTime.ToString("s"), distributeStatus);
       if (expressCompanyID > 0)
-        strWhere = strWhere + "  and ExpressCompanyID=" + (object) expressCompanyID;
+        strWhere = strWhere + "  and ExpressCompanyID=" + expressCompanyID;
       if (!string.IsNullOrEmpty(deliverMan))
         strWhere = strWhere + " and DeliverMan='" + deliverMan.Replace("'", "''") + "'";
       DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, strOrder, strWhere, pageInfo);
       if (Selnotec.ERP.Common.Data.Common.DataSetIsEmpty(dataSet))
-        return (DataTable) null;
+        return null;
       return dataSet.Tables[0];
     }
 
@@ -585,15 +564,15 @@ namespace Selnotec.ERP.DAL.Order
     {
       string queryFields = "SendCode,Formcode,SendTime,Addressee,Address,Phone,MobilePhone,CompanyName";
       string strTables = "View_SendFormForDistribute";
-      string format1 = " where  datediff(d,SendTime,'{0}')<=0 and  datediff(d,SendTime,'{1}')>=0 and DistributeStatus>=0 and  DistributeStatus<3 and FormType=1 and Status=2";
-      string str = string.Format(format1, (object) beginTime.ToString("s"), (object) endTime.ToString("s"));
+      string whereFormat = " where  datediff(d,SendTime,'{0}')<=0 and  datediff(d,SendTime,'{1}')>=0 and DistributeStatus>=0 and  DistributeStatus<3 and FormType=1 and Status=2";
+      string strWhere = string.Format(whereFormat, beginTime.ToString("s"), endTime.ToString("s"));
       // A station also covers every company whose ParentID equals it. For example, station 5
       // includes companies 12 and 13 when their ParentID is 5.
       if (stationID > 0)
-        str += string.Format(" and ( ExpressCompanyID={0} or  ExpressCompanyID in (select ExpressCompanyID from ExpressCompany where ParentID={0} ) )", (object) stationID);
-      DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, "order by SendTime", str, pageInfo);
+        strWhere += string.Format(" and ( ExpressCompanyID={0} or  ExpressCompanyID in (select ExpressCompanyID from ExpressCompany where ParentID={0} ) )", stationID);
+      DataSet dataSet = SqlServer.PagingByCondition(this.connString, queryFields, strTables, "order by SendTime", strWhere, pageInfo);
       if (Selnotec.ERP.Common.Data.Common.DataSetIsEmpty(dataSet))
-        return (DataTable) null;
+        return null;
       return dataSet.Tables[0];
     }
 
@@ -605,7 +584,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormCountByFormCode";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) condition;
+      spParameterSet[0].Value = condition;
       SqlHelper.ExecuteNonQuery(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
       return Convert.ToInt32(spParameterSet[1].Value);
     }
@@ -614,7 +593,7 @@ namespace Selnotec.ERP.DAL.Order
     {
       this.CommandText = "ProcSendFormGetCodeByFormCode";
       SqlParameter[] spParameterSet = SqlHelperParameterCache.GetSpParameterSet(this.connString, this.CommandText);
-      spParameterSet[0].Value = (object) formCode;
+      spParameterSet[0].Value = formCode;
       return SqlHelper.ExecuteDataset(this.connString, CommandType.StoredProcedure, this.CommandText, spParameterSet);
     }
   }

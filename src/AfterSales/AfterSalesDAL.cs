@@ -454,8 +454,8 @@ namespace Selnotec.ERP.DAL.AfterSales
             int index = 0;
             foreach (CustomSuitDTO suit in order.Suits)
             {
-                decimal num = 0M;
-                decimal num2 = 0M;
+                decimal grossPrice = 0M;
+                decimal netPrice = 0M;
                 foreach (AfterSalesOrderItemDTO item in order.Items)
                 {
                     // An item belongs to a suit only when both the suit code and the serial number
@@ -465,8 +465,8 @@ namespace Selnotec.ERP.DAL.AfterSales
                         // VPrice is the gross total and Price is net of the per-unit discount. For
                         // example, price 100, discount 20 and amount 2 give VPrice 200 and Price
                         // 160.
-                        num += item.Price * item.Amount;
-                        num2 += (item.Price - item.Discount) * item.Amount;
+                        grossPrice += item.Price * item.Amount;
+                        netPrice += (item.Price - item.Discount) * item.Amount;
                     }
                 }
                 parameter.AppendFormat(AddOrderSuitSql, index);
@@ -474,8 +474,8 @@ namespace Selnotec.ERP.DAL.AfterSales
                 suitParameters.Add(new SqlParameter("@SuitRowNo" + index, (object)suit.SerialNumber));
                 suitParameters.Add(new SqlParameter("@OrigFormCode" + index, (object)order.OriginalOrderId ?? DBNull.Value));
                 suitParameters.Add(new SqlParameter("@SuitCode" + index, (object)suit.Id ?? string.Empty));
-                suitParameters.Add(new SqlParameter("@VPrice" + index, num));
-                suitParameters.Add(new SqlParameter("@Price" + index, num2));
+                suitParameters.Add(new SqlParameter("@VPrice" + index, grossPrice));
+                suitParameters.Add(new SqlParameter("@Price" + index, netPrice));
                 index++;
             }
             // With no suits the batch is empty and no command is sent.

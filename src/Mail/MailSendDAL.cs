@@ -169,8 +169,8 @@ namespace Selnotec.ERP.DAL.Mail
         /// </summary>
         public DataTable MailSendSearch(string MailFrom, string MailTo, string MailStatus, string Subject, string BeginDate, string EndDate, string CreatePerson, string CreatePerson1, Selnotec.ERP.Common.Data.PagingInfo mPage)
         {
-            string str;
-            string str5;
+            string columns;
+            string where;
             string builder = "";
             // A null filter string throws on Trim, so callers must pass empty strings for unused
             // filters.
@@ -256,17 +256,17 @@ namespace Selnotec.ERP.DAL.Mail
                 }
             }
             string tbName = "MailSend";
-            str = "*";
+            columns = "*";
             string orderby = " order by SendDate desc";
             if (builder != "")
             {
-                str5 = " where " + builder;
+                where = " where " + builder;
             }
             else
             {
-                str5 = "";
+                where = "";
             }
-            DataSet set = Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.connString, str, tbName, orderby, str5, mPage);
+            DataSet set = Selnotec.ERP.Common.Data.SqlServer.PagingByCondition(base.connString, columns, tbName, orderby, where, mPage);
             if (set.Tables.Count > 0)
             {
                 return set.Tables[0];

@@ -10,7 +10,7 @@ using Xunit;
 namespace Selnotec.ERP.DAL.Tests.Order
 {
     /// <summary>
-    /// OrderForm, one test file per source file: this one for OrderForm.cs, OrderFormTests.N.cs for OrderForm.N.cs.
+    /// OrderForm, one test file per source file: this one for OrderForm.cs, OrderFormTests.X.cs for each partial piece OrderForm.X.cs.
     /// </summary>
     public partial class OrderFormTests : StandInTest
     {

@@ -42,7 +42,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File6_ModifyRewritesHeaderAndWhenChangedTheLinesPromotionsSuitsStockPointsAndVipTogether()
+        public void ModifyRewritesHeaderAndWhenChangedTheLinesPromotionsSuitsStockPointsAndVipTogether()
         {
             DeclareModify(false, 1);
             OrderInfo order = NewOrder(300);
@@ -66,7 +66,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File6_ModifyLeavesLinesAloneWhenUnchangedAndRollsBackWhenStockIsShort()
+        public void ModifyLeavesLinesAloneWhenUnchangedAndRollsBackWhenStockIsShort()
         {
             DeclareModify(true, 1);
             OrderInfo order = NewOrder(0);
@@ -92,7 +92,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File6_VipOrdersAreReadWithNullsAsDefaultsAndCancelled()
+        public void VipOrdersAreReadWithNullsAsDefaultsAndCancelled()
         {
             DateTime added = new DateTime(2026, 12, 1, 9, 30, 0);
             Server.Query("SELECT * FROM w_vip_order(nolock) WHERE OrderCode = 2012345", call => Answer.Rows(Data.Table("ID,OrderCode,State,IsPoint,Addtime,Status,history",

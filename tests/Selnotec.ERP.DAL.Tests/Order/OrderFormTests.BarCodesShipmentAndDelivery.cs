@@ -14,7 +14,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
     public partial class OrderFormTests
     {
         [Fact]
-        public void File4_AnOrderMovesThroughWarehouseAndDeliveryProcedures()
+        public void AnOrderMovesThroughWarehouseAndDeliveryProcedures()
         {
             const string ListFour = "@Condition nvarchar(2000), @Oper nvarchar(50), @IP nvarchar(20), @Remark nvarchar(200)";
             const string Shipment = "@Condition nvarchar(2000), @OperateType nvarchar(20), @Start nvarchar(30), @End nvarchar(30)";
@@ -105,7 +105,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File4_ChangingAManPicksTheProcedureByWhatAndAnUnknownWhatSendsNothing()
+        public void ChangingAManPicksTheProcedureByWhatAndAnUnknownWhatSendsNothing()
         {
             string[] procs = { "ProcOrderFormUpdateGeterMan", "ProcOrderFormUpdatePackMan", "ProcOrderFormChangeDeliverMan", "ProcOrderFormUpdateHandInMan" };
             foreach (string proc in procs)
@@ -127,7 +127,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File4_TheTextQueriesAndPagedDeliveryListsUseTheirCriteria()
+        public void TheTextQueriesAndPagedDeliveryListsUseTheirCriteria()
         {
             Server.Query("Select 1 from OrderBarCode Where BarCode=@BarCode", call => "BC01".Equals(call["@BarCode"]) ? Answer.Scalar(1) : Answer.Empty);
             Server.Query("Select 1 from OrderExpress Where ExpressCode=@ExpressCode", call => Answer.Empty);

@@ -37,7 +37,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File7_GetModelMapsTheOrderWithItsLinesPromotionsSuitsAndVipFlags()
+        public void GetModelMapsTheOrderWithItsLinesPromotionsSuitsAndVipFlags()
         {
             DeclareModel(false);
 
@@ -58,7 +58,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File7_GetModelTakesNullsAsDefaultsAndGivesNullForAMissingOrder()
+        public void GetModelTakesNullsAsDefaultsAndGivesNullForAMissingOrder()
         {
             DeclareModel(true);
 
@@ -74,7 +74,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File7_ASwapOrderIsCreatedWithLinesAndPricesThenPaidAndTheGoodsLookedUp()
+        public void ASwapOrderIsCreatedWithLinesAndPricesThenPaidAndTheGoodsLookedUp()
         {
             Server.Procedure("ProcOrderFormInsertSwap", "@FormCode bigint output, @returnWay int, @NoticeCode varchar(50), @returnsCode varchar(50), @Price decimal(18,2), @TransferPrice decimal(18,2), @areaId varchar(20)", call => Data.Outputs("@FormCode", 3010L));
             Server.Procedure("ProcOrderDetailInsert6", "@FormCode bigint, @ProductCode nvarchar(50), @ProductName nvarchar(100), @Unit nchar(10), @Size nvarchar(20), @OrderAmount int, @SellPrice decimal(18,2), @Discount decimal(18,3), @lineid bigint output", call => Data.Outputs("@lineid", 1L));

@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
     public partial class OrderFormTests
     {
         [Fact]
-        public void File5_TheOrderLookupsAndSmallUpdatesReadWhatTheDatabaseGives()
+        public void TheOrderLookupsAndSmallUpdatesReadWhatTheDatabaseGives()
         {
             Server.Query("select OrigOrder from OrderForm where FormCode=", call => call.Text.EndsWith("2012346") ? Answer.Scalar(2012345L) : Answer.Scalar(DBNull.Value));
             Server.Query("select FormCode from OrderForm where OrigOrder=2012345", call => OrderKit.Rows(2012346, 2012347));
@@ -131,7 +131,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File5_EditAwardsCommitsCancelsAndExchangesTogetherRollsBackOnARefusalAndSendsNothingWhenEmpty()
+        public void EditAwardsCommitsCancelsAndExchangesTogetherRollsBackOnARefusalAndSendsNothingWhenEmpty()
         {
             DeclareAwards();
             new OrderForm().EditAwards(2012345, 1001, new Hashtable { { 11, 2 } }, new Hashtable { { "A01", 1 } }, "客服A", "10.0.0.1");
@@ -181,7 +181,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File5_InsertWritesOrderLinesPromotionsSuitsPointsAndVipInOneUnitOrRollsAllBack()
+        public void InsertWritesOrderLinesPromotionsSuitsPointsAndVipInOneUnitOrRollsAllBack()
         {
             DeclareInsert(1);
             OrderInfo order = NewOrder(300);
@@ -215,7 +215,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File5_ACampaignAuditIsKeptOnlyWhenTheProcedureSaysOne()
+        public void ACampaignAuditIsKeptOnlyWhenTheProcedureSaysOne()
         {
             int result = 1;
             Server.Procedure("ProcCampaignOrderAuditing", "@OrderId bigint, @Oper nvarchar(50), @Ip nvarchar(50), @Rs int output", call => Data.Outputs("@Rs", result));

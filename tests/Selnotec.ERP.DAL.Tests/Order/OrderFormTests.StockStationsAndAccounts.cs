@@ -13,7 +13,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         private const string UpdateEx = "l" + "ssssssssss" + "mmbb" + "ssssss" + "b" + "ssss" + "imms" + "i";
 
         [Fact]
-        public void File3_OrdersAreModifiedReleasedRefundedStationedAndListedForStock()
+        public void OrdersAreModifiedReleasedRefundedStationedAndListedForStock()
         {
             Server.Procedure("ProcOrderFormPagingByConditionSumPriceEx", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output, @Pages int output, @AllPrice decimal(18,2) output, @GoodsPrice decimal(18,2) output, @Returns int output, @Changes int output",
                 call => Data.Outputs("@Records", 41, "@Pages", 3, "@AllPrice", 999m, "@GoodsPrice", 900m, "@Returns", 2, "@Changes", 1, OrderKit.Forms(1)));
@@ -111,7 +111,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File3_TheTextQueriesTakeCodesAsParametersAndTheInvoiceListItsTypeAndRegion()
+        public void TheTextQueriesTakeCodesAsParametersAndTheInvoiceListItsTypeAndRegion()
         {
             Server.Query("Select StatusID,StatusName From OrderStatus", call => Data.One("StatusID", call.Text.Contains("statusID in") ? 2 : 0));
             Server.Query("from OrderForm where needinvoice=1", call => OrderKit.Rows(1));

@@ -10,7 +10,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
     public partial class OrderFormTests
     {
         [Fact]
-        public void File8_PointsFreightPricesAndNewOrderNumbersGoThroughTheirCommands()
+        public void PointsFreightPricesAndNewOrderNumbersGoThroughTheirCommands()
         {
             int latest = 0;
             Server.Procedure("ProcOrderFormPayPoints", "@rs int output, @formcode bigint, @oper nvarchar(50), @ip nvarchar(20)", call => Data.Outputs("@rs", 1));

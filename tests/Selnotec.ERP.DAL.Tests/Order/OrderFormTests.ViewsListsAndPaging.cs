@@ -14,7 +14,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
     public partial class OrderFormTests
     {
         [Fact]
-        public void File2_AnOrderIsViewedChangedAdvancedAndListed()
+        public void AnOrderIsViewedChangedAdvancedAndListed()
         {
             Server.Procedure("ProcOrderFormView", "@FormCode bigint", call => OrderKit.Rows((long)call["@FormCode"]));
             Server.Procedure("ProcOrderFormViewByBarCode", "@BarCode nvarchar(50)", call => OrderKit.Rows(2));
@@ -95,7 +95,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File2_ThePagingProceduresGiveRowsCountsAndSums()
+        public void ThePagingProceduresGiveRowsCountsAndSums()
         {
             Server.Procedure("ProcOrderFormSendHousedPagingByCondition", "@Condition nvarchar(2000), @PageSize int, @PageNo int, @Records int output", call => Data.Outputs("@Records", 41, OrderKit.Forms(1)));
             foreach (string proc in new[] { "ProcOrderFormPagingByConditionEx", "ProcCampaignOrderFormPagingByCondition" })
@@ -133,7 +133,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
         }
 
         [Fact]
-        public void File2_TheFinanceAndHouseListsBuildTheirConditionsFromEachCriterion()
+        public void TheFinanceAndHouseListsBuildTheirConditionsFromEachCriterion()
         {
             Server.Query("select count(*) from View_OrderPay", call => Answer.Scalar(3));
             Server.Query("select count(*) from View_OrderForm(nolock)", call => Answer.Scalar(0));

@@ -1585,7 +1585,7 @@ or (otp.status in (3,5) and otp.returntime>@BeginTime and otp.returntime<@EndTim
 otp.status in (1,2,4) and otp.ExpressCompanyID={0}
 or (otp.status in (3,5) and otp.returntime>@BeginTime and otp.returntime<@EndTime and otp.ExpressCompanyID={0})
 
-) as t where {3}", stationId, beginTime, endTime,sqlStr);
+) as t where {1}", stationId, sqlStr);
 
             return SqlHelper.ExecuteDataset(connString, CommandType.Text, cmdText,
                 new SqlParameter("@BeginTime", beginTime ?? string.Empty), new SqlParameter("@EndTime", endTime ?? string.Empty));

@@ -22,7 +22,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         /// <remarks>
         /// 用在C#生成相应语句
         /// </remarks>
-        private const string INSERT_VOUCHER = "INSERT INTO ReturnsForm(ReturnsCode,ReturnsType,NoticeCode,FormCode,HouseCode,Remark,Maker,TransferPrice,CanReturnMoney,ReturnMoney,ExpressCompanyID,ReasonID,Status,ProductSum,PackageSum,CiXiu,ZhiBan,AuditTime) VALUES('{0}',{1},'{2}',{3},'{4}','{5}','{6}','{7}',{8},{9},{10},'{11}',1,{12},{13},{14},{15},getdate())";
+        private const string INSERT_VOUCHER = "INSERT INTO ReturnsForm(ReturnsCode,ReturnsType,NoticeCode,FormCode,HouseCode,Remark,Maker,TransferPrice,CanReturnMoney,ReturnMoney,ExpressCompanyID,ReasonID,Status,ProductSum,PackageSum,CiXiu,ZhiBan,AuditTime) VALUES('{0}',{1},'{2}',{3},'{4}',{5},{6},'{7}',{8},{9},{10},'{11}',1,{12},{13},{14},{15},getdate())";
 
         /// <summary>
         /// 插入退换货单保存过程快速语句
@@ -30,7 +30,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         /// <remarks>
         /// 用在C#生成相应语句
         /// </remarks>
-        private const string INSERT_DETAIL = "INSERT INTO ReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,Discount,CiXiu,PresentPoint) VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}','{9}',{10},{11},{12})";
+        private const string INSERT_DETAIL = "INSERT INTO ReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,Discount,CiXiu,PresentPoint) VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},'{8}',{9},{10},{11},{12})";
         /// <summary>
         /// 插入拒收保存过程快速语句
         /// </summary>
@@ -57,21 +57,21 @@ left outer join ExpressCompany ec on r.ExpressCompanyID=ec.ExpressCompanyID";
         /// </summary>
         private const string INSERT_RETURNFORM = @"INSERT INTO ReturnsForm(ReturnsCode,ReturnsType,FormCode,HouseCode,Remark,Maker,TransferPrice,CanReturnMoney,ReturnMoney,
                                                  ExpressCompanyID,Status,ProductSum,PackageSum,CiXiu,ZhiBan,ReplacementType,NoticeCode,ReturnPoints,ParcelListNo,AcceptCode,RelHouseCode) 
-                                                 VALUES('{0}',{1},{2},'{3}','{4}','{5}','{6}','{7}',{8},{9},0,'{10}',{11},{12},{13},{14},'{15}',{16},'{17}','{18}','{19}')";
+                                                 VALUES('{0}',{1},{2},'{3}',{4},{5},'{6}','{7}',{8},{9},0,'{10}',{11},{12},{13},{14},'{15}',{16},'{17}','{18}','{19}')";
 
         /// <summary>
         /// 插入退套退换退换货物明细语句
         /// </summary>
         private const string INSERT_RETURNDETAIL = @"INSERT INTO ReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,
                                                    Discount,CiXiu,HouseCode,ProductStatus,ProductCodeCom,SuitCodeCom,SuitRowNoCom,SellPriceCom,AmountCom,points,lineId) 
-                                                   VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}','{9}',{10},{11},'{12}','{13}','{14}','{15}',{16},{17},{18},{19},{20})";
+                                                   VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},'{8}',{9},{10},{11},'{12}','{13}','{14}','{15}',{16},{17},{18},{19},{20})";
 
         /// <summary>
         /// 插入退换备份退换货物明细语句
         /// </summary>
         private const string INSERT_RETURNDETAILHISTORY = @"INSERT INTO ReturnsDetailHistory(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,
                                                    Discount,CiXiu,HouseCode,ProductStatus,ProductCodeCom,SuitCodeCom,SuitRowNoCom,SellPriceCom,AmountCom,points,lineId) 
-                                                   VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}','{9}',{10},{11},'{12}','{13}','{14}','{15}',{16},{17},{18},{19},{20})";
+                                                   VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},'{8}',{9},{10},{11},'{12}','{13}','{14}','{15}',{16},{17},{18},{19},{20})";
 
         /// <summary>
         /// 插入退换货单批次信息语句
@@ -79,10 +79,10 @@ left outer join ExpressCompany ec on r.ExpressCompanyID=ec.ExpressCompanyID";
         /// <remarks>
         /// 用在C#生成相应语句
         /// </remarks>
-        private const string INSERT_RETURNBATCHDETAIL = "INSERT INTO ReturnBatchDetail(BatchNo,ReturnsCode,CreatMan,UpdateMan,Status) VALUES('{0}','{1}','{2}','{3}',{4})";
+        private const string INSERT_RETURNBATCHDETAIL = "INSERT INTO ReturnBatchDetail(BatchNo,ReturnsCode,CreatMan,UpdateMan,Status) VALUES('{0}','{1}',{2},{3},{4})";
 
-        private const string INSERT_VOUCHER_REPLACEMENT = "INSERT INTO ReturnsForm(ReturnsCode,ReturnsType,NoticeCode,FormCode,HouseCode,Remark,Maker,TransferPrice,CanReturnMoney,ReturnMoney,ExpressCompanyID,ReasonID,Status,ProductSum,PackageSum,CiXiu,ZhiBan,AuditTime,ReplacementType,IsException) VALUES('{0}',{1},'{2}',{3},'{4}','{5}','{6}','{7}',{8},{9},{10},'{11}',1,{12},{13},{14},{15},getdate(),2,{16})";
-        private const string INSERT_DETAIL_REPLACEMENT = "INSERT INTO ReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,Discount,CiXiu,HouseCode,ProductCodeCom,SuitCodeCom,SuitRowNoCom) VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}','{9}',{10},{11},'{12}','{13}','{14}','{15}')";
+        private const string INSERT_VOUCHER_REPLACEMENT = "INSERT INTO ReturnsForm(ReturnsCode,ReturnsType,NoticeCode,FormCode,HouseCode,Remark,Maker,TransferPrice,CanReturnMoney,ReturnMoney,ExpressCompanyID,ReasonID,Status,ProductSum,PackageSum,CiXiu,ZhiBan,AuditTime,ReplacementType,IsException) VALUES('{0}',{1},'{2}',{3},'{4}',{5},{6},'{7}',{8},{9},{10},'{11}',1,{12},{13},{14},{15},getdate(),2,{16})";
+        private const string INSERT_DETAIL_REPLACEMENT = "INSERT INTO ReturnsDetail(ReturnsCode,ProductCode,SuitCode,SuitRowNo,ProductName,Amount,SellPrice,Size,ReasonID,Remark,Discount,CiXiu,HouseCode,ProductCodeCom,SuitCodeCom,SuitRowNoCom) VALUES('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},'{8}',{9},{10},{11},'{12}','{13}','{14}','{15}')";
         #endregion
 
         #region 获得订单总退款和总使用礼品卡的金额
@@ -246,14 +246,15 @@ left outer join ExpressCompany ec on r.ExpressCompanyID=ec.ExpressCompanyID";
             {
                 conn.Open();
                 StringBuilder sbSql = new StringBuilder();
+                List<SqlParameter> parms = new List<SqlParameter>();
                 sbSql.AppendLine(string.Format(INSERT_VOUCHER,
                     v.Code
                     , v.VoucherTypeValue
                     , v.NoticeCode
                     , v.OrderCode
                     , v.HouseCode
-                    , v.Remark
-                    , v.Inputer
+                    , AddTextParameter(parms, "@Remark", v.Remark)
+                    , AddTextParameter(parms, "@Maker", v.Inputer)
                     , v.Freight
                     , v.TotalSum
                     , v.ReturnMoney
@@ -298,7 +299,7 @@ left outer join ExpressCompany ec on r.ExpressCompanyID=ec.ExpressCompanyID";
 
                     #endregion
                 }
-                SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString());
+                SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString(), parms.ToArray());
 
 
                 //产生退款单的存储过程调用
@@ -377,7 +378,8 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 {
                     conn.Open();
                     StringBuilder sbSql = new StringBuilder();
-                    sbSql.AppendLine(string.Format(INSERT_VOUCHER, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, v.Remark, v.Inputer, v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan));
+                    List<SqlParameter> parms = new List<SqlParameter>();
+                    sbSql.AppendLine(string.Format(INSERT_VOUCHER, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, AddTextParameter(parms, "@Remark", v.Remark), AddTextParameter(parms, "@Maker", v.Inputer), v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan));
 
                     //如果是拒收入库
                     if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeReject)
@@ -428,9 +430,9 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             sbSql.AppendLine(string.Format(INSERT_DETAIL, v.Code, d.ProductCode, d.SuitCode, d.SuitRowNO, d.ProductName.Replace("'", "''")
                                 , d.Amount
                                 , d.SellPrice
-                                , d.Size
+                                , AddTextParameter(parms, "@Size", d.Size)
                                 , d.ReasonID
-                                , d.Remark
+                                , AddTextParameter(parms, "@Remark", d.Remark)
                                 , d.Discount
                                 , d.CiXiu
                                 , d.PresentPoint
@@ -451,7 +453,7 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             , st));
                         #endregion
                     }
-                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString());
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, sbSql.ToString(), parms.ToArray());
                     //产生退款单的存储过程调用
                     Store(v.Code, null, conn);
                     CreatePayments(v.Code, null, conn);
@@ -732,10 +734,11 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 conn.Open();
                 SqlTransaction tran = conn.BeginTransaction();
                 StringBuilder strsql = new StringBuilder();
+                List<SqlParameter> parms = new List<SqlParameter>();
 
                 if (iEditType == 1)
                 {
-                    strsql = BindingExecuteSql(modelReturnInVoucher, strBatchNo, stroper);
+                    strsql = BindingExecuteSql(modelReturnInVoucher, strBatchNo, stroper, parms);
                 }
                 else if (iEditType == 2)
                 {
@@ -755,9 +758,9 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             model.ProductName.Replace("'", "''"),       //商品名称
                             model.Amount,                               //数量
                             model.SellPrice,                            //商品售价
-                            model.Size,                                 //商品尺码
+                            AddTextParameter(parms, "@Size", model.Size), //商品尺码
                             model.ReasonID,                             //退货原因
-                            model.Remark,                               //备注
+                            AddTextParameter(parms, "@Remark", model.Remark), //备注
                             model.Discount,                             //折扣
                             model.CiXiu,                                //是否修饰
                             model.HouseCode,                            //仓库编号
@@ -784,7 +787,7 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
 
                 try
                 {
-                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString());
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString(), parms.ToArray());
                     tran.Commit();
                 }
                 catch
@@ -852,10 +855,11 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 conn.Open();
                 SqlTransaction tran = conn.BeginTransaction();
                 StringBuilder strsql = new StringBuilder();
+                List<SqlParameter> parms = new List<SqlParameter>();
 
                 if (iEditType == 1)
                 {
-                    strsql = BindingExecuteSql(modelReturnInVoucher, strBatchNo, stroper);
+                    strsql = BindingExecuteSql(modelReturnInVoucher, strBatchNo, stroper, parms);
 
                     strsql.AppendLine(string.Format(@"update ParcelList set transferFee={0},isUnClear={1} where ParcelListNo = '{2}' and ((transferFee is null) or (transferFee=0))", transferFee, isUnClear.GetHashCode(), parcelNo));
                     strsql.AppendLine(string.Format("insert into ParcelTransferFeeLog([Action],ParcelListNo,logBy,LogTime,Ip,TransferFee,IsUnClear,RefundOrderId,IsRefund) (select 0,ParcelListNo,'{0}',getdate(),'{1}',TransferFee,IsUnClear,RefundOrderId,IsRefund from parcelList where ParcelListNo='{2}')", stroper, ip, parcelNo));
@@ -863,7 +867,7 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
 
                 try
                 {
-                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString());
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString(), parms.ToArray());
                     tran.Commit();
                 }
                 catch
@@ -1088,12 +1092,13 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 {
 
                     StringBuilder sbSql = new StringBuilder();
+                    List<SqlParameter> parms = new List<SqlParameter>();
                     var afterSalesDAL = new Order.AfterSales.Receipt();
                     if (v.IsException.Equals(1))
                     {
                         v.TotalSum = afterSalesDAL.GetCanReturnMoney(v.NoticeCode, tran);
                     }
-                    sbSql.AppendLine(string.Format(INSERT_VOUCHER_REPLACEMENT, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, v.Remark, v.Inputer, v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan, v.IsException));
+                    sbSql.AppendLine(string.Format(INSERT_VOUCHER_REPLACEMENT, v.Code, v.VoucherTypeValue, v.NoticeCode, v.OrderCode, v.HouseCode, AddTextParameter(parms, "@Remark", v.Remark), AddTextParameter(parms, "@Maker", v.Inputer), v.Freight, v.TotalSum, v.ReturnMoney, v.ExpressCompanyID, v.ReasonID, v.ProductSum, v.PackageSum, v.CiXiu, v.ZhiBan, v.IsException));
                     if (v.VoucherType == Model.Stock.Voucher.ReturnInVoucher.ReturnInVoucherType.TypeExchange)
                     {
                         int intValue = v.VoucherType.GetHashCode() + 1;
@@ -1107,9 +1112,9 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             sbSql.AppendLine(string.Format(INSERT_DETAIL_REPLACEMENT, v.Code, d.ProductCode, d.SuitCode, d.SuitRowNO, d.ProductName.Replace("'", "''")
                                 , d.Amount
                                 , d.SellPrice
-                                , d.Size
+                                , AddTextParameter(parms, "@Size", d.Size)
                                 , d.ReasonID
-                                , d.Remark
+                                , AddTextParameter(parms, "@Remark", d.Remark)
                                 , d.Discount
                                 , d.CiXiu
                                 , d.HouseCode
@@ -1128,7 +1133,7 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                                                         , st));
                         #endregion
                     }
-                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, sbSql.ToString());
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, sbSql.ToString(), parms.ToArray());
 
                     //产生退款单的存储过程调用
                     Store(v.Code, tran);
@@ -1224,11 +1229,12 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 conn.Open();
                 SqlTransaction tran = conn.BeginTransaction();
 
-                StringBuilder strsql = BindingExecuteSql(modelReturnInVoucher, batchNo, staffNameAndNo);
+                List<SqlParameter> parms = new List<SqlParameter>();
+                StringBuilder strsql = BindingExecuteSql(modelReturnInVoucher, batchNo, staffNameAndNo, parms);
 
                 try
                 {
-                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString());
+                    SqlHelper.ExecuteNonQuery(tran, CommandType.Text, strsql.ToString(), parms.ToArray());
 
                     proc = "ProcReturnsFormStoreStatus";
                     SqlParameter[] param = SqlHelperParameterCache.GetSpParameterSet(connString, proc);
@@ -1267,10 +1273,11 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
         {
             bool rs = false;
 
-            StringBuilder strsql = BindingExecuteSql(modelReturnInVoucher, batchNo, staffNameAndNo);
+            List<SqlParameter> parms = new List<SqlParameter>();
+            StringBuilder strsql = BindingExecuteSql(modelReturnInVoucher, batchNo, staffNameAndNo, parms);
             try
             {
-                SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, strsql.ToString());
+                SqlHelper.ExecuteNonQuery(CurrentConnection, CommandType.Text, strsql.ToString(), parms.ToArray());
 
                 proc = "ProcReturnsFormStoreStatusEx";
                 SqlParameter rs1 = new SqlParameter("@rs", SqlDbType.Bit);
@@ -1303,7 +1310,7 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
             return rs;
         }
 
-        private StringBuilder BindingExecuteSql(Model.Stock.Voucher.ReturnInVoucher modelReturnInVoucher, string batchNo, string staffNameAndNo)
+        private StringBuilder BindingExecuteSql(Model.Stock.Voucher.ReturnInVoucher modelReturnInVoucher, string batchNo, string staffNameAndNo, List<SqlParameter> parms)
         {
             StringBuilder strsql = new StringBuilder();
 
@@ -1312,8 +1319,8 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                 modelReturnInVoucher.VoucherTypeValue,      //退货单类型
                 modelReturnInVoucher.OrderCode,             //订单编号
                 modelReturnInVoucher.HouseCode,             //仓库编号
-                modelReturnInVoucher.Remark,                //备注
-                modelReturnInVoucher.Inputer,               //录入人员
+                AddTextParameter(parms, "@Remark", modelReturnInVoucher.Remark), //备注
+                AddTextParameter(parms, "@Maker", modelReturnInVoucher.Inputer), //录入人员
                 modelReturnInVoucher.Freight,               //运费
                 modelReturnInVoucher.TotalSum,              //退款金额
                 modelReturnInVoucher.ReturnMoney,           //可退款金额
@@ -1333,8 +1340,8 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
             strsql.AppendLine(string.Format(INSERT_RETURNBATCHDETAIL,
                     batchNo,
                     modelReturnInVoucher.Code,
-                    staffNameAndNo,
-                    staffNameAndNo,
+                    AddTextParameter(parms, "@CreatMan", staffNameAndNo),
+                    AddTextParameter(parms, "@UpdateMan", staffNameAndNo),
                     1
                     ));
             foreach (Model.Stock.Voucher.ReturnInDetail model in modelReturnInVoucher.DetailList)
@@ -1347,9 +1354,9 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             model.ProductName.Replace("'", "''"),       //商品名称
                             model.Amount,                               //数量
                             model.SellPrice,                            //商品售价
-                            model.Size,                                 //商品尺码
+                            AddTextParameter(parms, "@Size", model.Size), //商品尺码
                             model.ReasonID,                             //退货原因
-                            model.Remark,                               //备注
+                            AddTextParameter(parms, "@Remark", model.Remark), //备注
                             model.Discount,                             //折扣
                             model.CiXiu,                                //是否修饰
                             model.HouseCode,                            //仓库编号
@@ -1370,9 +1377,9 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                             model.ProductName.Replace("'", "''"),       //商品名称
                             model.Amount,                               //数量
                             model.SellPrice,                            //商品售价
-                            model.Size,                                 //商品尺码
+                            AddTextParameter(parms, "@Size", model.Size), //商品尺码
                             model.ReasonID,                             //退货原因
-                            model.Remark,                               //备注
+                            AddTextParameter(parms, "@Remark", model.Remark), //备注
                             model.Discount,                             //折扣
                             model.CiXiu,                                //是否修饰
                             model.HouseCode,                            //仓库编号
@@ -1387,6 +1394,14 @@ where status=1 and SwapOrderId=(select OrigOrder from OrderForm where FormCode={
                            ));
             }
             return strsql;
+        }
+
+        //文本值作为参数加入批处理，返回参数名(空值按空字符串处理)
+        private static string AddTextParameter(List<SqlParameter> parms, string prefix, string value)
+        {
+            string name = prefix + parms.Count;
+            parms.Add(new SqlParameter(name, (object)value ?? string.Empty));
+            return name;
         }
 
         /// <summary>

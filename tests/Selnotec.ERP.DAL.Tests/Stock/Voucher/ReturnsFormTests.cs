@@ -25,11 +25,11 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
         {
             return new ReturnInVoucher
             {
-                Code = "TH1", VoucherType = type, VoucherTypeValue = (int)type, NoticeCode = "TZ1", OrderCode = 3001, HouseCode = "SZ", Remark = "退", Inputer = "maker",
+                Code = "TH1", VoucherType = type, VoucherTypeValue = (int)type, NoticeCode = "TZ1", OrderCode = 3001, HouseCode = "SZ", Remark = "不合适'退", Inputer = "maker",
                 Freight = 10m, TotalSum = 99.5m, ReturnMoney = 89.5m, ExpressCompanyID = 4, ReasonID = "03", ProductSum = 99.5m, ReturnPoits = 30, ParcelNo = "BG1", AcceptCode = "SL1", RelHouseCode = "SZ",
                 DetailList = new List<ReturnInDetail>
                 {
-                    new ReturnInDetail { ProductCode = "P1", SuitCode = "T1", SuitRowNO = 2, ProductName = "O'Neil衬衫", Amount = 1, SellPrice = 99.5m, Size = "L", ReasonID = "03", Remark = "退", Discount = 0.9m, PresentPoint = 10, HouseCode = "SZ", ProductCodeCom = "P2", LineId = 7 },
+                    new ReturnInDetail { ProductCode = "P1", SuitCode = "T1", SuitRowNO = 2, ProductName = "O'Neil衬衫", Amount = 1, SellPrice = 99.5m, Size = "L", ReasonID = "03", Remark = "破'损", Discount = 0.9m, PresentPoint = 10, HouseCode = "SZ", ProductCodeCom = "P2", LineId = 7 },
                 },
             };
         }
@@ -218,7 +218,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             Request[] r = Server.Requests.ToArray();
             Assert.Equal(new[] { "ProcReturnsStore", "ProcReturnsPaymentInsert", "ProcReturnMoneyEx2" }, r.Skip(1).Take(3).Select(x => x.Text));
-            Assert.Contains("VALUES('TH1',2,'TZ1',3001,'SZ','退','maker','10',99.5,89.5,4,'03',1,99.5,0,0,0,getdate())", r[0].Text);
+            Assert.Contains("VALUES('TH1',2,'TZ1',3001,'SZ',@Remark0,@Maker1,'10',99.5,89.5,4,'03',1,99.5,0,0,0,getdate())", r[0].Text);
+            Assert.Equal(new object[] { "不合适'退", "maker" }, r[0].Parameters.Select(p => p.Value));
             Assert.Contains("select 'TH1',ProductCode", r[0].Text);
             Assert.Contains("update orderForm set Status=-6,updatetime=getdate() where FormCode=3001", r[0].Text);
             Assert.Contains("update OnSitePayment set iscancel=1 where FormCode=3001", r[0].Text);
@@ -238,7 +239,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Request[] r = Server.Requests.ToArray();
             Assert.Equal(new[] { "ProcReturnsStore", "ProcReturnsPaymentInsert", "ProcReturnMoneyEx", "ProcBankSetPointsByFormCode" }, r.Skip(1).Select(x => x.Text));
             Assert.Contains("update OrderForm set AfterSales=2,updatetime=getdate() where AfterSales=0 and FormCode=3001", r[0].Text);
-            Assert.Contains("VALUES('TH1','P1','T1',2,'O''Neil衬衫',1,99.5,'L','03','退',0.9,0,10)", r[0].Text);
+            Assert.Contains("VALUES('TH1','P1','T1',2,'O''Neil衬衫',1,99.5,@Size2,'03',@Remark3,0.9,0,10)", r[0].Text);
+            Assert.Equal(new object[] { "不合适'退", "maker", "L", "破'损" }, r[0].Parameters.Select(p => p.Value));
             Assert.Contains("update Notice set [status]=23,InTime=getdate() where NoticeCode='TZ1'", r[0].Text);
             Assert.Equal(new object[] { 3001L, 30 }, r[4].Parameters.Take(2).Select(p => p.Value));
             Assert.NotEqual(0, r[0].TransactionId);
@@ -269,10 +271,12 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             form.EditReturn(1, voucher, "PC1", "oper", "BG1", 12.5m, true, "10.0.0.1");
 
             Request[] r = Server.Requests.ToArray();
-            Assert.Contains("VALUES('TH1',1,3001,'SZ','退','maker','10','99.5',89.5,4,0,'99.5',0,0,0,0,'TZ1',30,'BG1','SL1','SZ')", r[0].Text);
-            Assert.Contains("INSERT INTO ReturnBatchDetail(BatchNo,ReturnsCode,CreatMan,UpdateMan,Status) VALUES('PC1','TH1','oper','oper',1)", r[0].Text);
+            Assert.Contains("VALUES('TH1',1,3001,'SZ',@Remark0,@Maker1,'10','99.5',89.5,4,0,'99.5',0,0,0,0,'TZ1',30,'BG1','SL1','SZ')", r[0].Text);
+            Assert.Contains("INSERT INTO ReturnBatchDetail(BatchNo,ReturnsCode,CreatMan,UpdateMan,Status) VALUES('PC1','TH1',@CreatMan2,@UpdateMan3,1)", r[0].Text);
             Assert.Contains("INSERT INTO ReturnsDetailHistory(", r[0].Text);
-            Assert.Contains("VALUES('TH1','P1','T1',2,'O''Neil衬衫',1,99.5,'L','03','退',0.9,0,'SZ','','P2','',0,0,0,0,7)", r[0].Text);
+            Assert.Contains("VALUES('TH1','P1','T1',2,'O''Neil衬衫',1,99.5,@Size6,'03',@Remark7,0.9,0,'SZ','','P2','',0,0,0,0,7)", r[0].Text);
+            Assert.Equal(new object[] { "不合适'退", "maker", "oper", "oper", "L", "破'损" }, r[0].Parameters.Take(6).Select(p => p.Value));
+            Assert.Contains("VALUES('TH1','P1','T1',2,'O''Neil衬衫',1,99.5,@Size0,'03',@Remark1,0.9,0,'SZ','','P2','',0,0,0,0,7)", r[1].Text);
             Assert.Contains("update ReturnsForm set CiXiu = 0, ProductSum = 99.5, PackageSum = 0, ZhiBan = 0,CanReturnMoney=99.5 where Status = 0 and  ReturnsCode = 'TH1'", r[1].Text);
             Assert.Contains("delete ReturnsDetail where ReturnsCode = 'TH1'", r[1].Text);
             Assert.Contains("update ReturnBatchDetail set UpdateMan = 'oper', UpdateTime = getdate() , Status = 0 where ReturnsCode = 'TH1'", r[2].Text);
@@ -371,7 +375,8 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
 
             Request[] r = Server.Requests.ToArray();
             Assert.Equal(new[] { "ProcOrderFormCheckReturnMoney", "ProcReturnsStore", "ProcReturnsPaymentInsert", "ProcOrderFormPayChangeEx1", "ProcInventoryException" }, r.Where(x => x.IsProcedure).Select(x => x.Text));
-            Assert.Contains("'TH1',1,'TZ1',3001,'SZ','退','maker','10',88.00,89.5,4,'03',1,99.5,0,0,0,getdate(),2,1)", r[2].Text);
+            Assert.Contains("'TH1',1,'TZ1',3001,'SZ',@Remark0,@Maker1,'10',88.00,89.5,4,'03',1,99.5,0,0,0,getdate(),2,1)", r[2].Text);
+            Assert.Equal(new object[] { "不合适'退", "maker", "L", "破'损" }, r[2].Parameters.Select(p => p.Value));
             Assert.Contains("update OrderForm set returnscode='TH1',updatetime=getdate() where FormCode=5001", r[2].Text);
             Assert.Equal(new object[] { 5001L, 120m, false }, r[6].Parameters.Take(3).Select(p => p.Value));
             Assert.Equal(true, r[7]["@IsCancel"]);

@@ -741,9 +741,10 @@ View_CSWorkExport ";
             builder.Append("select taskId,logTime,oper,e.employeeName,Comment,actiondesp");
             builder.Append(" from ordertasklog(nolock) o");
             builder.Append(" left join employee(nolock) e on o.oper=e.employeeno");
-            builder.AppendFormat(" where taskid in({0})",taskIds);
+            List<SqlParameter> pms = new List<SqlParameter>();
+            builder.AppendFormat(" where taskid in({0})", BuildInParameters(taskIds, "TaskId", pms));
             builder.Append(" and ( actiondesp like '%回复%' or actiondesp like '%已处理%')");
-            return SqlHelper.ExecuteDataset(this.readOnlyConnString, CommandType.Text, builder.ToString()).Tables[0];
+            return SqlHelper.ExecuteDataset(this.readOnlyConnString, CommandType.Text, builder.ToString(), pms.ToArray()).Tables[0];
         }
 
         /// <summary>
@@ -761,8 +762,9 @@ View_CSWorkExport ";
             builder.Append(" left join clothes(nolock) c on ots.productCode=c.clothesCode");
             builder.Append(" left join product(nolock) p on c.productCode=p.productCode");
             builder.Append(" left join brand(nolock) b on p.brandId=b.brandId");
-            builder.AppendFormat(" where len(ots.productCode)>0 and taskid in({0})",taskIds);
-            return SqlHelper.ExecuteDataset(this.readOnlyConnString,CommandType.Text,builder.ToString()).Tables[0];
+            List<SqlParameter> pms = new List<SqlParameter>();
+            builder.AppendFormat(" where len(ots.productCode)>0 and taskid in({0})", BuildInParameters(taskIds, "TaskId", pms));
+            return SqlHelper.ExecuteDataset(this.readOnlyConnString,CommandType.Text,builder.ToString(), pms.ToArray()).Tables[0];
         }
 
         /// <summary>

@@ -238,6 +238,7 @@ namespace Selnotec.ERP.DAL.Tests.CS
             Assert.Equal(9001L, dal.QueryForExport(" where 1=1").Rows[0][0]);
             Assert.Equal(5, new[] { dal.GetEmployeeNoByGroupNo("G1"), dal.GetAllDeptGroupEmployees(), dal.GetAllDeptGroup(), dal.GetDeptGroupEmployeesByEmployeeIds("'E001'"), dal.GetCommentsByTaskIds("500") }.Sum(t => t.Rows.Count));
             Assert.Single(dal.GetProductSuggestByTaskIds("500").Rows);
+            Assert.Equal(new object[] { "500", "500" }, Server.Requests.Where(x => x.Text.Contains("taskid in(@TaskId0)")).Select(x => x["@TaskId0"]));
             Assert.Null(dal.GetCommentsByTaskIds(""));
             Assert.Null(dal.GetProductSuggestByTaskIds(null));
             int before = Server.Requests.Count;

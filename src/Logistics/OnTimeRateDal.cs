@@ -440,10 +440,14 @@ namespace Selnotec.ERP.DAL.Logistics
         {
             DateTime beginTime;
             DateTime endTime;           
-            // Always uses the window from the previous day's cut-off to this day's cut-off.
-            // finishTime2 is accepted but plays no part here, unlike in ComputeActualSendNumber.
+            // The same window as ComputeActualSendNumber: from the previous cut-off to this day's
+            // cut-off, where a second cut-off finishTime2 starts the window.
             beginTime = dt.AddDays(-1) + finishTime;
-            endTime = dt + finishTime;                    
+            endTime = dt + finishTime;
+            if (finishTime2 != TimeSpan.Zero)
+            {
+                beginTime = finishTime < finishTime2 ? dt.AddDays(-1) + finishTime2 : dt + finishTime2;
+            }
             sqlstr = "select count(*) as ActualSendNumber from dbo.OrderFormFinishTime a LEFT JOIN dbo.OrderForm b ON a.formCode=b.formCode WHERE b.AvailableTime BETWEEN @BeginTime AND @EndTime AND b.ExpressCompanyID=@ExpressCompanyId";
             SqlParameter[] prams = { new SqlParameter("@BeginTime", beginTime), new SqlParameter("@EndTime", endTime), new SqlParameter("@ExpressCompanyId", expressCompanyId) };
             DataSet ds = SqlHelper.ExecuteDataset(connString, CommandType.Text, sqlstr, prams);

@@ -619,7 +619,7 @@ namespace Selnotec.ERP.DAL.Order
                  condition += " and status<>-1 and status<>-5 ";
             }else
             {
-                condition = " where status<>-1";
+                condition = " where status<>-1 and status<>-5";
             }
             d = "select count(*) as orderCount FROM dbo.View_OrderForm vo " + condition;
             DataSet ds = SqlHelper.ExecuteDataset(connString, CommandType.Text, d);
@@ -634,7 +634,7 @@ namespace Selnotec.ERP.DAL.Order
             }
             else
             {
-                condition = " where status<>-1";
+                condition = " where status<>-1 and status<>-5";
             }
             d = "SELECT SUM(ISNULL(cixiu,0)+ISNULL(zhiban,0)) as sum FROM dbo.View_OrderForm vo " + condition;
             DataSet ds = SqlHelper.ExecuteDataset(connString, CommandType.Text, d);

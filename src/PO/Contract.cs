@@ -817,11 +817,11 @@ VALUES(@ContractCode,'{0}','{1}',{2});SELECT scope_identity()";
                     contract.IsPurchaseFinished = Convert.ToBoolean(dr["IsPurchaseFinished"]);
                     contract.PurchaseFinishedDate = (dr["PurchaseFinishedDate"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(dr["PurchaseFinishedDate"]));
                     //获取合同相应的供应商品牌id
-                    contract.BrandId = Convert.ToInt32(dr["BrandId"]);
+                    contract.BrandId = dr["BrandId"] == DBNull.Value ? 0 : Convert.ToInt32(dr["BrandId"]);
                 }
             }
 
-            if (includeDetails)
+            if (includeDetails && contract != null)
             {
                 GetDetails(contract);
             }

@@ -46,6 +46,7 @@ FROM Invoice v inner join PayInfo p on v.InvoiceSerialNo=p.InvoiceSerialNo
  where v.SupplierId={0} and v.Flag=1";
         private const string CancelSql=@"UPDATE PayInfo SET Flag=1 WHERE InvoiceSerialNo={0} and Flag=2;
             UPDATE Invoice SET   Flag=-1 WHERE  InvoiceSerialNo={0} and Flag=1;
+IF @@ROWCOUNT>0
 UPDATE si  set Balance=Balance+i.RealMoney 
 from SupplierInvoice si,Invoice i where si.InvoiceNo=i.InvoiceNo and i.InvoiceSerialNo={0}
 ";

@@ -22,8 +22,7 @@ namespace Selnotec.ERP.DAL.Subcontract
         public string Create(DTO::SubcontractInStoreFormDTO inStoreFormDTO)
         {
             // Returns the new form ID when @Rs is 1. Codes -1 and -2 throw naming the missing
-            // outbound form or receipt plan. Any other code is returned as its text, so callers
-            // cannot tell it from an ID by type.
+            // outbound form or receipt plan; any other code throws as an unknown failure.
             strSql = "ProcSubcontractInStoreFormInsert";
             SqlParameter[] parms = GetCreateParms(inStoreFormDTO);
             SqlHelper.ExecuteNonQuery(CurrentConnection,CommandType.StoredProcedure, strSql, parms);
@@ -44,7 +43,7 @@ namespace Selnotec.ERP.DAL.Subcontract
             }
             else
             {
-                return result.ToString();
+                throw new Exception(string.Format("委托加工入库单创建失败:原因不明({0})", result));
             }
         }
         private SqlParameter[] GetCreateParms(DTO::SubcontractInStoreFormDTO dto)

@@ -622,8 +622,9 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         public decimal FreightMoney(string returnsCode)
         {
             this.m_spName = "SELECT SUM(GatherSum) FROM dbo.Refund WHERE [Type]=2 AND ReturnsCode=@ReturnsCode and Status<>4 ";
-            return (decimal)Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteScalar(this.connString, CommandType.Text, this.m_spName,
+            object sum = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteScalar(this.connString, CommandType.Text, this.m_spName,
                 new SqlParameter("@ReturnsCode", returnsCode ?? string.Empty));
+            return sum == DBNull.Value ? 0 : (decimal)sum;
            
         }
 

@@ -104,7 +104,7 @@ namespace Selnotec.ERP.DAL.Tests.Logistics
             dal.ComputeActualSendNumber("3", day, four, ten);
             Assert.Equal(50, dal.ComputeNeedSendNumber("3", day, four, six));
 
-            Assert.Equal(new[] { day.AddDays(-1) + four, day.AddDays(-1) + six, day + ten, day.AddDays(-1) + four }, Server.Requests.Select(r => (DateTime)r["@BeginTime"]));
+            Assert.Equal(new[] { day.AddDays(-1) + four, day.AddDays(-1) + six, day + ten, day.AddDays(-1) + six }, Server.Requests.Select(r => (DateTime)r["@BeginTime"]));
             Assert.All(Server.Requests, r => Assert.Equal(new object[] { day + four, "3" }, new[] { r["@EndTime"], r["@ExpressCompanyId"] }));
         }
     }

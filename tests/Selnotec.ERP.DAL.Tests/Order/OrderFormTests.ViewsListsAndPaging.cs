@@ -89,7 +89,7 @@ namespace Selnotec.ERP.DAL.Tests.Order
             Assert.StartsWith("SELECT  top 50 *", r[15].Text);
             Assert.StartsWith("SELECT  *", r[16].Text);
             Assert.EndsWith(" where status=1 and status<>-1 and status<>-5 ", r[17].Text);
-            Assert.EndsWith(" where status<>-1", r[18].Text);
+            Assert.All(new[] { r[18], r[20] }, q => Assert.EndsWith(" where status<>-1 and status<>-5", q.Text));
             Assert.Equal("2012345", r[22]["@formCode"]);
             Assert.Equal("SelnotecQuery", r[22].Database);
         }

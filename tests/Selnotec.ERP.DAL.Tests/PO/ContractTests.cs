@@ -167,7 +167,8 @@ namespace Selnotec.ERP.DAL.Tests.PO
         [Fact]
         public void GetModelReadsTheContractWithItsDetails()
         {
-            Server.Query("select * from [contract] where ContractCode=@ContractCode", Rows(HeaderColumns, Header("C1", 7, 40)));
+            Server.Query("select * from [contract] where ContractCode=@ContractCode", c => c["@ContractCode"].Equals("C9") ? Rows(HeaderColumns)
+                : Rows(HeaderColumns, c["@ContractCode"].Equals("C3") ? Header("C3", 7, 40).Take(20).Concat(Data.Row((object)null)).ToArray() : Header("C1", 7, 40)));
             Server.Query("select * from Contract_Pay_Project where ContractCode=@ContractCode order by ShouldPayDate", Rows(
                 "ShouldPayDate,ShouldPayRate,ShouldPayMoney,Recorder,RecordTime,Ratifier,RatifyTime,Comments,PayTypeId,PayAfterDays,PayModeId",
                 Data.Row(Day, 0.3m, 300m, "z10", Day, "审", Day, "c", 1, 10, null)));
@@ -207,6 +208,8 @@ namespace Selnotec.ERP.DAL.Tests.PO
             var count = Server.Requests.Count;
             Assert.Null(new Contract().GetModel("C1", false).PayProject);
             Assert.Equal(count + 1, Server.Requests.Count);
+            Assert.Null(dal.GetModel("C9"));
+            Assert.Equal(0, dal.GetModel("C3", false).BrandId);
         }
 
         [Fact]

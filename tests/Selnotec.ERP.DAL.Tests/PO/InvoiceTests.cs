@@ -94,7 +94,7 @@ namespace Selnotec.ERP.DAL.Tests.PO
 
             var r = Server.Requests;
             Assert.Equal(2, r.Count);
-            Assert.Contains("InvoiceSerialNo=2 and Flag=1", r[0].Text);
+            Assert.Contains("InvoiceSerialNo=2 and Flag=1; IF @@ROWCOUNT>0 UPDATE si set Balance=Balance+i.RealMoney", Data.Squeeze(r[0].Text));
             Assert.Equal(TransactionOutcome.Committed, r[0].Outcome);
             Assert.Equal(TransactionOutcome.RolledBack, r[1].Outcome);
         }

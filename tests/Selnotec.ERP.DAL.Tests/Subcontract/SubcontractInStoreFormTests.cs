@@ -61,6 +61,8 @@ namespace Selnotec.ERP.DAL.Tests.Subcontract
             Assert.Equal("委托加工出库单号SO009不存在", Assert.Throws<Exception>(() => new SubcontractInStoreForm().Create(dto)).Message);
             rs = -2;
             Assert.Equal("委托加工入库计划单号IP009不存在", Assert.Throws<Exception>(() => new SubcontractInStoreForm().Create(dto)).Message);
+            rs = 0;
+            Assert.Equal("委托加工入库单创建失败:原因不明(0)", Assert.Throws<Exception>(() => new SubcontractInStoreForm().Create(dto)).Message);
             Assert.Equal(0, new SubcontractInStoreForm().GetInStoreAmountByOutFormIdAndOutProductId("SO009", "P01"));
         }
     }

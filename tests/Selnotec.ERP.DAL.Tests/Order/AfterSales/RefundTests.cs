@@ -151,7 +151,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Server.Query("FROM dbo.Refund(Nolock) WHERE [Type]=2 AND ReturnsCode=@ReturnsCode", call => Answer.Scalar(call["@ReturnsCode"].Equals("R001") ? 1 : 0));
             Server.Query("SELECT top 1 RefundId FROM dbo.Refund WHERE [Type]=2 AND FormCode='2012345'", call => Data.One("RefundId", 54));
             Server.Query("SELECT top 1 RefundId FROM dbo.Refund WHERE [Type]=2 AND FormCode='2099999'", call => Answer.Rows(Data.Table("RefundId")));
-            Server.Query("SELECT SUM(GatherSum) FROM dbo.Refund WHERE [Type]=2", call => Answer.Scalar(12.5m));
+            Server.Query("SELECT SUM(GatherSum) FROM dbo.Refund WHERE [Type]=2", call => Answer.Scalar(call["@ReturnsCode"].Equals("R001") ? (object)12.5m : DBNull.Value));
             Server.Query("SELECT COUNT(1) FROM dbo.Refund WHERE ReturnsCode = @ReturnsCode AND Status = 1", call => Answer.Scalar(1));
             Server.Query("UPDATE dbo.Refund SET GatherSum = @GatherSum", call => Answer.Affected(1));
             Server.Query("SELECT Reason FROM ReturnsDetail d", call => Data.One("Reason", "尺码"));
@@ -214,6 +214,7 @@ namespace Selnotec.ERP.DAL.Tests.Order.AfterSales
             Assert.Equal("R001", r[8]["@ReturnsCode"]);
             Assert.Equal(new object[] { 70m, "E01", "", "R001" }, r[15].Parameters.Select(p => p.Value));
             Assert.Equal(new object[] { "R001", 2012345L }, r[17].Parameters.Take(2).Select(p => p.Value));
+            Assert.Equal(0m, refund.FreightMoney("R002"));
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Selnotec.ERP.DAL.Tests.Stock.Voucher
             Assert.Equal("SY01", error.Add("SZ", "maker", "by", "盘点"));
             Assert.True(error.AddDetail("SY01", "P1", "衬衫", "件", "L", 2, "多出", 1, "05", "HC01"));
             Assert.Equal("盘盈", error.GetDetailTable("SY01").Rows[0]["类型"]);
+            Assert.Contains(",d.Size 尺寸,", Server.Requests.Last().Text);
             Assert.True(error.CheckStockErrorIdExist("SY01"));
             Assert.False(error.CheckStockErrorIdExist("SY02"));
             Assert.False(error.CheckProductExist("SZ", "P1"));

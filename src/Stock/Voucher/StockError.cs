@@ -15,8 +15,8 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         /// <summary>
         /// Returns one row per line of the voucher, with Chinese column captions used as display
         /// headers. Storage is matched on both product and the voucher's warehouse, so location
-        /// comes from that warehouse's stock row; size is the line's own. The reason text is looked up only among
-        /// codes of the stock-difference reason type.
+        /// comes from that warehouse's stock row; size is the line's own. The reason text is
+        /// looked up only among codes of the stock-difference reason type.
         /// </summary>
         private const string SelectDetail = @"SELECT d.ProductCode 产品编码,d.ProductName   品名,d.Size 尺寸,Balance 盘点前库存,Amount 损溢数量,QualityPos 货位,
                     (case d.TypeNo when 0 then '盘亏' when 1 then '盘盈' else '' end) as 类型,c.CodeDesc as 原因,d.RedStockErrorNo as 单号
